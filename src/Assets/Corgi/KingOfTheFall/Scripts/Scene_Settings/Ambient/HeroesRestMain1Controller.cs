@@ -1,0 +1,18 @@
+using System.Collections;
+using MoreMountains.CorgiEngine;
+using MoreMountains.Tools;
+using UnityEngine;
+
+public class HeroesRestMain1Controller : MonoBehaviour
+{
+    void Start()
+    {
+        StartCoroutine(StartMusic());
+    }
+    
+    private IEnumerator StartMusic()
+    {
+        yield return new WaitForSeconds(0.01f);
+        StartCoroutine(SoundManager.Instance.PlayBackgroundMusic(SoundManager.Instance.HeroesRest, 0f, true, true, false));
+    }
+}

@@ -1,0 +1,11 @@
+using MoreMountains.CorgiEngine;
+using MoreMountains.Tools;
+using UnityEngine;
+
+public class LoadingSceneController : MonoBehaviour
+{
+    void Start()
+    {
+       
+    }
+}

@@ -1,0 +1,7 @@
+using MoreMountains.Tools;
+using UnityEngine;
+
+[ExecuteInEditMode]
+public class MaterialManagerEditor : MonoBehaviour
+{
+}

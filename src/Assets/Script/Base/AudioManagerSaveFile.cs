@@ -1,0 +1,10 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public struct AudioManagerSaveFile
+{
+        public string NameSaveFile;           
+        public AudioManager AudioManager;
+
+}

@@ -1,0 +1,5 @@
+public enum RefreshMode
+{
+    OnReadAlways,
+    OnReadInterval
+}

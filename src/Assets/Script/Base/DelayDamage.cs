@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public struct DelayDamage
+{
+    public float delay;
+    public int newCurrentHealt;
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Cardinal directions
+/// </summary>
+public enum Directions
+{
+    Up,
+    Down,
+    Left,
+    Right
+}

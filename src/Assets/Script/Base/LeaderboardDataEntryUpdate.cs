@@ -1,0 +1,5 @@
+public struct LeaderboardDataEntryUpdate
+{
+    public int score;
+    public int[] additionalData;
+}

@@ -1,0 +1,10 @@
+public enum WaitTimeType
+{
+    NoWait,
+    FromStartLastWave,
+    FromEnemiesKilledLastWave,
+    FromEnemiesKilledAllLastWave,
+    FromLootsPickedLastWave,
+    FromLootsPickedAllLastWave
+    
+}

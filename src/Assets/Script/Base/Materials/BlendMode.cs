@@ -1,0 +1,5 @@
+internal enum BlendMode
+{
+    Transparent,
+    Additive
+}

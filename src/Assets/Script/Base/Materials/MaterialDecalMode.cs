@@ -1,0 +1,7 @@
+internal enum MaterialDecalMode
+{
+    Overlay,
+    Multiply,
+    Additive,
+    Alpha
+}

@@ -1,0 +1,12 @@
+internal enum MaterialMode
+{
+    Base,
+    Decals,
+    Scroll,
+    Wind,
+    Deform,
+    Mesh,
+    Particle,
+    Weapon,
+    SimpleEnemy
+}

@@ -1,0 +1,5 @@
+internal enum MaterialPosition
+{
+    Object,
+    World
+}

@@ -1,0 +1,5 @@
+internal enum MaterialStatus
+{
+    Off,
+    On
+}

@@ -1,0 +1,5 @@
+internal enum MaterialType
+{
+    Linear,
+    Radial
+}

@@ -1,0 +1,6 @@
+internal enum MaterialWindMask
+{
+    X,
+    Y,
+    XY
+}

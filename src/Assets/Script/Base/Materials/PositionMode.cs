@@ -1,0 +1,5 @@
+internal enum PositionMode
+{
+    World,
+    Local
+}

@@ -1,0 +1,17 @@
+using Scripts.Controller.FinalBossControllers;
+using UnityEngine;
+using Random = UnityEngine.Random;
+
+public class BlockGeneratorController : MonoBehaviour
+{
+    private void Start()
+    {
+        
+    }
+
+    private void Update()
+    {
+        
+        
+    }
+}

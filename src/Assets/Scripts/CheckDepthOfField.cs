@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
+
+public class CheckDepthOfField : MonoBehaviour
+{
+    [SerializeField] private Volume volume;
+    private DepthOfField _depthOfField;
+}

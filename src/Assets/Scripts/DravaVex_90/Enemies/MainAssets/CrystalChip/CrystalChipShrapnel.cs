@@ -1,0 +1,43 @@
+using System;
+using System.Collections;
+using MoreMountains.Feedbacks;
+using UnityEngine;
+
+public class CrystalChipShrapnel : MonoBehaviour
+{
+    [SerializeField]
+    private float speed;
+    [SerializeField]
+    private float destroyTime;
+    
+    [Header("Feedbacks")]
+    [SerializeField]
+    private MMFeedbacks impactFeedbacks, startFeedbacks;
+    
+    private void Start()
+    {
+        startFeedbacks?.PlayFeedbacks();
+        StartCoroutine(DestroyProjectile());
+    }
+    
+    private void Update()
+    {
+        transform.position += Time.deltaTime * speed * transform.right;
+    }
+
+    private void OnTriggerEnter2D(Collider2D other)
+    {
+        if (other.gameObject.layer.Equals(8) || other.gameObject.layer.Equals(18))
+        {
+            impactFeedbacks?.PlayFeedbacks();
+            Destroy(gameObject);
+        }
+    }
+
+    private IEnumerator DestroyProjectile()
+    {
+        yield return new WaitForSeconds(destroyTime);
+        impactFeedbacks?.PlayFeedbacks();
+        Destroy(gameObject);
+    }
+}

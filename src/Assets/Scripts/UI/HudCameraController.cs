@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class HudCameraController : MonoBehaviour
+{
+    private void Start()
+    {
+        transform.parent = null;
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class ScrDebugLevels : MonoBehaviour
+{
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+
+    }
+}

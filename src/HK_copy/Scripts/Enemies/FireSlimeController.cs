@@ -1,0 +1,262 @@
+using System.Collections;
+using MoreMountains.CorgiEngine;
+using MoreMountains.Feedbacks;
+using MoreMountains.Tools;
+using UnityEngine;
+
+public class FireSlimeController : MonoBehaviour
+{
+	[SerializeField] private bool ceilingWalking;
+	[SerializeField] private Transform model;
+	[SerializeField] private Rigidbody2D shrapnelPrefab;
+	[SerializeField] private float healthPointsToDie;
+	[SerializeField] private int shrapnelCount;
+	private bool alreadyExploded;
+	
+	public Vector3 HoleDetectionOffsetIfCeilingWalking = new Vector3(0, 0, 0);
+	[SerializeField] private float timeToExplode = 2f;
+	[SerializeField] private Transform _crystalInstantiationPos;
+	[SerializeField] private GameObject _crystalTrail;
+	[SerializeField] private GameObject _crystalTrailCeiling;
+	[SerializeField] private GameObject _smokeSlime;
+	[SerializeField] private float timeBetweenDropCrystal;
+	[Header("Crystal Trail")] [SerializeField] private bool haveTrail = true;
+	private bool _canDrop = true;
+
+	[Header("Feedbacks")] 
+	[SerializeField] private MMFeedbacks stepsFeedbacks;
+	[SerializeField] private MMFeedbacks deathFeedbacks;
+	[SerializeField] private MMFeedbacks explosionFeedbacks;
+	[SerializeField] private MMFeedbacks patrolFeedbacks;
+	
+	private static readonly int Status = Animator.StringToHash("status");
+
+	private CorgiController _corgiController;
+	private AIActionPatrolTelvitor _aiActionPatrolTelvitor;
+	private Character _character;
+	private Health _health;
+
+	private bool _canCheckFalling;
+	private bool exploding;
+	private float _randomFlip;
+
+	private Animator _animator; 
+	private float _startSpeed;
+
+	private void Awake()
+	{
+		_corgiController = GetComponent<CorgiController>();
+		_aiActionPatrolTelvitor = GetComponent<AIActionPatrolTelvitor>();
+		_character = GetComponent<Character>();
+		_health = GetComponent<Health>();
+		_animator = GetComponent<Animator>();
+	}
+
+	private void Start()
+	{
+		_health.SlimeDeath = true;
+		_animator.SetInteger(Status, 0);
+		
+		if (model && _corgiController && ceilingWalking)
+		{
+			WalkOnCeil();
+		}
+
+		if (_character && !_character.InitialFacingDirection.ToString().Equals(_character.DirectionOnSpawn.ToString()))
+		{
+			Vector3 scale = model.localScale;
+			scale.x *= -1;
+			model.localScale = scale;
+		}
+		
+		_startSpeed = GetComponent<CharacterHorizontalMovement>().MovementSpeed;
+
+		_health.OnRevive += OnRevive;
+		_health.OnDeath += OnDeath;
+	}
+
+	private void OnRevive()
+	{
+		StopAllCoroutines();
+		
+		GetComponent<AIBrain>().BrainActive = true;
+		_health.SlimeDeath = true;
+		_animator.enabled = true;
+		_animator.SetInteger(Status, 0);
+		GetComponent<CharacterHorizontalMovement>().MovementSpeed = _startSpeed;
+
+		alreadyExploded = false;
+	}
+
+	private void OnDeath()
+	{
+		patrolFeedbacks?.StopFeedbacks();
+		
+		if (alreadyExploded)
+		{
+			return;
+		}
+
+		alreadyExploded = true;
+		deathFeedbacks.StopFeedbacks();
+		SlimeExplode();
+	}
+
+	private void WalkOnCeil()
+	{
+		_aiActionPatrolTelvitor.HoleDetectionOffset = HoleDetectionOffsetIfCeilingWalking;
+		_corgiController.Parameters.Gravity = Mathf.Abs(_corgiController.Parameters.Gravity);
+		
+		Vector3 modelScale = model.localScale;
+		modelScale.y = -Mathf.Abs(modelScale.y);
+		model.localScale = modelScale;
+
+		Vector3 crystalPos = _crystalInstantiationPos.localPosition;
+		crystalPos.y = Mathf.Abs(crystalPos.y);
+		crystalPos.y += 2f;
+		_crystalInstantiationPos.localPosition = crystalPos;
+		
+		Vector3 smokeSlime = _smokeSlime.transform.localPosition;
+		smokeSlime.y = Mathf.Abs(smokeSlime.y);
+		smokeSlime.y++;
+		_smokeSlime.transform.localPosition = smokeSlime;
+	}
+
+	private void WalkOnFloor()
+	{
+		_aiActionPatrolTelvitor.HoleDetectionOffset = Vector3.zero;
+		_corgiController.Parameters.Gravity = -Mathf.Abs(_corgiController.Parameters.Gravity);
+		
+		Vector3 modelScale = model.localScale;
+		modelScale.y = -Mathf.Abs(modelScale.y);
+		model.localScale = modelScale;
+
+		Vector3 crystalPos = _crystalInstantiationPos.localPosition;
+		crystalPos.y = -Mathf.Abs(crystalPos.y);
+		crystalPos.y -= 2f;
+		_crystalInstantiationPos.localPosition = crystalPos;
+		
+		Vector3 smokeSlime = _smokeSlime.transform.localPosition;
+		smokeSlime.y = -Mathf.Abs(smokeSlime.y);
+		smokeSlime.y--;
+		_smokeSlime.transform.localPosition = smokeSlime;
+	}
+
+	private void Update()
+	{
+		if (_canDrop)
+		{
+			StartCoroutine(DropCrystal());
+		}
+
+		if (_health && _health.CurrentHealth <= _health.MaximumHealth - healthPointsToDie)
+		{
+			if (!shrapnelPrefab)
+			{
+				return;
+			}
+
+			_canDrop = false;
+
+			StartCoroutine(OnSlimeDeadCoroutine());
+		}
+		else if (!_health)
+		{
+			StopAllCoroutines();
+		}
+
+
+		_canDrop = false;
+
+		CheckFalling();
+	}
+
+	private void CheckFalling()
+	{
+		if (!ceilingWalking)
+		{
+			return;
+		}
+
+		if (!_canCheckFalling && _corgiController.State.IsCollidingAbove)
+		{
+			_canCheckFalling = true;
+		}
+
+		if (_canCheckFalling && !_corgiController.State.IsCollidingAbove)
+		{
+			ceilingWalking = false;
+			WalkOnFloor();
+		}
+	}
+
+	private IEnumerator OnSlimeDeadCoroutine()
+	{
+		if (exploding)
+		{
+			yield break;
+		}
+
+		exploding = true;
+
+		GetComponent<AIBrain>().BrainActive = false;
+		GetComponent<CharacterHorizontalMovement>().MovementSpeed = 0;
+		deathFeedbacks?.PlayFeedbacks();
+		_animator.SetInteger(Status, 2);
+
+		float startTime = Time.time;
+		yield return new WaitUntil(() =>
+			Time.time - startTime > timeToExplode ||
+			KingVariables._Character.ConditionState.CurrentState == CharacterStates.CharacterConditions.Dead &&
+			KingVariables._Character.TotalDie);
+
+		if (_health.IsAlive && !alreadyExploded)
+		{
+			alreadyExploded = true;
+			SlimeExplode();
+			_health.SlimeDeath = false;
+			_health.Kill();
+		}
+
+		_animator.enabled = false;
+		exploding = false;
+	}
+
+	private void SlimeExplode()
+	{
+		for (int i = 0; i < shrapnelCount; i++)
+		{
+			Rigidbody2D shrapnel = Instantiate(shrapnelPrefab, transform.position, Quaternion.identity);
+			explosionFeedbacks.PlayFeedbacks();
+			shrapnel.AddForce(
+				(i % 2 == 0
+					? Vector2.up.Rotate(Random.Range(0f, 60f))
+					: Vector2.up.Rotate(Random.Range(-60f, 0f))).normalized * Random.Range(12f, 18f),
+				ForceMode2D.Impulse);
+		}
+	}
+
+	private IEnumerator DropCrystal()
+	{
+		if (haveTrail)
+		{
+			if (!ceilingWalking)
+			{
+				yield return new WaitForSeconds(timeBetweenDropCrystal);
+				Instantiate(_crystalTrail, _crystalInstantiationPos.position, Quaternion.identity);
+				_canDrop = true;
+			}
+			else
+			{
+				yield return new WaitForSeconds(timeBetweenDropCrystal);
+				Instantiate(_crystalTrailCeiling, _crystalInstantiationPos.position, Quaternion.identity);
+				_canDrop = true;
+			}
+		}
+	}
+
+	private void PlayStepFeedback()
+	{
+		stepsFeedbacks?.PlayFeedbacks();
+	}
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace Com.LuisPedroFonseca.ProCamera2D
+{
+    [System.Serializable]
+    public struct ConstantShakeLayer
+    {
+        [MinMaxSlider(0.001f, 10f)] public Vector2 Frequency;
+        [Range(0, 100)] public float AmplitudeHorizontal;
+        [Range(0, 100)] public float AmplitudeVertical;
+        [Range(0, 100)] public float AmplitudeDepth;
+    }
+}

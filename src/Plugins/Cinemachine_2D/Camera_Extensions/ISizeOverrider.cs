@@ -1,0 +1,8 @@
+namespace Com.LuisPedroFonseca.ProCamera2D
+{
+    public interface ISizeOverrider
+    {
+        float OverrideSize(float deltaTime, float originalSize);
+        int SOOrder { get; set; }
+    }
+}

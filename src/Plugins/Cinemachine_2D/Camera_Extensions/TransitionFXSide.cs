@@ -1,0 +1,10 @@
+namespace Com.LuisPedroFonseca.ProCamera2D
+{
+    public enum TransitionFXSide
+    {
+        Left,
+        Right,
+        Up,
+        Down
+    }
+}

@@ -1,0 +1,10 @@
+namespace Com.LuisPedroFonseca.ProCamera2D
+{
+    public enum UpdateType
+    {
+        Update,
+        LateUpdate,
+        FixedUpdate,
+        ManualUpdate
+    }
+}

@@ -1,0 +1,15 @@
+using MoreMountains.CorgiEngine;
+using UnityEngine;
+
+public class GotGear : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,6 @@
+namespace Rewired.Integration.UnityUI {
+    public enum PointerEventType {
+        Mouse,
+        Touch
+    }
+}

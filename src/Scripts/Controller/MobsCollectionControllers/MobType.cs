@@ -1,0 +1,7 @@
+namespace Scripts.Controller.MobsCollectionControllers {
+    public enum MobType {
+        Boss,
+        Rare,
+        Standard
+    }
+}

@@ -1,0 +1,5 @@
+public class SonySaveDataUnmount
+{
+	public void UnmountCurrentDirectory()
+	{}
+}

@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using System.Collections;
+using UnityEngine;
+
+public class OptimizeArrayGameobject : MonoBehaviour
+{
+    public GameObject[] gameobjectArray;
+
+    private bool entered; //Si entro y outo muy rapid, outo despues de que me toque
+    private void Start()
+    {
+        foreach (var gameobject in gameobjectArray)
+        {
+            gameobject.SetActive(false);
+        }
+    }
+    private void OnTriggerEnter2D(Collider2D other)
+    {
+        entered = true;
+        StopAllCoroutines(); //Por si esto tiene el Enumerator del Exit
+
+        if (other.gameObject.name == "The King")
+        {
+            foreach (var gameobject in gameobjectArray)
+            {
+                gameobject.SetActive(true);
+            }
+        }
+    }
+
+    void OnTriggerExit2D(Collider2D other)
+    {
+        if (other.gameObject.name == "The King")
+        {
+            entered = false;
+            StartCoroutine(WaitBecauseArrowTeleport());   
+        }
+    }
+    IEnumerator WaitBecauseArrowTeleport()
+    {
+        yield return new WaitForSeconds(2);
+		
+        if (!entered)
+        {
+            foreach (var gameobject in gameobjectArray)
+            {
+                gameobject.SetActive(false);
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class PersistentReferences : MonoBehaviour
+{
+    [SerializeField]
+    private Object[] references;
+}

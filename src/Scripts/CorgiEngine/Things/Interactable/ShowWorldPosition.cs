@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[ExecuteAlways]
+public class ShowWorldPosition : MonoBehaviour
+{
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CharacterSoulContainerExtension : MonoBehaviour
+{
+    public CharacterSoulContainer SoulContainer { get; set; }
+}

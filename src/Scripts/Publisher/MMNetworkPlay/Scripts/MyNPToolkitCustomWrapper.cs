@@ -1,0 +1,5 @@
+using MoreMountains.Tools;
+
+public class MyNPToolkitCustomWrapper : PersistentSingleton<MyNPToolkitCustomWrapper>
+{
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class RegisterHearts : MonoBehaviour
+{
+  [SerializeField]
+  private GameObject[] _hudHearts;
+
+  void Awake()
+  {
+    KingVariables._hudHearts = _hudHearts;
+  }
+}

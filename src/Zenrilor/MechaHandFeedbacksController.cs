@@ -1,0 +1,7 @@
+using MoreMountains.Feedbacks;
+using UnityEngine;
+
+public class MechaHandFeedbacksController : MonoBehaviour
+{
+    public MMFeedbacks warningScrappingFeedbacks, warningSlicerFeedbacks;
+}

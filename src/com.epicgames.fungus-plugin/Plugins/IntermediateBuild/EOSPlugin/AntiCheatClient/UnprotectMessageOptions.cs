@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Epic.OnlineServices.AntiCheatClient
+{
+	[StructLayout(LayoutKind.Sequential, Pack = 8)]
+	public struct UnprotectMessageOptions
+	{
+		public ArraySegment<byte> Data { get; set; }
+
+		public uint OutBufferSizeBytes { get; set; }
+	}
+}
