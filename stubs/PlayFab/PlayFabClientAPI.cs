@@ -106,9 +106,12 @@ namespace PlayFab
                     if (!statistics.TryGetValue(update.StatisticName, out var scores))
                         statistics[update.StatisticName] = scores = new List<Score>();
                     var score = scores.Find(s => s.Player == loggedIn);
-                    if (score == null) scores.Add(score = new Score { Player = loggedIn });
-                    score.Value = update.Value;
-                    score.Stamp = ++stamp;
+                    if (score == null) scores.Add(score = new Score { Player = loggedIn, Value = update.Value, Stamp = ++stamp });
+                    else if (score.Value != update.Value)
+                    {
+                        score.Value = update.Value;
+                        score.Stamp = ++stamp;
+                    }
                 }
                 return () => resultCallback?.Invoke(new UpdatePlayerStatisticsResult());
             });
