@@ -62,6 +62,13 @@ namespace MoreMountains.Feedbacks
             }
         }
 
+        // Joins the list of the MMFeedbacks of its object, as the inspector would have put it there.
+        protected virtual void Awake()
+        {
+            var player = GetComponent<MMFeedbacks>();
+            if (player != null && player.Feedbacks != null && !player.Feedbacks.Contains(this)) player.Feedbacks.Add(this);
+        }
+
         public virtual void Initialization(GameObject owner = null)
         {
             Owner = owner != null ? owner : gameObject;

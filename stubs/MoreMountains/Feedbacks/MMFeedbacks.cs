@@ -15,6 +15,11 @@ namespace MoreMountains.Feedbacks
         bool _initialized;
         Coroutine _endCoroutine;
 
+        protected virtual void Awake()
+        {
+            GatherFeedbacks();
+        }
+
         protected virtual void Start()
         {
             if (!_initialized) Initialization();
