@@ -1,0 +1,141 @@
+// Stand-in for Unity's UnityEngine.Texture, Texture2D and RenderTexture: sizes and real pixel arrays, nothing drawn.
+using System;
+
+namespace UnityEngine
+{
+    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGBAHalf = 17, RGBAFloat = 20 }
+    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+
+    public class Texture : Object
+    {
+        [SerializeField] internal int m_Width;
+        [SerializeField] internal int m_Height;
+
+        public virtual int width { get => m_Width; set => m_Width = value; }
+        public virtual int height { get => m_Height; set => m_Height = value; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; }
+        public Vector2 texelSize => new Vector2(m_Width > 0 ? 1f / m_Width : 0f, m_Height > 0 ? 1f / m_Height : 0f);
+    }
+
+    public class Texture2D : Texture
+    {
+        [SerializeField] Color[] m_Pixels;
+        [SerializeField] TextureFormat m_Format;
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
+        {
+            m_Width = Math.Max(1, width);
+            m_Height = Math.Max(1, height);
+            m_Format = textureFormat;
+            m_Pixels = new Color[m_Width * m_Height];
+            for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i] = Color.white;
+        }
+
+        public override int width { get => m_Width; set { } }
+        public override int height { get => m_Height; set { } }
+        public TextureFormat format => m_Format;
+        public bool isReadable => true;
+
+        internal override Object CloneAsset()
+        {
+            var clone = (Texture2D)base.CloneAsset();
+            clone.m_Pixels = (Color[])m_Pixels.Clone();
+            return clone;
+        }
+
+        public Color GetPixel(int x, int y) => m_Pixels[Mathf.Clamp(y, 0, m_Height - 1) * m_Width + Mathf.Clamp(x, 0, m_Width - 1)];
+        public void SetPixel(int x, int y, Color color)
+        {
+            if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) m_Pixels[y * m_Width + x] = color;
+        }
+
+        public Color[] GetPixels() => (Color[])m_Pixels.Clone();
+
+        // A block of pixels, row by row from the bottom left (x, y).
+        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+        {
+            if (x < 0 || y < 0 || blockWidth < 0 || blockHeight < 0 || x + blockWidth > m_Width || y + blockHeight > m_Height)
+                throw new ArgumentException("Texture rectangle is out of bounds");
+            var result = new Color[blockWidth * blockHeight];
+            for (int j = 0; j < blockHeight; j++)
+                Array.Copy(m_Pixels, (y + j) * m_Width + x, result, j * blockWidth, blockWidth);
+            return result;
+        }
+
+        public void SetPixels(Color[] colors)
+        {
+            if (colors == null || colors.Length != m_Pixels.Length) throw new ArgumentException("Array size must be at least width*height");
+            Array.Copy(colors, m_Pixels, colors.Length);
+        }
+
+        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
+        {
+            if (x < 0 || y < 0 || x + blockWidth > m_Width || y + blockHeight > m_Height)
+                throw new ArgumentException("Texture rectangle is out of bounds");
+            if (colors == null || colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least width*height");
+            for (int j = 0; j < blockHeight; j++)
+                Array.Copy(colors, j * blockWidth, m_Pixels, (y + j) * m_Width + x, blockWidth);
+        }
+
+        // Pixels live in memory only: nothing to upload.
+        public void Apply() { }
+        public void Apply(bool updateMipmaps) { }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
+
+        public bool Reinitialize(int width, int height)
+        {
+            m_Width = Math.Max(1, width);
+            m_Height = Math.Max(1, height);
+            m_Pixels = new Color[m_Width * m_Height];
+            return true;
+        }
+
+        public bool Resize(int width, int height) => Reinitialize(width, height);
+
+        // Reads from the active render target: nothing is drawn, so the pixels read are those the render texture holds.
+        public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, false);
+
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
+        {
+            var rt = RenderTexture.active;
+            for (int j = 0; j < (int)source.height; j++)
+                for (int i = 0; i < (int)source.width; i++)
+                    SetPixel(destX + i, destY + j, rt != null ? rt.PixelAt((int)source.x + i, (int)source.y + j) : Color.black);
+        }
+    }
+
+    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, ARGBFloat = 11, DefaultHDR = 9 }
+
+    public class RenderTexture : Texture
+    {
+        public static RenderTexture active { get; set; }
+
+        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
+
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
+        {
+            m_Width = width;
+            m_Height = height;
+            this.depth = depth;
+            this.format = format;
+        }
+
+        public int depth { get; set; }
+        public RenderTextureFormat format { get; set; }
+        public bool IsCreated() => true;
+        public bool Create() => true;
+        public void Release() { }
+
+        public static RenderTexture GetTemporary(int width, int height) => new RenderTexture(width, height, 0);
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => new RenderTexture(width, height, depthBuffer);
+        public static void ReleaseTemporary(RenderTexture temp) { }
+
+        // Nothing is rendered into it: it reads as clear black.
+        internal Color PixelAt(int x, int y) => Color.clear;
+    }
+}
