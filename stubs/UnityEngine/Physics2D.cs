@@ -453,6 +453,8 @@ namespace UnityEngine
             Overlapping(Shape.Box(point, size * 0.5f, angle), MaskFilter(layerMask)).ToArray();
         public static int OverlapBoxNonAlloc(Vector2 point, Vector2 size, float angle, Collider2D[] results, int layerMask = DefaultRaycastLayers) =>
             Fill(Overlapping(Shape.Box(point, size * 0.5f, angle), MaskFilter(layerMask)), results);
+        public static int OverlapBox(Vector2 point, Vector2 size, float angle, ContactFilter2D contactFilter, Collider2D[] results) =>
+            Fill(Overlapping(Shape.Box(point, size * 0.5f, angle), c => contactFilter.Accepts(c)), results);
         public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers) =>
             Overlapping(Shape.Circle(point, 0f), MaskFilter(layerMask)).FirstOrDefault();
         public static Collider2D OverlapArea(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers) =>
