@@ -55,6 +55,19 @@ namespace UnityEngine
 
         public Matrix4x4 localToWorldMatrix => Matrix4x4.TRS(position, rotation, lossyScale);
 
+        // The inverse of localToWorldMatrix: undo the translation, then the rotation, then the scale.
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get
+            {
+                Vector3 s = lossyScale;
+                var inverseScale = new Vector3(s.x != 0f ? 1f / s.x : 0f, s.y != 0f ? 1f / s.y : 0f, s.z != 0f ? 1f / s.z : 0f);
+                return Matrix4x4.TRS(Vector3.zero, Quaternion.identity, inverseScale)
+                       * Matrix4x4.TRS(Vector3.zero, Quaternion.Inverse(rotation), Vector3.one)
+                       * Matrix4x4.TRS(-position, Quaternion.identity, Vector3.one);
+            }
+        }
+
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.rotation = rotation; this.position = position; }
         public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation) { this.localRotation = localRotation; this.localPosition = localPosition; }
         public void GetPositionAndRotation(out Vector3 position, out Quaternion rotation) { position = this.position; rotation = this.rotation; }
