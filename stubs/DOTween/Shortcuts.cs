@@ -1,6 +1,7 @@
-// Stand-in for DOTween's shortcut extension methods (DG.Tweening) on Transform, RectTransform and Rigidbody2D: each
-// reads its target when the tween starts.
+// Stand-in for DOTween's shortcut extension methods (DG.Tweening) on Transform, RectTransform, UI images, canvas groups,
+// sprite renderers and Rigidbody2D: each reads its target when the tween starts.
 using UnityEngine;
+using UnityEngine.UI;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Core.PathCore;
 using DG.Tweening.Plugins.Options;
@@ -81,6 +82,19 @@ namespace DG.Tweening
             Tweens.Axis(target, () => target.anchoredPosition, v => target.anchoredPosition = v, 0, endValue, duration);
         public static TweenerCore<Vector2, Vector2, VectorOptions> DOAnchorPosY(this RectTransform target, float endValue, float duration) =>
             Tweens.Axis(target, () => target.anchoredPosition, v => target.anchoredPosition = v, 1, endValue, duration);
+
+        public static TweenerCore<float, float, FloatOptions> DOFillAmount(this Image target, float endValue, float duration) =>
+            Tweens.Float(target, () => target.fillAmount, x => target.fillAmount = x, Mathf.Clamp01(endValue), duration);
+        public static TweenerCore<Color, Color, ColorOptions> DOFade(this Image target, float endValue, float duration) =>
+            Tweens.Alpha(target, () => target.color, c => target.color = c, endValue, duration);
+        public static TweenerCore<float, float, FloatOptions> DOFade(this CanvasGroup target, float endValue, float duration) =>
+            Tweens.Float(target, () => target.alpha, x => target.alpha = x, endValue, duration);
+    }
+
+    public static class DOTweenModuleSprite
+    {
+        public static TweenerCore<Color, Color, ColorOptions> DOColor(this SpriteRenderer target, Color endValue, float duration) =>
+            Tweens.Col(target, () => target.color, c => target.color = c, endValue, duration);
     }
 
     public static class DOTweenModulePhysics2D
