@@ -14,9 +14,6 @@ namespace DG.Tweening
 
         public static Sequence Sequence() => new Sequence();
 
-        public static TweenerCore<float, float, FloatOptions> To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration) =>
-            Tweens.Float(null, getter, setter, endValue, duration);
-
         public static TweenerCore<Vector2, Vector2, VectorOptions> To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration) =>
             Tweens.Vec2(null, getter, setter, endValue, duration);
 

@@ -24,6 +24,7 @@ namespace ES3Internal
 
         readonly string m_Path;
         readonly Dictionary<string, JToken> m_Values = new Dictionary<string, JToken>();
+        readonly object m_WriteLock = new object();
 
         internal static string FullPath(string path) => Path.IsPathRooted(path) ? path : Path.Combine(Application.persistentDataPath, path);
 
@@ -60,15 +61,19 @@ namespace ES3Internal
         internal void Clear() { lock (m_Values) m_Values.Clear(); }
         internal string[] GetKeys() { lock (m_Values) return m_Values.Keys.ToArray(); }
 
-        // Writes the whole file through a temporary one, so that a failed write leaves the old file whole.
+        // Writes the whole file through a temporary one, so that a failed write leaves the old file whole (Sync may run on a
+        // worker thread).
         internal void Write()
         {
             string json;
             lock (m_Values) json = new JObject(m_Values.Select(kv => new JProperty(kv.Key, kv.Value))).ToString(Formatting.Indented);
-            Directory.CreateDirectory(Path.GetDirectoryName(m_Path));
-            string temp = m_Path + ".tmp";
-            File.WriteAllText(temp, json);
-            File.Move(temp, m_Path, true);
+            lock (m_WriteLock)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(m_Path));
+                string temp = m_Path + ".tmp";
+                File.WriteAllText(temp, json);
+                File.Move(temp, m_Path, true);
+            }
         }
     }
 }
@@ -86,7 +91,7 @@ namespace ES3Types
                 const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
                 foreach (var field in type.GetFields(flags))
                 {
-                    if (field.IsNotSerialized || typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType)) continue;
+                    if (field.IsDefined(typeof(NonSerializedAttribute)) || typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType)) continue;
                     if (field.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute))) continue;
                     if (field.IsPublic || field.IsDefined(typeof(SerializeField))) members.Add(field);
                 }
