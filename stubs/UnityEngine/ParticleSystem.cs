@@ -320,10 +320,10 @@ namespace UnityEngine
                 float moved = (transform.position - m_LastPosition).magnitude;
                 m_LastPosition = transform.position;
                 m_DistanceDebt += m_Emission.rateOverDistance.Evaluate() * moved;
-                int n = (int)m_RateDebt + (int)m_DistanceDebt;
-                m_RateDebt -= (int)m_RateDebt;
-                m_DistanceDebt -= (int)m_DistanceDebt;
-                Emit(n);
+                int fromTime = (int)(m_RateDebt + 1e-4f), fromDistance = (int)(m_DistanceDebt + 1e-4f);
+                m_RateDebt -= fromTime;
+                m_DistanceDebt -= fromDistance;
+                Emit(fromTime + fromDistance);
                 m_Time = after;
                 if (!m_Main.loop && m_Time >= m_Main.duration) m_Emitting = false;
             }

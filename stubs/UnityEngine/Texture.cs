@@ -1,5 +1,8 @@
-// Stand-in for Unity's UnityEngine.Texture, Texture2D and RenderTexture: sizes and real pixel arrays, nothing drawn.
+// Stand-in for Unity's UnityEngine.Texture, Texture2D and RenderTexture: sizes and real pixel arrays (PNG through
+// Hjg.Pngcs), nothing drawn.
 using System;
+using System.IO;
+using Hjg.Pngcs;
 
 namespace UnityEngine
 {
@@ -96,6 +99,27 @@ namespace UnityEngine
         }
 
         public bool Resize(int width, int height) => Reinitialize(width, height);
+
+        // An 8-bit RGBA PNG of the pixels (top row first, as PNG stores them), written by the Hjg.Pngcs package.
+        public byte[] EncodeToPNG()
+        {
+            using var stream = new MemoryStream();
+            var info = new ImageInfo(m_Width, m_Height, 8, true);
+            var png = new PngWriter(stream, info) { ShouldCloseStream = false };
+            var row = new int[m_Width * 4];
+            for (int r = 0; r < m_Height; r++)
+            {
+                int y = m_Height - 1 - r;
+                for (int x = 0; x < m_Width; x++)
+                {
+                    Color32 c = m_Pixels[y * m_Width + x];
+                    row[x * 4] = c.r; row[x * 4 + 1] = c.g; row[x * 4 + 2] = c.b; row[x * 4 + 3] = c.a;
+                }
+                png.WriteRowInt(row, r);
+            }
+            png.End();
+            return stream.ToArray();
+        }
 
         // Reads from the active render target: nothing is drawn, so the pixels read are those the render texture holds.
         public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, false);
