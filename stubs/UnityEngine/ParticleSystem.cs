@@ -358,5 +358,8 @@ namespace UnityEngine
 
     public sealed class ParticleSystemRenderer : Renderer
     {
+        [SerializeField] Material m_TrailMaterial;
+
+        public Material trailMaterial { get => m_TrailMaterial; set => m_TrailMaterial = value; }
     }
 }

@@ -254,6 +254,25 @@ namespace UnityEngine
         public bool IsTouchingLayers(int layerMask = -1) => Colliders().Any(c => c.IsTouchingLayers(layerMask));
         public bool OverlapPoint(Vector2 point) => Colliders().Any(c => c.OverlapPoint(point));
 
+        // A contact for each collider that the filter lets through and that touches one of this body's colliders.
+        public int GetContacts(ContactFilter2D contactFilter, ContactPoint2D[] contacts)
+        {
+            var own = Colliders().ToList();
+            var found = new List<ContactPoint2D>();
+            foreach (var other in Physics2D.AllColliders())
+            {
+                if (own.Contains(other) || !contactFilter.Accepts(other)) continue;
+                var self = own.FirstOrDefault(c => c.IsTouching(other));
+                if (self == null) continue;
+                Vector2 point = other.ClosestPoint(self.bounds.center);
+                Vector2 d = (Vector2)self.bounds.center - point;
+                found.Add(new ContactPoint2D { point = point, normal = d.sqrMagnitude > 1e-10f ? d.normalized : Vector2.up, collider = other, otherCollider = self });
+            }
+            int n = Math.Min(found.Count, contacts.Length);
+            found.CopyTo(0, contacts, 0, n);
+            return n;
+        }
+
         public int Cast(Vector2 direction, RaycastHit2D[] results, float distance = Mathf.Infinity)
         {
             var own = Colliders().ToList();
