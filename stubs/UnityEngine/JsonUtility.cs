@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.Json;
@@ -56,6 +57,13 @@ namespace UnityEngine
             catch (MissingMethodException) { return RuntimeHelpers.GetUninitializedObject(t); }
         }
 
+        // The fields a script's JSON holds: its own serialized fields, not the engine's (name, enabled ...).
+        static IEnumerable<System.Reflection.FieldInfo> Fields(Type type) =>
+            FieldCopy.SerializedFields(type).Where(f => !EngineTypes.Contains(f.DeclaringType));
+
+        static readonly HashSet<Type> EngineTypes = new HashSet<Type>
+            { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject) };
+
         static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
         static Type ElementType(Type t) => t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
 
@@ -64,7 +72,7 @@ namespace UnityEngine
         static void WriteObject(Utf8JsonWriter w, object obj, Type type)
         {
             w.WriteStartObject();
-            foreach (var f in FieldCopy.SerializedFields(type))
+            foreach (var f in Fields(type))
             {
                 w.WritePropertyName(f.Name);
                 WriteValue(w, obj != null ? f.GetValue(obj) : null, f.FieldType);
@@ -107,7 +115,7 @@ namespace UnityEngine
         static void ReadFields(JsonElement e, ref object target, Type type)
         {
             if (e.ValueKind != JsonValueKind.Object) return;
-            foreach (var f in FieldCopy.SerializedFields(type))
+            foreach (var f in Fields(type))
             {
                 if (!e.TryGetProperty(f.Name, out var v)) continue;
                 if (TryRead(v, f.FieldType, f.GetValue(target), out var value)) f.SetValue(target, value);

@@ -138,7 +138,8 @@ namespace UnityEngine
         [SerializeField] Vector2 m_Size = Vector2.one;
         [SerializeField] SpriteMaskInteraction m_MaskInteraction;
 
-        internal override Material DefaultMaterial() => defaultMaterial ??= new Material(Shader.Find("Sprites/Default")) { name = "Sprites-Default" };
+        internal override Material DefaultMaterial() =>
+            defaultMaterial ??= new Material(Shader.Find("Sprites/Default")) { name = "Sprites-Default", color = Color.white };
 
         public Sprite sprite
         {
