@@ -89,6 +89,7 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             if (componentType == typeof(Transform)) return m_Transform;
+            if (componentType == typeof(RectTransform)) return m_Transform as RectTransform ?? ReplaceTransform();
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (t != null && !t.IsAbstract && GetComponent(t) == null) AddComponent(t);
@@ -97,6 +98,25 @@ namespace UnityEngine
             m_Components.Add(c);
             Engine.ComponentAdded(c);
             return c;
+        }
+
+        // Adding a RectTransform replaces the plain Transform, keeping its place in the hierarchy, as in Unity.
+        RectTransform ReplaceTransform()
+        {
+            var old = m_Transform;
+            var rt = (RectTransform)Activator.CreateInstance(typeof(RectTransform), true);
+            rt.m_GameObject = this;
+            rt.m_LocalPosition = old.m_LocalPosition;
+            rt.m_LocalRotation = old.m_LocalRotation;
+            rt.m_LocalScale = old.m_LocalScale;
+            rt.m_Parent = old.m_Parent;
+            if (old.m_Parent != null) old.m_Parent.m_Children[old.m_Parent.m_Children.IndexOf(old)] = rt;
+            foreach (var child in old.m_Children) { child.m_Parent = rt; rt.m_Children.Add(child); }
+            old.m_Children.Clear();
+            old.m_Destroyed = true;
+            m_Components[0] = rt;
+            m_Transform = rt;
+            return rt;
         }
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
