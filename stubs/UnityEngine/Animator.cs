@@ -7,24 +7,20 @@ using System.Text;
 namespace UnityEngine
 {
     public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
-    public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
 
     public class AnimationClip : Object
     {
         [SerializeField] float m_Length = 1f;
-        [SerializeField] bool m_Loop;
 
         // Seconds the clip lasts (set in place of the editor's keyframes).
         public float length { get => m_Length; set => m_Length = value; }
-        public bool isLooping { get => m_Loop; set => m_Loop = value; }
-        public float frameRate { get; set; } = 60f;
     }
 
     public class RuntimeAnimatorController : Object
     {
         [SerializeField] AnimationClip[] m_AnimationClips = new AnimationClip[0];
 
-        public RuntimeAnimatorController() { }
+        // A controller with its clips, as the editor would have built it.
         public RuntimeAnimatorController(params AnimationClip[] clips) { m_AnimationClips = clips ?? new AnimationClip[0]; }
 
         public AnimationClip[] animationClips => m_AnimationClips;
@@ -33,10 +29,8 @@ namespace UnityEngine
     public struct AnimatorClipInfo
     {
         internal AnimationClip m_Clip;
-        internal float m_Weight;
 
         public AnimationClip clip => m_Clip;
-        public float weight => m_Weight;
     }
 
     public struct AnimatorStateInfo
@@ -45,19 +39,11 @@ namespace UnityEngine
         internal int m_Path;
         internal float m_NormalizedTime;
         internal float m_Length;
-        internal float m_Speed;
-        internal bool m_Loop;
 
         public bool IsName(string name) { int h = Animator.StringToHash(name); return h == m_Name || h == m_Path; }
         public int shortNameHash => m_Name;
-        public int fullPathHash => m_Path;
-        public int nameHash => m_Path;
         public float normalizedTime => m_NormalizedTime;
         public float length => m_Length;
-        public float speed => m_Speed;
-        public float speedMultiplier => 1f;
-        public bool loop => m_Loop;
-        public bool IsTag(string tag) => false;
     }
 
     public class Animator : Behaviour
@@ -84,7 +70,6 @@ namespace UnityEngine
         [SerializeField] RuntimeAnimatorController m_Controller;
         [SerializeField] float m_Speed = 1f;
         [SerializeField] AnimatorCullingMode m_CullingMode;
-        [SerializeField] AnimatorUpdateMode m_UpdateMode;
         readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
         readonly Dictionary<int, int> m_Ints = new Dictionary<int, int>();
         readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
@@ -115,9 +100,6 @@ namespace UnityEngine
 
         public float speed { get => m_Speed; set => m_Speed = value; }
         public AnimatorCullingMode cullingMode { get => m_CullingMode; set => m_CullingMode = value; }
-        public AnimatorUpdateMode updateMode { get => m_UpdateMode; set => m_UpdateMode = value; }
-        public bool isInitialized => m_GameObject != null && m_GameObject.activeInHierarchy;
-        public int layerCount => Math.Max(1, m_Layers.Count);
 
         #region Parameters
 
@@ -196,15 +178,11 @@ namespace UnityEngine
             Enter(stateNameHash, layer, float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime);
         }
 
-        public void CrossFade(string stateName, float normalizedTransitionDuration) => Play(stateName, -1, 0f);
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) => Play(stateName, layer, 0f);
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) => Play(stateName, layer, normalizedTimeOffset);
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration) => Play(stateHashName, -1, 0f);
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer) => Play(stateHashName, layer, 0f);
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration) => Play(stateName, -1, 0f);
-        public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration) => Play(stateHashName, -1, 0f);
-
-        public bool HasState(int layerIndex, int stateID) => ClipNamed(NameOf(stateID)) != null;
+        // No blending: the state is entered at once.
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = 0f) =>
+            Play(StringToHash(stateName), layer, normalizedTimeOffset);
+        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = 0f) =>
+            Play(stateHashName, layer, normalizedTimeOffset);
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
@@ -213,22 +191,18 @@ namespace UnityEngine
             string path = (layerIndex <= 0 ? "Base Layer" : "Layer " + layerIndex) + "." + s.Name;
             return new AnimatorStateInfo
             {
-                m_Name = s.Hash, m_Path = s.Name != null ? StringToHash(path) : s.Hash, m_NormalizedTime = s.Time / length,
-                m_Length = length, m_Speed = m_Speed, m_Loop = s.Clip != null && s.Clip.isLooping
+                m_Name = s.Hash, m_Path = s.Name != null ? StringToHash(path) : s.Hash, m_NormalizedTime = s.Time / length, m_Length = length
             };
         }
 
         // No transitions run, so there is never a next state.
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
-        public bool IsInTransition(int layerIndex) => false;
 
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
             var s = Layer(layerIndex);
-            return s.Clip != null ? new[] { new AnimatorClipInfo { m_Clip = s.Clip, m_Weight = 1f } } : new AnimatorClipInfo[0];
+            return s.Clip != null ? new[] { new AnimatorClipInfo { m_Clip = s.Clip } } : new AnimatorClipInfo[0];
         }
-
-        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) => new AnimatorClipInfo[0];
 
         public float GetLayerWeight(int layerIndex) => Layer(layerIndex).Weight;
         public void SetLayerWeight(int layerIndex, float weight) => Layer(layerIndex).Weight = weight;
@@ -237,8 +211,8 @@ namespace UnityEngine
 
         #region Time
 
-        // Advances the states by seconds scaled by the animator's speed, as Unity's manual update does.
-        public void Update(float deltaTime)
+        // Advances the states by seconds scaled by the animator's speed.
+        void Advance(float deltaTime)
         {
             if (m_Playback) return;
             foreach (var s in m_Layers.Values) s.Time += deltaTime * m_Speed;
@@ -257,7 +231,7 @@ namespace UnityEngine
         static void AdvanceAll()
         {
             foreach (var a in playing.ToArray())
-                if (!a.m_Destroyed) a.Update(a.m_UpdateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime);
+                if (!a.m_Destroyed) a.Advance(Time.deltaTime);
         }
 
         internal override void EngineEnabled()

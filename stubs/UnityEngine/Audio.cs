@@ -11,17 +11,13 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         [SerializeField] float m_Length = 1f;
-        [SerializeField] int m_Frequency = 44100;
-        [SerializeField] int m_Channels = 2;
+
+        internal AudioClip() { }
 
         // A placeholder clip of the given seconds, as an imported clip would be.
-        public AudioClip() { }
         public AudioClip(string name, float length) { this.name = name; m_Length = length; }
 
         public float length => m_Length;
-        public int frequency => m_Frequency;
-        public int channels => m_Channels;
-        public int samples => (int)(m_Length * m_Frequency);
     }
 
     public sealed class AudioSource : Behaviour
@@ -142,9 +138,8 @@ namespace UnityEngine.Audio
             return true;
         }
 
+        // False for a parameter the mixer doesn't expose.
         public bool GetFloat(string name, out float value) => m_Values.TryGetValue(name, out value);
-
-        public bool ClearFloat(string name) => m_Values.Remove(name);
 
         internal override Object CloneAsset()
         {

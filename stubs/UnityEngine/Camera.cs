@@ -6,8 +6,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public class Camera : Behaviour
     {
         public enum MonoOrStereoscopicEye { Left, Right, Mono }
@@ -26,15 +24,10 @@ namespace UnityEngine
         [SerializeField] float m_FarClipPlane = 1000f;
         [SerializeField] Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
         [SerializeField] int m_CullingMask = -1;
-        [SerializeField] float m_Depth;
-        [SerializeField] Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        [SerializeField] CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
         [SerializeField] RenderTexture m_TargetTexture;
 
         public static Camera main => enabledCameras.FirstOrDefault(c => !c.m_Destroyed && c.CompareTag("MainCamera"));
-        public static Camera current => null;
         public static Camera[] allCameras => enabledCameras.Where(c => !c.m_Destroyed).ToArray();
-        public static int allCamerasCount => allCameras.Length;
 
         public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
         public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
@@ -43,9 +36,6 @@ namespace UnityEngine
         public float farClipPlane { get => m_FarClipPlane; set => m_FarClipPlane = value; }
         public Rect rect { get => m_Rect; set => m_Rect = value; }
         public int cullingMask { get => m_CullingMask; set => m_CullingMask = value; }
-        public float depth { get => m_Depth; set => m_Depth = value; }
-        public Color backgroundColor { get => m_BackgroundColor; set => m_BackgroundColor = value; }
-        public CameraClearFlags clearFlags { get => m_ClearFlags; set => m_ClearFlags = value; }
         public RenderTexture targetTexture { get => m_TargetTexture; set => m_TargetTexture = value; }
 
         public int pixelWidth => Math.Max(1, (int)(TargetWidth * m_Rect.width));

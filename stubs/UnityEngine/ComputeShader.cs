@@ -19,14 +19,7 @@ namespace UnityEngine
     {
         Array m_Data;
 
-        public ComputeBuffer(int count, int stride)
-        {
-            this.count = count;
-            this.stride = stride;
-        }
-
-        public int count { get; }
-        public int stride { get; }
+        public ComputeBuffer(int count, int stride) { }
 
         public void SetData(Array data) => m_Data = (Array)data.Clone();
 
@@ -35,7 +28,6 @@ namespace UnityEngine
             if (m_Data != null) Array.Copy(m_Data, data, Math.Min(m_Data.Length, data.Length));
         }
 
-        public void Release() => m_Data = null;
-        public void Dispose() => Release();
+        public void Dispose() => m_Data = null;
     }
 }

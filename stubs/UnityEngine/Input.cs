@@ -14,12 +14,11 @@ namespace UnityEngine
     public static class Input
     {
         static readonly Dictionary<KeyCode, int> held = new Dictionary<KeyCode, int>();
-        static readonly Dictionary<KeyCode, int> released = new Dictionary<KeyCode, int>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
         static Input()
         {
-            EngineLoop.ResetHooks.Add(() => { held.Clear(); released.Clear(); axes.Clear(); });
+            EngineLoop.ResetHooks.Add(() => { held.Clear(); axes.Clear(); });
         }
 
         // Input is read at the start of a frame: a change made now is seen by the next frame.
@@ -30,18 +29,13 @@ namespace UnityEngine
             if (!held.ContainsKey(key)) held[key] = NextFrame;
         }
 
-        public static void ReleaseKey(KeyCode key)
-        {
-            if (held.Remove(key)) released[key] = NextFrame;
-        }
+        public static void ReleaseKey(KeyCode key) => held.Remove(key);
 
         public static void SetAxis(string axisName, float value) => axes[axisName] = Mathf.Clamp(value, -1f, 1f);
 
         public static bool GetKey(KeyCode key) => held.TryGetValue(key, out int frame) && frame <= Time.frameCount;
         public static bool GetKeyDown(KeyCode key) => held.TryGetValue(key, out int frame) && frame == Time.frameCount;
-        public static bool GetKeyUp(KeyCode key) => released.TryGetValue(key, out int frame) && frame == Time.frameCount;
 
         public static float GetAxisRaw(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0f;
-        public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0f;
     }
 }

@@ -40,13 +40,6 @@ namespace UnityEngine
             return target;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json) || objectToOverwrite == null) return;
-            using var doc = JsonDocument.Parse(json);
-            ReadFields(doc.RootElement, ref objectToOverwrite, objectToOverwrite.GetType());
-        }
-
         static bool IsObjectType(Type t) =>
             !t.IsPrimitive && !t.IsEnum && t != typeof(string) && !t.IsArray && !typeof(IEnumerable).IsAssignableFrom(t) && t != typeof(object);
 

@@ -12,14 +12,12 @@ namespace UnityEngine
         internal readonly Dictionary<int, int> Ints = new Dictionary<int, int>();
         internal readonly Dictionary<int, Vector4> Vectors = new Dictionary<int, Vector4>();
         internal readonly Dictionary<int, Texture> Textures = new Dictionary<int, Texture>();
-        internal readonly Dictionary<int, float[]> FloatArrays = new Dictionary<int, float[]>();
-        internal readonly Dictionary<int, Vector4[]> VectorArrays = new Dictionary<int, Vector4[]>();
 
-        internal bool IsEmpty => Floats.Count == 0 && Ints.Count == 0 && Vectors.Count == 0 && Textures.Count == 0 && FloatArrays.Count == 0 && VectorArrays.Count == 0;
+        internal bool IsEmpty => Floats.Count == 0 && Ints.Count == 0 && Vectors.Count == 0 && Textures.Count == 0;
 
         internal void Clear()
         {
-            Floats.Clear(); Ints.Clear(); Vectors.Clear(); Textures.Clear(); FloatArrays.Clear(); VectorArrays.Clear();
+            Floats.Clear(); Ints.Clear(); Vectors.Clear(); Textures.Clear();
         }
 
         internal void CopyFrom(ShaderValues other)
@@ -29,12 +27,7 @@ namespace UnityEngine
             foreach (var kv in other.Ints) Ints[kv.Key] = kv.Value;
             foreach (var kv in other.Vectors) Vectors[kv.Key] = kv.Value;
             foreach (var kv in other.Textures) Textures[kv.Key] = kv.Value;
-            foreach (var kv in other.FloatArrays) FloatArrays[kv.Key] = (float[])kv.Value.Clone();
-            foreach (var kv in other.VectorArrays) VectorArrays[kv.Key] = (Vector4[])kv.Value.Clone();
         }
-
-        internal bool Has(int id) =>
-            Floats.ContainsKey(id) || Ints.ContainsKey(id) || Vectors.ContainsKey(id) || Textures.ContainsKey(id) || FloatArrays.ContainsKey(id) || VectorArrays.ContainsKey(id);
 
         internal float GetFloat(int id) => Floats.TryGetValue(id, out var f) ? f : Ints.TryGetValue(id, out var i) ? i : 0f;
         internal int GetInt(int id) => Ints.TryGetValue(id, out var i) ? i : Floats.TryGetValue(id, out var f) ? (int)f : 0;
@@ -72,15 +65,12 @@ namespace UnityEngine
         }
 
         public static void SetGlobalFloat(int nameID, float value) => Globals.Floats[nameID] = value;
-        public static void SetGlobalFloat(string name, float value) => SetGlobalFloat(PropertyToID(name), value);
         public static void SetGlobalInt(int nameID, int value) => Globals.Ints[nameID] = value;
-        public static void SetGlobalInt(string name, int value) => SetGlobalInt(PropertyToID(name), value);
         public static void SetGlobalVector(int nameID, Vector4 value) => Globals.Vectors[nameID] = value;
-        public static void SetGlobalVector(string name, Vector4 value) => SetGlobalVector(PropertyToID(name), value);
         public static void SetGlobalColor(int nameID, Color value) => Globals.Vectors[nameID] = value;
-        public static void SetGlobalColor(string name, Color value) => SetGlobalColor(PropertyToID(name), value);
+
+        // Read back what the game set.
         public static float GetGlobalFloat(int nameID) => Globals.GetFloat(nameID);
-        public static float GetGlobalFloat(string name) => GetGlobalFloat(PropertyToID(name));
         public static int GetGlobalInt(int nameID) => Globals.GetInt(nameID);
         public static Vector4 GetGlobalVector(int nameID) => Globals.GetVector(nameID);
         public static Color GetGlobalColor(int nameID) => Globals.GetVector(nameID);
@@ -120,10 +110,6 @@ namespace UnityEngine
         public int renderQueue { get => m_RenderQueue; set => m_RenderQueue = value; }
         public Color color { get => GetColor(ColorId); set => SetColor(ColorId, value); }
         public Texture mainTexture { get => GetTexture(MainTexId); set => SetTexture(MainTexId, value); }
-        public string[] shaderKeywords { get => new List<string>(m_Keywords).ToArray(); set { m_Keywords.Clear(); if (value != null) m_Keywords.UnionWith(value); } }
-
-        public bool HasProperty(int nameID) => m_Values.Has(nameID);
-        public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
 
         public void SetFloat(int nameID, float value) => m_Values.Floats[nameID] = value;
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
@@ -133,10 +119,6 @@ namespace UnityEngine
         public void SetInt(string name, int value) => SetInt(Shader.PropertyToID(name), value);
         public int GetInt(int nameID) => m_Values.GetInt(nameID);
         public int GetInt(string name) => GetInt(Shader.PropertyToID(name));
-        public void SetInteger(int nameID, int value) => m_Values.Ints[nameID] = value;
-        public void SetInteger(string name, int value) => SetInteger(Shader.PropertyToID(name), value);
-        public int GetInteger(int nameID) => m_Values.GetInt(nameID);
-        public int GetInteger(string name) => GetInteger(Shader.PropertyToID(name));
         public void SetVector(int nameID, Vector4 value) => m_Values.Vectors[nameID] = value;
         public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public Vector4 GetVector(int nameID) => m_Values.GetVector(nameID);
@@ -149,22 +131,10 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public Texture GetTexture(int nameID) => m_Values.GetTexture(nameID);
         public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
-        public void SetFloatArray(int nameID, float[] values) => m_Values.FloatArrays[nameID] = (float[])values.Clone();
-        public void SetFloatArray(string name, float[] values) => SetFloatArray(Shader.PropertyToID(name), values);
-        public float[] GetFloatArray(int nameID) => m_Values.FloatArrays.TryGetValue(nameID, out var a) ? a : null;
-        public void SetVectorArray(int nameID, Vector4[] values) => m_Values.VectorArrays[nameID] = (Vector4[])values.Clone();
-        public void SetVectorArray(string name, Vector4[] values) => SetVectorArray(Shader.PropertyToID(name), values);
-        public Vector4[] GetVectorArray(int nameID) => m_Values.VectorArrays.TryGetValue(nameID, out var a) ? a : null;
 
         public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
         public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
-
-        public void CopyPropertiesFromMaterial(Material mat)
-        {
-            m_Values.CopyFrom(mat.m_Values);
-            m_Keywords = new HashSet<string>(mat.m_Keywords);
-        }
     }
 
     // Values that a renderer draws with in place of its material's; Renderer.SetPropertyBlock/GetPropertyBlock copy them.
@@ -183,10 +153,6 @@ namespace UnityEngine
         public void SetInt(string name, int value) => SetInt(Shader.PropertyToID(name), value);
         public int GetInt(int nameID) => m_Values.GetInt(nameID);
         public int GetInt(string name) => GetInt(Shader.PropertyToID(name));
-        public void SetInteger(int nameID, int value) => m_Values.Ints[nameID] = value;
-        public void SetInteger(string name, int value) => SetInteger(Shader.PropertyToID(name), value);
-        public int GetInteger(int nameID) => m_Values.GetInt(nameID);
-        public int GetInteger(string name) => GetInteger(Shader.PropertyToID(name));
         public void SetVector(int nameID, Vector4 value) => m_Values.Vectors[nameID] = value;
         public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public Vector4 GetVector(int nameID) => m_Values.GetVector(nameID);
@@ -199,9 +165,5 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public Texture GetTexture(int nameID) => m_Values.GetTexture(nameID);
         public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
-        public void SetFloatArray(int nameID, float[] values) => m_Values.FloatArrays[nameID] = (float[])values.Clone();
-        public void SetFloatArray(string name, float[] values) => SetFloatArray(Shader.PropertyToID(name), values);
-        public void SetVectorArray(int nameID, Vector4[] values) => m_Values.VectorArrays[nameID] = (Vector4[])values.Clone();
-        public void SetVectorArray(string name, Vector4[] values) => SetVectorArray(Shader.PropertyToID(name), values);
     }
 }

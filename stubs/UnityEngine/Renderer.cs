@@ -1,4 +1,4 @@
-// Stand-in for Unity's renderers (Renderer, SpriteRenderer, MeshRenderer, LineRenderer, TrailRenderer), MeshFilter and Mesh:
+// Stand-in for Unity's renderers (Renderer, SpriteRenderer, MeshRenderer, LineRenderer), MeshFilter and Mesh:
 // they hold their materials, property blocks, sprites and colors so they can be read back. Nothing is drawn.
 using System;
 using System.Collections.Generic;
@@ -7,21 +7,17 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum SpriteDrawMode { Simple, Sliced, Tiled }
-    public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
 
     public class Renderer : Component
     {
         [SerializeField] bool m_Enabled = true;
         [SerializeField] Material[] m_Materials = new Material[0];
         [SerializeField] int m_SortingOrder;
-        [SerializeField] string m_SortingLayerName = "Default";
         [NonSerialized] bool[] m_Instanced = new bool[0];
         [NonSerialized] MaterialPropertyBlock m_Block;
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
-        public string sortingLayerName { get => m_SortingLayerName; set => m_SortingLayerName = value ?? "Default"; }
-        public int sortingLayerID { get => Animator.StringToHash(m_SortingLayerName); set { } }
 
         // A renderer is seen when it is on, active, and its bounds meet the view of an enabled camera.
         public bool isVisible => m_Enabled && m_GameObject.activeInHierarchy && Camera.allCameras.Any(c => c.Sees(bounds));
@@ -30,9 +26,7 @@ namespace UnityEngine
 
         // Bounds set by a script stand until reset, as Unity's do.
         public Bounds bounds { get => m_BoundsOverride ?? ComputeBounds(); set => m_BoundsOverride = value; }
-        public void ResetBounds() => m_BoundsOverride = null;
         internal virtual Bounds ComputeBounds() => new Bounds(transform.position, Vector3.zero);
-        public Bounds localBounds => new Bounds(Vector3.zero, bounds.size);
 
         // The material a new renderer of this kind has, as the editor would give it.
         internal virtual Material DefaultMaterial() => null;
@@ -87,8 +81,6 @@ namespace UnityEngine
             return m_Materials[i];
         }
 
-        public bool HasPropertyBlock() => m_Block != null && !m_Block.isEmpty;
-
         public void SetPropertyBlock(MaterialPropertyBlock properties)
         {
             if (properties == null || properties.isEmpty) { m_Block = null; return; }
@@ -136,7 +128,6 @@ namespace UnityEngine
         [SerializeField] bool m_FlipY;
         [SerializeField] SpriteDrawMode m_DrawMode;
         [SerializeField] Vector2 m_Size = Vector2.one;
-        [SerializeField] SpriteMaskInteraction m_MaskInteraction;
 
         internal override Material DefaultMaterial() =>
             defaultMaterial ??= new Material(Shader.Find("Sprites/Default")) { name = "Sprites-Default", color = Color.white };
@@ -156,7 +147,6 @@ namespace UnityEngine
         public bool flipY { get => m_FlipY; set => m_FlipY = value; }
         public SpriteDrawMode drawMode { get => m_DrawMode; set => m_DrawMode = value; }
         public Vector2 size { get => m_Size; set => m_Size = value; }
-        public SpriteMaskInteraction maskInteraction { get => m_MaskInteraction; set => m_MaskInteraction = value; }
 
         internal override Bounds ComputeBounds()
         {
@@ -201,67 +191,21 @@ namespace UnityEngine
         public int vertexCount => m_Vertices.Length;
         public Bounds bounds { get => m_Bounds; set => m_Bounds = value; }
 
-        public void Clear()
-        {
-            m_Vertices = new Vector3[0]; m_Uv = new Vector2[0]; m_Triangles = new int[0]; m_Colors = new Color[0];
-            m_Bounds = default;
-        }
-
-        public void RecalculateBounds()
+        void RecalculateBounds()
         {
             if (m_Vertices.Length == 0) { m_Bounds = default; return; }
             var b = new Bounds(m_Vertices[0], Vector3.zero);
             foreach (var v in m_Vertices) b.Encapsulate(v);
             m_Bounds = b;
         }
-
-        public void RecalculateNormals() { }
     }
 
     public sealed class LineRenderer : Renderer
     {
         [SerializeField] Vector3[] m_Positions = new Vector3[2];
-        [SerializeField] bool m_UseWorldSpace = true;
-        [SerializeField] float m_StartWidth = 1f;
-        [SerializeField] float m_EndWidth = 1f;
-        [SerializeField] Color m_StartColor = Color.white;
-        [SerializeField] Color m_EndColor = Color.white;
 
         public int positionCount { get => m_Positions.Length; set => Array.Resize(ref m_Positions, Math.Max(0, value)); }
-        public bool useWorldSpace { get => m_UseWorldSpace; set => m_UseWorldSpace = value; }
-        public float startWidth { get => m_StartWidth; set => m_StartWidth = value; }
-        public float endWidth { get => m_EndWidth; set => m_EndWidth = value; }
-        public Color startColor { get => m_StartColor; set => m_StartColor = value; }
-        public Color endColor { get => m_EndColor; set => m_EndColor = value; }
-
         public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
         public Vector3 GetPosition(int index) => m_Positions[index];
-        public void SetPositions(Vector3[] positions) { m_Positions = (Vector3[])positions.Clone(); }
-
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, m_Positions.Length);
-            Array.Copy(m_Positions, positions, n);
-            return n;
-        }
-
-        internal override Bounds ComputeBounds()
-        {
-            if (m_Positions.Length == 0) return base.ComputeBounds();
-            Vector3 P(Vector3 p) => m_UseWorldSpace ? p : transform.TransformPoint(p);
-            var b = new Bounds(P(m_Positions[0]), Vector3.zero);
-            foreach (var p in m_Positions) b.Encapsulate(P(p));
-            return b;
-        }
-    }
-
-    public sealed class TrailRenderer : Renderer
-    {
-        [SerializeField] float m_Time = 5f;
-        [SerializeField] bool m_Emitting = true;
-
-        public float time { get => m_Time; set => m_Time = value; }
-        public bool emitting { get => m_Emitting; set => m_Emitting = value; }
-        public void Clear() { }
     }
 }

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 
 namespace UnityEngine
 {
@@ -11,12 +10,9 @@ namespace UnityEngine
     {
         [SerializeField] string m_Text = "";
 
-        public TextAsset() { }
         public TextAsset(string text) { m_Text = text ?? ""; }
 
         public string text => m_Text;
-        public byte[] bytes => Encoding.UTF8.GetBytes(m_Text);
-        public override string ToString() => m_Text;
     }
 
     public static class Resources
@@ -69,8 +65,6 @@ namespace UnityEngine
             var objects = Engine.Components.Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)).Cast<Object>();
             return objects.Concat(loaded.Values.Where(o => o != null && type.IsInstanceOfType(o))).ToArray();
         }
-
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object => FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray();
 
         public static void UnloadAsset(Object assetToUnload) { }
 

@@ -11,8 +11,7 @@ namespace UnityEngine
     {
         public int width { get; set; }
         public int height { get; set; }
-        public int refreshRate { get; set; }
-        public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
+        public override string ToString() => $"{width} x {height}";
     }
 
     public static class Screen
@@ -27,16 +26,15 @@ namespace UnityEngine
 
         public static int width => m_Width;
         public static int height => m_Height;
-        public static float dpi => 96f;
 
         // The display's modes, smallest first.
         public static Resolution[] resolutions => new[]
         {
-            new Resolution { width = 1280, height = 720, refreshRate = 60 }, new Resolution { width = 1600, height = 900, refreshRate = 60 },
-            new Resolution { width = 1920, height = 1080, refreshRate = 60 }
+            new Resolution { width = 1280, height = 720 }, new Resolution { width = 1600, height = 900 }, new Resolution { width = 1920, height = 1080 }
         };
 
-        public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+        // The display's own mode, whatever the window's size.
+        public static Resolution currentResolution => new Resolution { width = 1920, height = 1080 };
 
         public static FullScreenMode fullScreenMode { get => m_Mode; set => m_Mode = value; }
 
@@ -52,9 +50,6 @@ namespace UnityEngine
             m_Height = height;
             m_Mode = fullscreenMode;
         }
-
-        public static void SetResolution(int width, int height, bool fullscreen) =>
-            SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
     }
 
     public static class Cursor

@@ -18,18 +18,6 @@ namespace UnityEngine
             return so;
         }
 
-        public static ScriptableObject CreateInstance(string className)
-        {
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type t;
-                try { t = asm.GetType(className) ?? Array.Find(asm.GetTypes(), x => x.Name == className); }
-                catch (ReflectionTypeLoadException) { continue; }
-                if (t != null && typeof(ScriptableObject).IsAssignableFrom(t)) return CreateInstance(t);
-            }
-            return null;
-        }
-
         // Instantiate gives a fresh asset with the serialized fields copied, as Unity's deserialization does.
         internal override Object CloneAsset()
         {

@@ -9,7 +9,6 @@ namespace UnityEngine
         [SerializeField] Rect m_Rect;
         [SerializeField] Vector2 m_Pivot;
         [SerializeField] float m_PixelsPerUnit = 100f;
-        [SerializeField] Vector4 m_Border;
 
         // A blank placeholder, as a scene would hold it: a 100x100 white texture, pivot in the centre.
         internal Sprite()
@@ -19,25 +18,22 @@ namespace UnityEngine
             m_Pivot = new Vector2(50f, 50f);
         }
 
-        Sprite(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, Vector4 border)
+        Sprite(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
             m_Texture = texture;
             m_Rect = rect;
             m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height);
             m_PixelsPerUnit = pixelsPerUnit;
-            m_Border = border;
         }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite(texture, rect, pivot, pixelsPerUnit, Vector4.zero) { name = texture != null ? texture.name : "" };
+        // The pivot is given as a fraction of the rectangle, as in Unity.
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
+            new Sprite(texture, rect, pivot, pixelsPerUnit) { name = texture != null ? texture.name : "" };
 
         public Texture2D texture => m_Texture;
         public Rect rect => m_Rect;
-        public Rect textureRect => m_Rect;
         public Vector2 pivot => m_Pivot;
         public float pixelsPerUnit => m_PixelsPerUnit;
-        public Vector4 border => m_Border;
 
         public Bounds bounds
         {
@@ -58,17 +54,5 @@ namespace UnityEngine
                 return new[] { new Vector2(b.min.x, b.min.y), new Vector2(b.min.x, b.max.y), new Vector2(b.max.x, b.max.y), new Vector2(b.max.x, b.min.y) };
             }
         }
-
-        public Vector2[] uv
-        {
-            get
-            {
-                float w = m_Texture != null ? m_Texture.width : 1f, h = m_Texture != null ? m_Texture.height : 1f;
-                return new[] { new Vector2(m_Rect.xMin / w, m_Rect.yMin / h), new Vector2(m_Rect.xMin / w, m_Rect.yMax / h),
-                               new Vector2(m_Rect.xMax / w, m_Rect.yMax / h), new Vector2(m_Rect.xMax / w, m_Rect.yMin / h) };
-            }
-        }
-
-        public ushort[] triangles => new ushort[] { 0, 1, 2, 2, 3, 0 };
     }
 }

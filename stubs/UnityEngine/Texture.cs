@@ -7,8 +7,6 @@ using Hjg.Pngcs;
 namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGBAHalf = 17, RGBAFloat = 20 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
 
     public class Texture : Object
     {
@@ -17,32 +15,25 @@ namespace UnityEngine
 
         public virtual int width { get => m_Width; set => m_Width = value; }
         public virtual int height { get => m_Height; set => m_Height = value; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
-        public Vector2 texelSize => new Vector2(m_Width > 0 ? 1f / m_Width : 0f, m_Height > 0 ? 1f / m_Height : 0f);
     }
 
     public class Texture2D : Texture
     {
         [SerializeField] Color[] m_Pixels;
-        [SerializeField] TextureFormat m_Format;
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) { }
 
+        // The pixels are kept as colors whatever the format.
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
             m_Width = Math.Max(1, width);
             m_Height = Math.Max(1, height);
-            m_Format = textureFormat;
             m_Pixels = new Color[m_Width * m_Height];
             for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i] = Color.white;
         }
 
         public override int width { get => m_Width; set { } }
         public override int height { get => m_Height; set { } }
-        public TextureFormat format => m_Format;
-        public bool isReadable => true;
 
         internal override Object CloneAsset()
         {
@@ -87,18 +78,6 @@ namespace UnityEngine
 
         // Pixels live in memory only: nothing to upload.
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-
-        public bool Reinitialize(int width, int height)
-        {
-            m_Width = Math.Max(1, width);
-            m_Height = Math.Max(1, height);
-            m_Pixels = new Color[m_Width * m_Height];
-            return true;
-        }
-
-        public bool Resize(int width, int height) => Reinitialize(width, height);
 
         // An 8-bit RGBA PNG of the pixels (top row first, as PNG stores them), written by the Hjg.Pngcs package.
         public byte[] EncodeToPNG()
@@ -133,31 +112,15 @@ namespace UnityEngine
         }
     }
 
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, ARGBFloat = 11, DefaultHDR = 9 }
-
     public class RenderTexture : Texture
     {
         public static RenderTexture active { get; set; }
 
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
+        public RenderTexture(int width, int height, int depth)
         {
             m_Width = width;
             m_Height = height;
-            this.depth = depth;
-            this.format = format;
         }
-
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
-        public bool IsCreated() => true;
-        public bool Create() => true;
-        public void Release() { }
-
-        public static RenderTexture GetTemporary(int width, int height) => new RenderTexture(width, height, 0);
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => new RenderTexture(width, height, depthBuffer);
-        public static void ReleaseTemporary(RenderTexture temp) { }
 
         // Nothing is rendered into it: it reads as clear black.
         internal Color PixelAt(int x, int y) => Color.clear;
