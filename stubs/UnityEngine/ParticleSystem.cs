@@ -69,6 +69,7 @@ namespace UnityEngine
         [Serializable]
         internal sealed class EmissionSettings
         {
+            public bool enabled = true;
             public MinMaxCurve rateOverTime = new MinMaxCurve(10f);
             public MinMaxCurve rateOverDistance = new MinMaxCurve(0f);
             public List<Burst> bursts = new List<Burst>();
@@ -78,6 +79,7 @@ namespace UnityEngine
         internal sealed class ShapeSettings
         {
             public Vector3 position;
+            public Vector3 scale = Vector3.one;
         }
 
         [Serializable]
@@ -107,6 +109,7 @@ namespace UnityEngine
             internal EmissionModule(ParticleSystem system) { m_System = system; }
             EmissionSettings S => m_System.m_Emission;
 
+            public bool enabled { get => S.enabled; set => S.enabled = value; }
             public MinMaxCurve rateOverTime { get => S.rateOverTime; set => S.rateOverTime = value; }
             public MinMaxCurve rateOverDistance { get => S.rateOverDistance; set => S.rateOverDistance = value; }
             public int burstCount => S.bursts.Count;
@@ -121,6 +124,7 @@ namespace UnityEngine
             internal ShapeModule(ParticleSystem system) { m_System = system; }
 
             public Vector3 position { get => m_System.m_Shape.position; set => m_System.m_Shape.position = value; }
+            public Vector3 scale { get => m_System.m_Shape.scale; set => m_System.m_Shape.scale = value; }
         }
 
         public struct TrailModule
@@ -245,7 +249,7 @@ namespace UnityEngine
                 if (p.remainingLifetime <= 0f) m_Particles.RemoveAt(i);
                 else m_Particles[i] = p;
             }
-            if (m_Emitting)
+            if (m_Emitting && m_Emission.enabled)
             {
                 float local = m_Main.loop && m_Main.duration > 0f ? m_Time % m_Main.duration : m_Time;
                 foreach (var b in m_Emission.bursts)
@@ -258,8 +262,8 @@ namespace UnityEngine
                 m_RateDebt -= fromTime;
                 m_DistanceDebt -= fromDistance;
                 Emit(fromTime + fromDistance);
-                if (!m_Main.loop && m_Time + dt >= m_Main.duration) m_Emitting = false;
             }
+            if (!m_Main.loop && m_Time + dt >= m_Main.duration) m_Emitting = false;
             m_Time += dt;
             if (!m_Emitting && m_Particles.Count == 0) m_Playing = false;
         }

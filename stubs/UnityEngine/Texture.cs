@@ -22,6 +22,7 @@ namespace UnityEngine
         [SerializeField] Color[] m_Pixels;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) { }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
 
         // The pixels are kept as colors whatever the format.
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
