@@ -313,6 +313,37 @@ namespace UnityEngine
                 f.SetValue(dst, CopyValue(f.GetValue(src), map, 0));
         }
 
+        // What Unity's serializer gives a new script: serialized strings, arrays, lists and serializable classes are never null.
+        internal static void FillDefaults(object target, int depth = 0)
+        {
+            if (depth > 7) return;
+            foreach (var f in SerializedFields(target.GetType()))
+            {
+                if (f.IsDefined(typeof(SerializeReference), true)) continue;
+                var t = f.FieldType;
+                object value = f.GetValue(target);
+                if (value == null)
+                {
+                    if (t == typeof(string)) f.SetValue(target, "");
+                    else if (t.IsArray) f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
+                    else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(t));
+                    else if (!t.IsValueType && !typeof(Object).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract)
+                    {
+                        object instance;
+                        try { instance = Activator.CreateInstance(t, true); }
+                        catch (MissingMethodException) { instance = RuntimeHelpers.GetUninitializedObject(t); }
+                        FillDefaults(instance, depth + 1);
+                        f.SetValue(target, instance);
+                    }
+                }
+                else if (t.IsValueType && !t.IsPrimitive && !t.IsEnum && t.IsDefined(typeof(SerializableAttribute), false) && t.Namespace != "UnityEngine")
+                {
+                    FillDefaults(value, depth + 1);
+                    f.SetValue(target, value);
+                }
+            }
+        }
+
         static object CopyValue(object value, Dictionary<object, object> map, int depth)
         {
             switch (value)

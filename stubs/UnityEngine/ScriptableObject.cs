@@ -13,6 +13,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            FieldCopy.FillDefaults(so);
             so.name = "";
             so.Created();
             return so;
