@@ -1,8 +1,8 @@
 // Stand-in for Unity.Jobs: scheduling a job runs it at once on the caller's thread, so every JobHandle is complete.
+using Unity.Collections;
+
 namespace Unity.Jobs
 {
-    using Unity.Collections;
-
     public interface IJobParallelFor
     {
         void Execute(int index);
