@@ -6,6 +6,7 @@ namespace UnityEngine
 {
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
     public enum CursorLockMode { None, Locked, Confined }
+    public enum ShadowResolution { Low, Medium, High, VeryHigh }
 
     public struct Resolution
     {

@@ -11,6 +11,7 @@ namespace VolumetricLights
         public int raymarchQuality;
         public float jittering;
         public float brightness;
+        public ShadowResolution shadowResolution;
 
         public void CheckProfile() { }
     }
