@@ -14,6 +14,7 @@ namespace Rewired
         internal string name;
         internal string descriptiveName;
         internal string categoryName;
+        internal bool declared;   // by a constant of the game
     }
 
     internal static class ActionTable
@@ -54,6 +55,9 @@ namespace Rewired
             if (Find(name, out action)) return action;
             return Add(nextExtraId++, name, name, DefaultCategory);
         }
+
+        internal static IEnumerable<int> ActionsOf(string category) =>
+            byId.Values.Where(a => a.declared && a.categoryName == category).OrderBy(a => a.id).Select(a => a.id).ToList();
 
         static bool Find(string name, out ActionInfo action) =>
             byName.TryGetValue(name, out action) || byDescriptiveName.TryGetValue(name, out action);
@@ -96,7 +100,7 @@ namespace Rewired
                         int value = (int)field.GetRawConstantValue();
                         var actionInfo = field.GetCustomAttribute<ActionIdFieldInfoAttribute>();
                         if (actionInfo != null && !byId.ContainsKey(value))
-                            Add(value, field.Name, actionInfo.friendlyName, actionInfo.categoryName);
+                            Add(value, field.Name, actionInfo.friendlyName, actionInfo.categoryName).declared = true;
                         var playerInfo = field.GetCustomAttribute<PlayerIdFieldInfoAttribute>();
                         if (playerInfo != null && PlayerConstants.All(p => p.id != value))
                             PlayerConstants.Add((value, playerInfo.friendlyName ?? field.Name));

@@ -220,7 +220,7 @@ namespace Rewired
                 {
                     foreach (var category in ActionTable.Categories.ToList())
                         foreach (var type in types)
-                            if (Lookup(type, category) == null) all.Add(new ControllerMap(type, 0, category, "Default"));
+                            if (Lookup(type, category) == null) all.Add(new ControllerMap(type, 0, category, "Default", ActionTable.ActionsOf(category)));
                 }
 
                 ControllerMap Lookup(ControllerType type, string category) =>
