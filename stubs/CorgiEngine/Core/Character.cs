@@ -124,22 +124,15 @@ namespace MoreMountains.CorgiEngine
                 if (ability.enabled && ability.AbilityInitialized) ability.UpdateAnimator();
         }
 
-        // Animator parameters are set only when the controller declares them, as Corgi does.
+        // Corgi's standard animator parameters (the stand-in Animator holds any parameter it is given).
         internal void SetAnimatorBool(string name, bool value)
         {
-            if (_animator != null && HasParameter(name)) _animator.SetBool(name, value);
+            if (_animator != null) _animator.SetBool(name, value);
         }
 
         internal void SetAnimatorFloat(string name, float value)
         {
-            if (_animator != null && HasParameter(name)) _animator.SetFloat(name, value);
-        }
-
-        bool HasParameter(string name)
-        {
-            foreach (var p in _animator.parameters)
-                if (p.name == name) return true;
-            return false;
+            if (_animator != null) _animator.SetFloat(name, value);
         }
 
         #region Facing

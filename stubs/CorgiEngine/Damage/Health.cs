@@ -280,16 +280,12 @@ namespace MoreMountains.CorgiEngine
 
         protected void SetAnimatorTrigger(string name)
         {
-            if (_animator == null) return;
-            foreach (var p in _animator.parameters)
-                if (p.name == name) { _animator.SetTrigger(name); return; }
+            if (_animator != null) _animator.SetTrigger(name);
         }
 
         protected void SetAnimatorBool(string name, bool value)
         {
-            if (_animator == null) return;
-            foreach (var p in _animator.parameters)
-                if (p.name == name) { _animator.SetBool(name, value); return; }
+            if (_animator != null) _animator.SetBool(name, value);
         }
     }
 }
