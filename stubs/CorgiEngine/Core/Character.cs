@@ -1,6 +1,5 @@
 // Stand-in for the Corgi Engine's Character (as this game had changed it): movement and condition state machines, facing
 // and model flip, the abilities found on the object and run each frame, freeze, reset and respawn, and the game's TotalDie.
-using System.Collections.Generic;
 using MoreMountains.Feedbacks;
 using MoreMountains.Tools;
 using UnityEngine;
@@ -44,7 +43,6 @@ namespace MoreMountains.CorgiEngine
         public enum SpawnFacingDirections { Default, Left, Right }
 
         public CharacterTypes CharacterType = CharacterTypes.AI;
-        public string PlayerID = "";
         public FacingDirections InitialFacingDirection = FacingDirections.Right;
         public SpawnFacingDirections DirectionOnSpawn = SpawnFacingDirections.Default;
         public bool FlipModelOnDirectionChange = true;
@@ -94,8 +92,6 @@ namespace MoreMountains.CorgiEngine
 
         // The abilities on the object, looked up again so that abilities added at run time take part.
         public virtual T FindAbility<T>() where T : CharacterAbility => GetComponent<T>();
-
-        public virtual List<CharacterAbility> FindAbilities() => new List<CharacterAbility>(GetComponents<CharacterAbility>());
 
         protected virtual void Update()
         {

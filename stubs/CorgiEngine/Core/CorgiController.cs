@@ -53,11 +53,10 @@ namespace MoreMountains.CorgiEngine
         public bool FreezeCradleBossRush;
 
         public CorgiControllerState State { get; protected set; } = new CorgiControllerState();
-        public CorgiControllerParameters Parameters => _overrideParameters ?? DefaultParameters;
+        public CorgiControllerParameters Parameters => DefaultParameters;
         public Vector2 Speed => _speed;
         public Vector2 ForcesApplied { get; set; }
         public GameObject StandingOn { get; protected set; }
-        public Collider2D StandingOnCollider { get; protected set; }
         public BoxCollider2D BoxCollider => _boxCollider != null ? _boxCollider : _boxCollider = GetComponent<BoxCollider2D>();
         public Vector2 ColliderSize
         {
@@ -69,10 +68,7 @@ namespace MoreMountains.CorgiEngine
             }
         }
         public Vector3 ColliderCenterPosition => BoxCollider != null ? BoxCollider.bounds.center : transform.position;
-        public bool CollisionsActive => _collisionsOn;
-        public bool IsGravityActive => _gravityActive;
 
-        protected CorgiControllerParameters _overrideParameters;
         protected BoxCollider2D _boxCollider;
         protected Vector2 _speed;
         protected Vector2 _newPosition;
@@ -136,16 +132,6 @@ namespace MoreMountains.CorgiEngine
             _collisionsOn = false;
         }
 
-        public virtual void SetOverrideParameters(CorgiControllerParameters parameters)
-        {
-            _overrideParameters = parameters;
-        }
-
-        public virtual void ResetParameters()
-        {
-            _overrideParameters = null;
-        }
-
         public virtual void Reset()
         {
             _speed = Vector2.zero;
@@ -154,7 +140,6 @@ namespace MoreMountains.CorgiEngine
             _collisionsOn = true;
             State.Reset();
             StandingOn = null;
-            StandingOnCollider = null;
             _standingOnLastFrame = null;
         }
 
@@ -177,7 +162,6 @@ namespace MoreMountains.CorgiEngine
             State.WasTouchingTheCeilingLastFrame = State.IsCollidingAbove;
             State.Reset();
             StandingOn = null;
-            StandingOnCollider = null;
 
             if (_collisionsOn && BoxCollider != null && BoxCollider.enabled)
             {
@@ -280,7 +264,6 @@ namespace MoreMountains.CorgiEngine
             if (best.collider == null) return;
             State.IsCollidingBelow = true;
             StandingOn = best.collider.gameObject;
-            StandingOnCollider = best.collider;
             State.OnAMovingPlatform = StandingOn.GetComponentInParent<MovingPlatform>() != null;
             _newPosition.y = -(best.distance - _halfHeight);
         }

@@ -22,8 +22,9 @@ namespace MoreMountains.CorgiEngine
         public Vector2 DamageCausedKnockbackForce = new Vector2(10f, 2f);
         public float InvincibilityDuration = 0.5f;
         public bool alwaysCrit;
-        public float CritChance;
-        public float CritDamagePercent = 110f;
+        // Critical hits of the player's attacks follow the King's crit rate and damage (percent) unless set here.
+        public float CritChance = -1f;
+        public float CritDamagePercent = -1f;
         public GameObject Owner;
         public MMFeedbacks HitDamageableFeedback;
         public MMFeedbacks HitNonDamageableFeedback;
@@ -32,7 +33,6 @@ namespace MoreMountains.CorgiEngine
         public Action<GameObject, int> onHitNoDamageable;
 
         public bool IsCritAttack { get; protected set; }
-        public bool FullBlood { get; set; }
 
         protected virtual void Awake()
         {
@@ -61,29 +61,41 @@ namespace MoreMountains.CorgiEngine
             else OnCollideWithNonDamageable(collider.gameObject);
         }
 
-        // The damage of one hit: the base damage raised by the game's increases, and by the critical multiplier.
-        protected virtual int ComputeDamage()
+        // The damage of one hit: the base damage raised by the game's increases (the full-blood one while the King's
+        // healing resource is full), by the critical multiplier for the player's attacks, and by the game's enemy damage
+        // multiplier (mythic bosses) for hits on the player.
+        protected virtual int ComputeDamage(Health target)
         {
-            float percent = DamageCausedIncreasePercent + (FullBlood ? DamageCausedIncreasePercentWhenFullBlood : 0f);
+            var owner = OwnerCharacter;
+            bool ownerIsPlayer = owner != null && owner.CharacterType == Character.CharacterTypes.Player;
+            float percent = DamageCausedIncreasePercent;
+            if (ownerIsPlayer && DamageCausedIncreasePercentWhenFullBlood != 0f
+                && GameLink.GetOn(GameLink.ComponentNamed(owner.gameObject, "CharacterHealing"), "IsFull", false))
+                percent += DamageCausedIncreasePercentWhenFullBlood;
             float damage = DamageCaused * (1f + percent / 100f);
-            IsCritAttack = alwaysCrit || CritChance > 0f && UnityEngine.Random.value * 100f < CritChance;
-            if (IsCritAttack) damage *= CritDamagePercent / 100f;
+
+            IsCritAttack = alwaysCrit;
+            if (!IsCritAttack && ownerIsPlayer)
+            {
+                float chance = CritChance >= 0f ? CritChance : GameLink.Static("KingVariables", "_critRate", 0);
+                IsCritAttack = chance > 0f && UnityEngine.Random.value * 100f < chance;
+            }
+            if (IsCritAttack)
+                damage *= (CritDamagePercent >= 0f ? CritDamagePercent : GameLink.Static("KingVariables", "_critDamage", 110)) / 100f;
+
+            var targetCharacter = target.GetComponent<Character>();
+            if (!ownerIsPlayer && targetCharacter != null && targetCharacter.CharacterType == Character.CharacterTypes.Player)
+                damage *= GameLink.Get("enemyDamageMultiplier", 1);
             return Mathf.Max(0, Mathf.RoundToInt(damage));
         }
 
-        protected bool OwnerIsPlayer
-        {
-            get
-            {
-                var character = Owner != null ? Owner.GetComponentInParent<Character>() : null;
-                return character != null && character.CharacterType == Character.CharacterTypes.Player;
-            }
-        }
+        protected Character OwnerCharacter => Owner != null ? Owner.GetComponentInParent<Character>() : null;
 
         protected virtual void OnCollideWithDamageable(Health health)
         {
-            if (OwnerIsPlayer) onKingHitDamageable?.Invoke();
-            int damage = ComputeDamage();
+            var owner = OwnerCharacter;
+            if (owner != null && owner.CharacterType == Character.CharacterTypes.Player) onKingHitDamageable?.Invoke();
+            int damage = ComputeDamage(health);
             bool vulnerable = !(health.Invulnerable || health.TemporaryInvulnerable || health.TotalInvulnerable);
             onHitDamageable?.Invoke(health, damage);
             if (vulnerable) ApplyKnockback(health);

@@ -63,8 +63,6 @@ namespace MoreMountains.CorgiEngine
         public bool IsFlickering { get; protected set; }
         public bool CanAerialRecover { get; set; }
         public bool DoAerialRecover { get; set; }
-        public int LastDamage { get; protected set; }
-        public GameObject LastInstigator { get; protected set; }
 
         protected Character _character;
         protected CorgiController _controller;
@@ -117,8 +115,6 @@ namespace MoreMountains.CorgiEngine
 
             if (FixedDamage) damage = FixedDamageAmount;
             if (KingMaxDamageReceived && IsPlayer) damage *= 2;
-            LastDamage = damage;
-            LastInstigator = instigator;
             CurrentHealth = Mathf.Max(0, CurrentHealth - damage);
 
             OnHit?.Invoke();

@@ -17,10 +17,7 @@ namespace MoreMountains.CorgiEngine
         public MMFeedbacks ActivationFeedback;
         public MMFeedbacks DeniedFeedback;
 
-        public bool CharacterInside => _characterInside != null;
         public int ActivationsDone { get; protected set; }
-        public bool PromptShown { get; protected set; }
-        public bool ErrorPrompted { get; protected set; }
         public bool ZoneEnabled { get; protected set; } = true;
 
         protected Character _characterInside;
@@ -71,19 +68,16 @@ namespace MoreMountains.CorgiEngine
 
         public virtual void ShowPrompt()
         {
-            PromptShown = true;
             if (ButtonPrompt != null) ButtonPrompt.SetActive(true);
         }
 
         public virtual void HidePrompt()
         {
-            PromptShown = false;
             if (ButtonPrompt != null) ButtonPrompt.SetActive(false);
         }
 
         public virtual void PromptError()
         {
-            ErrorPrompted = true;
             DeniedFeedback?.PlayFeedbacks(transform.position);
         }
 

@@ -31,7 +31,7 @@ namespace MoreMountains.CorgiEngine
 
         public virtual void GoToNextLevelFromMap(string levelName, int pointOfEntryIndex)
         {
-            GameManagerLink.Call("StorePointsOfEntry", levelName, pointOfEntryIndex, FacingDirection);
+            GameLink.Call("StorePointsOfEntry", levelName, pointOfEntryIndex, FacingDirection);
             LevelManager.Instance.GotoLevel(levelName);
         }
     }

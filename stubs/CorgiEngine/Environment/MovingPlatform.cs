@@ -20,7 +20,7 @@ namespace MoreMountains.CorgiEngine
 
         public Vector3 CurrentSpeed { get; set; }
         public bool EndReached { get; protected set; }
-        public int CurrentIndex { get; protected set; }
+        protected int CurrentIndex { get; set; }
 
         protected Vector3 _originalTransformPosition;
         protected bool _originalSet;
@@ -46,7 +46,7 @@ namespace MoreMountains.CorgiEngine
             _originalSet = true;
         }
 
-        public virtual Vector3 PointPosition(int index) => _originalTransformPosition + PathElements[index].PathElementPosition;
+        protected virtual Vector3 PointPosition(int index) => _originalTransformPosition + PathElements[index].PathElementPosition;
 
         public virtual void SetMovementSpeed(float movementSpeed)
         {

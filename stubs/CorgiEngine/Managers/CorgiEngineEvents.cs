@@ -7,7 +7,6 @@ namespace MoreMountains.CorgiEngine
     public enum CorgiEngineEventTypes
     {
         LevelStart,
-        LevelComplete,
         LevelEnd,
         Pause,
         UnPause,

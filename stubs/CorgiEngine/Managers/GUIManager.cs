@@ -28,7 +28,7 @@ namespace MoreMountains.CorgiEngine
             if (MapScreen != null) MapScreen.SetActive(state);
         }
 
-        public virtual void SetHUDActive(bool state)
+        protected virtual void SetHUDActive(bool state)
         {
             if (HUD != null) HUD.SetActive(state);
         }
@@ -40,7 +40,7 @@ namespace MoreMountains.CorgiEngine
         // Shows the game's points (the GameManager holds them).
         public virtual void RefreshPoints()
         {
-            DisplayedPoints = GameManagerLink.Get("Points", 0);
+            DisplayedPoints = GameLink.Get("Points", 0);
         }
 
         // Saves the explored map: the game's fog of war keeps it (its SaveFog).

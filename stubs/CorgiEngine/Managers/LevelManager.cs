@@ -96,7 +96,7 @@ namespace MoreMountains.CorgiEngine
             if (Players.Count == 0) return;
             var player = Players[0];
             string level = SceneManager.GetActiveScene().name;
-            var entry = GameManagerLink.Call("GetPointsOfEntry", level) as PointsOfEntryStorage;
+            var entry = GameLink.Call("GetPointsOfEntry", level) as PointsOfEntryStorage;
             if (entry != null && PointsOfEntry != null && entry.PointOfEntryIndex >= 0 && entry.PointOfEntryIndex < PointsOfEntry.Length
                 && PointsOfEntry[entry.PointOfEntryIndex] != null)
             {
@@ -151,8 +151,8 @@ namespace MoreMountains.CorgiEngine
                 GotoLevel(SceneManager.GetActiveScene().name);
                 yield break;
             }
-            if (GameManagerLink.Instance != null && GameManagerLink.Set("MustRespawninTrhone", true))
-                GameManagerLink.Call("RespawninThrone");
+            if (GameLink.GameManager != null && GameLink.Set("MustRespawninTrhone", true))
+                GameLink.Call("RespawninThrone");
             else if (CurrentCheckPoint != null)
                 CurrentCheckPoint.SpawnPlayer(player);
             if (health != null) health.IsRespawning = false;
