@@ -29,6 +29,11 @@ namespace MoreMountains.CorgiEngine
         public MMFeedbacks HitDamageableFeedback;
         public MMFeedbacks HitNonDamageableFeedback;
 
+        // This game's damage numbers: the popup is the game's own DamagePopup (in src/), so it is typed dynamic here and
+        // its Initialize(damage, isCritic, health) reached by name.
+        [SerializeField] MonoBehaviour damagePopupPrefab;
+        public dynamic DamagePopupPrefab { get => damagePopupPrefab; set => damagePopupPrefab = value; }
+
         public Action<Health, int> onHitDamageable;
         public Action<GameObject, int> onHitNoDamageable;
 
@@ -100,7 +105,17 @@ namespace MoreMountains.CorgiEngine
             onHitDamageable?.Invoke(health, damage);
             if (vulnerable) ApplyKnockback(health);
             health.Damage(damage, Owner, InvincibilityDuration, InvincibilityDuration);
-            if (vulnerable) HitDamageableFeedback?.PlayFeedbacks(transform.position);
+            if (!vulnerable) return;
+            HitDamageableFeedback?.PlayFeedbacks(transform.position);
+            ShowDamagePopup(health, damage);
+        }
+
+        // A damage number over the target, when the game's options show them.
+        protected virtual void ShowDamagePopup(Health health, int damage)
+        {
+            if (damagePopupPrefab == null || !GameLink.Get("haveDamageNumbers", true)) return;
+            var popup = Instantiate(damagePopupPrefab, health.transform.position, Quaternion.identity);
+            GameLink.CallOn(popup, "Initialize", damage, IsCritAttack, health);
         }
 
         protected virtual void OnCollideWithNonDamageable(GameObject other)
