@@ -1,5 +1,5 @@
-// Stand-in for the AI action base that ships with the Corgi Engine (namespace MoreMountains.Tools): performed each frame
-// while its state is the brain's current one, told when the state is entered and left.
+// Stand-in for the Corgi Engine's AIAction (namespace MoreMountains.Tools): performed each frame while its state is the
+// brain's current one, told when the state is entered and left.
 using UnityEngine;
 
 namespace MoreMountains.Tools

@@ -1,6 +1,6 @@
-// Stand-in for the AI brain that ships with the Corgi Engine (namespace MoreMountains.Tools): states made of actions and
-// transitions; each frame the current state's actions are performed and its transitions' decisions evaluated, and a true
-// or false decision moves the brain to the named state, calling the exit and enter hooks; time in state and a target.
+// Stand-in for the Corgi Engine's AI brain (namespace MoreMountains.Tools): states made of actions and transitions; each
+// frame the current state's actions are performed and its transitions' decisions evaluated, and a true or false decision
+// moves the brain to the named state, calling the exit and enter hooks; time in state and a target.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -102,7 +102,6 @@ namespace MoreMountains.Tools
 
         public AIState CurrentState { get; protected set; }
         public float TimeInThisState { get; set; }
-        public Vector3 _lastKnownTargetPosition = Vector3.zero;
 
         protected float _lastActionsUpdate;
         protected float _lastDecisionsUpdate;
@@ -125,7 +124,9 @@ namespace MoreMountains.Tools
             if (!_started)
             {
                 _started = true;
-                ResetBrain();
+                InitializeParts();
+                // A state asked for before the first frame is kept; otherwise the brain starts in the first one.
+                if (CurrentState == null && States.Count > 0) TransitionToState(States[0].StateName);
                 return;
             }
             if (CurrentState == null || Time.timeScale == 0f) return;
@@ -142,7 +143,6 @@ namespace MoreMountains.Tools
                 _lastDecisionsUpdate = Time.time;
             }
             TimeInThisState += Time.deltaTime;
-            if (Target != null) _lastKnownTargetPosition = Target.position;
         }
 
         public virtual void TransitionToState(string newStateName)
@@ -156,15 +156,8 @@ namespace MoreMountains.Tools
             CurrentState.EnterState();
         }
 
-        public virtual AIState FindState(string stateName)
-        {
-            foreach (var state in States)
-                if (state.StateName == stateName) return state;
-            return null;
-        }
-
-        // Starts over from the first state.
-        public virtual void ResetBrain()
+        // Gives every action and decision of the states this brain, and initializes those that have not started yet.
+        protected virtual void InitializeParts()
         {
             Awake();
             foreach (var state in States)
@@ -172,10 +165,13 @@ namespace MoreMountains.Tools
                 foreach (var action in state.Actions) if (action != null) action.InitializeFromBrain();
                 foreach (var transition in state.Transitions) if (transition?.Decision != null) transition.Decision.InitializeFromBrain();
             }
-            CurrentState?.ExitState();
-            CurrentState = null;
-            TimeInThisState = 0f;
-            if (States.Count > 0) TransitionToState(States[0].StateName);
+        }
+
+        protected virtual AIState FindState(string stateName)
+        {
+            foreach (var state in States)
+                if (state.StateName == stateName) return state;
+            return null;
         }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for the AI decision base that ships with the Corgi Engine (namespace MoreMountains.Tools): evaluated by the
-// brain's transitions each frame while its state is the current one.
+// Stand-in for the Corgi Engine's AIDecision (namespace MoreMountains.Tools): evaluated by the brain's transitions each
+// frame while its state is the current one.
 using UnityEngine;
 
 namespace MoreMountains.Tools

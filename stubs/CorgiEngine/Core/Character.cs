@@ -224,7 +224,6 @@ namespace MoreMountains.CorgiEngine
             if (DirectionOnSpawn == SpawnFacingDirections.Left) Face(FacingDirections.Left);
             else if (DirectionOnSpawn == SpawnFacingDirections.Right) Face(FacingDirections.Right);
             else Face(facingDirection);
-            if (_health != null) _health.ResetHealthToMaxHealth();
             if (_health != null) _health.Revive();
         }
 

@@ -1,5 +1,5 @@
-// Stand-in for the Inventory Engine's Inventory, InventoryItem, ItemPicker and InventoryInputManager as this game calls
-// them: an inventory of items by id and quantity, and a picker that puts its item in the player's main inventory on touch.
+// Stand-in for the Corgi Engine's Inventory Engine (MoreMountains.InventoryEngine) as this game calls it: an inventory of
+// items by id and quantity, a picker that puts its item in the player's main inventory on touch, the input manager.
 using System;
 using System.Collections.Generic;
 using MoreMountains.CorgiEngine;

@@ -1,5 +1,5 @@
-// Internal to the stand-ins: what Corgi's classes ask of the game's own classes, which live in src/ and cannot be named
-// from here (the GameManager this game rewrote, KingVariables, CharacterHealing), reached by name.
+// Stand-in for the Corgi Engine's ties to the game's GameManager, which this game rewrote into src/ (with
+// KingVariables and CharacterHealing, also the game's own): internal, reached by name since the stand-ins cannot name them.
 using System;
 using System.Reflection;
 using UnityEngine;

@@ -183,10 +183,13 @@ namespace MoreMountains.CorgiEngine
             health.IsRespawning = true;
             yield return new WaitForSeconds(BladeRespawnDelay);
             if (player == null) yield break;
-            int remaining = health.CurrentHealth;
-            if (CurrentCheckPoint != null) CurrentCheckPoint.SpawnPlayer(player);
-            else player.ConditionState.ChangeState(CharacterStates.CharacterConditions.Normal);
-            health.CurrentHealth = remaining;
+            // Only the player goes back: the level's objects are not reset as after a death.
+            player.Reset();
+            if (CurrentCheckPoint != null)
+            {
+                player.transform.position = CurrentCheckPoint.transform.position;
+                player.Face(CurrentCheckPoint.FacingDirection);
+            }
             health.IsRespawning = false;
             BladeContact = false;
         }
