@@ -14,6 +14,7 @@ namespace MoreMountains.CorgiEngine
     public class LevelManager : Singleton<LevelManager>, MMEventListener<CorgiEngineEvent>
     {
         public Character[] PlayerPrefabs;
+        public List<Character> SceneCharacters = new List<Character>();
         public Transform[] PointsOfEntry;
         public CheckPoint DebugSpawn;
         public float RespawnDelay = 2f;
@@ -73,7 +74,8 @@ namespace MoreMountains.CorgiEngine
             CorgiEngineEvent.Trigger(CorgiEngineEventTypes.LevelStart);
         }
 
-        // The players: copies of the player prefabs when some are set, else the player characters already in the scene.
+        // The players: copies of the player prefabs when some are set, else the scene's characters named for it, else the
+        // player characters found in the scene.
         protected virtual void InstantiatePlayableCharacters()
         {
             Players = new List<Character>();
@@ -88,7 +90,8 @@ namespace MoreMountains.CorgiEngine
                 }
                 return;
             }
-            Players.AddRange(FindObjectsOfType<Character>().Where(c => c.CharacterType == Character.CharacterTypes.Player));
+            if (SceneCharacters.Count > 0) Players.AddRange(SceneCharacters.Where(c => c != null));
+            else Players.AddRange(FindObjectsOfType<Character>().Where(c => c.CharacterType == Character.CharacterTypes.Player));
         }
 
         protected virtual void SpawnPlayers()
