@@ -68,7 +68,7 @@ namespace UnityEngine
         public static bool visible { get; set; } = true;
     }
 
-    public static class QualitySettings
+    public static partial class QualitySettings
     {
         static QualitySettings()
         {
