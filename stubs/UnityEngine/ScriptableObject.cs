@@ -13,21 +13,10 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            FieldCopy.FillDefaults(so);
             so.name = "";
             so.Created();
             return so;
-        }
-
-        public static ScriptableObject CreateInstance(string className)
-        {
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type t;
-                try { t = asm.GetType(className) ?? Array.Find(asm.GetTypes(), x => x.Name == className); }
-                catch (ReflectionTypeLoadException) { continue; }
-                if (t != null && typeof(ScriptableObject).IsAssignableFrom(t)) return CreateInstance(t);
-            }
-            return null;
         }
 
         // Instantiate gives a fresh asset with the serialized fields copied, as Unity's deserialization does.
