@@ -1,8 +1,6 @@
-using Scripts.Controller.TryToDefeatGandiLassyControllers;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Rendering;
-using UnityThymesToken;
 
 public class ArrowBouncingMissileController : BouncingMissileController
 {

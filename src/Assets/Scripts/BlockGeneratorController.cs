@@ -1,4 +1,3 @@
-using Scripts.Controller.FinalBossControllers;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -2,7 +2,6 @@ using System.Collections;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Tools;
 using Rewired;
-using UI;
 using TMPro;
 using UnityEngine;
 

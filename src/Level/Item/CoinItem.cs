@@ -2,7 +2,6 @@ using DG.Tweening;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Feedbacks;
 using MoreMountains.Tools;
-using EasyPerformant;
 using UnityEngine;
 using Handler = DG.Tweening.TweenCallback<float>;
 

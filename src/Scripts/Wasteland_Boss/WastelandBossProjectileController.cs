@@ -1,4 +1,3 @@
-using CorgiTools.SmoothCameraShaker;
 using DG.Tweening;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Feedbacks;

@@ -1,5 +1,4 @@
 using System.Collections;
-using CorgiEngineExtension;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Feedbacks;
 using MoreMountains.Tools;

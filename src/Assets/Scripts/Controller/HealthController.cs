@@ -4,6 +4,7 @@ using MoreMountains.CorgiEngine;
 using MoreMountains.Feedbacks;
 using MoreMountains.Tools;
 using NaughtyAttributes;
+using Scripts.Controller;
 using Scripts.Controller.AchievementControllers;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;

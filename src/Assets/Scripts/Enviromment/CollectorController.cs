@@ -1,4 +1,3 @@
-using Corgi;
 using DG.Tweening;
 using MoreMountains.Feedbacks;
 using NaughtyAttributes;

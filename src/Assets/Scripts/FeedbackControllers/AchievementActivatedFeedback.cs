@@ -5,7 +5,7 @@ using MoreMountains.Feedbacks;
 using MoreMountains.Tools;
 using Scripts.Controller.AchievementControllers;
 using UnityEngine;
-using Achievements = Scripts.Controller.AchievementControllers.AchievementController.Achievements;
+using static Scripts.Controller.AchievementControllers.AchievementController;
 
 [FeedbackPath("AchievementActivatedEvent")]
 public class AchievementActivatedFeedback : MMFeedback

@@ -1,7 +1,7 @@
 using MoreMountains.Feedbacks;
 using Scripts.Controller.AchievementControllers;
 using UnityEngine;
-using Achievements = Scripts.Controller.AchievementControllers.AchievementController.Achievements;
+using static Scripts.Controller.AchievementControllers.AchievementController;
 
 [FeedbackPath("AchievementEvent")]
 public class AchievementFeedback : MMFeedback

@@ -1,6 +1,5 @@
 using Fungus;
 using MoreMountains.Tools;
-using Scripts.Controller.ItemControllers;
 using Scripts.Controller.MobsCollectionControllers;
 using UnityEngine;
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;
-using KingPerks;
+using static KingPerks;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Tools;
 
@@ -384,9 +384,9 @@ public static partial class ESAsyncBackup
 
             Debug.Log($"Mid {Time.unscaledTime}");
 
-            SaveGlobal(SlotKeys(GameSlot), _serializeKeys);
-            SaveGlobal(SlotValues(GameSlot), _serializeValues);
-            SaveGlobal(SlotTypes(GameSlot), _serializeTypes);
+            PlayerPrefs.SetString(SlotKeys(GameSlot), _serializeKeys);
+            PlayerPrefs.SetString(SlotValues(GameSlot), _serializeValues);
+            PlayerPrefs.SetString(SlotTypes(GameSlot), _serializeTypes);
 
             Task.Run(PlayerPrefs.Save);
 

@@ -11,7 +11,6 @@ using MoreMountains.Feedbacks;
 using MoreMountains.Tools;
 using Scripts.Controller.AchievementControllers;
 using Scripts.Controller.MobsCollectionControllers;
-using Scripts.Utilities;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.SceneManagement;

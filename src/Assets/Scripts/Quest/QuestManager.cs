@@ -1,5 +1,4 @@
 using MoreMountains.Tools;
-using Scripts.Storage;
 using Scripts.Controller.AchievementControllers;
 using System.Collections;
 using System.Collections.Generic;

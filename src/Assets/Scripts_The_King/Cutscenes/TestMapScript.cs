@@ -1,6 +1,5 @@
 using System.Collections;
 using Cinemachine;
-using Corgi;
 using DG.Tweening;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Feedbacks;

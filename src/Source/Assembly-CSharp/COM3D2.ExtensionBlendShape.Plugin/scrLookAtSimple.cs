@@ -5,7 +5,6 @@ public class scrLookAtSimple : MonoBehaviour {
 
     public Transform target;
     
-    [ExecuteAlways]
     private void FixedUpdate()
     {
         var targetDir = target.position - transform.position;

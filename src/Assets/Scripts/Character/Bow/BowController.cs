@@ -224,9 +224,9 @@ public class BowController : MonoBehaviour
     private int playerID;
     private Player _player;
     private float[] _coolDowns;
-    private bool BowButtonDown => _player.GetButtonDown(RInput.ACTION) || _player.GetButtonDown(RInput.KEYBOARD_P);
-    private bool BowButtonUp => _player.GetButtonUp(RInput.ACTION) || _player.GetButtonUp(RInput.KEYBOARD_P);
-    private bool BowButton => _player.GetButton(RInput.ACTION) || _player.GetButton(RInput.KEYBOARD_P);
+    private bool BowButtonDown => _player.GetButtonDown(RewiredConsts.Action.Bow) || _player.GetButtonDown(RewiredConsts.Action.MouseBow);
+    private bool BowButtonUp => _player.GetButtonUp(RewiredConsts.Action.Bow) || _player.GetButtonUp(RewiredConsts.Action.MouseBow);
+    private bool BowButton => _player.GetButton(RewiredConsts.Action.Bow) || _player.GetButton(RewiredConsts.Action.MouseBow);
     private bool _coolDownReloadPaused;
     private bool _shotInTheAir;
     private Coroutine _coolDownCoroutine;
@@ -353,7 +353,7 @@ public class BowController : MonoBehaviour
         _canActivateBow = false;
         _canMoveCrossHair = false;
         _timeStartAiming = Time.time;
-        _bowInitialInput = _player.GetAxis2DRaw(RInput.HORIZONTAL, RInput.VERTICAL);
+        _bowInitialInput = _player.GetAxis2DRaw(RewiredConsts.Action.BowAimHorizontal, RewiredConsts.Action.BowAimVertical);
 
         _selectedBow.StartAim(KingPerks.Perks[KingPerks.PerkId.PowerArrow].Acquired);
 
@@ -420,7 +420,7 @@ public class BowController : MonoBehaviour
             else
             {
                 _mouseAimingHUD.TurnOff();
-                _aim = _player.GetAxis2DRaw(RInput.HORIZONTAL, RInput.VERTICAL);
+                _aim = _player.GetAxis2DRaw(RewiredConsts.Action.BowAimHorizontal, RewiredConsts.Action.BowAimVertical);
 
                 if (!_canMoveCrossHair && Vector2.Angle(_bowInitialInput, _aim) >= deadInputAngle)
                     _canMoveCrossHair = true;
@@ -428,7 +428,7 @@ public class BowController : MonoBehaviour
 
             _skillController.transform.localRotation = Quaternion.identity;
 
-            if (_player.GetButton(RInput.GUARD))
+            if (_player.GetButton(RewiredConsts.Action.BowFreeze))
             {
                 KingVariables._characterHorizontalMovement.FullyDisableHorizontalMovementController();
 
@@ -693,7 +693,7 @@ public class BowController : MonoBehaviour
         }
 
         // Condição tipo &&&&&: Se não der pra usar a skill OU o jogador puder parriar E já tiver usado uma skill OU Estiver em skill que não permite troca de skill
-        if (!crystalArrowPermitted || _tryingTeleport || !_player.GetButtonDown(RInput.PLAY) || !KingVariables._health.IsAlive ||
+        if (!crystalArrowPermitted || _tryingTeleport || !_player.GetButtonDown(RewiredConsts.Action.ArrowAction) || !KingVariables._health.IsAlive ||
             (_character.ConditionState.CurrentState != CharacterStates.CharacterConditions.Normal &&
              !KingVariables._health.CanAerialRecover &&
              _skillController.SkillInProgress &&
@@ -873,7 +873,7 @@ public class BowController : MonoBehaviour
             if (_bloodArrowLevel >= 4)
                 return;
 
-            if (_player.GetButtonDown(RInput.SOUL))
+            if (_player.GetButtonDown(RewiredConsts.Action.BloodArrow))
             {
                 if (BloodArrowHaveEnoughBlood())
                 {
@@ -1159,7 +1159,7 @@ public class BowController : MonoBehaviour
             }
         }
 
-        if (_player.GetButtonDown(RInput.X) && !PersistentSingleton<GameManager>.Instance.Paused)
+        if (_player.GetButtonDown(RewiredConsts.Action.DarkArrow) && !PersistentSingleton<GameManager>.Instance.Paused)
         {
             _darkArrowEnabled = !_darkArrowEnabled;
             ESAsync.Save("BowController.DarkArrowEnabled", _darkArrowEnabled);
@@ -1169,7 +1169,7 @@ public class BowController : MonoBehaviour
         }
 
         if (KingVariables._Character.ConditionState.CurrentState == CharacterStates.CharacterConditions.Normal &&
-            ShotAmount != 0 && lightArrowPermitted && crystalArrowPermitted && _player.GetButtonDown(RInput.RIGHT_BUMPER))
+            ShotAmount != 0 && lightArrowPermitted && crystalArrowPermitted && _player.GetButtonDown(RewiredConsts.Action.SwitchArrow))
             SwitchArrow();
             
 

@@ -152,7 +152,7 @@ public class PianoController : MonoBehaviour
     {
         if (_currentState == PianoState.On)
         {
-            if (_player.GetButtonDown(RewiredConsts.Action.UIElementAction))
+            if (_player.GetButtonDown(RewiredConsts.Action.UISubmit))
             {
                 if (musicSheetsList.CurrentItemSelected.AvailableItem)
                 {
@@ -170,28 +170,28 @@ public class PianoController : MonoBehaviour
                     selectErrorMusicSheetFeedbacks?.PlayFeedbacks();
                 }
             }
-            else if (_player.GetButtonDown(RewiredConsts.Action.UIElementCancelAction))
+            else if (_player.GetButtonDown(RewiredConsts.Action.PianoBack))
             {
                 TurnOff();
             }
         }
         else if (_currentState == PianoState.Improvise || _currentState == PianoState.Play)
         {
-            if (_player.GetButtonDown(RewiredConsts.Action.PianoUp))
+            if (_player.GetButtonDown(RewiredConsts.Action.PianoScaleUp))
             {
                 _currentOctave =
                     math.min(_currentOctave + 1,
                         octaves.Where(o => o.selectable).Select(o => o.order).Max());
             }
-            else if (_player.GetButtonDown(RewiredConsts.Action.PianoDown))
+            else if (_player.GetButtonDown(RewiredConsts.Action.PianoScaleDown))
             {
                 _currentOctave =
                     math.max(_currentOctave - 1,
                         octaves.Where(o => o.selectable).Select(o => o.order).Min());
             }
 
-            sharpText.gameObject.SetActive(_player.GetButtonDown(RewiredConsts.Action.PianoSharp) ||
-                                           _player.GetButton(RewiredConsts.Action.PianoSharp));
+            sharpText.gameObject.SetActive(_player.GetButtonDown(RewiredConsts.Action.PianoSostenido) ||
+                                           _player.GetButton(RewiredConsts.Action.PianoSostenido));
             scaleText.text = (_currentOctave + 4).ToString();
         }
 
@@ -359,7 +359,7 @@ public class PianoController : MonoBehaviour
         {
             yield return new WaitUntil(() => _player.GetAnyButtonDown());
 
-            if (_player.GetButtonDown(RewiredConsts.Action.UIElementCancelAction))
+            if (_player.GetButtonDown(RewiredConsts.Action.PianoBack))
             {
                 foreach (PianoPrompt prompt in currentPrompts)
                 {
@@ -377,10 +377,10 @@ public class PianoController : MonoBehaviour
 
             #region C
 
-            if (_player.GetButtonDown(RewiredConsts.Action.PianoC))
+            if (_player.GetButtonDown(RewiredConsts.Action.PianoDO))
             {
-                if (_player.GetButtonDown(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButton(RewiredConsts.Action.PianoSharp))
+                if (_player.GetButtonDown(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButton(RewiredConsts.Action.PianoSostenido))
                 {
                     PlayNote(PianoNote.DOs, _currentOctave);
                     PlacePrompt(PianoNote.DOs, true, currentPrompts);
@@ -392,7 +392,7 @@ public class PianoController : MonoBehaviour
                 }
             }
 
-            if (_player.GetButtonDown(RewiredConsts.Action.PianoCs))
+            if (_player.GetButtonDown(RewiredConsts.Action.PianoDO_))
             {
                 PlayNote(PianoNote.DOs, _currentOctave);
                 PlacePrompt(PianoNote.DOs, true, currentPrompts);
@@ -402,10 +402,10 @@ public class PianoController : MonoBehaviour
 
             #region D
 
-            if (_player.GetButtonDown(RewiredConsts.Action.PianoD))
+            if (_player.GetButtonDown(RewiredConsts.Action.PianoRE))
             {
-                if (_player.GetButtonDown(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButton(RewiredConsts.Action.PianoSharp))
+                if (_player.GetButtonDown(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButton(RewiredConsts.Action.PianoSostenido))
                 {
                     PlayNote(PianoNote.REs, _currentOctave);
                     PlacePrompt(PianoNote.REs, true, currentPrompts);
@@ -417,7 +417,7 @@ public class PianoController : MonoBehaviour
                 }
             }
 
-            if (_player.GetButtonDown(RewiredConsts.Action.PianoDs))
+            if (_player.GetButtonDown(RewiredConsts.Action.PianoRE_))
             {
                 PlayNote(PianoNote.REs, _currentOctave);
                 PlacePrompt(PianoNote.REs, true, currentPrompts);
@@ -427,10 +427,10 @@ public class PianoController : MonoBehaviour
 
             #region E
 
-            if (_player.GetButtonDown(RewiredConsts.Action.PianoE))
+            if (_player.GetButtonDown(RewiredConsts.Action.PianoMI))
             {
-                if (_player.GetButtonDown(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButton(RewiredConsts.Action.PianoSharp))
+                if (_player.GetButtonDown(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButton(RewiredConsts.Action.PianoSostenido))
                 {
                     PlayNote(PianoNote.FA, _currentOctave);
                     PlacePrompt(PianoNote.MI, true, currentPrompts);
@@ -442,7 +442,7 @@ public class PianoController : MonoBehaviour
                 }
             }
 
-            if (_player.GetButtonDown(RewiredConsts.Action.PianoEs))
+            if (_player.GetButtonDown(RewiredConsts.Action.PianoMI_))
             {
                 PlayNote(PianoNote.FA, _currentOctave);
                 PlacePrompt(PianoNote.MI, true, currentPrompts);
@@ -452,10 +452,10 @@ public class PianoController : MonoBehaviour
 
             #region F
 
-            if (_player.GetButtonDown(RewiredConsts.Action.PianoF))
+            if (_player.GetButtonDown(RewiredConsts.Action.PianoFA))
             {
-                if (_player.GetButtonDown(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButton(RewiredConsts.Action.PianoSharp))
+                if (_player.GetButtonDown(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButton(RewiredConsts.Action.PianoSostenido))
                 {
                     PlayNote(PianoNote.FAs, _currentOctave);
                     PlacePrompt(PianoNote.FAs, true, currentPrompts);
@@ -467,7 +467,7 @@ public class PianoController : MonoBehaviour
                 }
             }
 
-            if (_player.GetButtonDown(RewiredConsts.Action.PianoFs))
+            if (_player.GetButtonDown(RewiredConsts.Action.PianoFA_))
             {
                 PlayNote(PianoNote.FAs, _currentOctave);
                 PlacePrompt(PianoNote.FAs, true, currentPrompts);
@@ -477,10 +477,10 @@ public class PianoController : MonoBehaviour
 
             #region G
 
-            if (_player.GetButtonDown(RewiredConsts.Action.PianoG))
+            if (_player.GetButtonDown(RewiredConsts.Action.PianoSOL))
             {
-                if (_player.GetButtonDown(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButton(RewiredConsts.Action.PianoSharp))
+                if (_player.GetButtonDown(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButton(RewiredConsts.Action.PianoSostenido))
                 {
                     PlayNote(PianoNote.SOLs, _currentOctave);
                     PlacePrompt(PianoNote.SOLs, true, currentPrompts);
@@ -492,7 +492,7 @@ public class PianoController : MonoBehaviour
                 }
             }
 
-            if (_player.GetButtonDown(RewiredConsts.Action.PianoGs))
+            if (_player.GetButtonDown(RewiredConsts.Action.PianoSOL_))
             {
                 PlayNote(PianoNote.SOLs, _currentOctave);
                 PlacePrompt(PianoNote.SOLs, true, currentPrompts);
@@ -502,10 +502,10 @@ public class PianoController : MonoBehaviour
 
             #region A
 
-            if (_player.GetButtonDown(RewiredConsts.Action.PianoA))
+            if (_player.GetButtonDown(RewiredConsts.Action.PianoLA))
             {
-                if (_player.GetButtonDown(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButton(RewiredConsts.Action.PianoSharp))
+                if (_player.GetButtonDown(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButton(RewiredConsts.Action.PianoSostenido))
                 {
                     PlayNote(PianoNote.LAs, _currentOctave);
                     PlacePrompt(PianoNote.LAs, true, currentPrompts);
@@ -517,7 +517,7 @@ public class PianoController : MonoBehaviour
                 }
             }
 
-            if (_player.GetButtonDown(RewiredConsts.Action.PianoAs))
+            if (_player.GetButtonDown(RewiredConsts.Action.PianoLA_))
             {
                 PlayNote(PianoNote.LAs, _currentOctave);
                 PlacePrompt(PianoNote.LAs, true, currentPrompts);
@@ -527,10 +527,10 @@ public class PianoController : MonoBehaviour
 
             #region B
 
-            if (_player.GetButtonDown(RewiredConsts.Action.PianoB))
+            if (_player.GetButtonDown(RewiredConsts.Action.PianoSI))
             {
-                if (_player.GetButtonDown(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButton(RewiredConsts.Action.PianoSharp))
+                if (_player.GetButtonDown(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButton(RewiredConsts.Action.PianoSostenido))
                 {
                     PlayNote(PianoNote.DO, _currentOctave + 1);
                     PlacePrompt(PianoNote.SI, true, currentPrompts);
@@ -542,7 +542,7 @@ public class PianoController : MonoBehaviour
                 }
             }
 
-            if (_player.GetButtonDown(RewiredConsts.Action.PianoBs))
+            if (_player.GetButtonDown(RewiredConsts.Action.PianoSI_))
             {
                 PlayNote(PianoNote.DO, _currentOctave + 1);
                 PlacePrompt(PianoNote.SI, true, currentPrompts);
@@ -731,7 +731,7 @@ public class PianoController : MonoBehaviour
                 scaleText.text = (_currentOctave + 4).ToString();
             }
 
-            if (_player.GetButtonDown(RewiredConsts.Action.UIElementCancelAction))
+            if (_player.GetButtonDown(RewiredConsts.Action.PianoBack))
             {
                 foreach (PianoPrompt prompt2 in _pianoPrompts)
                 {
@@ -747,12 +747,12 @@ public class PianoController : MonoBehaviour
                 yield break;
             }
 
-            if (_player.GetButtonDown(RewiredConsts.Action.PianoC) ||
-                _player.GetButtonDown(RewiredConsts.Action.PianoCs))
+            if (_player.GetButtonDown(RewiredConsts.Action.PianoDO) ||
+                _player.GetButtonDown(RewiredConsts.Action.PianoDO_))
             {
-                if (_player.GetButtonDown(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButton(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButtonDown(RewiredConsts.Action.PianoCs))
+                if (_player.GetButtonDown(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButton(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButtonDown(RewiredConsts.Action.PianoDO_))
                 {
                     if (pianoNote == PianoNote.DOs)
                     {
@@ -795,12 +795,12 @@ public class PianoController : MonoBehaviour
                     }
                 }
             }
-            else if (_player.GetButtonDown(RewiredConsts.Action.PianoD) ||
-                     _player.GetButtonDown(RewiredConsts.Action.PianoDs))
+            else if (_player.GetButtonDown(RewiredConsts.Action.PianoRE) ||
+                     _player.GetButtonDown(RewiredConsts.Action.PianoRE_))
             {
-                if (_player.GetButtonDown(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButton(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButtonDown(RewiredConsts.Action.PianoDs))
+                if (_player.GetButtonDown(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButton(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButtonDown(RewiredConsts.Action.PianoRE_))
                 {
                     if (pianoNote == PianoNote.REs)
                     {
@@ -843,12 +843,12 @@ public class PianoController : MonoBehaviour
                     }
                 }
             }
-            else if (_player.GetButtonDown(RewiredConsts.Action.PianoE) ||
-                     _player.GetButtonDown(RewiredConsts.Action.PianoEs))
+            else if (_player.GetButtonDown(RewiredConsts.Action.PianoMI) ||
+                     _player.GetButtonDown(RewiredConsts.Action.PianoMI_))
             {
-                if (_player.GetButtonDown(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButton(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButtonDown(RewiredConsts.Action.PianoEs))
+                if (_player.GetButtonDown(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButton(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButtonDown(RewiredConsts.Action.PianoMI_))
                 {
                     if (pianoNote == PianoNote.FA)
                     {
@@ -891,12 +891,12 @@ public class PianoController : MonoBehaviour
                     }
                 }
             }
-            else if (_player.GetButtonDown(RewiredConsts.Action.PianoF) ||
-                     _player.GetButtonDown(RewiredConsts.Action.PianoFs))
+            else if (_player.GetButtonDown(RewiredConsts.Action.PianoFA) ||
+                     _player.GetButtonDown(RewiredConsts.Action.PianoFA_))
             {
-                if (_player.GetButtonDown(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButton(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButtonDown(RewiredConsts.Action.PianoFs))
+                if (_player.GetButtonDown(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButton(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButtonDown(RewiredConsts.Action.PianoFA_))
                 {
                     if (pianoNote == PianoNote.FAs)
                     {
@@ -939,12 +939,12 @@ public class PianoController : MonoBehaviour
                     }
                 }
             }
-            else if (_player.GetButtonDown(RewiredConsts.Action.PianoG) ||
-                     _player.GetButtonDown(RewiredConsts.Action.PianoGs))
+            else if (_player.GetButtonDown(RewiredConsts.Action.PianoSOL) ||
+                     _player.GetButtonDown(RewiredConsts.Action.PianoSOL_))
             {
-                if (_player.GetButtonDown(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButton(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButtonDown(RewiredConsts.Action.PianoGs))
+                if (_player.GetButtonDown(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButton(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButtonDown(RewiredConsts.Action.PianoSOL_))
                 {
                     if (pianoNote == PianoNote.SOLs)
                     {
@@ -987,12 +987,12 @@ public class PianoController : MonoBehaviour
                     }
                 }
             }
-            else if (_player.GetButtonDown(RewiredConsts.Action.PianoA) ||
-                     _player.GetButtonDown(RewiredConsts.Action.PianoAs))
+            else if (_player.GetButtonDown(RewiredConsts.Action.PianoLA) ||
+                     _player.GetButtonDown(RewiredConsts.Action.PianoLA_))
             {
-                if (_player.GetButtonDown(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButton(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButtonDown(RewiredConsts.Action.PianoAs))
+                if (_player.GetButtonDown(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButton(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButtonDown(RewiredConsts.Action.PianoLA_))
                 {
                     if (pianoNote == PianoNote.LAs)
                     {
@@ -1035,12 +1035,12 @@ public class PianoController : MonoBehaviour
                     }
                 }
             }
-            else if (_player.GetButtonDown(RewiredConsts.Action.PianoB) ||
-                     _player.GetButtonDown(RewiredConsts.Action.PianoBs))
+            else if (_player.GetButtonDown(RewiredConsts.Action.PianoSI) ||
+                     _player.GetButtonDown(RewiredConsts.Action.PianoSI_))
             {
-                if (_player.GetButtonDown(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButton(RewiredConsts.Action.PianoSharp) ||
-                    _player.GetButtonDown(RewiredConsts.Action.PianoBs))
+                if (_player.GetButtonDown(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButton(RewiredConsts.Action.PianoSostenido) ||
+                    _player.GetButtonDown(RewiredConsts.Action.PianoSI_))
                 {
                     if (pianoNote == PianoNote.DO)
                     {
@@ -1256,11 +1256,11 @@ public class PianoController : MonoBehaviour
         {
             float startNewLoopTime = Time.time;
 
-            yield return new WaitUntil(() => _player.GetButtonDown(RewiredConsts.Action.UIElementCancelAction) ||
+            yield return new WaitUntil(() => _player.GetButtonDown(RewiredConsts.Action.PianoBack) ||
                                              Time.time - startNewLoopTime >= timeBetweenKingPlayingPiano ||
                                              Time.time - startPlayTime >= musicClipLenght);
 
-            if (_player.GetButtonDown(RewiredConsts.Action.UIElementCancelAction) ||
+            if (_player.GetButtonDown(RewiredConsts.Action.PianoBack) ||
                 Time.time - startPlayTime >= musicClipLenght)
             {
                 break;

@@ -30,7 +30,7 @@ public class ScrLightAura2D : MonoBehaviour
             // Dibujamos los rays
             for (int j = 0; j < vertices.Length; j++)
             {
-                Vector2 vertextPos = shadowcastObjects[i].transform.TransformPoint(vertices[j]) - _kingPos;
+                Vector2 vertextPos = (Vector2)shadowcastObjects[i].transform.TransformPoint(vertices[j]) - _kingPos;
                 
                 // Trigonometry
                 // if can't reach a vertex (bc radius it doesnt touch the vertice) do nothing, else dibuja la ray al vertice /extremo/esquina

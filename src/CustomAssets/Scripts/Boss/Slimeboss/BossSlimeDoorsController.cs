@@ -14,7 +14,7 @@ public class BossSlimeDoorsController : MonoBehaviour
             Destroy(GameObject.FindGameObjectWithTag("BossSlime"));
             rigthDoor.ResetPositionWhenPlayerRespawns = true;
             leftDoor.ResetPositionWhenPlayerRespawns = true;
-            KingVariables._Character.EnableController();
+            KingVariables._skillController.EnableController();
         }
     }
 

@@ -3,7 +3,6 @@ using DG.Tweening;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Feedbacks;
 using MoreMountains.Tools;
-using Scripts.Managers;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 

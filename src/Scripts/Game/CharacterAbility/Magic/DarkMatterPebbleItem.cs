@@ -4,7 +4,6 @@ using DG.Tweening;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Feedbacks;
 using MoreMountains.Tools;
-using EasyPerformant;
 using Scripts.Controller.AchievementControllers;
 using UnityEngine;
 

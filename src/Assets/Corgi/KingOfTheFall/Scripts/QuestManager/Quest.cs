@@ -18,9 +18,9 @@ public class Quest {
    public bool Started => _currentStageIndex > 0;
    public bool Completed => _currentStageIndex >= Stages.Count - 1;
 
-   public Quest(QuestManager.QuestId questId, bool mainStory, string title, List<QuestStage> stages) {
+   public Quest(QuestManager.QuestId questId, bool completed, string title, List<QuestStage> stages) {
       Id = questId;
-      MainStory = mainStory;
+      MainStory = completed;
       Title = title;
       Stages = stages;
    }

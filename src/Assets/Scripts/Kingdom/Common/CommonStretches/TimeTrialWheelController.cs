@@ -2,7 +2,6 @@ using System.Collections;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Feedbacks;
 using MoreMountains.Tools;
-using Plugins.Rewired.Scripts.Rewired.UI.ControlMapper;
 using Rewired;
 using TMPro;
 using UnityEngine;
@@ -91,12 +90,12 @@ public class TimeTrialWheelController : MonoBehaviour
 
         if (!_onMenu)
         {
-            if (_player.GetButtonDown((int)ReInputActions.BACK_BUTTON_ELEMENTARY))
+            if (_player.GetButtonDown((int)RewiredConsts.Action.UICancel))
             {
                 CloseWheel();
             }
 
-            switch (_player.GetAxis((int)ReInputActions.TOP_MOVE_INPUT))
+            switch (_player.GetAxis((int)RewiredConsts.Action.UIHorizontal))
             {
                 case > 0.2f:
                     StartCoroutine(MoveWheelCoroutine(true));
@@ -106,7 +105,7 @@ public class TimeTrialWheelController : MonoBehaviour
                     break;
             }
 
-            if (!_player.GetButtonDown((int)ReInputActions.CONFIRM_ACTION_BUTTON_ELEMENTARY)) return;
+            if (!_player.GetButtonDown((int)RewiredConsts.Action.UISubmit)) return;
             if (lockedGameObject.activeSelf)
             {
                 deniedFeedbacks.Play();
@@ -118,7 +117,7 @@ public class TimeTrialWheelController : MonoBehaviour
             menuParent.SetActive(true);
         }
 
-        if (!_onMenu || !_player.GetButtonDown((int)ReInputActions.BACK_BUTTON_ELEMENTARY)) return;
+        if (!_onMenu || !_player.GetButtonDown((int)RewiredConsts.Action.UICancel)) return;
         GoBack();
     }
 

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Controller;
-using Corgi;
 using DG.Tweening;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Feedbacks;

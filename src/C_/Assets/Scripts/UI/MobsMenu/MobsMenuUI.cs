@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MoreMountains.Feedbacks;
 using Rewired;
-using Scripts.Controller.GlobalControllers.AudioControllers;
 using Scripts.Controller.MobsCollectionControllers;
 using TMPro;
 using UnityEngine;

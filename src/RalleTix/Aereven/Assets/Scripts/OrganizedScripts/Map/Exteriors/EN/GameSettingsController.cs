@@ -64,7 +64,7 @@ public class GameSettingsController : MonoBehaviour
     private void Update() {
         if ( _pressedLanguage && player != null )
         {
-            if (player.GetButtonDown(RewiredConsts.Action.UIRightMoveY) || player.GetButtonDown(RewiredConsts.Action.UILeftMoveY))
+            if (player.GetButtonDown(RewiredConsts.Action.MainMenuVertical) || player.GetButtonDown(RewiredConsts.Action.UIVertical))
             {
                 CancelPressedLanguage();
             }
