@@ -206,10 +206,10 @@ public class MovingRoom : MonoBehaviour
         KingVariables._Character.Freeze();
         _buttonActivated.DisableZone();
 
-        var achievements = FindObjectsOfType<CrystalArrowController>(true);
+        var achievements = FindObjectsOfType<NewCrystalArrowController>(true);
         foreach (var a in achievements)
         {
-            a.StartCoroutine("DestroyObject");
+            a.DestroyObject();
         }
         
         ProCamera2D.Instance.RemoveCameraTarget(KingVariables._Character.CameraTarget.transform);
