@@ -1,4 +1,4 @@
-using _0___Aeternum.Scripts.Controller.ExternalContent;
+using _0___Telvitor.Scripts.Controller.ExternalContent;
 using DG.Tweening;
 using MoreMountains.Tools;
 using UnityEngine;

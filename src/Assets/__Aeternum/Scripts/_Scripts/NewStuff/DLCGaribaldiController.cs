@@ -1,4 +1,3 @@
-using _0___Aeternum.Scripts.Controller.ExternalContent;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Tools;
 using UnityEngine;

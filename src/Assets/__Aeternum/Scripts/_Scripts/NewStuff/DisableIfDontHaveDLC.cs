@@ -1,4 +1,4 @@
-using _0___Aeternum.Scripts.Controller.ExternalContent;
+using _0___Telvitor.Scripts.Controller.ExternalContent;
 using UnityEngine;
 
 public class DisableIfDontHaveDLC : MonoBehaviour
