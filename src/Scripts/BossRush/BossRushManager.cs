@@ -375,7 +375,7 @@ public class BossRushManager : PersistentSingleton<BossRushManager>
     /// </summary>
     public void KingDefeated(float bossHealthLeft)
     {
-        if (BossRush == null || _over)
+        if (BossRush == null || _over || _bossRush.completed)
             return;
 
         if (_bossRush.mode == BossRushMode.Single)
