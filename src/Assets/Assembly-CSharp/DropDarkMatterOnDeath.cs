@@ -64,7 +64,7 @@ public class DropDarkMatterOnDeath : MonoBehaviour
                 expAmount = isSlime ? _health.MaximumHealth / 2 : _health.MaximumHealth;   
             }
 
-            if (GameManager.Instance._difficulty == GameManager.GalsavioDifficulty.Easy)
+            if (GameManager.Instance._difficulty == Difficulty.Easy)
             {
                 expAmount = (int)(expAmount * easyModeMultiplier);
             }

@@ -31,7 +31,7 @@ public class ListAudioFungusFeedBack : MMFeedback
 
         var clip = clips[clipIndex];
         int id;
-        var typeAudio = clip.name.ToLower().Contains("rey") ? AudioManager.AudioType.Dialog2 : AudioManager.AudioType.Dialog;
+        var typeAudio = clip.name.ToLower().Contains("rey") ? AudioManager.AudioType.KingDialog : AudioManager.AudioType.Dialog;
         id = AudioManager.Instance.PlayClip(typeAudio, clip, loop,stoppable, true, mutable, Scalable,volume, 1, fadeIn, -1, -1, true);
         if (stoppable) _audioIds.Add(id);
 

@@ -232,7 +232,7 @@ public class AchievementActivatedFeedback : MMFeedback
     private void EasyModeKillBoss()
     {
         if (orderType == AchievementActivationOrderType.EndBattle
-            && PersistentSingleton<GameManager>.Instance._difficulty == GameManager.Difficulty.EASY)
+            && PersistentSingleton<GameManager>.Instance._difficulty == Difficulty.Easy)
         {
             Debug.Log("KillBoss on EasyMode");
             ESAsync.Save<bool>(AchievementRestrictiveConstants.NeverKillBossOnEasyMode, false);

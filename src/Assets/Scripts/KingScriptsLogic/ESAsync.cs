@@ -167,7 +167,7 @@ public class ESAsync
         _globalFile?.Save(key, value);
     }
 
-    public static T LoadGlobal<T>(string key, T defaultValue)
+    public static T LoadGlobal<T>(string key, T defaultValue = default)
     {
         if (_globalFile != null) return _globalFile.Load(key, defaultValue);
 
@@ -225,7 +225,7 @@ public class ESAsync
         _saveFiles[_currentSaveSlot].Save(key, value);
     }
 
-    public static T Load<T>(string key, T defaultValue)
+    public static T Load<T>(string key, T defaultValue = default)
     {
         if (_currentSaveSlot >= 0 && _saveFiles[_currentSaveSlot] != null)
             return _saveFiles[_currentSaveSlot].Load(key, defaultValue);

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using MoreMountains.CorgiEngine;
-using static GlobalRarityReference;
 
 public class QuestManager : PersistentSingleton<QuestManager>
 {
@@ -113,7 +112,7 @@ public class QuestManager : PersistentSingleton<QuestManager>
             return;
         }
         
-        if (quest.CurrentStageIndex != stage && quest.Stages.Count - 1 == stage && (int)GameManager.Instance._difficulty == (int)DifficultyEnum.Easy)
+        if (quest.CurrentStageIndex != stage && quest.Stages.Count - 1 == stage && (int)GameManager.Instance._difficulty == (int)Difficulty.Easy)
         {
             ESAsync.Save(AchievementRestrictiveConstants.NeverFinishQuestOnEasyMode, false);
         }

@@ -7,7 +7,7 @@ public class HeartPieceItem : PickableItem
 {
     protected override void Pick()
     {
-        if (GameManager.Instance._difficulty == GameDifficulty.Easy)
+        if (GameManager.Instance._difficulty == Difficulty.Easy)
         {
             Debug.Log("HeartPieceItemPicked on EasyMode");
             ESAsync.Save(AchievementRestrictiveConstants.NeverPickHealthOnEasyMode, false);

@@ -20,7 +20,7 @@ public class SkillPointItem : PickableItem
 
     protected virtual IEnumerator PickCoroutine()
     {
-        if (GameManager.Instance._difficulty == GameDifficulty.Easy)
+        if (GameManager.Instance._difficulty == Difficulty.Easy)
         {
             Debug.Log("SkillPointItem Picked on EasyMode");
             ESAsync.Save(AchievementRestrictiveConstants.NeverPickSkillPointOnEasyMode, false);

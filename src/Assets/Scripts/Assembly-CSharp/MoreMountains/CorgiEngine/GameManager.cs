@@ -246,7 +246,7 @@ namespace MoreMountains.CorgiEngine
 		public bool firstSave = true;
 		
 		
-		public PauseMenu PauseMenu { get; set; }
+		public MenuPauseController PauseMenu { get; set; }
 
 		public bool PauseMenuOpen
 		{
