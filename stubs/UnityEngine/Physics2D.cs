@@ -444,6 +444,8 @@ namespace UnityEngine
 
         public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
             Sweep(Shape.Box(origin, size * 0.5f, angle), direction, distance, MaskFilter(layerMask)).FirstOrDefault();
+        public static int BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results, float distance = Mathf.Infinity) =>
+            Fill(Sweep(Shape.Box(origin, size * 0.5f, angle), direction, distance, c => contactFilter.Accepts(c)), results);
         public static RaycastHit2D[] BoxCastAll(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
             Sweep(Shape.Box(origin, size * 0.5f, angle), direction, distance, MaskFilter(layerMask)).ToArray();
         public static int BoxCastNonAlloc(Vector2 origin, Vector2 size, float angle, Vector2 direction, RaycastHit2D[] results, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>

@@ -13,6 +13,8 @@ namespace MoreMountains.CorgiEngine
         public MMFeedbacks PickFeedbacks;
         public bool DisableObjectOnPick = true;
         public bool AutoPick;
+        // Seconds an auto-picked item waits before it picks itself.
+        public float autoPickTime;
         // Whether the item can be picked now (this game's items become pickable after a delay).
         public bool pickable = true;
 
@@ -29,7 +31,7 @@ namespace MoreMountains.CorgiEngine
 
         protected virtual IEnumerator AutoPickCoroutine()
         {
-            yield return null;
+            yield return new WaitForSeconds(autoPickTime);
             PickFeedbacks?.PlayFeedbacks(transform.position);
             Pick();
             onPick?.Invoke();

@@ -18,11 +18,12 @@ namespace MoreMountains.Tools
         public float FollowPositionSpeed = 10f;
         public float FollowRotationSpeed = 10f;
 
-        // The game's own: the offset is left out, the minion follows its bow, its boss, its laser light.
+        // The game's own: the offset is left out, the minion follows its bow, its boss, its laser light; the minion's animator.
         public bool cancelOffset;
         public bool followingBow;
         public MonoBehaviour kingCopyBossController;
         public GameObject laserLightGeneral;
+        public Animator animator;
 
         static MMFollowTarget() => EngineLoop.ResetHooks.Add(() => AimingAid = false);
 

@@ -8,9 +8,11 @@ namespace UnityEngine
     {
         [SerializeField] RenderMode m_RenderMode;
         [SerializeField] Camera m_Camera;
+        [SerializeField] float m_PlaneDistance = 100f;
 
         public RenderMode renderMode { get => m_RenderMode; set => m_RenderMode = value; }
         public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
+        public float planeDistance { get => m_PlaneDistance; set => m_PlaneDistance = value; }
 
         // Nothing is laid out or drawn: there is nothing to bring up to date.
         public static void ForceUpdateCanvases() { }
