@@ -27,12 +27,8 @@ namespace _0___Telvitor.Scripts.Controller.ExternalContent
         public bool CheckContent(ExternalContentType contentType)
         {
             var owned = OwnedOnSteam(contentType);
-            var key = $"ValidatedContent{contentType}";
 
-            if (ESAsync.LoadGlobal(key, false) != owned)
-            {
-                ESAsync.SaveGlobal(key, owned);
-            }
+            ESAsync.SaveGlobal($"ValidatedContent{contentType}", owned);
 
             return owned;
         }
