@@ -146,6 +146,7 @@ public class PlayFabManager : MonoBehaviour
         requestEnded = false;
         PlayFabClientAPI.UpdateUserTitleDisplayName(request, (UpdateUserTitleDisplayNameResult updateResult) =>
         {
+            _userInfo.TitleInfo.DisplayName = updateResult.DisplayName;
             requestEnded = true;
             _error = false;
         }, (PlayFabError playFabError) =>
