@@ -42,7 +42,7 @@ public class DragonSlimeBlueController : MonoBehaviour
     [SerializeField] MMFeedbacks patrolFeedbacks;
 
     CorgiController _corgiController;
-    AIActionPatrolTelvitor _aiActionPatrolTelvitor;
+    AIActionPatrolAeternum _aiActionPatrolTelvitor;
     Character _character;
     Health _health;
     bool _canDrop = true;
@@ -57,7 +57,7 @@ public class DragonSlimeBlueController : MonoBehaviour
     void Awake()
     {
         _corgiController = GetComponent<CorgiController>();
-        _aiActionPatrolTelvitor = GetComponent<AIActionPatrolTelvitor>();
+        _aiActionPatrolTelvitor = GetComponent<AIActionPatrolAeternum>();
         _character = GetComponent<Character>();
         _health = GetComponent<Health>();
         _animator = GetComponent<Animator>();

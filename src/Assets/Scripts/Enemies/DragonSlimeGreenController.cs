@@ -43,7 +43,7 @@ public class DragonSlimeGreenController : MonoBehaviour
     [SerializeField] MMFeedbacks patrolFeedbacks;
 
     CorgiController _corgiController;
-    AIActionPatrolTelvitor _aiActionPatrolTelvitor;
+    AIActionPatrolAeternum _aiActionPatrolTelvitor;
     Character _character;
     Health _health;
     bool _canDrop = true;
@@ -58,7 +58,7 @@ public class DragonSlimeGreenController : MonoBehaviour
     void Awake()
     {
         _corgiController = GetComponent<CorgiController>();
-        _aiActionPatrolTelvitor = GetComponent<AIActionPatrolTelvitor>();
+        _aiActionPatrolTelvitor = GetComponent<AIActionPatrolAeternum>();
         _character = GetComponent<Character>();
         _health = GetComponent<Health>();
         _animator = GetComponent<Animator>();

@@ -39,7 +39,7 @@ public class InfiniteSlimeController : MonoBehaviour
     private bool _canDrop = true;
 
     private CorgiController _corgiController;
-    private AIActionPatrolTelvitor _aiActionPatrolTelvitor;
+    private AIActionPatrolAeternum _aiActionPatrolTelvitor;
     private Character _character;
     private Health _health;
 
@@ -57,7 +57,7 @@ public class InfiniteSlimeController : MonoBehaviour
     private void Awake()
     {
         _corgiController = GetComponent<CorgiController>();
-        _aiActionPatrolTelvitor = GetComponent<AIActionPatrolTelvitor>();
+        _aiActionPatrolTelvitor = GetComponent<AIActionPatrolAeternum>();
         _character = GetComponent<Character>();
         _health = GetComponent<Health>();
         _animator = GetComponent<Animator>();

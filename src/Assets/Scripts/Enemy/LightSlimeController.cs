@@ -40,7 +40,7 @@ public class LightSlimeController : MonoBehaviour
     private bool _canDrop = true;
 
     private CorgiController _corgiController;
-    private AIActionPatrolTelvitor _aiActionPatrolTelvitor;
+    private AIActionPatrolAeternum _aiActionPatrolTelvitor;
     private Character _character;
     private Health _health;
 
@@ -58,7 +58,7 @@ public class LightSlimeController : MonoBehaviour
     private void Awake()
     {
         _corgiController = GetComponent<CorgiController>();
-        _aiActionPatrolTelvitor = GetComponent<AIActionPatrolTelvitor>();
+        _aiActionPatrolTelvitor = GetComponent<AIActionPatrolAeternum>();
         _character = GetComponent<Character>();
         _health = GetComponent<Health>();
         _animator = GetComponent<Animator>();

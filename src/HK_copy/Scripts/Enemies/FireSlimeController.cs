@@ -32,7 +32,7 @@ public class FireSlimeController : MonoBehaviour
 	private static readonly int Status = Animator.StringToHash("status");
 
 	private CorgiController _corgiController;
-	private AIActionPatrolTelvitor _aiActionPatrolTelvitor;
+	private AIActionPatrolAeternum _aiActionPatrolTelvitor;
 	private Character _character;
 	private Health _health;
 
@@ -46,7 +46,7 @@ public class FireSlimeController : MonoBehaviour
 	private void Awake()
 	{
 		_corgiController = GetComponent<CorgiController>();
-		_aiActionPatrolTelvitor = GetComponent<AIActionPatrolTelvitor>();
+		_aiActionPatrolTelvitor = GetComponent<AIActionPatrolAeternum>();
 		_character = GetComponent<Character>();
 		_health = GetComponent<Health>();
 		_animator = GetComponent<Animator>();

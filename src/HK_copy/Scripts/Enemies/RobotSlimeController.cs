@@ -34,7 +34,7 @@ public class RobotSlimeController : MonoBehaviour
 	private static readonly int AnimatorExplosion = Animator.StringToHash("Explosion");
 
 	private CorgiController _corgiController;
-	private AIActionPatrolTelvitor _aiActionPatrolTelvitor;
+	private AIActionPatrolAeternum _aiActionPatrolTelvitor;
 	private Character _character;
 	private Health _health;
 
@@ -51,7 +51,7 @@ public class RobotSlimeController : MonoBehaviour
 	private void Awake()
 	{
 		_corgiController = GetComponent<CorgiController>();
-		_aiActionPatrolTelvitor = GetComponent<AIActionPatrolTelvitor>();
+		_aiActionPatrolTelvitor = GetComponent<AIActionPatrolAeternum>();
 		_character = GetComponent<Character>();
 		_health = GetComponent<Health>();
 		_animator = GetComponent<Animator>();

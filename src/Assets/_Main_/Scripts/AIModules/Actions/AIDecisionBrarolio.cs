@@ -15,7 +15,7 @@ public abstract class AIDecisionBrarolio : AIDecision
 
     protected AIActionPatrol aiActionPatrol;
     protected AIActionFlyPatrol aiActionFlyPatrol;
-    protected DetectorLineTelvitor detectorLineTelvitor;
+    protected DetectorLineAeternum detectorLineTelvitor;
 
     protected virtual void Awake()
     {
@@ -30,6 +30,6 @@ public abstract class AIDecisionBrarolio : AIDecision
 
         aiActionPatrol = GetComponent<AIActionPatrol>();
         aiActionFlyPatrol = GetComponent<AIActionFlyPatrol>();
-        detectorLineTelvitor = GetComponent<DetectorLineTelvitor>();
+        detectorLineTelvitor = GetComponent<DetectorLineAeternum>();
     }
 }

@@ -12,7 +12,7 @@ public class AIDecisionDamagedBy : AIDecisionBrarolio
     private bool _damaged;
 
     [SerializeField] private bool increaseDetectionForSeconds;
-    [SerializeField] private DetectorLineTelvitor _detectorLineTelvitor;
+    [SerializeField] private DetectorLineAeternum _detectorLineTelvitor;
 
     private float ogW, ogD;
 
