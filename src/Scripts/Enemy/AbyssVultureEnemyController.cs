@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using MoreMountains.CorgiEngine.Extensions;
 using MoreMountains.Feedbacks;
 using NaughtyAttributes;
 using UnityEngine;

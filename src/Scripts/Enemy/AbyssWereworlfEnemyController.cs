@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
 using MoreMountains.CorgiEngine;
-using MoreMountains.CorgiEngine.Extensions;
 using MoreMountains.Feedbacks;
 using NaughtyAttributes;
 using UnityEngine;

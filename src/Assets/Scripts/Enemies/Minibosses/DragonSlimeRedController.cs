@@ -2,6 +2,7 @@ using System.Collections;
 using DG.Tweening;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Feedbacks;
+using MoreMountains.Tools;
 using UnityEngine;
 
 public class DragonSlimeRedController : MonoBehaviour
