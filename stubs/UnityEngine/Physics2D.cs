@@ -273,10 +273,13 @@ namespace UnityEngine
             return n;
         }
 
-        public int Cast(Vector2 direction, RaycastHit2D[] results, float distance = Mathf.Infinity)
+        public int Cast(Vector2 direction, RaycastHit2D[] results, float distance = Mathf.Infinity) =>
+            Cast(direction, new ContactFilter2D().NoFilter(), results, distance);
+        public int Cast(Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results, float distance = Mathf.Infinity)
         {
             var own = Colliders().ToList();
-            var hits = own.SelectMany(c => Physics2D.Sweep(c.WorldShape(), direction, distance, o => !own.Contains(o))).OrderBy(h => h.distance).ToList();
+            var hits = own.SelectMany(c => Physics2D.Sweep(c.WorldShape(), direction, distance, o => !own.Contains(o) && contactFilter.Accepts(o)))
+                .OrderBy(h => h.distance).ToList();
             return Physics2D.Fill(hits, results);
         }
 
