@@ -48,11 +48,11 @@ namespace DG.Tweening
         }
 
         // A Vector3 tween on one axis (0 x, 1 y, 2 z): the other axes keep what the target holds.
-        internal static TweenerCore<Vector3, Vector3, VectorOptions> Axis(object target, DOGetter<Vector3> getter, DOSetter<Vector3> setter, int axis, float end, float duration)
+        internal static TweenerCore<Vector3, Vector3, VectorOptions> Axis(object target, DOGetter<Vector3> getter, DOSetter<Vector3> setter, int axis, float end, float duration, bool snapping = false)
         {
             var endValue = Vector3.zero;
             endValue[axis] = end;
-            var t = Vec3(target, getter, v => { var now = getter(); now[axis] = v[axis]; setter(now); }, endValue, duration);
+            var t = Vec3(target, getter, v => { var now = getter(); now[axis] = v[axis]; setter(now); }, endValue, duration, snapping);
             t.m_FixEnd = (a, b) => { var e = a; e[axis] = b[axis]; return e; };
             return t;
         }

@@ -12,8 +12,8 @@ namespace DG.Tweening
     {
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false) =>
             Tweens.Vec3(target, () => target.position, v => target.position = v, endValue, duration, snapping);
-        public static TweenerCore<Vector3, Vector3, VectorOptions> DOMoveX(this Transform target, float endValue, float duration) =>
-            Tweens.Axis(target, () => target.position, v => target.position = v, 0, endValue, duration);
+        public static TweenerCore<Vector3, Vector3, VectorOptions> DOMoveX(this Transform target, float endValue, float duration, bool snapping = false) =>
+            Tweens.Axis(target, () => target.position, v => target.position = v, 0, endValue, duration, snapping);
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOMoveY(this Transform target, float endValue, float duration) =>
             Tweens.Axis(target, () => target.position, v => target.position = v, 1, endValue, duration);
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOMoveZ(this Transform target, float endValue, float duration) =>

@@ -13,6 +13,14 @@ namespace FluffyUnderware.DevTools.Extensions
         }
 
         public static int IndexOf<T>(this T[] array, T item) => Array.IndexOf(array, item);
+
+        // A copy of the array without the element at the index.
+        public static T[] RemoveAt<T>(this T[] array, int index)
+        {
+            var list = new List<T>(array);
+            list.RemoveAt(index);
+            return list.ToArray();
+        }
     }
 
     public static class UnityExtensions

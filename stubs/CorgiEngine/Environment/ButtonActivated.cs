@@ -14,6 +14,7 @@ namespace MoreMountains.CorgiEngine
         public bool RequiresPlayerType = true;
         public int NumberOfActivations;
         public GameObject ButtonPrompt;
+        public bool UseVisualPrompt = true;
         public MMFeedbacks ActivationFeedback;
         public MMFeedbacks DeniedFeedback;
 
@@ -68,7 +69,7 @@ namespace MoreMountains.CorgiEngine
 
         public virtual void ShowPrompt()
         {
-            if (ButtonPrompt != null) ButtonPrompt.SetActive(true);
+            if (UseVisualPrompt && ButtonPrompt != null) ButtonPrompt.SetActive(true);
         }
 
         public virtual void HidePrompt()

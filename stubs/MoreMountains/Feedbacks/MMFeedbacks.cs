@@ -50,8 +50,12 @@ namespace MoreMountains.Feedbacks
 
         public virtual void PlayFeedbacks() => PlayFeedbacks(transform.position, 1.0f);
 
+        // This game's addition: while another MMFeedbacks overrides this one (a surface's own sounds ...), it plays instead.
+        [System.NonSerialized] public MMFeedbacks feedbacksOverride;
+
         public virtual void PlayFeedbacks(Vector3 position, float feedbacksIntensity = 1.0f)
         {
+            if (feedbacksOverride != null) { feedbacksOverride.PlayFeedbacks(position, feedbacksIntensity); return; }
             if (this == null || !gameObject.activeInHierarchy) return;
             if (!_initialized) Initialization();
             else GatherFeedbacks();
