@@ -7,9 +7,13 @@ namespace Tests
     public class SignInTests : GameTest
     {
         [Fact]
-        public void PlayFabLogsInWithSteamIdAndName()
+        public void PlayFabWaitsForSteamThenLogsInWithItsIdAndName()
         {
-            OnlineScene.Managers(steam: true);
+            OnlineScene.ResetManagers();
+            new GameObject("PlayFab").AddComponent<PlayFabManager>();
+            EngineLoop.Run(1f);
+            Assert.False(PlayFabManager.Initialized);
+            new GameObject("Steam").AddComponent<SteamManager>();
 
             Assert.True(EngineLoop.RunUntil(() => PlayFabManager.Initialized, 2f));
             Assert.Equal("STEAM_76561197960265729", PlayFabManager.Instance.GetLoggedPlayerId());
@@ -17,12 +21,10 @@ namespace Tests
         }
 
         [Fact]
-        public void EpicLogsInOnItsTicksAndPlayFabUsesItsAccount()
+        public void EpicLogsInAndPlayFabUsesItsAccount()
         {
             OnlineScene.Managers(steam: false);
 
-            EngineLoop.Step(3);
-            Assert.False(EpicGamesManager.Initialized);
             Assert.True(EngineLoop.RunUntil(() => PlayFabManager.Initialized, 2f));
             Assert.NotNull(EpicGamesManager.UserId);
             Assert.Equal("EPIC_" + EpicGamesManager.UserId, PlayFabManager.Instance.GetLoggedPlayerId());

@@ -35,7 +35,7 @@ namespace Tests.Scenes
             else go.AddComponent<EpicGamesManager>();
             go.AddComponent<PlayFabManager>();
             Set(go.AddComponent<LeaderboardManager>(), "leaderboards", System.Array.ConvertAll(boards,
-                id => new LeaderboardConfig { leaderboardId = id, firstRow = 0, lastRow = 10, refreshInterval = 30f }));
+                id => new LeaderboardConfig { leaderboardId = id, firstRow = 0, lastRow = 10, refreshInterval = 10f }));
             go.SetActive(true);
             return go;
         }

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Epic.OnlineServices.Auth;
 using System.Reflection;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Feedbacks;
@@ -25,6 +28,24 @@ namespace Tests.Scenes
                     wallClinging = true, lightArrowPermitted = true
                 };
             return trials;
+        }
+
+        // The King's scene with the trials' table and the online managers; the King's prefab parts that KingScene lacks
+        // and the trial reaches: his coin spawner (the quest's rewards; KingTransform would have found it) and the
+        // high fall feedbacks that the trial's portal stops.
+        public static KingScene Build(bool signedIn = true, Dictionary<string, object> save = null)
+        {
+            var king = KingScene.Build(save);
+            king.Game.timeTrials = Trials();
+            // Signed out: the Epic launcher passed no exchange code, so Epic's sign-in fails and PlayFab waits.
+            var managers = OnlineScene.Managers(signedIn, king.Game.timeTrials.Select(t => t.leaderBoardId).ToArray());
+            if (!signedIn) managers.GetComponent<EpicGamesManager>().m_LoginCredentialType = LoginCredentialType.ExchangeCode;
+            var spawner = Child(king.King, "DarkMatterSpawner").AddComponent<DarkMatterSpawner>();
+            OnlineScene.Set(spawner, "coinSpawnPoints", new Transform[0]);
+            KingVariables._darkMatterSpawner = spawner;
+            king.Character.highFallStartFeedbacks = Child(king.King, "HighFallStart").AddComponent<MMFeedbacks>();
+            EngineLoop.RunUntil(() => PlayFabManager.Initialized, 1f);
+            return king;
         }
 
         public static TimeTrialMonolithController Monolith(int index, int entryPoint)
@@ -66,7 +87,7 @@ namespace Tests.Scenes
 
         // The trial's course: the controller, its lines (their zones call StartTimeTrial and EndTimeTrial), and the
         // HUD's canvas with the board under it.
-        public static TimeTrialController Trial(int index, float readyTime)
+        public static TimeTrialController Trial(int index, float readyTime = 1f)
         {
             var go = new GameObject("TimeTrial");
             go.SetActive(false);
@@ -105,6 +126,8 @@ namespace Tests.Scenes
                 field.SetValue(owner, value);
             }
         }
+
+        public static T Get<T>(object owner, string field) => (T)OnlineScene.Get(owner, field);
 
         static GameObject Child(GameObject parent, string name)
         {
