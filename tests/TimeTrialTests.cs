@@ -22,13 +22,14 @@ namespace Tests
             Assert.Equal(KingScene.Level, ESAsync.Load("TrialLastSceneName", ""));
             Assert.Equal(5, ESAsync.Load("TrialLastSceneIndex", 0));
             Assert.Contains(GameManager.Instance.PointsOfEntry, p => p.LevelName == "Trial2" && p.PointOfEntryIndex == 0);
+            Assert.Empty(EngineLoop.Errors);
         }
 
         // A 12-second run of the first trial: gold (platinum under 10 s, gold under 15 s).
         [Fact]
         public void TrialIsTimedMedalledSavedAndShownOnPromptAndWheel()
         {
-            var king = TimeTrialScene.Build(save: new Dictionary<string, object> { ["TrialLastSceneName"] = "WOTFTown", ["TrialLastSceneIndex"] = 5 });
+            TimeTrialScene.Build(save: new Dictionary<string, object> { ["TrialLastSceneName"] = "WOTFTown", ["TrialLastSceneIndex"] = 5 });
             var trial = TimeTrialScene.Trial(0);
             EngineLoop.Run(2f);
             Assert.Equal(1, ESAsync.Load("Quest.Quest39", 0));

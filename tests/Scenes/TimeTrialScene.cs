@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Epic.OnlineServices.Auth;
 using System.Reflection;
+using Epic.OnlineServices.Auth;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Feedbacks;
 using TMPro;
@@ -112,7 +112,8 @@ namespace Tests.Scenes
         {
             foreach (var field in owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
             {
-                if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null || field.GetValue(owner) != null && !(field.GetValue(owner) is Array a && a.Length == 0)) continue;
+                if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) continue;
+                if (field.GetValue(owner) != null && !(field.GetValue(owner) is Array a && a.Length == 0)) continue;
                 var type = field.FieldType;
                 object value;
                 if (type == typeof(GameObject[])) value = new[] { Child(owner.gameObject, field.Name + "0"),
