@@ -1,0 +1,248 @@
+using System.Collections.Generic;
+using System.Linq;
+using MoreMountains.CorgiEngine;
+using Rewired;
+using Scripts.Controller;
+using Tests.Scenes;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Tests
+{
+    public class KingTests : GameTest
+    {
+        readonly ITestOutputHelper _out;
+        public KingTests(ITestOutputHelper o) { _out = o; }
+
+        void NoErrors()
+        {
+            foreach (var e in EngineLoop.Errors.Select(x => string.Join("\n", x.Split('\n').Take(5))).Distinct()) _out.WriteLine(e);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        // 1. KingTransform fills KingVariables; the Corgi abilities move him from input: walk, jump, dash, wall cling and jump.
+        [Fact]
+        public void KingMovesFromInput()
+        {
+            var s = KingScene.Build(new Dictionary<string, object> { ["HaveDash"] = true, ["HaveWallJump"] = true });
+            Assert.Same(s.King, KingVariables._theKing);
+            Assert.Same(s.Character, KingVariables._Character);
+            Assert.Same(s.Skills, KingVariables._skillController);
+            Assert.Same(s.Bow, KingVariables._bowController);
+
+            RewiredInput.SetAxis("Horizontal", 1f);
+            EngineLoop.Run(0.5f);
+            Assert.True(s.King.transform.position.x > 1f && s.Character.IsFacingRight);
+            RewiredInput.SetAxis("Horizontal", 0f);
+            EngineLoop.Run(0.3f);
+
+            float ground = s.King.transform.position.y;
+            RewiredInput.Hold("Jump");
+            EngineLoop.Run(0.3f);
+            RewiredInput.Release("Jump");
+            Assert.True(s.King.transform.position.y > ground + 1f);
+            Assert.True(EngineLoop.RunUntil(() => s.Controller.State.IsGrounded, 2f));
+
+            float x = s.King.transform.position.x;
+            RewiredInput.Press("Dash");
+            EngineLoop.Run(0.2f);
+            Assert.True(s.King.transform.position.x > x + 2.5f);
+            EngineLoop.Run(0.5f);
+
+            // A wall to the right: jump against it, cling while falling, then jump away from it.
+            var wall = new GameObject("Wall") { layer = LayerMask.NameToLayer("Platforms") };
+            wall.transform.position = s.King.transform.position + new Vector3(3f, 5f, 0f);
+            wall.AddComponent<BoxCollider2D>().size = new Vector2(1f, 10f);
+            RewiredInput.SetAxis("Horizontal", 1f);
+            RewiredInput.Press("Jump");
+            Assert.True(EngineLoop.RunUntil(() => s.Character.MovementState.CurrentState == CharacterStates.MovementStates.WallClinging, 2f));
+            RewiredInput.Press("Jump");
+            EngineLoop.Step(2);
+            Assert.Equal(CharacterStates.MovementStates.WallJumping, s.Character.MovementState.CurrentState);
+            Assert.False(s.Character.IsFacingRight);
+            NoErrors();
+        }
+
+        // 1. A cutscene's FreezeKingScript stops the King (no control, invulnerable) and frees him; so does the static freeze
+        // that the mirror door's cutscene uses.
+        [Fact]
+        public void CutsceneFreezesStopAndFreeTheKing()
+        {
+            var s = KingScene.Build();
+            var cutscene = new GameObject("Cutscene");
+            var freeze = cutscene.AddComponent<FreezeKingScript>();
+            EngineLoop.Step();
+
+            freeze.FreezeKing();
+            RewiredInput.SetAxis("Horizontal", 1f);
+            EngineLoop.Run(0.5f);
+            Assert.Equal(0f, s.King.transform.position.x, 2);
+            Assert.Equal(CharacterStates.CharacterConditions.ControlledMovement, s.Character.ConditionState.CurrentState);
+            Assert.True(s.Health.Invulnerable && s.Game.CantPause);
+
+            freeze.UnFreezeKing();
+            EngineLoop.Run(0.5f);
+            Assert.True(s.King.transform.position.x > 1f);
+            Assert.True(s.Health.Invulnerable);
+            EngineLoop.Run(0.6f);
+            Assert.False(s.Health.Invulnerable || s.Game.CantPause);
+
+            RewiredInput.SetAxis("Horizontal", 0f);
+            var mirror = new GameObject("MirrorDoor");
+            mirror.AddComponent<Animator>();
+            var door = mirror.AddComponent<MirrorDoorScript>();
+            door.keyControllerBoxCollider = mirror.AddComponent<BoxCollider2D>();
+            door.MirrorTransition();
+            EngineLoop.Run(1f);
+            Assert.Equal(CharacterStates.CharacterConditions.ControlledMovement, s.Character.ConditionState.CurrentState);
+            EngineLoop.Run(1f);
+            Assert.Equal(CharacterStates.CharacterConditions.Normal, s.Character.ConditionState.CurrentState);
+            NoErrors();
+        }
+
+        // Blood in the King's gems as a save holds it: 100 in the open gem and three full loads of 100.
+        static Dictionary<string, object> Blood(Dictionary<string, object> more = null)
+        {
+            var save = new Dictionary<string, object> { ["HaveLifeSteal"] = true, ["CharacterHealing.Resource"] = 100f,
+                ["CharacterHealing.MaxLoads"] = 3, ["CharacterHealing.CurrentLoads"] = 3 };
+            if (more != null) foreach (var kv in more) save[kv.Key] = kv.Value;
+            return save;
+        }
+
+        static float SavedBlood() => ESAsync.Load("CharacterHealing.Resource", 0f) + 100f * ESAsync.Load("CharacterHealing.CurrentLoads", 0);
+
+        // 2. The melee skills, each from its button: the basic attack, the charged hard attack, the scythe, the katana slash
+        // and the spear dive; each spends its blood and the gems are saved.
+        [Fact]
+        public void MeleeSkillsSpendAndSaveBlood()
+        {
+            var s = KingScene.Build(Blood(new Dictionary<string, object> { ["GotHardAttack"] = true, ["HaveScythe"] = true,
+                ["HaveKatanaSlash"] = true, ["HaveSpearAttack"] = true }));
+            var animator = s.King.GetComponent<Animator>();
+
+            RewiredInput.Press("Attack");
+            EngineLoop.Step(2);
+            Assert.True(animator.GetBool("Attack1"));
+            Assert.Equal(SkillController.Skill.BasicAttack, s.Skills.CurrentSkill);
+            EngineLoop.Run(0.5f);
+            Assert.Equal(400f, SavedBlood());
+
+            RewiredInput.Hold("Attack");
+            EngineLoop.Run(1.2f);
+            RewiredInput.Release("Attack");
+            EngineLoop.Step(2);
+            Assert.Equal(SkillController.Skill.HardAttack, s.Skills.CurrentSkill);
+            Assert.True(animator.GetBool("HardAttack"));
+            Assert.Equal(375f, SavedBlood());
+            EngineLoop.Run(1f);
+
+            RewiredInput.Press("ScytheAttack");
+            EngineLoop.Step(3);
+            Assert.Equal(SkillController.Skill.ScytheAttack, s.Skills.CurrentSkill);
+            Assert.True(animator.GetBool("ScytheAttack1"));
+            Assert.Equal(355f, SavedBlood());
+            EngineLoop.Run(1f);
+
+            RewiredInput.Hold("KatanaAttack");
+            EngineLoop.Run(0.3f);
+            Assert.Equal(CharacterStates.CharacterConditions.ControlledMovement, s.Character.ConditionState.CurrentState);
+            RewiredInput.Release("KatanaAttack");
+            EngineLoop.Step(2);
+            Assert.NotNull(GameObject.Find("KatanaSlash(Clone)"));
+            Assert.Equal(330f, SavedBlood());
+            EngineLoop.Run(1f);
+
+            RewiredInput.Hold("Jump");
+            EngineLoop.Run(0.3f);
+            RewiredInput.Release("Jump");
+            RewiredInput.SetAxis("Vertical", -1f);
+            RewiredInput.Press("SpearAttack");
+            Assert.True(EngineLoop.RunUntil(() => s.Controller.State.IsGrounded, 2f));
+            EngineLoop.Step(2);
+            Assert.Equal(SkillController.Skill.SpearAttack, s.Skills.CurrentSkill);
+            Assert.NotNull(GameObject.Find("SpearExplosion(Clone)"));
+            Assert.Equal(300f, SavedBlood());
+            NoErrors();
+        }
+
+        // 2. The dark portal: held long enough, it opens above the King, spends a saved load and takes him to his last throne.
+        [Fact]
+        public void DarkPortalSpendsALoadAndTakesTheKingToHisThrone()
+        {
+            var s = KingScene.Build(new Dictionary<string, object> { ["HaveDarkPortal"] = true, ["DarkPortalMaxLoads"] = 2,
+                ["DarkPortalCurrentLoads"] = 2, ["LastThroneScene"] = "WOTFTown" });
+            s.Game.thrones = new[] { new KingThrone { sceneName = "PortableThrone", available = true },
+                new KingThrone { sceneName = "WOTFTown", available = true, entryPointIndex = 1 } };
+            var volume = new GameObject("MotionBlur") { tag = "MotionBlurVolume" };
+            volume.AddComponent<UnityEngine.Rendering.Volume>();
+            EngineLoop.Run(1f);
+
+            RewiredInput.Hold("DarkPortal");
+            EngineLoop.Run(0.5f);
+            Assert.Null(GameObject.Find("DarkPortal(Clone)"));
+            EngineLoop.Run(0.6f);
+            RewiredInput.Release("DarkPortal");
+            EngineLoop.Step(2);
+            Assert.NotNull(GameObject.Find("DarkPortal(Clone)"));
+            Assert.Equal(1, ESAsync.Load("DarkPortalCurrentLoads", 0));
+            Assert.Equal(CharacterStates.CharacterConditions.ControlledMovement, s.Character.ConditionState.CurrentState);
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "WOTFTown", 6f));
+            Assert.Equal(1, s.Game.GetPointsOfEntry("WOTFTown").PointOfEntryIndex);
+            NoErrors();
+        }
+
+        // 2. The dark shield from its button: up for its duration (no knockback), then back after its cooldown; with the
+        // auto-parry gem, a hit raises it by itself, with the longer cooldown.
+        [Fact]
+        public void DarkShieldRisesAndComesBackAfterItsCooldown()
+        {
+            var s = KingScene.Build(new Dictionary<string, object> { ["HaveDarkShield"] = true });
+            var shield = s.Skills.transform.Find("DarkShield").GetComponent<Animator>();
+            RewiredInput.Press("DarkShield");
+            EngineLoop.Step(2);
+            Assert.False(s.Skills.DarkShieldAvailable);
+            Assert.Equal(1, shield.GetInteger("Status"));
+            Assert.True(s.Health.ImmuneToKnockback);
+            EngineLoop.Run(1f);
+            Assert.Equal(2, shield.GetInteger("Status"));
+            Assert.False(s.Health.ImmuneToKnockback);
+            Assert.False(EngineLoop.RunUntil(() => s.Skills.DarkShieldAvailable, 28f));
+            Assert.True(EngineLoop.RunUntil(() => s.Skills.DarkShieldAvailable, 2f));
+            Assert.True(ESAsync.Load("SkillController.DarkShieldAvailable", false));
+
+            KingPerks.Perks[KingPerks.PerkId.AutoParried].Acquired = true;
+            s.Health.Damage(30, new GameObject("Enemy"), 0f, 0f);
+            Assert.False(s.Skills.DarkShieldAvailable);
+            Assert.Equal(6, shield.GetInteger("Status"));
+            Assert.False(EngineLoop.RunUntil(() => s.Skills.DarkShieldAvailable, 59f));
+            Assert.True(EngineLoop.RunUntil(() => s.Skills.DarkShieldAvailable, 2f));
+            NoErrors();
+        }
+
+        // 2. A potion from its button heals the King, spends a saved load, and waits its cooldown.
+        [Fact]
+        public void PotionHealsAndSpendsASavedLoad()
+        {
+            var s = KingScene.Build(new Dictionary<string, object> { ["PotionMaxLoads"] = 2, ["PotionCurrentLoads"] = 2,
+                ["nHearts"] = 4, ["currentHealth"] = 60 });
+            Assert.Equal(60, s.Health.CurrentHealth);
+            RewiredInput.Press("Potion");
+            var pp = ReInput.players.GetPlayer(0);
+            EngineLoop.Step(1);
+
+            EngineLoop.Step(1);
+            Assert.Equal(90, s.Health.CurrentHealth);
+            Assert.Equal(1, ESAsync.Load("PotionCurrentLoads", 0));
+            RewiredInput.Press("Potion");
+            EngineLoop.Step(2);
+            Assert.Equal(90, s.Health.CurrentHealth);
+            EngineLoop.Run(1f);
+            RewiredInput.Press("Potion");
+            EngineLoop.Step(2);
+            Assert.Equal(120, s.Health.CurrentHealth);
+            Assert.Equal(0, ESAsync.Load("PotionCurrentLoads", 1));
+            NoErrors();
+        }
+    }
+}
