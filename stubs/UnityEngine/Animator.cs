@@ -234,9 +234,11 @@ namespace UnityEngine
                 if (!a.m_Destroyed) a.Advance(Time.deltaTime);
         }
 
+        // The default state plays from the moment the animator is enabled, as in Unity.
         internal override void EngineEnabled()
         {
             if (!playing.Contains(this)) playing.Add(this);
+            Layer(0);
         }
 
         // Unity resets an animator's states and parameters when it is disabled.

@@ -1225,6 +1225,8 @@ public class MainMenuController : MonoBehaviour
                 PersistentSingleton<GameManager>.Instance.StorePointsOfEntry(newGameSceneName, 0, Character.FacingDirections.Right);
                 LevelManager.Instance.GotoLevel(newGameSceneName);
             }
+
+            ESAsync.SaveGame();
         }
     }
 
