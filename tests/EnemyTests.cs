@@ -1,0 +1,120 @@
+using System.Linq;
+using MoreMountains.CorgiEngine;
+using MoreMountains.Tools;
+using Tests.Scenes;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+using static Tests.Scenes.EnemyScene;
+using static Tests.Scenes.KingScene;
+
+namespace Tests
+{
+    public class EnemyTests : GameTest
+    {
+        readonly ITestOutputHelper _out;
+        public EnemyTests(ITestOutputHelper o) { _out = o; }
+
+        void NoErrors()
+        {
+            foreach (var e in EngineLoop.Errors.Select(x => string.Join("\n", x.Split('\n').Take(5))).Distinct()) _out.WriteLine(e);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        // The flying piranha of the glitch levels, as its prefab holds it: a bat patrol in its brain, the line detector on
+        // its body, its controller, touch damage and a blood drop.
+        static (GameObject go, FlyingPiranhaController piranha, MoreMountains.Feedbacks.MMFeedbacks attack) Piranha(Vector3 at)
+        {
+            var go = Body("Piranha", at, flies: true);
+            Set(go.GetComponent<Character>(), "InitialFacingDirection", Character.FacingDirections.Left);
+            Add<MMPath>(go);
+            var patrol = Add<AIActionFlyPatrolBatEnemy>(go);
+            var detector = Add<DetectorLineAeternum>(go, ("DetectionDistance", 10f));
+            Brain(go, State("Patrol", new AIAction[] { patrol }, (detector, "Attack", null)),
+                State("Attack", new AIAction[0], (detector, null, "Patrol")));
+            var attack = Feedbacks(go, "AttackFeedbacks");
+            var piranha = Add<FlyingPiranhaController>(go, ("attackFeedBacks", attack), ("goHome", true));
+            var blood = EngineLoop.Prefab("HealingShard");
+            Add<Rigidbody2D>(blood);
+            Add<DropItemOnDeath>(go, ("itemPrefab", blood), ("dropChancePercent", 100f), ("cantDropPotion", true), ("cantDropDarkPortal", true));
+            go.SetActive(true);
+            return (go, piranha, attack);
+        }
+
+        // 1. An IController enemy: the line detector sees the King and tells the piranha, which wakes, flies at him with its
+        // attack playing and bites; the King out of the line, it idles and its brain goes back to patrolling.
+        [Fact]
+        public void LineDetectorDrivesAnIControllerEnemy()
+        {
+            var s = King();
+            var (go, piranha, attack) = Piranha(new Vector3(6f, 1.5f, 0f));
+            var brain = go.GetComponent<AIBrain>();
+            var animator = go.GetComponent<Animator>();
+            var character = go.GetComponent<Character>();
+
+            EngineLoop.Step(2);
+            Assert.Equal("Attack", brain.CurrentState.StateName);
+            Assert.Same(s.King.transform, brain.Target);
+            Assert.False(character.FlipModelOnDirectionChange);
+            Assert.Equal(3, animator.GetInteger("status"));
+            Assert.True(Played(attack));
+            Assert.True(EngineLoop.RunUntil(() => s.Health.CurrentHealth < 120, 3f));
+
+            // The King leaves the line: the piranha stops its attack, idles and patrols again.
+            s.King.transform.position = new Vector3(-30f, 1f, 0f);
+            EngineLoop.Step(2);
+            Assert.Equal("Patrol", brain.CurrentState.StateName);
+            Assert.Equal(2, animator.GetInteger("status"));
+            Assert.False(attack.IsPlaying);
+            var at = go.transform.position;
+            EngineLoop.Run(1.2f);
+            Assert.True(character.FlipModelOnDirectionChange);
+            Assert.NotEqual(at, go.transform.position);
+            NoErrors();
+        }
+
+        // 1. Hits, death, respawn and reset reach the piranha's hooks: a hit knocks it back from the King, death stops its
+        // attack, drops its blood and puts it away; the King's respawn brings it back at its place, calm; one still alive
+        // then is healed and put back too.
+        [Fact]
+        public void HitsDeathAndRespawnReachTheEnemysHooks()
+        {
+            var s = King();
+            var (go, piranha, attack) = Piranha(new Vector3(5f, 1.5f, 0f));
+            var health = go.GetComponent<Health>();
+            var animator = go.GetComponent<Animator>();
+            EngineLoop.Step(5);
+
+            health.Damage(10, s.King, 0.2f, 0.2f);
+            EngineLoop.Step(2);
+            float x = go.transform.position.x;
+            EngineLoop.Step(10);
+            Assert.True(go.transform.position.x > x + 0.1f);
+
+            health.Damage(30, s.King, 0.2f, 0.2f);
+            Assert.False(go.activeSelf);
+            Assert.False(attack.IsPlaying);
+            EngineLoop.Step(5);
+            var drops = Object.FindObjectsOfType<Rigidbody2D>().Where(r => r.name.StartsWith("HealingShard")).ToList();
+            Assert.NotEmpty(drops);
+            Assert.All(drops, d => Assert.True(d.velocity.y > 0f && (d.transform.position - go.transform.position).magnitude < 3f));
+
+            // The King dies and comes back at a checkpoint out of the piranha's line.
+            s.Spawn.transform.position = new Vector3(-20f, 1f, 0f);
+            s.LevelManager.KillPlayer(s.Character);
+            Assert.True(EngineLoop.RunUntil(() => go.activeSelf, 4f));
+            Assert.Equal(new Vector3(5f, 1.5f, 0f), go.transform.position);
+            Assert.Equal(30, health.CurrentHealth);
+            EngineLoop.Step(3);
+            Assert.Equal(2, animator.GetInteger("status"));
+
+            // Alive and hurt when the King comes back again: healed and put back.
+            go.transform.position = new Vector3(8f, 3f, 0f);
+            health.Damage(10, s.King, 0f, 0f);
+            s.LevelManager.KillPlayer(s.Character);
+            Assert.True(EngineLoop.RunUntil(() => health.CurrentHealth == 30, 4f));
+            Assert.Equal(new Vector3(5f, 1.5f, 0f), go.transform.position);
+            NoErrors();
+        }
+    }
+}
