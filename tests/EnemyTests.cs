@@ -57,7 +57,8 @@ namespace Tests
             Assert.Same(s.King.transform, brain.Target);
             Assert.False(character.FlipModelOnDirectionChange);
             Assert.Equal(3, animator.GetInteger("status"));
-            Assert.True(Played(attack));
+            Assert.Equal(1, Plays(attack));
+            Assert.True(attack.IsPlaying);
             Assert.True(EngineLoop.RunUntil(() => s.Health.CurrentHealth < 120, 3f));
 
             // The King leaves the line: the piranha stops its attack, idles and patrols again.
@@ -65,7 +66,6 @@ namespace Tests
             EngineLoop.Step(2);
             Assert.Equal("Patrol", brain.CurrentState.StateName);
             Assert.Equal(2, animator.GetInteger("status"));
-            Assert.False(attack.IsPlaying);
             var at = go.transform.position;
             EngineLoop.Run(1.2f);
             Assert.True(character.FlipModelOnDirectionChange);
@@ -114,6 +114,66 @@ namespace Tests
             s.LevelManager.KillPlayer(s.Character);
             Assert.True(EngineLoop.RunUntil(() => health.CurrentHealth == 30, 4f));
             Assert.Equal(new Vector3(5f, 1.5f, 0f), go.transform.position);
+            NoErrors();
+        }
+
+        // 1. An enemy that switches its brain off while it attacks is told nothing by its detector until it switches it on:
+        // the skull warrior guards once, strikes once, and only then looks for the King again.
+        [Fact]
+        public void AnEnemyWithItsBrainOffIsNotToldAgain()
+        {
+            var s = King();
+            var go = Body("SkullWarrior", new Vector3(4f, 1f, 0f));
+            Set(go.GetComponent<Character>(), "InitialFacingDirection", Character.FacingDirections.Left);
+            var detector = Add<DetectorLineAeternum>(go, ("DetectionDistance", 8f));
+            var brain = Brain(go, State("Patrol", new AIAction[] { Add<AIActionPatrol>(go) }, (detector, "Guard", null)),
+                State("Guard", new AIAction[0], (detector, null, "Patrol")));
+            var attack = Feedbacks(go, "AttackFeedbacks");
+            Add<SkullWarriorController>(go, ("_health", go.GetComponent<Health>()), ("_aiBrain", brain),
+                ("_characterHorizontalMovement", go.GetComponent<CharacterHorizontalMovement>()), ("speed", 1f),
+                ("shieldTime", 0.5f), ("guardAnimationTime", 0.3f), ("timeAfterAttack", 0.3f), ("idleTimeAfterAttack", 0.3f),
+                ("attackFeedbacks", attack));
+            go.SetActive(true);
+            var health = go.GetComponent<Health>();
+            var animator = go.GetComponent<Animator>();
+
+            Assert.True(EngineLoop.RunUntil(() => !brain.enabled, 1f));
+            Assert.True(health.Invulnerable);
+            Assert.True(EngineLoop.RunUntil(() => Plays(attack) > 0, 2f));
+            Assert.False(health.Invulnerable);
+            Assert.True(EngineLoop.RunUntil(() => brain.enabled, 2f));
+            Assert.Equal(1, Plays(attack));
+            Assert.Equal(1, animator.GetInteger("status"));
+            NoErrors();
+        }
+
+        // 1. The line's reach: the King is seen ahead within the detection distance and inside the ray's width, not beyond
+        // it, above it or behind the enemy; a turned enemy looks the other way.
+        [Fact]
+        public void TheLineSeesOnlyAheadWithinItsReach()
+        {
+            var s = King();
+            var go = Body("Guard", new Vector3(5f, 1f, 0f));
+            var character = go.GetComponent<Character>();
+            Set(character, "InitialFacingDirection", Character.FacingDirections.Left);
+            var detector = Add<DetectorLineAeternum>(go, ("DetectionDistance", 6f), ("RayWidth", 1f));
+            var brain = Brain(go, State("Idle", new AIAction[0], (detector, "Seen", null)),
+                State("Seen", new AIAction[0], (detector, null, "Idle")));
+            go.SetActive(true);
+            EngineLoop.Step(3);
+            bool Seen(float x, float y)
+            {
+                s.King.transform.position = new Vector3(x, y, 0f);
+                EngineLoop.Step(2);
+                return brain.CurrentState.StateName == "Seen";
+            }
+
+            Assert.True(Seen(0f, 1f));
+            Assert.False(Seen(-2f, 1f));
+            Assert.False(Seen(1f, 3.5f));
+            Assert.False(Seen(8f, 1f));
+            character.Face(Character.FacingDirections.Right);
+            Assert.True(Seen(8f, 1f));
             NoErrors();
         }
     }

@@ -56,15 +56,20 @@ namespace Tests.Scenes
             return brain;
         }
 
-        // Feedbacks that show they played: each play leaves a copy of a marker object.
+        // Feedbacks as the enemy's prefab holds them; a feedback in them counts its plays, and lasts until stopped.
         public static MMFeedbacks Feedbacks(GameObject parent, string name)
         {
             var go = Child(parent, name);
-            var marker = EngineLoop.Prefab(name + "Played");
-            Add<MMFeedbackInstantiateObject>(go, ("GameObjectToInstantiate", marker));
+            Add<PlayCount>(go).FeedbackDuration = 100f;
             return Add<MMFeedbacks>(go);
         }
 
-        public static bool Played(MMFeedbacks feedbacks) => feedbacks.GetComponent<MMFeedbackInstantiateObject>().InstantiatedObject != null;
+        public static int Plays(MMFeedbacks feedbacks) => feedbacks.GetComponent<PlayCount>().Plays;
+
+        public class PlayCount : MMFeedback
+        {
+            public int Plays;
+            protected override void CustomPlayFeedback(Vector3 position, float feedbacksIntensity = 1f) => Plays++;
+        }
     }
 }

@@ -4,10 +4,11 @@ using UnityEngine;
 
 // The enemies' line detector. A line of DetectionDistance, RayWidth thick, starts at the object's position plus
 // DetectionOriginOffset and goes the way the character faces (or the object's own right, flipped with its x scale,
-// when it has no character); it looks for the King on the target layer. It drives the enemy's IController:
-// OnControllerEnter when the King comes into the line, Action each frame he stays in it, OnControllerExit when he
-// leaves it, NoAction each frame he isn't there. Put in an AIBrain transition, it decides whether the King is seen
-// and makes him the brain's target.
+// when it has no character); it looks for the King on the target layer. Put in the AIBrain's transitions, it decides
+// whether the King is seen, makes him the brain's target and drives the enemy's IController each time the brain asks:
+// OnControllerEnter when the King comes into the line, Action while he stays in it, OnControllerExit when he leaves
+// it, NoAction while he isn't there. An enemy that switches its brain off (during an attack) is told nothing until
+// it switches it on again.
 public class DetectorLineAeternum : AIDecision
 {
     public float DetectionDistance = 10f;
@@ -60,15 +61,14 @@ public class DetectorLineAeternum : AIDecision
         return Physics2D.OverlapBox(origin + direction * (DetectionDistance * 0.5f), new Vector2(DetectionDistance, RayWidth), angle, TargetLayer);
     }
 
-    // A disabled detector pauses: when it runs again, the King's coming or going since is told then.
-    protected virtual void Update()
+    // The King's coming or going since the last time is told first.
+    protected virtual void Tell(bool inLine)
     {
         if (_controller == null)
         {
             _controller = FindController();
         }
 
-        bool inLine = Detect() != null;
         if (inLine != _targetInLine)
         {
             _targetInLine = inLine;
@@ -107,6 +107,7 @@ public class DetectorLineAeternum : AIDecision
         {
             _brain.Target = target.transform;
         }
+        Tell(target != null);
         return target != null;
     }
 }
