@@ -176,5 +176,56 @@ namespace Tests
             Assert.True(Seen(8f, 1f));
             NoErrors();
         }
+
+        // 2. An enemy on Corgi's AI, the ghost mace: it patrols until its line sees the King, swings (its attack feedbacks
+        // play) and sends its wave, which hits him; then it patrols again. Hit from behind, it turns round and swings back.
+        [Fact]
+        public void CorgiBrainMovesTheGhostMaceThroughItsStates()
+        {
+            var s = King();
+            var go = Body("GhostMace", new Vector3(9f, 0.5f, 0f));
+            Set(go.GetComponent<Character>(), "InitialFacingDirection", Character.FacingDirections.Left);
+            go.GetComponent<CharacterHorizontalMovement>().MovementSpeed = 2f;
+            var patrol = Add<AIActionPatrolGhostMace>(go);
+            var turn = Add<AIActionPatrolDirectionToPlayerWithTurnGhostMace>(go, ("turnAnimationTime", 0.3f));
+            var wave = Prefab<MissileController>("MaceWave");
+            Set(wave, "speed", 8f);
+            Add<BoxCollider2D>(wave.gameObject).isTrigger = true;
+            Add<DamageOnTouch>(wave.gameObject, ("TargetLayerMask", (LayerMask)LayerMask.GetMask("Player")), ("DamageCaused", 20));
+            var feedbacks = Feedbacks(go, "AttackFeedbacks");
+            var attack = Add<AIActionGhostMaceAttack>(go, ("waitAfterAttack", 0.4f), ("waitBeforeRecover", 0.2f),
+                ("waitAfterRecover", 0.2f), ("waveSpawnPoint", Child(go, "WaveSpawn").transform), ("wavePrefab", wave),
+                ("attackFeedbacks", feedbacks));
+            Child(go, "WaveSpawn").transform.localPosition = new Vector3(-1f, 0.5f, 0f);
+            var detector = Add<DetectorLineAeternum>(go, ("DetectionDistance", 6f));
+            var ends = Add<AIDecisionStateEnds>(go);
+            var damaged = Add<AIDecisionDamagedBy>(go);
+            var brain = Brain(go, State("Patrol", new AIAction[] { patrol }, (detector, "Turn", null), (damaged, "Turn", null)),
+                State("Turn", new AIAction[] { turn }, (ends, "Attack", null)),
+                State("Attack", new AIAction[] { attack }, (ends, "Patrol", null)));
+            go.SetActive(true);
+
+            EngineLoop.Step(5);
+            Assert.Equal("Patrol", brain.CurrentState.StateName);
+            Assert.True(go.transform.position.x < 9f);
+            Assert.True(EngineLoop.RunUntil(() => brain.CurrentState.StateName == "Attack", 3f));
+            Assert.Equal(1, Plays(feedbacks));
+            Assert.Equal(1, go.GetComponent<Animator>().GetInteger("status"));
+            Assert.True(EngineLoop.RunUntil(() => s.Health.CurrentHealth < 120, 2f));
+            Assert.True(EngineLoop.RunUntil(() => brain.CurrentState.StateName == "Patrol", 2f));
+            Assert.Equal(0, go.GetComponent<Animator>().GetInteger("status"));
+
+            int hp = s.Health.CurrentHealth;
+            s.King.transform.position = go.transform.position + new Vector3(3f, 0.5f, 0f);
+            EngineLoop.Run(1.5f);
+            go.GetComponent<Health>().Damage(5, s.King, 0f, 0f);
+            EngineLoop.Step(2);
+            Assert.Equal("Turn", brain.CurrentState.StateName);
+            Assert.Equal(2, go.GetComponent<Animator>().GetInteger("status"));
+            Assert.True(EngineLoop.RunUntil(() => brain.CurrentState.StateName == "Attack", 2f));
+            Assert.True(go.GetComponent<Character>().IsFacingRight);
+            Assert.True(EngineLoop.RunUntil(() => s.Health.CurrentHealth < hp, 2f));
+            NoErrors();
+        }
     }
 }
