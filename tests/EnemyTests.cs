@@ -227,5 +227,62 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => s.Health.CurrentHealth < hp, 2f));
             NoErrors();
         }
+
+        // 3. The blue dragon slime, from its own Update: it walks the ceiling leaving its crystal trail there, drops to the
+        // floor when the ceiling ends under it and walks on, and at half health stops, swells and explodes into its shrapnel.
+        [Fact]
+        public void DragonSlimeWalksTheCeilingLeavesItsTrailAndExplodesAtHalfHealth()
+        {
+            var s = King();
+            var ceiling = new GameObject("Ceiling") { layer = LayerMask.NameToLayer("Platforms") };
+            ceiling.transform.position = new Vector3(10f, 6f, 0f);
+            Add<BoxCollider2D>(ceiling).size = new Vector2(10f, 1f);
+            var go = Body("DragonSlimeBlue", new Vector3(10f, 5f, 0f), health: 40);
+            go.GetComponent<CharacterHorizontalMovement>().MovementSpeed = 2f;
+            var patrol = Add<AIActionPatrolAeternum>(go, ("AvoidFalling", true));
+            Brain(go, State("Patrol", new AIAction[] { patrol }));
+            var model = Child(go, "Model");
+            var trail = EngineLoop.Prefab("CrystalTrail");
+            var ceilingTrail = EngineLoop.Prefab("CrystalTrailCeiling");
+            var shrapnel = Prefab<BouncingMissileController>("Shrapnel");
+            Add<Rigidbody2D>(shrapnel.gameObject);
+            Add<CircleCollider2D>(shrapnel.gameObject).isTrigger = true;
+            Set(shrapnel, "speed", 6f);
+            var slime = Add<DragonSlimeBlueController>(go, ("ceilingWalking", true), ("model", model.transform),
+                ("projectilePrefab", shrapnel), ("shrapnelCount", 6), ("timeToExplode", 1f),
+                ("_crystalInstantiationPos", Child(go, "CrystalPos").transform), ("_crystalTrail", trail),
+                ("_crystalTrailCeiling", ceilingTrail), ("_smokeSlime", Child(go, "Smoke")),
+                ("deathFeedbacks", Feedbacks(go, "DeathFeedbacks")), ("explosionFeedbacks", Feedbacks(go, "ExplosionFeedbacks")));
+            go.SetActive(true);
+            var controller = go.GetComponent<CorgiController>();
+            var health = go.GetComponent<Health>();
+
+            EngineLoop.Run(2f);
+            Assert.True(controller.State.IsCollidingAbove);
+            Assert.True(model.transform.localScale.y < 0f);
+            var trails = Named("CrystalTrailCeiling(");
+            Assert.NotEmpty(trails);
+            Assert.All(trails, t => Assert.True(t.transform.position.y > 5f));
+            Assert.NotEqual(10f, go.transform.position.x);
+
+            ceiling.SetActive(false);
+            Assert.True(EngineLoop.RunUntil(() => controller.State.IsGrounded, 2f));
+            Assert.True(model.transform.localScale.y > 0f);
+            float x = go.transform.position.x;
+            EngineLoop.Run(2f);
+            Assert.NotEqual(x, go.transform.position.x);
+            Assert.Contains(Named("CrystalTrail("), t => t.transform.position.y < 1f);
+
+            health.Damage(20, s.King, 0f, 0f);
+            EngineLoop.Step(10);
+            Assert.False(go.GetComponent<AIBrain>().BrainActive);
+            Assert.True(go.GetComponent<Animator>().GetBool("Explosion"));
+            x = go.transform.position.x;
+            Assert.True(EngineLoop.RunUntil(() => !health.IsAlive, 2f));
+            Assert.Equal(x, go.transform.position.x, 2);
+            EngineLoop.Step(5);
+            Assert.Equal(6, Object.FindObjectsOfType<BouncingMissileController>().Length);
+            NoErrors();
+        }
     }
 }

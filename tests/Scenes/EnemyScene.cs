@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Feedbacks;
 using MoreMountains.Tools;
@@ -63,6 +64,9 @@ namespace Tests.Scenes
             Add<PlayCount>(go).FeedbackDuration = 100f;
             return Add<MMFeedbacks>(go);
         }
+
+        // The objects in the scene whose name starts so (copies of a prefab are named after it).
+        public static List<GameObject> Named(string start) => Object.FindObjectsOfType<GameObject>().Where(g => g.name.StartsWith(start)).ToList();
 
         public static int Plays(MMFeedbacks feedbacks) => feedbacks.GetComponent<PlayCount>().Plays;
 
