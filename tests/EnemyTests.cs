@@ -284,5 +284,45 @@ namespace Tests
             Assert.Equal(6, Object.FindObjectsOfType<BouncingMissileController>().Length);
             NoErrors();
         }
+
+        // 3. A slime that splits: hit, it gives way to two small slimes that jump out of it, safe from hits for a moment,
+        // then to be hit, and gone if the King dies for good.
+        [Fact]
+        public void SlimeSplitsInTwo()
+        {
+            var s = King();
+            GameObject Small(string name)
+            {
+                var small = EngineLoop.Prefab(name);
+                Add<BoxCollider2D>(small).size = new Vector2(0.5f, 0.5f);
+                Add<CorgiController>(small);
+                Add<Health>(small, ("InitialHealth", 10), ("MaximumHealth", 10));
+                Add<AutoRespawn>(small, ("AutoRespawnDuration", 5f));
+                Add<DestroyIfKingDie>(small).enabled = false;
+                return small;
+            }
+            var go = Body("Slime", new Vector3(6f, 0.5f, 0f));
+            go.GetComponent<Health>().DelayBeforeDestruction = 0.5f;
+            var slime = Add<SlimeController>(go, ("splitSlimeToRight", Small("SlimeRight")), ("splitSlimeToLeft", Small("SlimeLeft")),
+                ("jumpHeight", 8f));
+            go.SetActive(true);
+            EngineLoop.Step(3);
+
+            // The slime's hit feedback calls the split, with the slime's health, as its prefab wires it.
+            slime.splitSlime(go.GetComponent<Health>());
+            slime.splitSlime(go.GetComponent<Health>());
+            Assert.False(go.GetComponent<Health>().IsAlive);
+            var smalls = Named("SlimeRight(").Concat(Named("SlimeLeft(")).Select(g => g.GetComponent<Health>()).ToList();
+            Assert.Equal(2, smalls.Count);
+            EngineLoop.Step(5);
+            Assert.All(smalls, h => Assert.True(h.transform.position.y > 1f && h.Invulnerable && h.GetComponent<AutoRespawn>().AutoRespawnDuration == 0f));
+            EngineLoop.Run(0.3f);
+            Assert.All(smalls, h => Assert.True(!h.Invulnerable && h.GetComponent<DestroyIfKingDie>().enabled));
+
+            s.LevelManager.KillPlayer(s.Character);
+            EngineLoop.Step(2);
+            Assert.Empty(Named("SlimeRight(").Concat(Named("SlimeLeft(")));
+            NoErrors();
+        }
     }
 }
