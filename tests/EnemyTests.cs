@@ -324,5 +324,31 @@ namespace Tests
             Assert.Empty(Named("SlimeRight(").Concat(Named("SlimeLeft(")));
             NoErrors();
         }
+
+        // 4. The enemy optimizer: an enemy far from the camera is switched off (its brain, controller, body and scripts) and
+        // comes back on when the camera reaches it.
+        [Fact]
+        public void OptimizerTurnsFarEnemiesOffAndBackOn()
+        {
+            var s = King();
+            Add<MainCameraUtilities>(Camera.main.gameObject);
+            var (go, piranha, attack) = Piranha(new Vector3(40f, 1.5f, 0f));
+            var optimizer = Child(go, "Optimizer");
+            optimizer.AddComponent<EnemyOptimizer>();
+            var brain = go.GetComponent<AIBrain>();
+            EngineLoop.Run(0.5f);
+            Assert.False(piranha.enabled);
+            Assert.False(brain.BrainActive);
+            Assert.False(go.GetComponent<Character>().enabled || go.GetComponent<CorgiController>().enabled);
+            Assert.False(go.GetComponent<DetectorLineAeternum>().enabled);
+
+            // The King walks up to it: the camera follows him and the piranha wakes, sees him and comes.
+            s.King.transform.position = new Vector3(34f, 1f, 0f);
+            Assert.True(EngineLoop.RunUntil(() => piranha.enabled, 2f));
+            Assert.True(brain.BrainActive && go.GetComponent<DetectorLineAeternum>().enabled && go.GetComponent<CorgiController>().enabled);
+            EngineLoop.Run(0.5f);
+            Assert.True(go.transform.position.x < 39.5f);
+            NoErrors();
+        }
     }
 }
