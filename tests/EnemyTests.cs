@@ -228,6 +228,37 @@ namespace Tests
             NoErrors();
         }
 
+        // 2. A flying chaser on Corgi's AI: seen, the King is chased (erratically) with the chase feedbacks playing; out of
+        // sight, the feedbacks stop and the patrol takes over.
+        [Fact]
+        public void CorgiBrainChasesTheKing()
+        {
+            var s = King();
+            var go = Body("FlyingSkull", new Vector3(8f, 3f, 0f), flies: true);
+            Set(go.GetComponent<Character>(), "InitialFacingDirection", Character.FacingDirections.Left);
+            Add<MMPath>(go);
+            var patrol = Add<AIActionFlyPatrol>(go);
+            var chase = Add<AIActionGoToPlayerFlyErratic>(go, ("flySpeed", 5f), ("maxErraticAngle", 30f), ("erraticAngleSpeed", 60f));
+            var feedbacks = Feedbacks(go, "ChaseFeedbacks");
+            var chaseFeedbacks = Add<AIActionFeedbacks>(go, ("onEnterStateFeedbacks", feedbacks), ("stopEnterFeedbacksOnExitState", true));
+            var detector = Add<DetectorLineAeternum>(go, ("DetectionDistance", 10f), ("RayWidth", 6f));
+            var brain = Brain(go, State("Patrol", new AIAction[] { patrol }, (detector, "Chase", null)),
+                State("Chase", new AIAction[] { chase, chaseFeedbacks }, (detector, null, "Patrol")));
+            go.SetActive(true);
+
+            Assert.True(EngineLoop.RunUntil(() => brain.CurrentState?.StateName == "Chase", 1f));
+            Assert.True(feedbacks.IsPlaying);
+            float far = Vector3.Distance(go.transform.position, s.King.transform.position);
+            EngineLoop.Run(0.5f);
+            Assert.True(Vector3.Distance(go.transform.position, s.King.transform.position) < far - 1.5f);
+
+            s.King.transform.position = new Vector3(-40f, 1f, 0f);
+            EngineLoop.Step(2);
+            Assert.Equal("Patrol", brain.CurrentState.StateName);
+            Assert.False(feedbacks.IsPlaying);
+            NoErrors();
+        }
+
         // 3. The blue dragon slime, from its own Update: it walks the ceiling leaving its crystal trail there, drops to the
         // floor when the ceiling ends under it and walks on, and at half health stops, swells and explodes into its shrapnel.
         [Fact]
@@ -348,6 +379,76 @@ namespace Tests
             Assert.True(brain.BrainActive && go.GetComponent<DetectorLineAeternum>().enabled && go.GetComponent<CorgiController>().enabled);
             EngineLoop.Run(0.5f);
             Assert.True(go.transform.position.x < 39.5f);
+            NoErrors();
+        }
+
+        // 1-3. The patrol turns at a wall and, avoiding falls, at the end of its ground, on a floor or (gravity turned up, as
+        // the slimes walk) on a ceiling; it never walks off.
+        [Fact]
+        public void PatrolTurnsAtWallsAndHoles()
+        {
+            King();
+            foreach (bool ceiling in new[] { false, true })
+            {
+                float y = ceiling ? 20f : 10f;
+                var ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Platforms") };
+                ground.transform.position = new Vector3(45f, y, 0f);
+                Add<BoxCollider2D>(ground).size = new Vector2(10f, 1f);
+                var wall = new GameObject("Wall") { layer = LayerMask.NameToLayer("Platforms") };
+                wall.transform.position = new Vector3(40.5f, ceiling ? y - 2f : y + 2f, 0f);
+                Add<BoxCollider2D>(wall).size = new Vector2(1f, 3f);
+                var go = Body("Walker", new Vector3(44f, ceiling ? y - 1f : y + 1f, 0f));
+                go.GetComponent<CharacterHorizontalMovement>().MovementSpeed = 4f;
+                if (ceiling) go.GetComponent<CorgiController>().Parameters.Gravity = 30f;
+                var patrol = Add<AIActionPatrolAeternum>(go, ("AvoidFalling", true));
+                Brain(go, State("Patrol", new AIAction[] { patrol }));
+                go.SetActive(true);
+
+                float min = float.MaxValue, max = float.MinValue;
+                for (int i = 0; i < 200; i++)
+                {
+                    EngineLoop.Step();
+                    min = Mathf.Min(min, go.transform.position.x);
+                    max = Mathf.Max(max, go.transform.position.x);
+                }
+                Assert.True(max > 48.5f && max < 50f, $"ceiling {ceiling}: {max}");
+                Assert.True(min < 42.5f && min > 41.4f, $"ceiling {ceiling}: {min}");
+                Assert.Equal(ceiling ? y - 1f : y + 1f, go.transform.position.y, 1);
+                Object.Destroy(go);
+                Object.Destroy(ground);
+                Object.Destroy(wall);
+                EngineLoop.Step();
+            }
+            NoErrors();
+        }
+
+        // 1. An enemy dies once: hits and kills while it is dying (its death takes a moment) neither kill it again nor drop
+        // more blood; revived, it can die again.
+        [Fact]
+        public void AnEnemyDiesOnlyOnce()
+        {
+            var s = King();
+            var (go, piranha, attack) = Piranha(new Vector3(5f, 1.5f, 0f));
+            var health = go.GetComponent<Health>();
+            health.DelayBeforeDestruction = 0.5f;
+            int deaths = 0;
+            health.OnDeath += () => deaths++;
+            EngineLoop.Step(3);
+
+            health.Damage(40, s.King, 0f, 0f);
+            health.Damage(40, s.King, 0f, 0f);
+            health.Kill();
+            EngineLoop.Run(1f);
+            Assert.False(go.activeSelf);
+            Assert.Equal(1, deaths);
+            Assert.Equal(2, Named("HealingShard(").Count);
+
+            go.GetComponent<AutoRespawn>().Revive();
+            EngineLoop.Step(3);
+            health.Damage(40, s.King, 0f, 0f);
+            EngineLoop.Run(1f);
+            Assert.Equal(2, deaths);
+            Assert.Equal(4, Named("HealingShard(").Count);
             NoErrors();
         }
     }
