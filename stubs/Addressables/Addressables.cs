@@ -134,7 +134,7 @@ namespace UnityEngine.AddressableAssets
     {
         public AssetReferenceT(string guid) : base(guid) { }
 
-        // A blank placeholder of the asset's type, named after the reference, kept until released.
+        // A blank placeholder of the asset's type, named after the reference (a sprite's texture too), kept until released.
         public AsyncOperationHandle<TObject> LoadAssetAsync()
         {
             var op = new AddressableOperation<TObject>();
@@ -146,6 +146,7 @@ namespace UnityEngine.AddressableAssets
                         ? (TObject)(Object)ScriptableObject.CreateInstance(typeof(TObject))
                         : (TObject)Activator.CreateInstance(typeof(TObject), true);
                     asset.name = AssetGUID;
+                    if (asset is Sprite sprite) sprite.texture.name = AssetGUID;
                     m_Asset = asset;
                 }
                 catch (MissingMethodException)
