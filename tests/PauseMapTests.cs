@@ -4,7 +4,9 @@ using Rewired;
 using Tests.Scenes;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 using Conditions = MoreMountains.CorgiEngine.CharacterStates.CharacterConditions;
 
@@ -64,6 +66,76 @@ namespace Tests
             Assert.True(SaveScene.Saved());
             Assert.Equal("Wasteland", new ES3File(SaveFolder + "/savefile1.save", true).Load("ActualSceneName", ""));
             Assert.True(game.firstSave);
+        }
+
+        [Fact]
+        public void MapShowsPlacedMarkersAndTheWorldMap()
+        {
+            var game = SaveScene.Game("Wasteland");
+            ESAsync.SetCurrentSlot(1);
+            ESAsync.Save("WorldZoneDiscoveredWF", true);
+            var rig = SaveScene.Map("Wasteland");
+            EngineLoop.Step();
+            new GameObject("MarkerPickup").AddComponent<FeedbacksUtils>().GetBlueMarker();
+
+            RewiredInput.Press("MapMenu");
+            EngineLoop.Step(2);
+            var camera = Camera.main;
+            Assert.Equal((0f, true, true), (Time.timeScale, Singleton<GUIManager>.Instance.MapOpen, game.SelectMenuOpen));
+            Assert.Equal((true, LayerMask.GetMask("UI")), (camera.orthographic, camera.cullingMask));
+            RewiredInput.SetAxis("UIHorizontal", 1f);
+            EngineLoop.Step(10);
+            RewiredInput.SetAxis("UIHorizontal", 0f);
+            RewiredInput.Press("Marker");
+            EngineLoop.Step(2);
+            var placed = rig.Blue[0].transform.localPosition;
+            Assert.True(rig.Blue[0].activeSelf);
+            Assert.True(placed.x > 0.1f);
+            Assert.False(rig.Blue[1].activeSelf);
+            Assert.Equal("1/1", rig.Map.yellowText.text);
+
+            RewiredInput.Press("WorldMap");
+            EngineLoop.Step(2);
+            Assert.True(rig.World.gameObject.activeSelf);
+            Assert.Same(rig.Zone, EventSystem.current.currentSelectedGameObject);
+            Assert.True(rig.Zone.GetComponent<Selectable>().enabled);
+            rig.World.OnPressedZone(0);
+            EngineLoop.Step(2);
+            Assert.False(rig.World.gameObject.activeSelf);
+            Assert.Equal(TestMapScript.ViewMode.Map, rig.Map._currentMode);
+
+            RewiredInput.Press("MapMenu");
+            EngineLoop.Step(6);
+            Assert.Equal((1f, false, false, false), (Time.timeScale, Singleton<GUIManager>.Instance.MapOpen, game.SelectMenuOpen, camera.orthographic));
+
+            SaveScene.Level("Wasteland");
+            rig = SaveScene.Map("Wasteland");
+            Assert.True(rig.Blue[0].activeSelf);
+            Assert.Equal(placed, rig.Blue[0].transform.localPosition);
+        }
+
+        [Fact]
+        public void FogIsRevealedAroundTheKingAndKeptWhenLeavingTheLevel()
+        {
+            SaveScene.Game("Wasteland");
+            ESAsync.SetCurrentSlot(1);
+            var rig = SaveScene.Map("Wasteland");
+            EngineLoop.Run(0.5f);
+            var mask = rig.Fog.MaskTexture;
+            Assert.Equal((0f, 1f, 1f), (mask.GetPixel(50, 50).a, mask.GetPixel(80, 50).a, mask.GetPixel(5, 5).a));
+
+            KingVariables._theKing.transform.position = new Vector3(80f, 50f);
+            EngineLoop.Run(1f);
+            Assert.Equal(0f, mask.GetPixel(80, 50).a);
+            Singleton<GUIManager>.Instance.SaveMap();
+            var png = ESAsync.Load<byte[]>("FogOfWar.WastelandFog1", null);
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png[..4]);
+
+            SaveScene.Level("Forge");
+            SaveScene.Level("Wasteland");
+            rig = SaveScene.Map("Wasteland");
+            EngineLoop.Step();
+            Assert.Equal((0f, 0f, 1f), (rig.Fog.MaskTexture.GetPixel(80, 50).a, rig.Fog.MaskTexture.GetPixel(65, 50).a, rig.Fog.MaskTexture.GetPixel(5, 5).a));
         }
     }
 }

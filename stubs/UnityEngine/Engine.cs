@@ -147,16 +147,17 @@ namespace UnityEngine
             }
         }
 
+        // The object's own components go first, then its children, as in Unity: a parent's OnDestroy still finds them.
         static void DestroyGameObject(GameObject go)
         {
             if (go.m_Destroyed) return;
             bool active = go.activeInHierarchy;
-            foreach (var child in go.m_Transform.m_Children.ToArray()) DestroyGameObject(child.m_GameObject);
             foreach (var c in go.m_Components.ToArray().Reverse())
             {
                 if (active) Deactivate(c);
                 DestroyComponent(c, false);
             }
+            foreach (var child in go.m_Transform.m_Children.ToArray()) DestroyGameObject(child.m_GameObject);
             if (go.m_Transform.m_Parent != null) go.m_Transform.m_Parent.m_Children.Remove(go.m_Transform);
             go.m_Transform.m_Parent = null;
             go.m_Destroyed = true;

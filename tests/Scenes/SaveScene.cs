@@ -52,12 +52,10 @@ namespace Tests.Scenes
 
         public static T Add<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
 
-        // Enters the level with its camera, GUI (main canvas, pause and map screens), level manager and, when asked, the
-        // King; then wakes the GameManager prefab as each scene holds it (its thumbnails, scene table and the controllers it
-        // reads on Awake): it starts the save system and chooses slot 0.
-        public static GameManager Game(string scene, bool king = true)
+        // Enters the level with what it holds for these jobs: its camera, GUI (main canvas, pause and map screens), event
+        // system, level manager and, when asked, the King.
+        public static void Level(string scene, bool king = true)
         {
-            ESAsync.ResetInitialized();
             SceneManager.LoadScene(scene);
             EngineLoop.Step();
             var camera = new GameObject("Main Camera") { tag = "MainCamera" };
@@ -72,7 +70,14 @@ namespace Tests.Scenes
             new GameObject("EventSystem").AddComponent<EventSystem>();
             if (king) King(new Vector3(50f, 50f));
             new GameObject("LevelManager").AddComponent<LevelManager>();
+        }
 
+        // The level, then the GameManager prefab woken as each scene holds it (its thumbnails, scene table and the
+        // controllers it reads on Awake): it starts the save system and chooses slot 0.
+        public static GameManager Game(string scene, bool king = true)
+        {
+            ESAsync.ResetInitialized();
+            Level(scene, king);
             var go = new GameObject("GameManagers");
             go.SetActive(false);
             go.AddComponent<ProgressController>();
@@ -176,6 +181,8 @@ namespace Tests.Scenes
             map.sceneScale2 = GameObject.Find("SceneScale2").transform;
             map.mapScale1 = sprite.transform.Find("MapScale1");
             map.mapScale2 = sprite.transform.Find("MapScale2");
+            map.lockLeft = map.lockDown = 10f;
+            map.lockRight = map.lockUp = -10f;
             map.minZoom = 0.05f;
             map.maxZoom = 1f;
             rig.World.testMapScript = map;
