@@ -3,6 +3,7 @@
 using System;
 using System.Reflection;
 using MoreMountains.CorgiEngine;
+using MoreMountains.Feedbacks;
 using Scripts.Controller.AchievementControllers;
 using Scripts.Controller.MobsCollectionControllers;
 using TMPro;
@@ -72,12 +73,18 @@ namespace Tests.Scenes
             new GameObject("LevelManager").AddComponent<LevelManager>();
         }
 
-        // The level, then the GameManager prefab woken as each scene holds it (its thumbnails, scene table and the
-        // controllers it reads on Awake): it starts the save system and chooses slot 0.
+        // The level, then the game managers.
         public static GameManager Game(string scene, bool king = true)
         {
-            ESAsync.ResetInitialized();
             Level(scene, king);
+            return Managers();
+        }
+
+        // The GameManager prefab woken as each scene holds it (its thumbnails, scene table and the controllers it reads on
+        // Awake, and what `prefab` adds): it starts the save system and chooses slot 0.
+        public static GameManager Managers(Action<GameObject> prefab = null)
+        {
+            ESAsync.ResetInitialized();
             var go = new GameObject("GameManagers");
             go.SetActive(false);
             go.AddComponent<ProgressController>();
@@ -91,13 +98,15 @@ namespace Tests.Scenes
             game.save3Thumbnail = new Texture2D(32, 18) { name = "SaveThumbnail3" };
             game.save4Thumbnail = new Texture2D(32, 18) { name = "SaveThumbnail4" };
             game.save5Thumbnail = new Texture2D(32, 18) { name = "SaveThumbnail5" };
+            prefab?.Invoke(go);
             go.SetActive(true);
             EngineLoop.Step();
             return game;
         }
 
-        // The King as far as these jobs read him: KingTransform fills KingVariables with his animator and health; the
-        // pause ability reads the pause and map buttons.
+        // The King as far as these jobs read him: KingTransform fills KingVariables with his animator and health, and the
+        // movement and jump abilities whose feedbacks the audio manager keeps; the pause ability reads the pause and map
+        // buttons.
         static void King(Vector3 position)
         {
             var king = new GameObject("King");
@@ -107,6 +116,11 @@ namespace Tests.Scenes
             king.AddComponent<Health>();
             king.AddComponent<Character>().CharacterType = Character.CharacterTypes.Player;
             king.AddComponent<CharacterPause>();
+            var movement = king.AddComponent<CharacterHorizontalMovement>();
+            movement.runFootStepFeedbackLeft = Add<MMFeedbacks>(king, "StepLeft");
+            movement.runFootStepFeedbackRight = Add<MMFeedbacks>(king, "StepRight");
+            movement.stopRunFeedback = Add<MMFeedbacks>(king, "StopRun");
+            king.AddComponent<CharacterJump>().JustGroundedFeedbacks = Add<MMFeedbacks>(king, "Land");
             king.AddComponent<KingTransform>();
             king.SetActive(true);
         }
