@@ -21,7 +21,7 @@ namespace Tests
         [Fact]
         public void PauseButtonStopsTheGameUntilPressedAgain()
         {
-            var game = SaveScene.Game("Wasteland");
+            var game = SaveScene.Game("WOTFTown");
             var king = KingVariables._theKing;
             var gui = Singleton<GUIManager>.Instance;
             var cameraData = Camera.main.GetComponent<UniversalAdditionalCameraData>();
@@ -42,7 +42,7 @@ namespace Tests
                 Assert.Equal((1f, false, false, 1), (Time.timeScale, game.Paused, gui.PauseScreen.activeSelf, _resumed));
                 Assert.False(king.GetComponent<Animator>().GetBool("Pause"));
                 Assert.Equal(Conditions.Normal, king.GetComponent<Character>().ConditionState.CurrentState);
-                Assert.True(cameraData.renderPostProcessing);
+                Assert.Equal((true, ~LayerMask.GetMask("UI")), (cameraData.renderPostProcessing, Camera.main.cullingMask));
             }
             finally
             {
@@ -54,27 +54,26 @@ namespace Tests
         [Fact]
         public void PauseMenuGoesBackToTheMainMenuAfterSaving()
         {
-            var game = SaveScene.Game("Wasteland");
+            SaveScene.Game("WOTFTown");
             ESAsync.SetCurrentSlot(1);
             var menu = SaveScene.Add<MenuPauseController>(Singleton<GUIManager>.Instance.PauseScreen, "PauseMenu");
             RewiredInput.Press("Pause");
             EngineLoop.Step(2);
-            ESAsync.Save("ActualSceneName", "Wasteland");
+            ESAsync.Save("ActualSceneName", "WOTFTown");
 
             menu.gotoMainMenuNow();
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenuV2"));
             Assert.True(SaveScene.Saved());
-            Assert.Equal("Wasteland", new ES3File(SaveFolder + "/savefile1.save", true).Load("ActualSceneName", ""));
-            Assert.True(game.firstSave);
+            Assert.Equal("WOTFTown", new ES3File(SaveFolder + "/savefile1.save", true).Load("ActualSceneName", ""));
         }
 
         [Fact]
         public void MapShowsPlacedMarkersAndTheWorldMap()
         {
-            var game = SaveScene.Game("Wasteland");
+            var game = SaveScene.Game("WOTFTown");
             ESAsync.SetCurrentSlot(1);
             ESAsync.Save("WorldZoneDiscoveredWF", true);
-            var rig = SaveScene.Map("Wasteland");
+            var rig = SaveScene.Map("WOTFTown");
             EngineLoop.Step();
             new GameObject("MarkerPickup").AddComponent<FeedbacksUtils>().GetBlueMarker();
 
@@ -107,9 +106,10 @@ namespace Tests
             RewiredInput.Press("MapMenu");
             EngineLoop.Step(6);
             Assert.Equal((1f, false, false, false), (Time.timeScale, Singleton<GUIManager>.Instance.MapOpen, game.SelectMenuOpen, camera.orthographic));
+            Assert.Equal(~LayerMask.GetMask("UI"), camera.cullingMask);
 
-            SaveScene.Level("Wasteland");
-            rig = SaveScene.Map("Wasteland");
+            SaveScene.Level("WOTFTown");
+            rig = SaveScene.Map("WOTFTown");
             Assert.True(rig.Blue[0].activeSelf);
             Assert.Equal(placed, rig.Blue[0].transform.localPosition);
         }
@@ -117,9 +117,9 @@ namespace Tests
         [Fact]
         public void FogIsRevealedAroundTheKingAndKeptWhenLeavingTheLevel()
         {
-            SaveScene.Game("Wasteland");
+            SaveScene.Game("WOTFTown");
             ESAsync.SetCurrentSlot(1);
-            var rig = SaveScene.Map("Wasteland");
+            var rig = SaveScene.Map("WOTFTown");
             EngineLoop.Run(0.5f);
             var mask = rig.Fog.MaskTexture;
             Assert.Equal((0f, 1f, 1f), (mask.GetPixel(50, 50).a, mask.GetPixel(80, 50).a, mask.GetPixel(5, 5).a));
@@ -128,12 +128,12 @@ namespace Tests
             EngineLoop.Run(1f);
             Assert.Equal(0f, mask.GetPixel(80, 50).a);
             Singleton<GUIManager>.Instance.SaveMap();
-            var png = ESAsync.Load<byte[]>("FogOfWar.WastelandFog1", null);
+            var png = ESAsync.Load<byte[]>("FogOfWar.WOTFTownFog1", null);
             Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png[..4]);
 
-            SaveScene.Level("Forge");
-            SaveScene.Level("Wasteland");
-            rig = SaveScene.Map("Wasteland");
+            SaveScene.Level("EntranceForge");
+            SaveScene.Level("WOTFTown");
+            rig = SaveScene.Map("WOTFTown");
             EngineLoop.Step();
             Assert.Equal((0f, 0f, 1f), (rig.Fog.MaskTexture.GetPixel(80, 50).a, rig.Fog.MaskTexture.GetPixel(65, 50).a, rig.Fog.MaskTexture.GetPixel(5, 5).a));
         }

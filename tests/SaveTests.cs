@@ -20,26 +20,26 @@ namespace Tests
         [Fact]
         public void SaveGameWritesTheSlotTheGlobalFileAndTheirPictures()
         {
-            SaveScene.Game("Wasteland");
+            SaveScene.Game("WOTFTown");
             ESAsync.SetCurrentSlot(1);
-            SaveScene.Map("Wasteland");
+            SaveScene.Map("WOTFTown");
             EngineLoop.Run(0.5f);
-            ESAsync.Save("ActualSceneName", "Wasteland");
+            ESAsync.Save("ActualSceneName", "WOTFTown");
             ESAsync.SaveGlobal("GameLanguage", "Spanish");
 
             ESAsync.SaveGame();
             Assert.True(SaveScene.Saved());
-            Assert.Equal("Wasteland", new ES3File(FilePath("savefile1.save"), true).Load("ActualSceneName", ""));
+            Assert.Equal("WOTFTown", new ES3File(FilePath("savefile1.save"), true).Load("ActualSceneName", ""));
             Assert.Equal("Spanish", new ES3File(FilePath("globalfile.save"), true).Load("GameLanguage", ""));
             Assert.Equal(32, PNG.ReadImageInfo(FilePath("SaveThumbnail1.png")).Cols);
-            var fog = PNG.Read(FilePath("WastelandFog1.png"));
+            var fog = PNG.Read(FilePath("WOTFTownFog1.png"));
             Assert.Equal((0f, 1f), (fog.GetPixel(50, 50).a, fog.GetPixel(5, 5).a));
 
             EngineLoop.Reset();
             var game = SaveScene.Game("MainMenuV2", king: false);
-            Assert.True(File.Exists(FilePath("savefile1-bck.save")));
+            Assert.Equal("WOTFTown", new ES3File(FilePath("savefile1-bck.save"), true).Load("ActualSceneName", ""));
             Assert.Equal((true, false), (ESAsync.SlotExists(1), ESAsync.SlotExists(2)));
-            Assert.Equal("Wasteland", ESAsync.LoadFromSlot(1, "ActualSceneName", ""));
+            Assert.Equal("WOTFTown", ESAsync.LoadFromSlot(1, "ActualSceneName", ""));
             Assert.Equal("Spanish", ESAsync.LoadGlobal("GameLanguage", ""));
 
             game.StartCoroutine(ESAsync.DeleteSlot(1));
@@ -50,9 +50,9 @@ namespace Tests
         [Fact]
         public void ACorruptSlotComesBackFromItsBackup()
         {
-            SaveScene.Game("Wasteland");
+            SaveScene.Game("WOTFTown");
             ESAsync.SetCurrentSlot(2);
-            ESAsync.Save("ActualSceneName", "Forge");
+            ESAsync.Save("ActualSceneName", "EntranceForge");
             ESAsync.SaveGame();
             Assert.True(SaveScene.Saved());
             EngineLoop.Reset();
@@ -63,7 +63,7 @@ namespace Tests
             EngineLoop.Reset();
             game = SaveScene.Game("MainMenuV2", king: false);
             Assert.True(game.corruptSave);
-            Assert.Equal("Forge", ESAsync.LoadFromSlot(2, "ActualSceneName", ""));
+            Assert.Equal("EntranceForge", ESAsync.LoadFromSlot(2, "ActualSceneName", ""));
         }
 
         // An EasySaveFeedback's list of variables, as the inspector fills it.
@@ -85,20 +85,20 @@ namespace Tests
         [Fact]
         public void SaveFeedbacksWriteKeysThatTheLevelReadsWhenEnteredAgain()
         {
-            SaveScene.Game("Wasteland");
+            SaveScene.Game("WOTFTown");
             ESAsync.SetCurrentSlot(1);
             ESAsync.Save("GateHint", true);
             var lever = new GameObject("LeverFeedbacks");
-            lever.AddComponent<EasySaveFeedback>().Set("variables", Variables(("GateWasteland", "Bool", "boolValue", false),
+            lever.AddComponent<EasySaveFeedback>().Set("variables", Variables(("GateWOTFTown", "Bool", "boolValue", false),
                 ("Quest.Quest4", "IntIncrement", "intIncrementValue", 1)));
             lever.AddComponent<EasySaveDeleteFeedback>().Set("variables", new List<string> { "GateHint" });
             var feedbacks = lever.AddComponent<MMFeedbacks>();
             feedbacks.Initialization();
             feedbacks.PlayFeedbacks();
             feedbacks.PlayFeedbacks();
-            Assert.Equal((false, 2, false), (ESAsync.Load("GateWasteland", true), ESAsync.Load("Quest.Quest4", 0), ESAsync.KeyExists("GateHint")));
+            Assert.Equal((false, 2, false), (ESAsync.Load("GateWOTFTown", true), ESAsync.Load("Quest.Quest4", 0), ESAsync.KeyExists("GateHint")));
 
-            SaveScene.Level("Wasteland");
+            SaveScene.Level("WOTFTown");
             int closedEvents = 0;
             var closed = new UnityEvent();
             closed.AddListener(() => closedEvents++);
@@ -125,22 +125,22 @@ namespace Tests
         [Fact]
         public void KilledEnemiesStayDeadUntilTheThroneRevivesThem()
         {
-            SaveScene.Game("Wasteland");
+            SaveScene.Game("WOTFTown");
             ESAsync.SetCurrentSlot(1);
             new GameObject("EnemyRespawnManager").AddComponent<EnemyRespawnManager>();
             var enemy = Enemy();
             EngineLoop.Step(2);
             enemy.GetComponent<Health>().Kill();
-            Assert.True(ESAsync.Load("EnemyRespawn.Wasteland-7", false));
+            Assert.True(ESAsync.Load("EnemyRespawn.WOTFTown-7", false));
 
-            SaveScene.Level("Wasteland");
+            SaveScene.Level("WOTFTown");
             enemy = Enemy();
             EngineLoop.Step(2);
             Assert.False(enemy.activeSelf);
 
-            EnemyRespawnManager.EnemiesCanRespawnFromThrone("Wasteland");
+            EnemyRespawnManager.EnemiesCanRespawnFromThrone("WOTFTown");
             Assert.True(enemy.activeSelf);
-            Assert.Equal((false, true), (ESAsync.Load("EnemyRespawn.Wasteland-7", true), ESAsync.Load("EnemyRespawn.Forge", false)));
+            Assert.Equal((false, true), (ESAsync.Load("EnemyRespawn.WOTFTown-7", true), ESAsync.Load("EnemyRespawn.EntranceForge", false)));
         }
 
         static GameObject Enemy()
@@ -148,7 +148,7 @@ namespace Tests
             var go = new GameObject("Skeleton");
             go.SetActive(false);
             go.AddComponent<Health>().DestroyOnDeath = false;
-            go.AddComponent<EnemyRespawn>().fileKey = "EnemyRespawn.Wasteland-7";
+            go.AddComponent<EnemyRespawn>().fileKey = "EnemyRespawn.WOTFTown-7";
             go.SetActive(true);
             return go;
         }

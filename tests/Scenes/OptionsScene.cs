@@ -32,12 +32,12 @@ namespace Tests.Scenes
         public LiftGammaGain Gain;
         public GameObject MotionBlurVolume;
 
-        // The level "Wasteland" with the GameManager (its render pipelines), then the level's own objects; the options menu
+        // The level "WOTFTown" with the GameManager (its render pipelines), then the level's own objects; the options menu
         // waits, inactive, under the pause screen.
         public static OptionsScene Build()
         {
             var s = new OptionsScene();
-            Level("Wasteland");
+            Level("WOTFTown");
             new GameObject("Rewired Input Manager").AddComponent<InputManager>();
             new GameObject("Localization").AddComponent<Localization>();
             s.Pipeline = ScriptableObject.CreateInstance<UniversalRenderPipelineAsset>();

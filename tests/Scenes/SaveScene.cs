@@ -1,6 +1,7 @@
 // Builds what the game's scenes hold for the save system, the options, the pause menu and the maps: the GameManager
 // prefab, a bare King (only what these jobs read of KingVariables) and the level map with its fog of war.
 using System;
+using System.IO;
 using System.Reflection;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Feedbacks;
@@ -92,7 +93,7 @@ namespace Tests.Scenes
             go.AddComponent<AchievementController>();
             go.AddComponent<ResetKingSkills>();
             var game = go.AddComponent<GameManager>()
-                .Set("sceneConfigFile", new TextAsset("scene,level,zone\nWasteland,1,WF\nForge,3,TF\n"));
+                .Set("sceneConfigFile", new TextAsset(File.ReadAllText(KingScene.SourcePath("src/Assets/Scripts/Assembly-CSharp/MoreMountains/CorgiEngine/SceneConfigs.csv"))));
             game.save1Thumbnail = new Texture2D(32, 18) { name = "SaveThumbnail1" };
             game.save2Thumbnail = new Texture2D(32, 18) { name = "SaveThumbnail2" };
             game.save3Thumbnail = new Texture2D(32, 18) { name = "SaveThumbnail3" };
@@ -127,7 +128,6 @@ namespace Tests.Scenes
 
         public sealed class MapRig
         {
-            public MapUpdater Updater;
             public TestMapScript Map;
             public FogOfWar2 Fog;
             public TestWorldMapScript World;
@@ -136,11 +136,12 @@ namespace Tests.Scenes
         }
 
         // The level map of a scene laid out on 100 x 100 units (SceneScale1 at 0,0 and SceneScale2 at 100,100), drawn as a
-        // 1 x 1 sprite with its fog mask; blue markers to place, and the world map with the scene's zone.
-        public static MapRig Map(string scene, int blueMarkers = 2)
+        // 1 x 1 sprite with its fog mask; two blue markers to place, and the world map with the zone WF.
+        public static MapRig Map(string scene)
         {
-            Child(null, "SceneScale1");
-            Child(null, "SceneScale2").transform.position = new Vector3(100f, 100f);
+            var sceneScale1 = Child(null, "SceneScale1").transform;
+            var sceneScale2 = Child(null, "SceneScale2").transform;
+            sceneScale2.position = new Vector3(100f, 100f);
             var root = new GameObject("MapUpdater");
             root.SetActive(false);
             var zoom = Child(root, "MapZoom");
@@ -158,8 +159,8 @@ namespace Tests.Scenes
             for (int slot = 1; slot <= 5; slot++)
                 fog.Set($"save{slot}FogSprite", new AssetReferenceT<Sprite>($"{scene}Fog{slot}"));
 
-            var rig = new MapRig { Fog = fog, Blue = new GameObject[blueMarkers] };
-            for (int i = 0; i < blueMarkers; i++)
+            var rig = new MapRig { Fog = fog, Blue = new GameObject[2] };
+            for (int i = 0; i < rig.Blue.Length; i++)
             {
                 rig.Blue[i] = Child(mapGo, $"BlueMarker{i}");
                 Child(rig.Blue[i], "Label");
@@ -191,8 +192,8 @@ namespace Tests.Scenes
             map.firstTimePopup = Child(root, "FirstTimePopup");
             map.Set("characterButton", Child(root, "CharacterButton"));
             map.testWorldMapScript = rig.World;
-            map.sceneScale1 = GameObject.Find("SceneScale1").transform;
-            map.sceneScale2 = GameObject.Find("SceneScale2").transform;
+            map.sceneScale1 = sceneScale1;
+            map.sceneScale2 = sceneScale2;
             map.mapScale1 = sprite.transform.Find("MapScale1");
             map.mapScale2 = sprite.transform.Find("MapScale2");
             map.lockLeft = map.lockDown = 10f;
@@ -201,7 +202,7 @@ namespace Tests.Scenes
             map.maxZoom = 1f;
             rig.World.testMapScript = map;
 
-            rig.Updater = root.AddComponent<MapUpdater>().Set("pauseSplashObject", Child(root, "PauseSplash"));
+            root.AddComponent<MapUpdater>().Set("pauseSplashObject", Child(root, "PauseSplash"));
             root.SetActive(true);
             return rig;
         }
