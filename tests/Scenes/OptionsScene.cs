@@ -1,7 +1,6 @@
 // Builds the options of a level: the in-game options menu (MainMenuController in its in-game form, with the graphics,
 // sound and game settings controllers on the same object, their widgets wired as the scene wires them, and the control
 // mapper), the level's graphics checks (camera, volumes) and the audio manager with its mixer.
-using System.Collections.Generic;
 using Fungus;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Feedbacks;
@@ -32,8 +31,8 @@ namespace Tests.Scenes
         public LiftGammaGain Gain;
         public GameObject MotionBlurVolume;
 
-        // The level "WOTFTown" with the GameManager (its render pipelines), then the level's own objects; the options menu
-        // waits, inactive, under the pause screen.
+        // The level "WOTFTown" with its input manager, localization, graphics checks and audio manager, then the GameManager
+        // prefab with its render pipelines; the options menu waits, inactive, under the pause screen.
         public static OptionsScene Build()
         {
             var s = new OptionsScene();
