@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Fungus;
 using MoreMountains.Feedbacks;
 using Scripts.Controller.MobsCollectionControllers;
 using Tests.Scenes;
@@ -10,18 +12,34 @@ namespace Tests
 {
     public class BestiaryTests : GameTest
     {
-        // An enemy's death feedback counts the kill: saved, and the boss shows in the collection's percentage.
+        // The collector opens the bestiary and rewards the bosses already found; then a boss's death feedback counts its
+        // kill (saved), raises the collection's percentage, pays its reward and pops up the new enemy's name.
         [Fact]
-        public void DeathFeedbackCountsTheKillIntoTheCollection()
+        public void DeathFeedbackCountsKillsAndTheOpenBestiaryRewardsThem()
         {
-            QuestScene.Managers();
-            var death = new GameObject("SlimeQueenDeath").AddComponent<MMFeedbacks>();
-            death.gameObject.AddComponent<DeathRegisterFeedback>().mob = "HR.SlimeQueen";
-            death.PlayFeedbacks();
+            QuestScene.Texts("TMPRO.Text (TMP).-3016232,NEW ENEMY", "TF.Phoenix.Name,Phoenix");
+            var king = QuestScene.RewardedKing(new Dictionary<string, object> { ["HR.SlimeQueen"] = 1 });
+            var popup = QuestScene.QuestPopup();
+            var collector = new GameObject("Collector").AddComponent<Flowchart>();
+            var open = collector.gameObject.AddComponent<SaveFungusBoolES3>();
+            QuestScene.Set(open, "ES3VariableName", "MobsMenuEnabled");
+            var block = collector.gameObject.AddComponent<Block>();
+            block.CommandList.Add(open);
+            collector.ExecuteBlock(block);
+            int coins = king.Game.currentCoins;
+            collector.gameObject.AddComponent<FeedbacksUtils>().AwardWhenCollectionUnlocked();
+            Assert.Equal(coins + 2000, king.Game.currentCoins);
 
-            Assert.Equal(1, ESAsync.Load("HR.SlimeQueen", 0));
-            Assert.Equal(34f, MobsCollectionController.CurrentCollectionPercentage);
-            Assert.Equal(new[] { "HR.SlimeQueen" }, MobsCollectionController.MobsCollection.GetEnemyVisible());
+            var death = new GameObject("PhoenixDeath").AddComponent<MMFeedbacks>();
+            death.gameObject.AddComponent<DeathRegisterFeedback>().mob = "TF.Phoenix";
+            death.PlayFeedbacks();
+            var text = popup.GetComponentInChildren<TextMeshProUGUI>(true);
+            Assert.True(EngineLoop.RunUntil(() => text.text.EndsWith("\"Phoenix\"")));
+
+            Assert.StartsWith("<color=\"white\">New enemy - ", text.text);
+            Assert.Equal(1, ESAsync.Load("TF.Phoenix", 0));
+            Assert.Equal(67f, MobsCollectionController.CurrentCollectionPercentage);
+            Assert.Equal(coins + 4000, king.Game.currentCoins);
             Assert.Empty(EngineLoop.Errors);
         }
 

@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using Fungus;
+using MoreMountains.Feedbacks;
+using MoreMountains.CorgiEngine;
 using MoreMountains.Tools;
 using Tests.Scenes;
 using TMPro;
@@ -46,17 +49,13 @@ namespace Tests
             Assert.Empty(EngineLoop.Errors);
         }
     
-        // The quest log lists the started quests first, shows the selected one's stages and moves down with the stick.
+        // The quest log lists the saved game's started quests first, shows the selected one's stages and moves down with the stick.
         [Fact]
         public void QuestLogListsStartedQuestsAndDescribesTheSelectedOne()
         {
             QuestScene.Texts("Quest.Quest1.title,B graveyard", "Quest.Quest2.title,A crypt", "Quest.Quest28.title,C light",
                 "Quest.Quest1.stage_1.description,Find the key", "Quest.Quest1.stage_2.description,Open the gate");
-            QuestScene.Managers();
-            var quests = PersistentSingleton<QuestManager>.Instance;
-            quests.SetQuestStage(QuestManager.QuestId.Quest1, 2);
-            quests.SetQuestStage(QuestManager.QuestId.Quest2, 1);
-            quests.SetQuestStage(QuestManager.QuestId.Quest28, 3);
+            QuestScene.Managers(Difficulty.Normal, "Quest.Quest1", 2, "Quest.Quest2", 1, "Quest.Quest28", 3);
             var log = QuestScene.QuestLog();
             EngineLoop.Step(2);
 
@@ -95,6 +94,33 @@ namespace Tests
             new GameObject("DLC").AddComponent<DLCBossRushQuestController>();
             EngineLoop.Run(3.1f);
             Assert.Equal(1, ESAsync.Load("Quest.Quest40", 0));
+            Assert.Empty(EngineLoop.Errors);
+        }
+    
+        // A quest feedback finishes a saved quest: the stage is saved, the coins and dark matter of its reward are paid
+        // (the pebbles fly to the King) and the pop-up announces it done under its localized title.
+        [Fact]
+        public void QuestFeedbackFinishesAQuestAndPaysItsReward()
+        {
+            QuestScene.Texts("Quest.Quest19.title,A Peculiar Merchant", "Quest.Done,Done");
+            var king = QuestScene.RewardedKing(new Dictionary<string, object> { ["Quest.Quest19"] = 3 });
+            var popup = QuestScene.QuestPopup();
+            var feedbacks = new GameObject("QuestDone").AddComponent<MMFeedbacks>();
+            var done = feedbacks.gameObject.AddComponent<SetQuestStageFeedback>();
+            QuestScene.Set(done, "questId", QuestManager.QuestId.Quest19);
+            QuestScene.Set(done, "addOneToStage", true);
+            QuestScene.Set(done, "launchQuestInfoText", true);
+            int coins = king.Game.currentCoins;
+            feedbacks.PlayFeedbacks();
+            var text = popup.GetComponentInChildren<TextMeshProUGUI>(true);
+            Assert.True(EngineLoop.RunUntil(() => text.text.EndsWith("A Peculiar Merchant - <color=#00FF8D>\"Done\"")));
+            Assert.True(popup.transform.Find("DonePopup").gameObject.activeSelf);
+            EngineLoop.Run(3f);
+
+            Assert.Equal(4, ESAsync.Load("Quest.Quest19", 0));
+            Assert.Equal(coins + 500, king.Game.currentCoins);
+            Assert.Equal(500, ESAsync.Load("DarkMatter.CurrentDarkMatter", 0));
+            Assert.Equal("A Peculiar Merchant", PersistentSingleton<QuestManager>.Instance.QuestList[18].Title);
             Assert.Empty(EngineLoop.Errors);
         }
     }

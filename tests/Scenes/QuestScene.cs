@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Fungus;
@@ -26,8 +27,12 @@ namespace Tests.Scenes
 
         // The persistent game manager's object: the progress, bestiary and achievement controllers are enabled before
         // the GameManager wakes and opens save slot 0; one frame runs its Start and its scene-loaded load.
-        public static GameManager Managers(Difficulty difficulty = Difficulty.Normal)
+        // `save`: keys already in slot 0 (a game saved before), as "key", value pairs.
+        public static GameManager Managers(Difficulty difficulty = Difficulty.Normal, params object[] save)
         {
+            var file = new ES3File($"{Application.persistentDataPath}/savefile0.save", false);
+            for (int i = 0; i < save.Length; i += 2) file.Save((string)save[i], save[i + 1]);
+            file.Sync();
             ESAsync.ResetInitialized();
             new GameObject("Steam").AddComponent<SteamManager>();
             var go = new GameObject("GameManager");
@@ -45,15 +50,17 @@ namespace Tests.Scenes
             return manager;
         }
 
-        // The scene's Fungus localization, with the rows given as "key,text" (the active language "en").
+        // The scene's Fungus localization, with the rows given as "key,text": the standard and English text.
         public static Localization Texts(params string[] rows)
         {
             var localization = new GameObject("Localization").AddComponent<Localization>();
             localization.LocalizationFile = new TextAsset("Key,Description,Standard,en\n" +
-                string.Join("\n", System.Array.ConvertAll(rows, r => r.Insert(r.IndexOf(','), ",,"))) + "\n");
+                string.Join("\n", System.Array.ConvertAll(rows, r => Row(r.Substring(0, r.IndexOf(',')), r.Substring(r.IndexOf(',') + 1)))) + "\n");
             localization.SetActiveLanguage("en");
             return localization;
         }
+
+        static string Row(string key, string text) => $"{key},,\"{text}\",\"{text}\"";
 
         // A UI object (RectTransform) under a parent.
         public static GameObject Ui(string name, Transform parent = null)
@@ -180,6 +187,37 @@ namespace Tests.Scenes
             Set(hud, "slider", Ui("Slider", go.transform).AddComponent<UISlider>());
             Set(hud, "levelUpAnimator", Ui("LevelUp", go.transform).AddComponent<Animator>());
             return hud;
+        }
+
+        // The King (KingScene), with the parts of his prefab that the rewards reach and KingScene doesn't build yet: the
+        // coins' magnet and the spawner of the coins and dark matter pebbles that fly to him (five points each). His
+        // KingTransform wakes again to find them, as it finds them when the prefab wakes.
+        public static KingScene RewardedKing(Dictionary<string, object> save = null)
+        {
+            var scene = KingScene.Build(save);
+            var king = scene.King;
+            king.AddComponent<CharacterMagnetItems>();
+            var spawner = new GameObject("DarkMatterSpawner").AddComponent<DarkMatterSpawner>();
+            spawner.transform.SetParent(king.transform, false);
+            var points = new Transform[5];
+            for (int i = 0; i < points.Length; i++)
+            {
+                points[i] = new GameObject("Point" + i).transform;
+                points[i].SetParent(spawner.transform, false);
+                points[i].localPosition = new Vector3(i - 2f, 2f, 0f);
+            }
+            var pebble = EngineLoop.Prefab("DarkMatterPebble").AddComponent<DarkMatterPebbleItem>();
+            Set(pebble, "rigidbody2d", pebble.gameObject.AddComponent<Rigidbody2D>());
+            pebble.gameObject.AddComponent<CircleCollider2D>().isTrigger = true;
+            var coin = EngineLoop.Prefab("Coin").AddComponent<CoinItem>();
+            coin.gameObject.AddComponent<Rigidbody2D>();
+            Set(spawner, "spawnPoints", points);
+            Set(spawner, "coinSpawnPoints", points);
+            Set(spawner, "darkMatterPrefab", pebble);
+            Set(spawner, "coinItemPrefab", coin);
+            Object.DestroyImmediate(king.GetComponent<KingTransform>());
+            king.AddComponent<KingTransform>();
+            return scene;
         }
 
         static string Root()

@@ -32,6 +32,8 @@ public class SetQuestStageFeedback : MMFeedback
 					stage = ++questStage;
 				}
 				
+				PersistentSingleton<QuestManager>.Instance.SetQuestStage(questId, stage);
+				
 				if (launchQuestInfoText)
 				{
 						if (!PersistentSingleton<QuestManager>.Instance.IsNextStageLast(questId))
@@ -43,8 +45,6 @@ public class SetQuestStageFeedback : MMFeedback
 								FindObjectOfType<QuestInfoText>()?.DoneQuestText(questId.ToString());
 						}	
 				}	
-				
-				PersistentSingleton<QuestManager>.Instance.SetQuestStage(questId, stage);
 				
 				if(questId == QuestManager.QuestId.Quest3)
 				{
