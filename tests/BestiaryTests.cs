@@ -22,7 +22,7 @@ namespace Tests
             var popup = QuestScene.QuestPopup();
             var collector = new GameObject("Collector").AddComponent<Flowchart>();
             var open = collector.gameObject.AddComponent<SaveFungusBoolES3>();
-            QuestScene.Set(open, "ES3VariableName", "MobsMenuEnabled");
+            KingScene.Set(open, "ES3VariableName", "MobsMenuEnabled");
             var block = collector.gameObject.AddComponent<Block>();
             block.CommandList.Add(open);
             collector.ExecuteBlock(block);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using Fungus;
 using MoreMountains.Feedbacks;
 using MoreMountains.CorgiEngine;
@@ -8,6 +7,7 @@ using Scripts.Controller.AchievementControllers;
 using Scripts.Controller.MobsCollectionControllers;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace Tests.Scenes
@@ -15,18 +15,10 @@ namespace Tests.Scenes
     // What the quests, progress, bestiary and shop jobs read from a scene: the game manager's object and the texts.
     public static class QuestScene
     {
-        // Sets a field as the inspector would (private [SerializeField] ones included).
-        public static void Set(object target, string field, object value)
-        {
-            var type = target.GetType();
-            FieldInfo f = null;
-            for (; f == null && type != null; type = type.BaseType)
-                f = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            f.SetValue(target, value);
-        }
+        static void Set(object target, string field, object value) => KingScene.Set(target, field, value);
 
-        // The persistent game manager's object: the progress, bestiary and achievement controllers are enabled before
-        // the GameManager wakes and opens save slot 0; one frame runs its Start and its scene-loaded load.
+        // In a level, the persistent game manager's object: the progress, bestiary and achievement controllers are enabled before
+        // the GameManager wakes and opens save slot 0; the first frames run its Start and its scene-loaded load.
         // `save`: keys already in slot 0 (a game saved before), as "key", value pairs.
         public static GameManager Managers(Difficulty difficulty = Difficulty.Normal, params object[] save)
         {
@@ -34,6 +26,8 @@ namespace Tests.Scenes
             for (int i = 0; i < save.Length; i += 2) file.Save((string)save[i], save[i + 1]);
             file.Sync();
             ESAsync.ResetInitialized();
+            SceneManager.LoadScene(KingScene.Level);
+            EngineLoop.Step();
             new GameObject("Steam").AddComponent<SteamManager>();
             var go = new GameObject("GameManager");
             go.SetActive(false);
@@ -43,14 +37,15 @@ namespace Tests.Scenes
             go.AddComponent<ResetKingSkills>();
             var manager = go.AddComponent<GameManager>();
             manager._difficulty = difficulty;
-            var csv = Path.Combine(Root(), "src/Assets/Scripts/Assembly-CSharp/MoreMountains/CorgiEngine/SceneConfigs.csv");
+            var csv = KingScene.SourcePath("src/Assets/Scripts/Assembly-CSharp/MoreMountains/CorgiEngine/SceneConfigs.csv");
             Set(manager, "sceneConfigFile", new TextAsset(File.ReadAllText(csv)));
             go.SetActive(true);
             EngineLoop.Step(2);
             return manager;
         }
 
-        // The scene's Fungus localization, with the rows given as "key,text": the standard and English text.
+        // The Fungus localization, with the rows given as "key,text": the standard and English text (Fungus keeps the
+        // active language's strings once loaded, through scene loads).
         public static Localization Texts(params string[] rows)
         {
             var localization = new GameObject("Localization").AddComponent<Localization>();
@@ -70,7 +65,7 @@ namespace Tests.Scenes
             return go;
         }
 
-        // The HUD's quest pop-up: writes "status - "title"" letter by letter, one letter a frame.
+        // The HUD's quest pop-up: writes `title - "status"` letter by letter, a letter a frame, and the done panel.
         public static QuestInfoText QuestPopup()
         {
             var go = Ui("QuestInfo");
@@ -101,6 +96,7 @@ namespace Tests.Scenes
             return log;
         }
 
+        // A blank sprite with a name to tell it by.
         public static Sprite Sprite(string name)
         {
             var sprite = UnityEngine.Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
@@ -218,13 +214,6 @@ namespace Tests.Scenes
             Object.DestroyImmediate(king.GetComponent<KingTransform>());
             king.AddComponent<KingTransform>();
             return scene;
-        }
-
-        static string Root()
-        {
-            var dir = new DirectoryInfo(System.AppContext.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(dir.FullName, "src"))) dir = dir.Parent;
-            return dir.FullName;
         }
     }
 }
