@@ -12,7 +12,7 @@ namespace Tests
 {
     public class QuestTests : GameTest
     {
-        // A flowchart's quest commands set a stage (saved, and stored in its variable), read another and pop up the quest.
+        // A flowchart's quest commands set a stage (saved, and stored in its variable), read it back and pop up the quest.
         [Fact]
         public void FungusQuestCommandsSetReadAndAnnounceAStage()
         {
@@ -48,8 +48,9 @@ namespace Tests
             Assert.Equal("", text.text);
             Assert.Empty(EngineLoop.Errors);
         }
-    
-        // The quest log lists the saved game's started quests first, shows the selected one's stages and moves down with the stick.
+
+        // The quest log lists the saved game's started quests first, shows the selected one's stages, and the stick moves
+        // the selection down.
         [Fact]
         public void QuestLogListsStartedQuestsAndDescribesTheSelectedOne()
         {
@@ -70,12 +71,13 @@ namespace Tests
             Rewired.RewiredInput.SetAxis("UIVertical", 0f);
             EngineLoop.Step(20);
             Assert.True(items[1].Selected);
-            Assert.Equal("<align=\"left\">Open the gate\n<align=\"center\"><sprite index=0>\n<align=\"left\"><alpha=#4D>Find the key\n",
+            Assert.Equal("<align=\"left\">Open the gate\n<align=\"center\"><sprite index=0>\n"
+                + "<align=\"left\"><alpha=#4D>Find the key\n",
                 log.transform.Find("Description").GetComponent<TextMeshProUGUI>().text);
             Assert.True(ESAsync.Load("Quest.Quest1.Read", false));
             Assert.Empty(EngineLoop.Errors);
         }
-    
+
         // The Boss Rush quest opens only when the DLC check finds the content owned.
         [Fact]
         public void BossRushQuestStartsOnlyWhenTheDlcIsOwned()
@@ -96,7 +98,7 @@ namespace Tests
             Assert.Equal(1, ESAsync.Load("Quest.Quest40", 0));
             Assert.Empty(EngineLoop.Errors);
         }
-    
+
         // A quest feedback finishes a saved quest: the stage is saved, the coins and dark matter of its reward are paid
         // (the pebbles fly to the King) and the pop-up announces it done under its localized title.
         [Fact]

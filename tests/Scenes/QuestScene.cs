@@ -17,8 +17,9 @@ namespace Tests.Scenes
     {
         static void Set(object target, string field, object value) => KingScene.Set(target, field, value);
 
-        // In a level, the persistent game manager's object: the progress, bestiary and achievement controllers are enabled before
-        // the GameManager wakes and opens save slot 0; the first frames run its Start and its scene-loaded load.
+        // In a level, the persistent game manager's object: the progress, bestiary and achievement controllers are
+        // enabled before the GameManager wakes and opens save slot 0; the first frames run its Start and its
+        // scene-loaded load.
         // `save`: keys already in slot 0 (a game saved before), as "key", value pairs.
         public static GameManager Managers(Difficulty difficulty = Difficulty.Normal, params object[] save)
         {
@@ -48,14 +49,18 @@ namespace Tests.Scenes
         // active language's strings once loaded, through scene loads).
         public static Localization Texts(params string[] rows)
         {
+            var csv = new System.Text.StringBuilder("Key,Description,Standard,en\n");
+            foreach (var row in rows)
+            {
+                int comma = row.IndexOf(',');
+                string text = row.Substring(comma + 1);
+                csv.Append($"{row.Substring(0, comma)},,\"{text}\",\"{text}\"\n");
+            }
             var localization = new GameObject("Localization").AddComponent<Localization>();
-            localization.LocalizationFile = new TextAsset("Key,Description,Standard,en\n" +
-                string.Join("\n", System.Array.ConvertAll(rows, r => Row(r.Substring(0, r.IndexOf(',')), r.Substring(r.IndexOf(',') + 1)))) + "\n");
+            localization.LocalizationFile = new TextAsset(csv.ToString());
             localization.SetActiveLanguage("en");
             return localization;
         }
-
-        static string Row(string key, string text) => $"{key},,\"{text}\",\"{text}\"";
 
         // A UI object (RectTransform) under a parent.
         public static GameObject Ui(string name, Transform parent = null)
