@@ -244,5 +244,157 @@ namespace Tests
             Assert.Equal(0, ESAsync.Load("PotionCurrentLoads", 1));
             NoErrors();
         }
+
+        static Health Enemy(Vector3 position, int health = 100)
+        {
+            var enemy = new GameObject("Enemy") { layer = LayerMask.NameToLayer("Enemies") };
+            enemy.transform.position = position;
+            enemy.AddComponent<BoxCollider2D>().size = new Vector2(1f, 2f);
+            var h = enemy.AddComponent<Health>();
+            h.InitialHealth = h.MaximumHealth = h.CurrentHealth = health;
+            return h;
+        }
+
+        // 3. The bow: held, the King aims in bullet time; released, the light arrow flies and damages the enemy it reaches; the
+        // shot uses an arrow that reloads after its cooldown; the switch button selects the crystal arrow, saved.
+        [Fact]
+        public void BowShootsAnArrowThatDamagesAnEnemy()
+        {
+            var s = KingScene.Build(new Dictionary<string, object> { ["HaveBow"] = true, ["NumberOfArrows"] = 2,
+                ["HaveLightArrow"] = true, ["HaveCrystalArrow"] = true });
+            var enemy = Enemy(new Vector3(8f, 1f, 0f));
+            RewiredInput.SetLastActiveController(ControllerType.Joystick);
+
+            RewiredInput.Hold("Bow");
+            EngineLoop.Step(3);
+            Assert.True(s.Bow.IsAiming);
+            Assert.Equal(0.2f, Time.timeScale, 3);
+            RewiredInput.Release("Bow");
+            EngineLoop.Step(2);
+            Assert.False(s.Bow.IsAiming);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal(new[] { 0f, 1f }, s.Bow.CoolDowns.Select(c => Mathf.Floor(c)));
+            var minionArrows = GameObject.Find("Minion").GetComponentsInChildren<Animator>().Skip(1).ToArray();
+            Assert.Equal(new[] { false, true, false }, minionArrows.Select(a => a.GetBool("visible")));
+            Assert.True(EngineLoop.RunUntil(() => enemy.CurrentHealth < 100, 1f));
+            Assert.Equal(90, enemy.CurrentHealth);
+            Assert.True(EngineLoop.RunUntil(() => s.Bow.CoolDowns.All(c => c >= 1f), 2f));
+
+            RewiredInput.Press("SwitchArrow");
+            EngineLoop.Step(2);
+            Assert.Equal(1, s.Bow.SelectedArrowIndex);
+            Assert.Equal(1, ESAsync.Load("BowController.CurrentArrowIndex", 0));
+            NoErrors();
+        }
+
+        // Aims right with the pad and shoots: the bow held for a few frames, then released.
+        static void Shoot(int aimFrames = 3, System.Action whileAiming = null)
+        {
+            RewiredInput.SetLastActiveController(ControllerType.Joystick);
+            RewiredInput.Hold("Bow");
+            EngineLoop.Step(aimFrames);
+            whileAiming?.Invoke();
+            RewiredInput.Release("Bow");
+            EngineLoop.Step(2);
+        }
+
+        // 3. The crystal arrow nails itself in a wall; the arrow button teleports the King to it, through a checkpoint that
+        // becomes the level's current one.
+        [Fact]
+        public void CrystalArrowTeleportsTheKingToIt()
+        {
+            var s = KingScene.Build(new Dictionary<string, object> { ["HaveBow"] = true, ["NumberOfArrows"] = 1,
+                ["HaveCrystalArrow"] = true, ["BowController.CurrentArrowIndex"] = 1 });
+            var wall = new GameObject("Wall") { layer = LayerMask.NameToLayer("Platforms") };
+            wall.transform.position = new Vector3(12f, 3f, 0f);
+            wall.AddComponent<BoxCollider2D>().size = new Vector2(1f, 8f);
+            var checkpoint = new GameObject("Checkpoint") { tag = "NoArrowCollision" };
+            checkpoint.transform.position = new Vector3(6f, 1f, 0f);
+            checkpoint.AddComponent<BoxCollider2D>().size = new Vector2(1f, 4f);
+            var cp = checkpoint.AddComponent<CheckPoint>();
+
+            Shoot();
+            var arrow = Object.FindObjectOfType<NewCrystalArrowController>();
+            Assert.NotNull(arrow);
+            Assert.True(EngineLoop.RunUntil(() => arrow.IsNailed, 1f));
+            RewiredInput.Press("ArrowAction");
+            EngineLoop.Run(0.3f);
+            Assert.InRange(s.King.transform.position.x, 9f, 11.5f);
+            Assert.Same(cp, s.LevelManager.CurrentCheckPoint);
+            Assert.True(arrow == null);
+            NoErrors();
+        }
+
+        // 3. The dark arrow (a bouncing missile) and the blood arrow, charged two levels while aiming, damage the enemy they
+        // reach; the blood arrow spends its blood, saved.
+        [Fact]
+        public void DarkAndBloodArrowsDamageTheEnemy()
+        {
+            var s = KingScene.Build(Blood(new Dictionary<string, object> { ["HaveBow"] = true, ["NumberOfArrows"] = 2,
+                ["HaveLightArrow"] = true, ["HaveDarkArrow"] = true, ["HaveBloodArrow"] = true }));
+            var enemy = Enemy(new Vector3(8f, 1f, 0f), 200);
+            Shoot();
+            Assert.NotNull(Object.FindObjectOfType<ArrowBouncingMissileController>());
+            Assert.True(EngineLoop.RunUntil(() => enemy.CurrentHealth == 185, 1f));
+            EngineLoop.Run(0.5f);
+
+            Shoot(3, () =>
+            {
+                RewiredInput.Press("BloodArrow");
+                RewiredInput.Press("BloodArrow");
+                EngineLoop.Step(4);
+            });
+            Assert.Equal(350f, SavedBlood());
+            var blood = GameObject.Find("BloodArrow(Clone)");
+            Assert.Equal(2, blood.GetComponent<Animator>().GetInteger("bloodLevel"));
+            Assert.Equal(40, blood.GetComponent<DamageOnTouch>().DamageCaused);
+            NoErrors();
+        }
+
+        // 3. Fire and frost arrows shot from the bow's light slot: the fire arrow bursts on the enemy, the frost arrow
+        // freezes it for a while.
+        [Fact]
+        public void FireAndFrostArrowsHitTheEnemy()
+        {
+            var s = KingScene.Build(new Dictionary<string, object> { ["HaveBow"] = true, ["NumberOfArrows"] = 2, ["HaveLightArrow"] = true });
+            var enemy = Enemy(new Vector3(8f, 1f, 0f), 200);
+            var foe = enemy.gameObject.AddComponent<Character>();
+
+            GameObject Prefab(string name)
+            {
+                var arrow = EngineLoop.Prefab(name);
+                arrow.layer = LayerMask.NameToLayer("PlayerProjectiles");
+                arrow.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+                arrow.AddComponent<BoxCollider2D>().isTrigger = true;
+                arrow.AddComponent<Animator>();
+                return arrow;
+            }
+            var fire = Prefab("FireArrow");
+            var burst = KingScene.Child(fire, "Burst");
+            var circle = burst.AddComponent<CircleCollider2D>();
+            circle.isTrigger = true;
+            circle.radius = 2f;
+            KingScene.Add<DamageOnTouch>(burst, ("TargetLayerMask", (LayerMask)LayerMask.GetMask("Enemies")), ("DamageCaused", 25));
+            KingScene.Add<FireArrowController>(fire, ("speed", 30f), ("lifeTime", 2f), ("lifeTimeNailed", 1f));
+            var frost = Prefab("FrostArrow");
+            KingScene.Add<DamageOnTouch>(frost, ("TargetLayerMask", (LayerMask)LayerMask.GetMask("Enemies")), ("DamageCaused", 5));
+            KingScene.Add<FrostArrowController>(frost, ("speed", 30f), ("lifeTime", 2f), ("freezeTimeEnemy", 1f));
+
+            KingScene.Set(s.Bow, "arrows", new[] { fire, frost });
+            Shoot();
+            Assert.True(EngineLoop.RunUntil(() => enemy.CurrentHealth == 175, 1f));
+            Assert.Equal(1, GameObject.Find("FireArrow(Clone)").GetComponent<Animator>().GetInteger("status"));
+            Object.FindObjectOfType<FireArrowController>().DestroyObject(); // the end of its burst clip
+            EngineLoop.Run(0.5f);
+
+            KingScene.Set(s.Bow, "arrows", new[] { frost, frost });
+            Shoot();
+            Assert.True(EngineLoop.RunUntil(() => enemy.CurrentHealth == 170, 1f));
+            EngineLoop.Step(2);
+            Assert.Equal(CharacterStates.CharacterConditions.Frozen, foe.ConditionState.CurrentState);
+            EngineLoop.Run(1.1f);
+            Assert.Equal(CharacterStates.CharacterConditions.Normal, foe.ConditionState.CurrentState);
+            NoErrors();
+        }
     }
 }

@@ -75,6 +75,15 @@ namespace MoreMountains.CorgiEngine
             return fallback;
         }
 
+        internal static void SetStatic(string typeName, string field, object value)
+        {
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                var f = assembly.GetType(typeName, false)?.GetField(field, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+                if (f != null) { f.SetValue(null, value); return; }
+            }
+        }
+
         // A component of the object whose class has this name (the game's own abilities).
         internal static Component ComponentNamed(GameObject go, string typeName)
         {

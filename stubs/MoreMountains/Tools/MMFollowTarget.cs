@@ -27,6 +27,14 @@ namespace MoreMountains.Tools
 
         static MMFollowTarget() => EngineLoop.ResetHooks.Add(() => AimingAid = false);
 
+        // The game's own: the King's minion (the follower of his bow's minion target) is the one the game reaches as
+        // KingVariables._minion.
+        protected virtual void Start()
+        {
+            if (Target != null && Target == BowControllerTarget("minionTarget"))
+                CorgiEngine.GameLink.SetStatic("KingVariables", "_minion", this);
+        }
+
         protected virtual void LateUpdate()
         {
             if (Target == null) return;
