@@ -6,6 +6,17 @@ using UnityEngine;
 
 namespace Tests.Scenes
 {
+    // The flowchart's call of a method of the boss (Fungus's Call Method command, as the scene's blocks end with it).
+    public class CallCommand : Fungus.Command
+    {
+        public System.Action Call;
+        public override void OnEnter()
+        {
+            Call?.Invoke();
+            Continue();
+        }
+    }
+
     // Small pieces that the boss rooms share: points, feedbacks, parts of prefabs, the boss rush run, and what a fight leaves.
     public static class BossArena
     {
@@ -41,6 +52,17 @@ namespace Tests.Scenes
 
         public static T[] Parts<T>(GameObject parent, string name, int count, bool active = true) where T : Component =>
             Enumerable.Range(0, count).Select(i => Part<T>(parent, name + i, active)).ToArray();
+
+        // A block of a flowchart that calls back into the boss.
+        public static Fungus.Block Block(Fungus.Flowchart flowchart, string name, System.Action call)
+        {
+            var command = flowchart.gameObject.AddComponent<CallCommand>();
+            command.Call = call;
+            var block = flowchart.gameObject.AddComponent<Fungus.Block>();
+            block.BlockName = name;
+            block.CommandList.Add(command);
+            return block;
+        }
 
         // A hit on the boss as the King's weapons give it.
         public static void Hit(Health health, int damage) => health.Damage(damage, KingVariables._theKing, 0f, 0f);
