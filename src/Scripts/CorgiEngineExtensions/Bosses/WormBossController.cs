@@ -377,10 +377,9 @@ public class WormBossController : MonoBehaviour
         darkShieldItem.SetActive(true);
 
         yield return new WaitForSeconds(1);
-        Destroy(gameObject);
-        yield return null;
         LevelManager.Instance.ReloadLevelOnPlayerDeath = false;
         LevelManager.Instance.DarkPortalAllowed = true;
+        Destroy(gameObject);
     }
     private IEnumerator DeadBossRush()
     {

@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.Linq;
+using MoreMountains.CorgiEngine;
+using Tests.Scenes;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Tests
+{
+    public class BossWormTests : GameTest
+    {
+        readonly ITestOutputHelper _out;
+        public BossWormTests(ITestOutputHelper o) { _out = o; }
+
+        void NoErrors()
+        {
+            foreach (var e in EngineLoop.Errors.Select(x => string.Join("\n", x.Split('\n').Take(6))).Distinct()) _out.WriteLine(e);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        // 3. Woken as the King comes in, the worm crawls the cave biting at him, then rears for its hard attack; hit there it
+        // lays eggs that hatch little worms crawling its path, and comes back for the next round; hit in its last round it
+        // dies: its death is saved and recorded, the little worms go, the King is set at the end, the door opens and the
+        // tongue and dark shield are shown, and the level no longer reloads on the King's death.
+        [Fact]
+        public void WormBitesLaysEggsAndDies()
+        {
+            var k = KingScene.Build(new Dictionary<string, object> { ["nHearts"] = 4, ["difficulty"] = Difficulty.Normal });
+            BossArena.Story(k);
+            var s = BossWormScene.Build(rounds: 2);
+            s.Worm.transform.parent.gameObject.SetActive(true);
+            var animator = s.Worm.GetComponent<Animator>();
+            var health = s.Worm.GetComponent<Health>();
+            EngineLoop.Step();
+            Assert.True(k.LevelManager.ReloadLevelOnPlayerDeath && !k.LevelManager.DarkPortalAllowed);
+            Assert.Equal(120, ESAsync.Load("currentHealth", 0));
+            Assert.Equal(2000, health.MaximumHealth);
+            Assert.True(EngineLoop.RunUntil(() => animator.GetInteger("status") == 2, 20f));
+            Assert.True(EngineLoop.RunUntil(() => animator.GetInteger("status") == 3, 20f));
+            Assert.Equal(3f, s.Door.transform.position.y, 2);
+
+            BossArena.Hit(health, 10);
+            Assert.True(EngineLoop.RunUntil(() => animator.GetInteger("status") == 4, 2f));
+            Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsOfType<WormEnemy>().Length == 2, 5f));
+            var little = Object.FindObjectOfType<WormEnemy>();
+            var path = little.GetComponent<MoreMountains.Tools.MMPath>().PathElements;
+            Assert.Equal(new[] { -15f, 15f }, path.Select(p => Mathf.Round(little.transform.position.x + p.PathElementPosition.x)));
+            Assert.True(EngineLoop.RunUntil(() => animator.GetInteger("status") == 1, 5f));
+            Assert.True(EngineLoop.RunUntil(() => animator.GetInteger("status") == 3, 30f));
+
+            BossArena.Hit(health, 10);
+            Assert.True(EngineLoop.RunUntil(() => s.Worm == null, 5f));
+            Assert.True(ESAsync.Load("AscensionCave16WormBoss", false) && BossArena.BossDefeated(6));
+            Assert.Empty(Object.FindObjectsOfType<WormEnemy>());
+            Assert.Equal(s.End.position, k.King.transform.position);
+            Assert.True(s.Tongue.activeSelf && s.Shield.activeSelf && GameObject.Find("WormDeath(Clone)") != null);
+            Assert.True(EngineLoop.RunUntil(() => s.Door.transform.position.y == 9f, 2f));
+            Assert.True(!k.LevelManager.ReloadLevelOnPlayerDeath && k.LevelManager.DarkPortalAllowed);
+            NoErrors();
+        }
+
+        // 3. When the King falls, the worm plays the room's reset feedback and is gone four seconds later, for the fight to
+        // begin again.
+        [Fact]
+        public void WormResetsWhenTheKingDies()
+        {
+            var k = KingScene.Build(new Dictionary<string, object> { ["difficulty"] = Difficulty.Normal });
+            BossArena.Story(k);
+            k.LevelManager.RespawnDelay = 5f;
+            var s = BossWormScene.Build();
+            s.Worm.transform.parent.gameObject.SetActive(true);
+            EngineLoop.Run(3f);
+            k.Health.Kill();
+            EngineLoop.Step(2);
+            Assert.Equal(1, s.Reset.Plays);
+            EngineLoop.Run(3.8f);
+            Assert.True(s.Worm != null);
+            EngineLoop.Run(0.3f);
+            Assert.True(s.Worm == null);
+            Assert.Equal(1, s.Reset.Plays);
+            NoErrors();
+        }
+    }
+}
