@@ -81,5 +81,53 @@ namespace Tests
             Assert.Equal(1, s.Reset.Plays);
             NoErrors();
         }
+        // 3. In the Mythic boss rush the room's controller doubles the damage and sends two worms, the second later; they
+        // take turns at their hard attacks, their eggs burst into explosions, and when both have taken their five hits the
+        // boss is reported defeated and the run completed; the damage goes back to normal.
+        [Fact]
+        public void TwoWormsInTheMythicBossRush()
+        {
+            var k = KingScene.Build(new Dictionary<string, object> { ["difficulty"] = Difficulty.Normal });
+            BossArena.BossRush(k, BossId.Wormorok, BossDifficulty.Mythic);
+            var s = BossWormScene.BossRush();
+            EngineLoop.Step();
+            Assert.Equal(2, k.Game.enemyDamageMultiplier);
+            s.Rush.SpawnWorms();
+            Assert.True(EngineLoop.RunUntil(() => s.Rush.SecondWorm != null, 20f));
+            bool explosion = false;
+            bool Watch() { explosion |= GameObject.Find("WormExplosion(Clone)") != null; return Rearing() != null; }
+            WormBossController Rearing() => new[] { s.Rush.FirstWorm, s.Rush.SecondWorm }.FirstOrDefault(w => w.HitsCount < 5 && w.GetComponent<Animator>().GetInteger("status") == 3);
+            while (s.Rush.FirstWorm.HitsCount + s.Rush.SecondWorm.HitsCount < 10)
+            {
+                Assert.True(EngineLoop.RunUntil(Watch, 60f));
+                var worm = Rearing();
+                Assert.True(s.Rush.WormAttacking);
+                BossArena.Hit(worm.GetComponent<Health>(), 10);
+                Assert.True(EngineLoop.RunUntil(() => worm.GetComponent<Animator>().GetInteger("status") != 3, 3f));
+            }
+            Assert.True(explosion);
+            Assert.True(EngineLoop.RunUntil(() => BossRushESAsync.Single.GetCompleted(BossId.Wormorok, BossDifficulty.Mythic), 30f));
+            Assert.True(EngineLoop.RunUntil(() => s.Rush == null, 10f));
+            Assert.Equal(1, k.Game.enemyDamageMultiplier);
+            NoErrors();
+        }
+
+        // 3. In the Mythic boss rush the King's fall reports ten percent less of the worms' health for each hit they took.
+        [Fact]
+        public void WormsReportTheKingsDefeatToTheBossRush()
+        {
+            var k = KingScene.Build(new Dictionary<string, object> { ["difficulty"] = Difficulty.Normal });
+            BossArena.BossRush(k, BossId.Wormorok, BossDifficulty.Mythic);
+            var s = BossWormScene.BossRush();
+            EngineLoop.Step();
+            s.Rush.SpawnWorms();
+            Assert.True(EngineLoop.RunUntil(() => s.Rush.FirstWorm != null && s.Rush.FirstWorm.GetComponent<Animator>().GetInteger("status") == 3, 30f));
+            BossArena.Hit(s.Rush.FirstWorm.GetComponent<Health>(), 10);
+            Assert.True(EngineLoop.RunUntil(() => s.Rush.SecondWorm != null, 20f));
+            k.Health.Kill();
+            EngineLoop.Step();
+            Assert.Equal(90, BossRushESAsync.Single.GetRecord(BossId.Wormorok, BossDifficulty.Mythic));
+            NoErrors();
+        }
     }
 }

@@ -33,7 +33,7 @@ namespace Tests.Scenes
         {
             var s = new BossWormScene();
             Arena(s);
-            var root = Obj("WormBoss", s.Room);
+            var root = Obj("WormBoss", s.Room, 12f, 0.5f);
             root.SetActive(false);
             s.Worm = WormBoss(s, rounds, root);
             return s;
@@ -68,7 +68,7 @@ namespace Tests.Scenes
 
         static WormBossController WormBoss(BossWormScene s, int rounds, GameObject root)
         {
-            var worm = Obj("Worm", root, 12f, 0.5f);
+            var worm = Obj("Worm", root, root.transform.position.x, root.transform.position.y);
             worm.layer = LayerMask.NameToLayer("Enemies");
             Add<BoxCollider2D>(worm).size = new Vector2(6f, 2f);
             Add<Animator>(worm);
