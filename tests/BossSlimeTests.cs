@@ -137,5 +137,23 @@ namespace Tests
             Assert.True(k.Skills.enabled && k.Character.enabled);
             NoErrors();
         }
+        // 2. In a Mythic boss rush the queen has the rush's health and doubles the damage; the King's fall reports the share
+        // of her health left.
+        [Fact]
+        public void SlimeQueenReportsTheKingsDefeatToTheBossRush()
+        {
+            var k = KingScene.Build(new Dictionary<string, object> { ["difficulty"] = Difficulty.Normal });
+            BossArena.BossRush(k, BossId.Slime, BossDifficulty.Mythic);
+            var s = BossSlimeScene.QueenRoom();
+            EngineLoop.Step();
+            s.Queen.StartBoss();
+            Assert.True(EngineLoop.RunUntil(() => !s.Queen.Health.Invulnerable, 15f));
+            Assert.Equal(2, k.Game.enemyDamageMultiplier);
+            BossArena.Hit(s.Queen.Health, 500);
+            k.Health.Kill();
+            EngineLoop.Step();
+            Assert.Equal(75, BossRushESAsync.Single.GetRecord(BossId.Slime, BossDifficulty.Mythic));
+            NoErrors();
+        }
     }
 }

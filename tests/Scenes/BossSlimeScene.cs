@@ -39,19 +39,19 @@ namespace Tests.Scenes
                 Add<Health>(go, ("DestroyOnDeath", false));
                 Add<FeedbacksUtils>(go);
                 return Add<SlimeBossController>(go, ("enemyBody", Obj("Body", go, x, 2f)), ("codeTransform", go.transform), ("normalHealth", 600),
-                    ("mainBoss", main), ("deathParticles", new ParticleSystem[0]), ("leftPosition", left), ("leftPosition2", left2),
+                    ("bossRushHealth", 2000), ("mainBoss", main), ("deathParticles", new ParticleSystem[0]), ("leftPosition", left), ("leftPosition2", left2),
                     ("rightPosition", right), ("rightPosition2", right2), ("flowchart", flowchart),
                     ("spawnStateConfig", new SlimeBossController.SpawnStateConfig { jumpEase = Ease.Linear, jumpForce = 5f, jumpDuration = 0.3f, timeAfter = 0.1f }),
                     ("jumpsStateConfig", new SlimeBossController.JumpsStateConfig { jumpEase = Ease.Linear, jumpForce = 5f, jumpDuration = 0.3f, jumpsAmount = 2,
-                        timeBetweenJumps = 0.1f, timeAfter = 0.1f }),
+                        timeBetweenJumps = 0.1f, timeAfter = 0.1f, mythicWavePrefab = EngineLoop.Prefab("SlimeWave"), mythicFloorLevelReference = room.transform }),
                     ("spitStateConfig", new SlimeBossController.SpitStateConfig { jumpEase = Ease.Linear, jumpForce = 5f, jumpDuration = 0.3f, spitAmount = 2,
                         spitForce = 10f, timeBetweenSpits = 0.1f, timeAfter = 0.1f, rightSpitPrefab = spit, leftSpitPrefab = spit, spitSpawn = go.transform }),
                     ("acidRainStateConfig", new SlimeBossController.AcidRainStateConfig { jumpEase = Ease.Linear, jumpForce = 5f, jumpDuration = 0.3f,
-                        rainDuration = 0.6f, timeBetweenDrops = 0.1f, timeAfter = 0.1f, dropPrefab = drop, leftPosition = left, rightPosition = right }),
+                        rainDuration = 0.6f, timeBetweenDrops = 0.1f, timeAfter = 0.1f, dropPrefab = drop, dropPrefabMythic = drop, leftPosition = left, rightPosition = right }),
                     ("deathStateConfig", new SlimeBossController.DeathStateConfig { spawnHorizontalForce = 5f, spawnVerticalForce = 5f,
                         slimeToLeft = small, slimeToRight = small }),
                     ("hitConfig", new SlimeBossController.HitConfig { spawnHorizontalForce = 5f, spawnVerticalForce = 5f, chanceDropEnemy = 100,
-                        slimeToLeft = small, slimeToRight = small }));
+                        slimeToLeft = small, slimeToRight = small, slimeToLeftMythic = small, slimeToRightMythic = small }));
             }
 
             s.Left = Boss("SlimeLeft", false, 0f);
