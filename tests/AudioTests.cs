@@ -1,0 +1,86 @@
+using System.Linq;
+using Tests.Scenes;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests
+{
+    public class AudioTests : GameTest
+    {
+        static AudioSource Source(GameObject manager, AudioClip clip) =>
+            manager.GetComponentsInChildren<AudioSource>(true).SingleOrDefault(s => s.clip == clip);
+
+        [Fact]
+        public void AudioManagerPlaysClipsByTypeOnTheirGroupsAndKeepsTheMusicAcrossScenes()
+        {
+            ESAsync.ResetInitialized();
+            ESAsync.Initialize();
+            ESAsync.SaveGlobal("musicVolume", 5f);
+            var groups = MediaScene.MixerGroups();
+            var theme = new AudioClip("Theme", 60f);
+            var wind = new AudioClip("Wind", 30f);
+            var first = MediaScene.AudioManager(groups, false, (theme, 0.8f, false), (wind, 0.6f, true));
+            first.SetActive(true);
+            EngineLoop.Run(2f);
+
+            var music = Source(first, theme);
+            Assert.True(music.isPlaying);
+            Assert.Equal(0.8f, music.volume, 3);
+            Assert.Same(groups[0], music.outputAudioMixerGroup);
+            Assert.Same(groups[1], Source(first, wind).outputAudioMixerGroup);
+            Assert.Equal(-15f, MediaScene.Db(groups[0], "musicVolume"), 3);
+
+            var hit = new AudioClip("Hit", 0.5f);
+            var id = AudioManager.Instance.PlayClip(AudioManager.AudioType.Sfx, hit, volume: 0.7f);
+            EngineLoop.Step(2);
+            Assert.True(AudioManager.Instance.GetClip(id).isPlaying);
+            Assert.Same(groups[2], AudioManager.Instance.GetClip(id).outputAudioMixerGroup);
+            Assert.Equal(0.7f, AudioManager.Instance.GetClip(id).volume, 3);
+
+            SceneManager.LoadScene("NextLevel");
+            EngineLoop.Step();
+            var cave = new AudioClip("Cave", 30f);
+            var second = MediaScene.AudioManager(groups, false, (theme, 0.4f, false), (cave, 0.5f, true));
+            second.SetActive(true);
+            EngineLoop.Run(3f);
+
+            Assert.True(first == null);
+            Assert.Same(music, Source(second, theme));
+            Assert.True(music.isPlaying);
+            Assert.Equal(0.4f, music.volume, 3);
+            Assert.True(Source(second, cave).isPlaying);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void StandingOnAnAudioOverrideZoneSwapsTheKingsStepsAndTheMixerUntilHeLeavesIt()
+        {
+            var king = KingScene.Build();
+            var steps = new AudioClip("Step", 0.2f);
+            var runLeft = MediaScene.KingSounds(king, steps);
+            var groups = MediaScene.MixerGroups();
+            var theme = new AudioClip("Theme", 60f);
+            var manager = MediaScene.AudioManager(groups, true, (theme, 1f, false));
+            manager.SetActive(true);
+            EngineLoop.Run(2f);
+            var cave = new AudioMixerGroup(groups[0].audioMixer, "CaveMusic");
+            var splash = new AudioClip("Splash", 0.2f);
+            var zone = MediaScene.AudioOverrideZone(new Vector3(30f, 2.5f, 0f), ("musicMixer", cave), ("footStepClips", new[] { splash }),
+                ("overrideSfxVolume", true), ("sfxVolume", 0f));
+
+            king.King.transform.position = new Vector3(30f, 4f, 0f);
+            EngineLoop.Run(1f);
+            Assert.Same(zone.gameObject, king.Controller.StandingOn);
+            Assert.Equal(new[] { splash }, runLeft.Clips);
+            Assert.Same(cave, Source(manager, theme).outputAudioMixerGroup);
+            Assert.Equal(-80f, MediaScene.Db(groups[2], "sfxVolume"), 3);
+
+            king.King.transform.position = new Vector3(0f, 1f, 0f);
+            EngineLoop.Run(1f);
+            Assert.Equal(new[] { steps }, runLeft.Clips);
+            Assert.Empty(EngineLoop.Errors);
+        }
+    }
+}

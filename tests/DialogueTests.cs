@@ -1,0 +1,131 @@
+using Com.LuisPedroFonseca.ProCamera2D;
+using Fungus;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Playables;
+using UnityEngine.SceneManagement;
+using UnityEngine.Timeline;
+using MoreMountains.CorgiEngine;
+using Rewired;
+using MoreMountains.Feedbacks;
+using Tests.Scenes;
+using UnityEngine;
+using Xunit;
+using static Tests.Scenes.KingScene;
+
+namespace Tests
+{
+    public class DialogueTests : GameTest
+    {
+        [Fact]
+        public void MissingGearsRunTheInitBlockThatSpeaksAndThenShakesTheCamera()
+        {
+            var camera = MediaScene.Camera();
+            var dialog = MediaScene.SayDialog(out var storyText);
+            var flowchartGo = new GameObject("Flowchart");
+            var flowchart = flowchartGo.AddComponent<Flowchart>();
+            var shakeGo = new GameObject("ShakeFeedbacks");
+            var shake = shakeGo.AddComponent<MMFeedbacks>();
+            Add<CameraShakeFeedback>(shakeGo, ("duration", 1f), ("vibration", 10), ("maxMovement", new Vector2(2f, 2f)), ("initialAngle", 90f));
+            MediaScene.Block(flowchart, "init",
+                MediaScene.New<Say>(flowchartGo, ("storyText", "Faltan {$gears} engranajes")),
+                MediaScene.New<PlayFeedbacksFungusCommand>(flowchartGo, ("feedbacks", shake)));
+            MediaScene.New<IntegerVariable>(flowchartGo, ("key", "gears"), ("value", 3));
+            var gears = new GameObject("Gears");
+            var script = Add<EngranajeScript>(gears, ("engranaje1", Child(gears, "G1")), ("engranaje2", Child(gears, "G2")),
+                ("engranaje3", Child(gears, "G3")), ("flowchart", flowchart));
+            foreach (Transform g in gears.transform) g.gameObject.SetActive(false);
+            EngineLoop.Step();
+
+            script.CheckIfCompleted();
+            EngineLoop.Run(1f);
+            Assert.Equal("Faltan 3 engranajes", storyText.text);
+            Assert.True(dialog.GetWriter().IsWaitingForInput);
+            Assert.Equal(Vector3.zero, camera.transform.position);
+
+            dialog.GetWriter().OnNextLineEvent();
+            EngineLoop.Run(0.2f);
+            Assert.NotEqual(0f, camera.transform.position.y);
+            Assert.False(flowchart.HasExecutingBlocks());
+            EngineLoop.Run(1f);
+            Assert.False(dialog.gameObject.activeSelf);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void TheIntroKeepsTheKingAsleepUntilAButtonWakesHimAndShowsTheHud()
+        {
+            var s = KingScene.Build();
+            var camera = Object.FindObjectOfType<ProCamera2D>();
+            var intro = new GameObject("Intro");
+            intro.SetActive(false);
+            var txtButton = Child(intro, "PressAnyButton");
+            var hud = Add<Animator>(Child(intro, "HUD"));
+            intro.AddComponent<Animator>();
+            intro.AddComponent<IntroFreezeTrue>();
+            var utils = intro.AddComponent<IntroUtils>();
+            Add<CheckPressButtonIntro>(intro, ("_skillController", s.Skills), ("_kingAnim", s.King.GetComponent<Animator>()),
+                ("_txtButton", txtButton), ("_hudAnimator", hud));
+            intro.SetActive(true);
+            EngineLoop.Step();
+            utils.SleepingTrue();
+            float size = camera.GameCamera.orthographicSize;
+
+            EngineLoop.Run(1f);
+            Assert.True(GameManager.Instance.introFreeze);
+            Assert.True(KingVariables._kingAnimator.GetBool("Sleeping"));
+
+            RewiredInput.Press("Jump");
+            EngineLoop.Run(4.2f);
+            Assert.False(KingVariables._kingAnimator.GetBool("Sleeping"));
+            Assert.True(hud.GetBool("Show"));
+            Assert.False(txtButton.activeSelf);
+            Assert.False(GameManager.Instance.introFreeze);
+            Assert.Equal(size + 10f, camera.GameCamera.orthographicSize, 2);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void HoldingInteractSkipsTheCutsceneToItsSceneAndStopsTheMusic()
+        {
+            var managers = new GameObject("Managers");
+            managers.AddComponent<LevelManager>();
+            var sound = managers.AddComponent<SoundManager>();
+            Add<SkipSceneController>(new GameObject("Skip"), ("timePressed", 1f), ("sceneName", "WOTFTown"), ("stopMusic", true));
+            sound.StartCoroutine(sound.PlayBackgroundMusic(new AudioClip("Intro", 60f)));
+            EngineLoop.Step();
+
+            RewiredInput.Hold("Interact");
+            EngineLoop.Run(0.8f);
+            Assert.True(sound._backgroundMusic.isPlaying);
+            EngineLoop.Run(0.4f);
+            Assert.False(sound._backgroundMusic.isPlaying);
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "WOTFTown", 3f));
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void TheTimelineControllerPlaysTheTimelineAskedAndItsTrackAddsTheCameraTarget()
+        {
+            var camera = MediaScene.Camera();
+            var target = new GameObject("Door");
+            target.transform.position = new Vector3(20f, 0f, 0f);
+            var timelines = new[] { MediaScene.CameraTargetTimeline(0.5f), MediaScene.CameraTargetTimeline(1f) };
+            var director = new GameObject("Director").AddComponent<PlayableDirector>();
+            director.playOnAwake = false;
+            director.SetReferenceValue("door", target.transform);
+            var controller = Add<TimeLineController>(new GameObject("TimeLines"),
+                ("_playableDirectors", new List<PlayableDirector> { director }), ("_timelineAssets", new List<TimelineAsset>(timelines)));
+            EngineLoop.Step();
+
+            controller.PlayFromTimeLines(5);
+            EngineLoop.Run(0.8f);
+            Assert.Empty(camera.CameraTargets);
+            EngineLoop.Run(0.4f);
+            Assert.Same(target.transform, camera.CameraTargets.Single().TargetTransform);
+            EngineLoop.Run(2f);
+            Assert.True(camera.transform.position.x > 15f);
+            Assert.Empty(EngineLoop.Errors);
+        }
+    }
+}

@@ -1,0 +1,127 @@
+using System.Collections.Generic;
+using MoreMountains.CorgiEngine;
+using MoreMountains.Feedbacks;
+using Com.LuisPedroFonseca.ProCamera2D;
+using Fungus;
+using TMPro;
+using UnityEngine.Timeline;
+using UnityEngine;
+using UnityEngine.Audio;
+using static Tests.Scenes.KingScene;
+
+namespace Tests.Scenes
+{
+    // The audio, dialogue, HUD and effect objects that a level holds, built from the game's classes as its scene wires them.
+    public static class MediaScene
+    {
+        // The game's audio mixer: one group per audio type, each with its exposed volume (dB).
+        public static readonly string[] MixerParameters =
+            { "musicVolume", "ambientVolume", "sfxVolume", "guiVolume", "dialogVolume", "kingDialogVolume", "masterDialogVolume" };
+
+        public static AudioMixerGroup[] MixerGroups()
+        {
+            var values = new Dictionary<string, float>();
+            foreach (var p in MixerParameters) values[p] = 0f;
+            var mixer = new AudioMixer(values) { name = "MainMixer" };
+            return System.Array.ConvertAll(new[] { "Music", "Ambient", "Sfx", "Gui", "Dialog" }, n => new AudioMixerGroup(mixer, n));
+        }
+
+        // A scene's AudioManager with its music and ambient clips on the mixer's groups (inactive until the scene wakes).
+        public static GameObject AudioManager(AudioMixerGroup[] groups, bool kingExists, params (AudioClip clip, float volume, bool ambient)[] clips)
+        {
+            var go = new GameObject("AudioManager");
+            go.SetActive(false);
+            var music = new List<Audio>();
+            var ambient = new List<Audio>();
+            foreach (var (clip, volume, isAmbient) in clips) (isAmbient ? ambient : music).Add(new Audio { clip = clip, volume = volume });
+            Add<global::AudioManager>(go, ("musicMixerGroup", groups[0]), ("ambientMixerGroup", groups[1]), ("sfxMixerGroup", groups[2]),
+                ("guiMixerGroup", groups[3]), ("dialogMixerGroup", groups[4]), ("musicClips", music.ToArray()),
+                ("ambientClips", ambient.ToArray()), ("kingNoExist", !kingExists), ("musicLoop", true), ("ambientLoop", true));
+            return go;
+        }
+
+        // The King's footstep, stop and landing sounds, as his prefab holds them; gives the left footstep's audio feedback.
+        public static RandomAudioFeedback KingSounds(KingScene king, AudioClip clip)
+        {
+            MMFeedbacks Sound(string name, out RandomAudioFeedback audio)
+            {
+                var go = Child(king.King, name);
+                var feedbacks = go.AddComponent<MMFeedbacks>();
+                audio = go.AddComponent<RandomAudioFeedback>();
+                audio.Clips = new[] { clip };
+                return feedbacks;
+            }
+            var movement = king.King.GetComponent<CharacterHorizontalMovement>();
+            movement.runFootStepFeedbackLeft = Sound("RunLeft", out var left);
+            movement.runFootStepFeedbackRight = Sound("RunRight", out _);
+            movement.stopRunFeedback = Sound("StopRun", out _);
+            king.King.GetComponent<CharacterJump>().JustGroundedFeedbacks = Sound("Land", out _);
+            return left;
+        }
+
+        // A platform whose AudioOverride changes the sounds while the King stands on it.
+        public static AudioOverride AudioOverrideZone(Vector3 position, params (string field, object value)[] fields)
+        {
+            var go = new GameObject("AudioOverridePlatform");
+            go.layer = LayerMask.NameToLayer("Platforms");
+            go.transform.position = position;
+            go.AddComponent<BoxCollider2D>().size = new Vector2(10f, 1f);
+            return Add<AudioOverride>(go, fields);
+        }
+
+        // Another component of the type on the object (blocks and commands stand side by side), with its fields set.
+        public static T New<T>(GameObject go, params (string field, object value)[] fields) where T : Component
+        {
+            var c = go.AddComponent<T>();
+            foreach (var (field, value) in fields) Set(c, field, value);
+            return c;
+        }
+
+        // A block of the flowchart running the given commands (components on the flowchart's object) in order.
+        public static Block Block(Flowchart flowchart, string name, params Command[] commands)
+        {
+            var block = New<Block>(flowchart.gameObject, ("blockName", name));
+            block.CommandList.AddRange(commands);
+            return block;
+        }
+
+        // The scene's say dialog, writing into its story text.
+        public static SayDialog SayDialog(out TMP_Text storyText)
+        {
+            var go = new GameObject("SayDialog");
+            go.AddComponent<CanvasGroup>();
+            storyText = Ui(go, "StoryText").AddComponent<TextMeshProUGUI>();
+            return Add<SayDialog>(go, ("storyText", storyText));
+        }
+
+        // The main camera with ProCamera2D and its shake extension.
+        public static ProCamera2D Camera()
+        {
+            var go = new GameObject("Main Camera");
+            go.tag = "MainCamera";
+            go.AddComponent<UnityEngine.Camera>().orthographicSize = 10f;
+            var camera = go.AddComponent<ProCamera2D>();
+            go.AddComponent<ProCamera2DShake>();
+            return camera;
+        }
+
+        // A timeline whose ProCamera2D track adds the director's "door" target as the camera's target at the given second.
+        public static TimelineAsset CameraTargetTimeline(float start)
+        {
+            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+            var clip = timeline.CreateTrack<PC2DAddOrRemoveCameraTargetTrack>("Camera").CreateClip<PC2DAddOrRemoveCameraTargetClip>();
+            clip.start = start;
+            clip.duration = 1f;
+            var asset = (PC2DAddOrRemoveCameraTargetClip)clip.asset;
+            asset.cameraTarget = new ExposedReference<Transform> { exposedName = "door" };
+            asset.template.action = PC2DAddOrRemoveCameraTarget.Add;
+            return timeline;
+        }
+
+        public static float Db(AudioMixerGroup group, string parameter)
+        {
+            group.audioMixer.GetFloat(parameter, out var value);
+            return value;
+        }
+    }
+}
