@@ -1,4 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
+using Fungus;
+using MoreMountains.CorgiEngine;
+using MoreMountains.Feedbacks;
 using Tests.Scenes;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -80,6 +84,78 @@ namespace Tests
             king.King.transform.position = new Vector3(0f, 1f, 0f);
             EngineLoop.Run(1f);
             Assert.Equal(new[] { steps }, runLeft.Clips);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void TheLightTowerStartsItsAmbientMusicThroughTheSoundManager()
+        {
+            var sound = new GameObject("SoundManager").AddComponent<SoundManager>();
+            sound.LightTowerAmbien = new AudioClip("LightTowerAmbient", 120f);
+            sound.MusicVolume = 0.6f;
+            new GameObject("Music").AddComponent<LightTowerMusicController>();
+            EngineLoop.Run(0.1f);
+            Assert.Same(sound.LightTowerAmbien, sound._backgroundMusic.clip);
+            Assert.True(sound._backgroundMusic.isPlaying);
+            Assert.Equal(0.6f, sound._backgroundMusic.volume, 3);
+        }
+
+        [Fact]
+        public void EachSayLinePlaysTheNextVoiceClipOnTheKingsOrTheOthersDialogGroup()
+        {
+            var groups = MediaScene.MixerGroups();
+            var king = new AudioMixerGroup(groups[0].audioMixer, "KingDialog");
+            var manager = MediaScene.AudioManager(groups, false);
+            KingScene.Set(manager.GetComponent<AudioManager>(), "dialogKingMixerGroup", king);
+            manager.SetActive(true);
+            var dialog = MediaScene.SayDialog(out _);
+            var voicesGo = new GameObject("Voices");
+            var voices = voicesGo.AddComponent<MMFeedbacks>();
+            var reyClip = new AudioClip("rey_01", 3f);
+            var guardClip = new AudioClip("guardia_01", 3f);
+            KingScene.Add<ListAudioFungusFeedBack>(voicesGo, ("clips", new[] { reyClip, guardClip }), ("volume", 0.9f), ("fadeOut", 0f));
+            var listener = KingScene.Add<FungusFeedbacks>(dialog.gameObject, ("onStartFeedbacks", new List<MMFeedbacks> { voices }));
+            var flowchart = new GameObject("Flowchart").AddComponent<Flowchart>();
+            MediaScene.Block(flowchart, "Talk", MediaScene.New<Say>(flowchart.gameObject, ("storyText", "Rey")),
+                MediaScene.New<Say>(flowchart.gameObject, ("storyText", "Guardia")));
+            EngineLoop.Step(2);
+
+            listener.setIndexAudioVoiceListAndStartFeedback(0);
+            flowchart.ExecuteBlock("Talk");
+            EngineLoop.Run(0.5f);
+            var rey = Source(manager, reyClip);
+            Assert.True(rey.isPlaying);
+            Assert.Same(king, rey.outputAudioMixerGroup);
+            Assert.Equal(0.9f, rey.volume, 3);
+
+            dialog.GetWriter().OnNextLineEvent();
+            EngineLoop.Run(0.5f);
+            var guard = Source(manager, guardClip);
+            Assert.True(guard.isPlaying);
+            Assert.Same(groups[4], guard.outputAudioMixerGroup);
+            Assert.False(rey != null && rey.isPlaying);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void ThePuzzleTimerTicksOnTheSfxGroupUntilItsLifeTimeEnds()
+        {
+            var groups = MediaScene.MixerGroups();
+            var manager = MediaScene.AudioManager(groups, false);
+            manager.SetActive(true);
+            var tick = new AudioClip("Tick", 1f);
+            var timer = KingScene.Add<TimerPuzzlePichtAudio>(new GameObject("Timer"), ("clip", tick), ("volume", 0.5f), ("fadeIn", -1f),
+                ("lifeTime", 3f), ("pitchValue", 2f), ("fadePitch", 2f));
+            EngineLoop.Step();
+
+            timer.PlayTimer();
+            EngineLoop.Run(2.5f);
+            var source = Source(manager, tick);
+            Assert.True(source.isPlaying);
+            Assert.Same(groups[2], source.outputAudioMixerGroup);
+            Assert.Equal(2f, source.pitch, 2);
+            EngineLoop.Run(1.5f);
+            Assert.True(source == null);
             Assert.Empty(EngineLoop.Errors);
         }
     }

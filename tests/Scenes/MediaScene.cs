@@ -85,6 +85,15 @@ namespace Tests.Scenes
             return block;
         }
 
+        // The scene's localization with its table, in the language given.
+        public static Localization Localization(string csv, string language)
+        {
+            var localization = new GameObject("Localization").AddComponent<Localization>();
+            localization.LocalizationFile = new TextAsset(csv) { name = "Localization" };
+            localization.SetActiveLanguage(language, true);
+            return localization;
+        }
+
         // The scene's say dialog, writing into its story text.
         public static SayDialog SayDialog(out TMP_Text storyText)
         {
