@@ -101,8 +101,10 @@ namespace Tests
         }
 
         [Fact]
-        public void EachSayLinePlaysTheNextVoiceClipOnTheKingsOrTheOthersDialogGroup()
+        public void ADialogueDucksTheMusicAndEachSayLinePlaysTheNextVoiceOnTheKingsOrTheOthersGroup()
         {
+            ESAsync.ResetInitialized();
+            ESAsync.Initialize();
             var groups = MediaScene.MixerGroups();
             var king = new AudioMixerGroup(groups[0].audioMixer, "KingDialog");
             var manager = MediaScene.AudioManager(groups, false);
@@ -112,15 +114,17 @@ namespace Tests
             var voicesGo = new GameObject("Voices");
             var voices = voicesGo.AddComponent<MMFeedbacks>();
             var reyClip = new AudioClip("rey_01", 3f);
-            var guardClip = new AudioClip("guardia_01", 3f);
+            var guardClip = new AudioClip("guardia_01", 20f);
             KingScene.Add<ListAudioFungusFeedBack>(voicesGo, ("clips", new[] { reyClip, guardClip }), ("volume", 0.9f), ("fadeOut", 0f));
-            var listener = KingScene.Add<FungusFeedbacks>(dialog.gameObject, ("onStartFeedbacks", new List<MMFeedbacks> { voices }));
+            KingScene.Add<FungusFeedbacks>(dialog.gameObject, ("onStartFeedbacks", new List<MMFeedbacks> { voices }));
+            var ducking = dialog.gameObject.AddComponent<FungusAudioManager>();
             var flowchart = new GameObject("Flowchart").AddComponent<Flowchart>();
             MediaScene.Block(flowchart, "Talk", MediaScene.New<Say>(flowchart.gameObject, ("storyText", "Rey")),
                 MediaScene.New<Say>(flowchart.gameObject, ("storyText", "Guardia")));
-            EngineLoop.Step(2);
+            EngineLoop.Run(1f);
+            Assert.Equal(0f, MediaScene.Db(groups[0], "musicVolume"), 3);
 
-            listener.setIndexAudioVoiceListAndStartFeedback(0);
+            ducking.FadeInAndStartDialogFeedback(0);
             flowchart.ExecuteBlock("Talk");
             EngineLoop.Run(0.5f);
             var rey = Source(manager, reyClip);
@@ -134,6 +138,13 @@ namespace Tests
             Assert.True(guard.isPlaying);
             Assert.Same(groups[4], guard.outputAudioMixerGroup);
             Assert.False(rey != null && rey.isPlaying);
+            EngineLoop.Run(3f);
+            Assert.Equal(-10f, MediaScene.Db(groups[0], "musicVolume"), 3);
+
+            ducking.FadeOutAndFinishDialogFeedback();
+            EngineLoop.Run(3.5f);
+            Assert.Equal(0f, MediaScene.Db(groups[0], "musicVolume"), 3);
+            Assert.True(guard == null);
             Assert.Empty(EngineLoop.Errors);
         }
 
