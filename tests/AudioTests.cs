@@ -3,6 +3,7 @@ using System.Linq;
 using Fungus;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Feedbacks;
+using Rewired;
 using Tests.Scenes;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -145,6 +146,35 @@ namespace Tests
             EngineLoop.Run(3.5f);
             Assert.Equal(0f, MediaScene.Db(groups[0], "musicVolume"), 3);
             Assert.True(guard == null);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void PlayingAMusicSheetOnThePianoPlaysItsNotesThenTheSongAndMarksItPlayed()
+        {
+            KingScene.Build(new Dictionary<string, object> { ["MusicSheet1"] = false });
+            var manager = MediaScene.AudioManager(MediaScene.MixerGroups(), false);
+            manager.SetActive(true);
+            var notes = System.Array.ConvertAll(new int[12], i => new AudioClip("Note", 2f));
+            var song = new AudioClip("Nocturne", 30f);
+            var piano = MediaScene.Piano(notes, MediaScene.MusicSheet("MusicSheet1", song,
+                PianoController.PianoNote.DO, PianoController.PianoNote.MI, PianoController.PianoNote.SOL));
+            EngineLoop.Step();
+
+            piano.TurnOn();
+            EngineLoop.Run(3f);
+            RewiredInput.Press("UISubmit");
+            EngineLoop.Run(1f);
+            var sources = piano.GetComponentsInChildren<AudioSource>();
+            foreach (var note in new[] { "PianoDO", "PianoMI", "PianoSOL" })
+            {
+                RewiredInput.Press(note);
+                EngineLoop.Step(3);
+            }
+            Assert.Contains(sources, s => s.clip == notes[(int)PianoController.PianoNote.SOL] && s.isPlaying);
+            EngineLoop.Run(1f);
+            Assert.True(Source(manager, song).isPlaying);
+            Assert.True(ESAsync.Load("MusicSheet1", false));
             Assert.Empty(EngineLoop.Errors);
         }
 

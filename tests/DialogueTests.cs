@@ -86,6 +86,48 @@ namespace Tests
         }
 
         [Fact]
+        public void TheStainlessStoryHoldsTheKingAndTheCameraWhileItsPanelsPlayThenGivesThemBack()
+        {
+            var s = KingScene.Build();
+            s.King.name = "The King";
+            var sound = Object.FindObjectOfType<SoundManager>() ?? new GameObject("SoundManager").AddComponent<SoundManager>();
+            sound.FateOfTheKings = new AudioClip("FateOfTheKings", 200f);
+            sound.WastelandWalls = new AudioClip("WastelandWalls", 200f);
+            var story = new GameObject("Story1");
+            story.SetActive(false);
+            story.transform.position = new Vector3(20f, 1f, 0f);
+            Add<BoxCollider2D>(story, ("m_IsTrigger", true)).size = new Vector2(2f, 4f);
+            var hud = Add<Animator>(Child(story, "HUD"));
+            Add<HudAnimationController>(story, ("hudAnimator", hud));
+            var panels = new GameObject[7];
+            for (int i = 0; i < panels.Length; i++) (panels[i] = Child(story, "Stainless" + (i + 1))).SetActive(false);
+            var controller = Add<StainlessStory1Controller>(story, ("freezeCharacter", true), ("StoryCameraPos1", Child(story, "Pos1")),
+                ("StoryCameraPos3", Child(story, "Pos3")), ("StoryCameraFinalPos", Child(story, "Final")),
+                ("StainlessStart", Add<Animator>(Child(story, "Start"))), ("ZoomCameraRoom", Child(story, "ZoomRoom")),
+                ("ZoomCameraEnter", Child(story, "ZoomEnter")));
+            for (int i = 0; i < panels.Length; i++) Set(controller, "Stainless" + (i + 1), panels[i]);
+            story.SetActive(true);
+
+            s.King.transform.position = new Vector3(20f, 1f, 0f);
+            EngineLoop.Run(5f);
+            Assert.Equal(CharacterStates.CharacterConditions.ControlledMovement, s.Character.ConditionState.CurrentState);
+            Assert.True(hud.GetBool("Hide"));
+            Assert.Equal("Pos1", ProCamera2D.Instance.CameraTargets.Single().TargetTransform.name);
+            Assert.True(panels[0].activeSelf);
+            Assert.Same(sound.FateOfTheKings, sound._backgroundMusic.clip);
+
+            EngineLoop.FrameTime = 0.2f;
+            EngineLoop.Run(105f);
+            EngineLoop.FrameTime = 0.02f;
+            Assert.Equal(CharacterStates.CharacterConditions.Normal, s.Character.ConditionState.CurrentState);
+            Assert.False(hud.GetBool("Hide"));
+            Assert.Same(s.Character.CameraTarget.transform, ProCamera2D.Instance.CameraTargets.Single().TargetTransform);
+            Assert.Same(sound.WastelandWalls, sound._backgroundMusic.clip);
+            Assert.True(s.Skills.canSleep);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
         public void HoldingInteractSkipsTheCutsceneToItsSceneAndStopsTheMusic()
         {
             var managers = new GameObject("Managers");

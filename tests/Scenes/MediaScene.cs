@@ -127,6 +127,62 @@ namespace Tests.Scenes
             return timeline;
         }
 
+        // The piano with its UI: its octave's notes, two note sources, the panels, the note grid, a prompt prefab (a button
+        // and its success and fail marks per platform), and the music sheets list with the given items.
+        public static PianoController Piano(AudioClip[] notes, params MusicSheetsListItem[] items)
+        {
+            var go = new GameObject("Piano");
+            go.SetActive(false);
+            go.AddComponent<Animator>();
+            var ui = Ui(go, "PianoUI");
+            RectTransform Rect(string name) => Ui(ui, name).GetComponent<RectTransform>();
+            var prompt = EngineLoop.Prefab("PianoPrompt");
+            var content = Child(prompt, "Content");
+            for (int p = 0; p < 4; p++)
+            {
+                var platform = Child(content, "Platform" + p);
+                for (int b = 0; b < 14; b++)
+                {
+                    var button = Child(platform, "Button" + b);
+                    Child(button, "Success");
+                    Child(button, "Fail");
+                    button.SetActive(false);
+                }
+            }
+            var promptScript = Add<PianoPrompt>(prompt, ("content", content.transform), ("sharpText", Add<TextMeshProUGUI>(Child(prompt, "Sharp"))));
+            var list = Ui(ui, "MusicSheets");
+            list.SetActive(false);
+            var listContent = Ui(list, "Content");
+            foreach (var item in items)
+            {
+                item.transform.SetParent(listContent.transform, false);
+                item.gameObject.SetActive(true);
+            }
+            var sheets = Add<MusicSheetsList>(list, ("listViewport", list.GetComponent<RectTransform>()),
+                ("listContent", listContent.GetComponent<RectTransform>()));
+            list.SetActive(true);
+            GameObject Button(string name) => Ui(ui, name);
+            return Add<PianoController>(go, ("octaves", new[] { new PianoController.Octave { order = 0, selectable = true, notes = notes } }),
+                ("pianoPromptPrefab", promptScript), ("audioSources", new[] { Add<AudioSource>(Child(go, "Note1")), Add<AudioSource>(Child(go, "Note2")) }),
+                ("kingTargetPosition", Child(go, "KingSeat").transform), ("leftPanel", Rect("Left")), ("rightPanel", Rect("Right")),
+                ("bottomPanel", Rect("Bottom")), ("scaleText", Add<TextMeshProUGUI>(Button("Scale"))), ("sharpText", Add<TextMeshProUGUI>(Button("Sharp"))),
+                ("pcSharpTones", Button("PcSharp")), ("sharpTonesButton", Button("SharpButton")), ("acceptButton", Button("Accept")),
+                ("backButton", Button("Back")), ("stopButton", Button("Stop")), ("musicSheetsList", sheets),
+                ("notesRows", System.Array.ConvertAll(new int[12], _ => Rect("Row"))), ("notesCols", System.Array.ConvertAll(new int[8], _ => Rect("Col"))),
+                ("audienceAnimator", Add<Animator>(Child(go, "Audience"))), ("pianoFlowChartCollider", Add<BoxCollider2D>(go)));
+        }
+
+        // A music sheet of the piano's list: its notes and the song the King then plays.
+        public static MusicSheetsListItem MusicSheet(string id, AudioClip song, params PianoController.PianoNote[] notes)
+        {
+            var go = new GameObject(id);
+            go.SetActive(false);
+            go.AddComponent<RectTransform>();
+            go.AddComponent<Animator>();
+            return Add<MusicSheetsListItem>(go, ("id", id), ("nameText", Add<TextMeshProUGUI>(Ui(go, "Name"))), ("musicClip", song),
+                ("volume", 0.7f), ("musicSheet", new PianoController.MusicSheetNotes { notes = notes, octaves = new int[0] }));
+        }
+
         public static float Db(AudioMixerGroup group, string parameter)
         {
             group.audioMixer.GetFloat(parameter, out var value);
