@@ -74,6 +74,36 @@ namespace Tests
         }
 
         [Fact]
+        public void AnArrowsMaskFollowsItInTheShaderGlobalsAndFadesOutWhenItBreaks()
+        {
+            int pos1 = Shader.PropertyToID("arrowPos1"), pos2 = Shader.PropertyToID("arrowPos2"), mask1 = Shader.PropertyToID("maskState1");
+            var first = new GameObject("Arrow1");
+            var updater = Add<scrMaterialArrowMaskUpdater>(first, ("materialMaskLerpDuration", 0.5f));
+            var second = new GameObject("Arrow2");
+            second.AddComponent<scrMaterialArrowMaskUpdater>();
+            EngineLoop.Step(2);
+            first.transform.position = new Vector3(5f, 3f, 0f);
+            second.transform.position = new Vector3(-2f, 1f, 0f);
+            EngineLoop.Step();
+            Assert.Equal(new Vector4(5f, 3f, 0f, 0f), Shader.GetGlobalVector(pos1));
+            Assert.Equal(new Vector4(-2f, 1f, 0f, 0f), Shader.GetGlobalVector(pos2));
+            Assert.Equal(1f, Shader.GetGlobalFloat(mask1));
+
+            updater.DestroyObject();
+            Object.Destroy(first);
+            EngineLoop.Run(0.25f);
+            Assert.InRange(Shader.GetGlobalFloat(mask1), -9f, 0f);
+            EngineLoop.Run(0.5f);
+            Assert.Equal(-10f, Shader.GetGlobalFloat(mask1), 3);
+            var third = new GameObject("Arrow3");
+            third.transform.position = new Vector3(7f, 7f, 0f);
+            third.AddComponent<scrMaterialArrowMaskUpdater>();
+            EngineLoop.Step(2);
+            Assert.Equal(new Vector4(7f, 7f, 0f, 0f), Shader.GetGlobalVector(pos1));
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
         public void TheIntrosEarthquakeShakesTheCameraUntilItIsStopped()
         {
             var camera = MediaScene.Camera();

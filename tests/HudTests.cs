@@ -95,6 +95,36 @@ namespace Tests
         }
 
         [Fact]
+        public void TheGuardianAngelHudAppearsOnceItsPerkIsAcquired()
+        {
+            var s = KingScene.Build();
+            KingPerks.ResetPerks();
+            var hud = Ui(GameObject.Find("HUD"), "GuardianAngelHUD");
+            hud.SetActive(false);
+            var group = Add<CanvasGroup>(Ui(hud, "Parent"));
+            var image = Add<UnityEngine.UI.Image>(Ui(group.gameObject, "Angel"));
+            image.color = Color.clear;
+            var particles = Child(hud, "Available");
+            particles.SetActive(false);
+            var angel = Add<GuardianAngelHUD>(hud, ("gaParent", group), ("gaImage", image), ("availableParticles", particles),
+                ("consumeParticles", Add<ParticleSystem>(Child(hud, "Consume"))));
+            Add<PerkApply>(hud, ("perks", new[] { KingPerks.PerkId.GuardianAngel }), ("applyTo", new MonoBehaviour[] { angel }));
+            hud.SetActive(true);
+            EngineLoop.Run(0.5f);
+            Assert.False(group.gameObject.activeSelf);
+
+            s.Game.currentAbilityPoints = 1;
+            KingPerks.AcquirePerk(KingPerks.PerkId.GuardianAngel);
+            EngineLoop.Run(0.5f);
+            Assert.True(group.gameObject.activeSelf);
+            Assert.Equal(1f, group.alpha, 3);
+            Assert.Equal(1f, image.color.a, 3);
+            Assert.True(particles.activeSelf);
+            Assert.True(ESAsync.Load("Perks.GuardianAngel", false));
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
         public void TheZoneNameAndTheItemObtainedAreWrittenLetterByLetterInTheLanguageChosen()
         {
             // The map's scene sprites stay active (the zone text looks its pivot up among active objects); its script runs once opened.

@@ -40,23 +40,20 @@ namespace Tests.Scenes
             return go;
         }
 
-        // The King's footstep, stop and landing sounds, as his prefab holds them; gives the left footstep's audio feedback.
+        // The King's footstep, stop and landing sounds on his feedbacks, as his prefab holds them; gives the left footstep's.
         public static RandomAudioFeedback KingSounds(KingScene king, AudioClip clip)
         {
-            MMFeedbacks Sound(string name, out RandomAudioFeedback audio)
+            RandomAudioFeedback Sound(MMFeedbacks feedbacks)
             {
-                var go = Child(king.King, name);
-                var feedbacks = go.AddComponent<MMFeedbacks>();
-                audio = go.AddComponent<RandomAudioFeedback>();
+                var audio = feedbacks.gameObject.AddComponent<RandomAudioFeedback>();
                 audio.Clips = new[] { clip };
-                return feedbacks;
+                return audio;
             }
             var movement = king.King.GetComponent<CharacterHorizontalMovement>();
-            movement.runFootStepFeedbackLeft = Sound("RunLeft", out var left);
-            movement.runFootStepFeedbackRight = Sound("RunRight", out _);
-            movement.stopRunFeedback = Sound("StopRun", out _);
-            king.King.GetComponent<CharacterJump>().JustGroundedFeedbacks = Sound("Land", out _);
-            return left;
+            Sound(movement.runFootStepFeedbackRight);
+            Sound(movement.stopRunFeedback);
+            Sound(king.King.GetComponent<CharacterJump>().JustGroundedFeedbacks);
+            return Sound(movement.runFootStepFeedbackLeft);
         }
 
         // A platform whose AudioOverride changes the sounds while the King stands on it.
