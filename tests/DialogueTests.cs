@@ -128,6 +128,41 @@ namespace Tests
         }
 
         [Fact]
+        public void ACinematicDoorStopsTimeWhileTheCameraVisitsTheDoorThenResumesIt()
+        {
+            var s = KingScene.Build();
+            var camera = ProCamera2D.Instance;
+            var door = new GameObject("Door");
+            door.transform.position = new Vector3(40f, 5f, 0f);
+            var cinematic = Add<ProCamera2DCinematics>(camera.gameObject);
+            cinematic.AddCinematicTarget(door.transform, 1f, 1f);
+            var trigger = new GameObject("CinematicTrigger");
+            trigger.SetActive(false);
+            trigger.transform.position = new Vector3(20f, 1f, 0f);
+            Add<BoxCollider2D>(trigger, ("m_IsTrigger", true)).size = new Vector2(2f, 4f);
+            var cameraBlocker = Child(trigger, "CameraCollider");
+            var controller = Add<CinematicDoorDefinitive>(trigger, ("cinematicDoor", cinematic), ("StopTime", true),
+                ("collidersCamera", new[] { cameraBlocker }));
+            cinematic.OnCinematicFinished.AddListener(controller.ActiveTimeCoroutine);
+            trigger.SetActive(true);
+            EngineLoop.Step();
+
+            s.King.transform.position = new Vector3(20f, 1f, 0f);
+            EngineLoop.Run(1.5f);
+            Assert.True(cinematic.IsPlaying);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(camera.IgnoreTimeScale);
+            EngineLoop.Run(1f);
+            Assert.Equal(40f, camera.transform.position.x, 1);
+
+            Assert.True(EngineLoop.RunUntil(() => !camera.IgnoreTimeScale, 3f));
+            Assert.Equal(1f, Time.timeScale);
+            EngineLoop.Step();
+            Assert.True(cameraBlocker == null);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
         public void HoldingInteractSkipsTheCutsceneToItsSceneAndStopsTheMusic()
         {
             var managers = new GameObject("Managers");
