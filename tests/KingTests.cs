@@ -396,5 +396,99 @@ namespace Tests
             Assert.Equal(CharacterStates.CharacterConditions.Normal, foe.ConditionState.CurrentState);
             NoErrors();
         }
+
+        static T Item<T>(string name, Vector3 position) where T : Component
+        {
+            var item = new GameObject(name);
+            item.transform.position = position;
+            var box = item.AddComponent<BoxCollider2D>();
+            box.isTrigger = true;
+            return item.AddComponent<T>();
+        }
+
+        // 4. The HUD hearts follow the King's health; three heart pieces picked make a new heart: more health, saved.
+        [Fact]
+        public void HeartsFollowHealthAndHeartPiecesMakeANewHeart()
+        {
+            var s = KingScene.Build(new Dictionary<string, object> { ["nHearts"] = 4, ["currentHealth"] = 120 });
+            var hearts = KingVariables._hudHearts.Select(h => h.GetComponent<Animator>()).ToArray();
+            s.Health.Damage(60, new GameObject("Enemy"), 0f, 0f);
+            EngineLoop.Step();
+            Assert.Equal(new[] { 0, 0, 2, 2 }, hearts.Take(4).Select(h => h.GetInteger("heart")));
+            Assert.False(hearts[4].gameObject.activeSelf);
+
+            for (int i = 0; i < 3; i++) Item<HeartPieceItem>("HeartPiece", new Vector3(2f + i, 1f, 0f));
+            RewiredInput.SetAxis("Horizontal", 1f);
+            EngineLoop.Run(0.6f);
+            RewiredInput.SetAxis("Horizontal", 0f);
+            Assert.Equal(0, s.Hearts.CurrentHeartPieces);
+            Assert.Equal(3, ESAsync.Load("TotalHeartPiecesPicked", 0));
+            EngineLoop.Run(3f);
+            Assert.Equal(150, s.Health.MaximumHealth);
+            Assert.Equal(150, s.Health.CurrentHealth);
+            Assert.True(hearts[4].gameObject.activeSelf);
+            Assert.Equal(5, ESAsync.Load("nHearts", 0));
+            Assert.Equal(150, ESAsync.Load("currentHealth", 0));
+            NoErrors();
+        }
+
+        // 4. Holding the heal button, the King spends a gem of blood for a heart (saved); blood drops refill the gems.
+        [Fact]
+        public void HealingSpendsBloodAndBloodDropsRefillIt()
+        {
+            var s = KingScene.Build(new Dictionary<string, object> { ["HaveLifeSteal"] = true, ["CharacterHealing.Resource"] = 50f,
+                ["CharacterHealing.MaxLoads"] = 1, ["CharacterHealing.CurrentLoads"] = 1, ["nHearts"] = 4, ["currentHealth"] = 60 });
+            RewiredInput.Hold("Heal");
+            EngineLoop.Run(0.4f);
+            Assert.Equal(60, s.Health.CurrentHealth);
+            EngineLoop.Run(0.2f);
+            Assert.Equal(90, s.Health.CurrentHealth);
+            Assert.Equal(0, ESAsync.Load("CharacterHealing.CurrentLoads", -1));
+            EngineLoop.Run(1f);
+            Assert.Equal(90, s.Health.CurrentHealth);
+            RewiredInput.Release("Heal");
+
+            var drop = Item<HealingShardItem>("BloodDrop", new Vector3(0.5f, 1f, 0f));
+            KingScene.Set(drop, "healingResourceAmount", 60);
+            drop.gameObject.AddComponent<Rigidbody2D>();
+            EngineLoop.Step(3);
+            Assert.False(drop.gameObject.activeSelf);
+            Assert.Equal(1, s.Healing.CurrentHealingLoads);
+            Assert.Equal(10f, ESAsync.Load("CharacterHealing.Resource", 0f));
+            Assert.Equal(1, ESAsync.Load("CharacterHealing.CurrentLoads", 0));
+            NoErrors();
+        }
+
+        // 4. The King's death is counted and saved; after it he comes back alive at his last throne (or, with none, at the
+        // level's current checkpoint).
+        [Fact]
+        public void KingDeathIsCountedAndHeRespawnsAtHisThrone()
+        {
+            var s = KingScene.Build(new Dictionary<string, object> { ["nHearts"] = 4, ["currentHealth"] = 120 });
+            var throne = new GameObject("Throne");
+            throne.transform.position = new Vector3(20f, 1f, 0f);
+            var cp = throne.AddComponent<CheckPoint>();
+            cp.throne = true;
+            cp.throneName = "Throne of the Deep";
+            s.LevelManager.Checkpoints.Add(cp);
+            s.Game.LastThroneScene = KingScene.Level;
+            s.Game.LastThroneCheckPointOtherScene = "Throne of the Deep";
+
+            s.Health.Damage(200, new GameObject("Enemy"), 0f, 0f);
+            Assert.Equal(CharacterStates.CharacterConditions.Dead, s.Character.ConditionState.CurrentState);
+            Assert.Equal(1, ESAsync.Load("Progress.deathCounter", 0));
+            Assert.True(EngineLoop.RunUntil(() => s.Health.CurrentHealth > 0, 3f));
+            Assert.Equal(20f, s.King.transform.position.x, 1);
+            Assert.Equal(120, s.Health.CurrentHealth);
+            Assert.Equal(CharacterStates.CharacterConditions.Normal, s.Character.ConditionState.CurrentState);
+            Assert.Same(cp, s.Game.LastThroneCheckPoint);
+
+            s.Game.LastThroneScene = "";
+            s.Health.Damage(200, new GameObject("Enemy"), 0f, 0f);
+            Assert.True(EngineLoop.RunUntil(() => s.Health.CurrentHealth > 0, 3f));
+            Assert.Equal(0f, s.King.transform.position.x, 1);
+            Assert.Equal(2, ESAsync.Load("Progress.deathCounter", 0));
+            NoErrors();
+        }
     }
 }
