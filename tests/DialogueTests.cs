@@ -89,7 +89,6 @@ namespace Tests
         public void TheStainlessStoryHoldsTheKingAndTheCameraWhileItsPanelsPlayThenGivesThemBack()
         {
             var s = KingScene.Build();
-            s.King.name = "The King";
             var sound = Object.FindObjectOfType<SoundManager>() ?? new GameObject("SoundManager").AddComponent<SoundManager>();
             sound.FateOfTheKings = new AudioClip("FateOfTheKings", 200f);
             sound.WastelandWalls = new AudioClip("WastelandWalls", 200f);
