@@ -64,6 +64,8 @@ namespace UnityEngine
             Errors.Clear();
             QuitRequested = false;
             fixedAccumulator = 0f;
+            FrameTime = 0.02f;
+            Application.targetFrameRate = -1;
             foreach (var hook in ResetHooks.ToArray()) hook();
         }
 
