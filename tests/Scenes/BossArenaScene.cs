@@ -37,6 +37,10 @@ namespace Tests.Scenes
         public static object New(Type owner, string nested, params (string field, object value)[] fields) =>
             New(owner.GetNestedType(nested, BindingFlags.Public | BindingFlags.NonPublic), fields);
 
+        // A value of a fight's (private) enum, e.g. the flags of the states it uses.
+        public static object Enum(Type owner, string nested, int value) =>
+            System.Enum.ToObject(owner.GetNestedType(nested, BindingFlags.Public | BindingFlags.NonPublic), value);
+
         // An array of a (private) settings type, as the scene's array field holds it.
         public static Array Array(Type owner, string nested, params object[] items)
         {
