@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using MoreMountains.CorgiEngine;
 using Tests.Scenes;
 using UnityEngine;
@@ -14,9 +13,6 @@ namespace Tests
     {
         readonly ITestOutputHelper _out;
         public BossMechaTests(ITestOutputHelper o) { _out = o; }
-
-        static string State(object controller) =>
-            controller.GetType().GetField("_currentState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller).ToString();
 
         // 7. Turned on, the fight brings the Mecha King in with his four cannon attacks (side lasers, aimed shots, split shots,
         // vertical shots through the glass); two thirds of the core's health left, the Mecha Queen takes over with her four

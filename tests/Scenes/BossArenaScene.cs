@@ -79,6 +79,10 @@ namespace Tests.Scenes
             UnityEngine.Object.Destroy(sword);
         }
 
+        // The state a fight's controller keeps to itself.
+        public static string State(object controller) =>
+            controller.GetType().GetField("_currentState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller).ToString();
+
         public static void NoErrors(Xunit.Abstractions.ITestOutputHelper output)
         {
             foreach (var e in EngineLoop.Errors.Select(x => string.Join("\n", x.Split('\n').Take(6))).Distinct()) output.WriteLine(e);
