@@ -53,5 +53,19 @@ namespace Tests
             Assert.Equal(6, b.Animator.GetInteger("status"));
             NoErrors(_out);
         }
+
+        // In a Boss Rush run, the King's fall reports the share of the boss left by the phase it is in, and ends the run.
+        [Fact]
+        public void InBossRushTheKingsFallReportsThePhaseReached()
+        {
+            var b = BossInfiniteSeaScene.Build(bossRush: true);
+            b.Boss.StartBoss();
+            Assert.True(EngineLoop.RunUntil(() => State(b.Boss) == "Illusions" && !b.Health.Invulnerable, 60f));
+            Hit(b.Health, 10);
+            Assert.True(EngineLoop.RunUntil(() => State(b.Boss) == "Waves", 3f));
+            b.S.Health.Kill();
+            Assert.Equal(67, Record(BossId.Devourer));
+            NoErrors(_out);
+        }
     }
 }

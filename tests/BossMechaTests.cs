@@ -57,5 +57,19 @@ namespace Tests
             Assert.Equal(b.Glass[5].kingTpPosition.position, b.FloorCheckPoint.transform.position);
             NoErrors(_out);
         }
+
+        // In a Boss Rush run, the King's fall reports the share of the core's health left, and ends the run.
+        [Fact]
+        public void InBossRushTheKingsFallReportsTheCoreHealthLeft()
+        {
+            var b = BossMechaScene.Build();
+            BossRush(b.S, BossId.Mechas);
+            b.Global.gameObject.SetActive(true);
+            Assert.True(EngineLoop.RunUntil(() => b.MechaKing.Attacking, 30f));
+            Assert.True(HitUntil(b.Core, 110, () => b.Core.CurrentHealth < 300, 10f));
+            b.S.Health.Kill();
+            Assert.Equal(64, Record(BossId.Mechas));
+            NoErrors(_out);
+        }
     }
 }

@@ -78,7 +78,26 @@ namespace Tests
             Assert.Equal(2f, b.DecalFeedbacks.transform.position.x);
             Assert.False(LevelManager.Instance.ReloadLevelOnPlayerDeath);
             Assert.True(LevelManager.Instance.DarkPortalAllowed);
-            BossArenaScene.NoErrors(_out);
+            NoErrors(_out);
+        }
+
+        // In a Boss Rush run, the King's fall reports the share of the boss left (the phases to go and the core's health) and
+        // ends the run.
+        [Fact]
+        public void InBossRushTheKingsFallReportsTheBossHealthLeft()
+        {
+            var b = BossUnderseaScene.Build(bossRush: true);
+            b.Boss.Play();
+            EngineLoop.Step(2);
+            b.Boss.UnPause();
+            Assert.True(EngineLoop.RunUntil(() => b.Left.gameObject.activeSelf, 11f));
+            Assert.True(HitUntil(b.Left, 30, () => b.Left.CurrentState == MinionState.Death, 30f));
+            Assert.True(HitUntil(b.Right, 30, () => b.Right.CurrentState == MinionState.Death, 30f));
+            Assert.True(EngineLoop.RunUntil(() => b.Boss.CurrentState == BossState.Vulnerable, 2f));
+            Hit(b.BossHealth, 50);
+            b.S.Health.Kill();
+            Assert.Equal(88, Record(BossId.AI));
+            NoErrors(_out);
         }
     }
 }

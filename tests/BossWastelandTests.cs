@@ -42,5 +42,22 @@ namespace Tests
             Assert.False(LevelManager.Instance.ReloadLevelOnPlayerDeath);
             NoErrors(_out);
         }
+
+        // In a Boss Rush room (hard mode), the boss's death freezes the King and reports to the run, which ends completed.
+        [Fact]
+        public void InBossRushTheBossDeathCompletesTheRun()
+        {
+            var b = BossWastelandScene.Build(hardMode: true);
+            BossRush(b.S, BossId.Devourer);
+            b.Boss.gameObject.SetActive(true);
+            EngineLoop.Step(2);
+            Hit(b.Health, 100);
+            Assert.True(EngineLoop.RunUntil(() => b.S.Game.CantPause, 60f));
+            Assert.False(BossRushESAsync.Single.GetCompleted(BossId.Devourer, BossDifficulty.Normal));
+            EngineLoop.Run(5f);
+            Assert.True(BossRushESAsync.Single.GetCompleted(BossId.Devourer, BossDifficulty.Normal));
+            Assert.Equal(0, ESAsync.LoadFromSlot(0, "Bosses.Defeated", 0));
+            NoErrors(_out);
+        }
     }
 }

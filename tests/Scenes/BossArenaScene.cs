@@ -19,6 +19,20 @@ namespace Tests.Scenes
             return s;
         }
 
+        // A Boss Rush run of this one boss, in course in its own slot as the pre-fight room's portal leaves it, and the fight's
+        // level set as a Boss Rush scene. The manager reads the run back from the slot.
+        public static BossRushManager BossRush(KingScene s, BossId id)
+        {
+            ESAsync.SetCurrentSlot(BossRushESAsync.RunSlot);
+            var info = new BossRushBossInfo { id = id, diff = BossDifficulty.Normal, config = new SingleBossDiffConfig { bossDifficulty = BossDifficulty.Normal } };
+            ESAsync.Save("BossRush", new BossRush { id = id.ToString(), mode = BossRushMode.Single, canHeal = true,
+                bossList = new List<BossRushBossInfo> { info } }.ToByteArray());
+            s.LevelManager.IsBossRushScene = true;
+            return new GameObject("BossRushManager").AddComponent<BossRushManager>();
+        }
+
+        public static int Record(BossId id) => BossRushESAsync.Single.GetRecord(id, BossDifficulty.Normal);
+
         // A settings object of a fight (public or private nested [Serializable] class), with fields set as the scene sets them;
         // its lists and events are never null, as Unity's serializer gives them.
         public static object New(Type type, params (string field, object value)[] fields)

@@ -17,9 +17,11 @@ namespace Tests.Scenes
         public Health[] Fakes;
         public Animator Animator;
 
-        public static BossInfiniteSeaScene Build()
+        // bossRush: the room as a Boss Rush scene, with a run of this boss in course.
+        public static BossInfiniteSeaScene Build(bool bossRush = false)
         {
             var b = new BossInfiniteSeaScene { S = King() };
+            if (bossRush) BossRush(b.S, BossId.Devourer);
             var room = Obj("InfiniteSeaRoom", 0f, 0f);
             room.SetActive(false);
             b.Animator = room.AddComponent<Animator>();

@@ -20,9 +20,11 @@ namespace Tests.Scenes
         public Animator Animator;
         public MMFeedbacks DecalFeedbacks;
 
-        public static BossUnderseaScene Build()
+        // bossRush: the room as a Boss Rush scene, with a run of this boss in course.
+        public static BossUnderseaScene Build(bool bossRush = false)
         {
             var b = new BossUnderseaScene { S = King() };
+            if (bossRush) BossRush(b.S, BossId.AI);
             foreach (var (x, y, w, h) in new[] { (0f, 16f, 30f, 1f), (-12f, 8f, 1f, 20f), (12f, 8f, 1f, 20f) })
                 Box<BoxCollider2D>(Obj("Wall", x, y, null, "Platforms"), w, h);
 

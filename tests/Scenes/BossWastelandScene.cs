@@ -7,7 +7,7 @@ using static Tests.Scenes.KingScene;
 
 namespace Tests.Scenes
 {
-    // The wasteland boss's room (east, normal mode) as its scene holds it: the boss on the ceiling with the paths it walks
+    // The wasteland boss's room (east; normal mode, or the hard mode a Boss Rush room sets) as its scene holds it: the boss on the ceiling with the paths it walks
     // between ceiling, walls and floor, the spawners and lasers of its five attacks, and the King on the floor. The boss
     // waits inactive, as the room holds it until its trigger lets it in; short settings keep the attacks short.
     public class BossWastelandScene
@@ -17,7 +17,7 @@ namespace Tests.Scenes
         public Health Health;
         public Animator MovingLaser;
 
-        public static BossWastelandScene Build()
+        public static BossWastelandScene Build(bool hardMode = false)
         {
             var b = new BossWastelandScene { S = King(new Dictionary<string, object> { ["nHearts"] = 4 }) };
             var room = Obj("WastelandRoom", 0f, 0f);
@@ -78,7 +78,8 @@ namespace Tests.Scenes
             for (int i = 0; i < 3; i++) Obj("BuoySpawn" + i, -4f + 4f * i, 8f, buoys.gameObject);
 
             b.Boss = Add<WastelandBossController>(boss, ("spriteRenderer", Add<SpriteRenderer>(Child(boss, "Sprite"))),
-                ("anim", Add<Animator>(boss)), ("normalStates", Enum(typeof(WastelandBossController), "State", 31)), ("eastEasyHealth", 100),
+                ("anim", Add<Animator>(boss)), ("normalStates", Enum(typeof(WastelandBossController), "State", 31)),
+                ("hardMode", hardMode), ("hardModeStates", Enum(typeof(WastelandBossController), "State", 31)), ("eastEasyHealth", 100),
                 ("eastNormalHealth", 100), ("eastHardHealth", 100), ("roomCenter", P("RoomCenter", 0f, 7f)),
                 ("fromFloorToLeftWall", Path("FloorToLeftWall", -5f, 1f, -9f, 2f, -9f, 6f)),
                 ("fromFloorToRightWall", Path("FloorToRightWall", 5f, 1f, 9f, 2f, 9f, 6f)),
@@ -102,9 +103,10 @@ namespace Tests.Scenes
                 ("soulProjectilesPrefab", Add<WastelandBossProjectileController>(projectile, ("speed", 10f), ("timeAlive", 0.5f),
                     ("soulPrefab", Prefab("ProjectileSoul")), ("soulAmount", 3), ("soulSpeed", 20f), ("soulDistance", 4f)).gameObject),
                 ("blackMassChargePrefab", Prefab("BlackMassCharge", typeof(Animator))), ("soulProjectilesShotSpawner", P("ShotSpawner", 0f, 11f)),
-                ("platformSpawningDuration", 1f), ("platformWaitBeforeDamageFloor", 0.2f), ("platformDamageFloor", Off("DamageFloor", 0f, -1f)),
+                ("platformSpawningDuration", 1f), ("platformWaitBeforeDamageFloor", 0.2f), ("platformDamageFloor", Off("DamageFloor", 0f, -1f)), ("platformDamageCeil", Off("DamageCeil", 0f, 17f)),
                 ("platformSpawners", Spawners<WastelandBossPlatformSpawnerConfig>("PlatformSpawners", -4f, 0f, ("initialSpeed", new Vector2(10f, 10f)),
-                    ("initialDistance", new Vector2(4f, 4f)), ("timeBetweenSpawns", new Vector2(0.3f, 0.3f)), ("platformPrefab", platform))),
+                    ("initialDistance", new Vector2(4f, 4f)), ("timeBetweenSpawns", new Vector2(0.3f, 0.3f)), ("platformPrefab", platform),
+                    ("hardModeInitialDistance", new Vector2(4f, 4f)), ("waitBeforeMove", new Vector2(0.2f, 0.2f)), ("speed", new Vector2(10f, 10f)), ("distance", 4f))),
                 ("lasersCyclesAmount", 1), ("lasersTimeBetweenCycles", 0.2f), ("lasersTimeBeforeActive", 0.2f), ("laserTimeBeforeMove", 0.1f),
                 ("lasersMoveSpeed", 30f), ("lasersBuoyPrefab", Add<Health>(buoy)), ("lasersLeft", leftLaser), ("lasersLeftAnim", leftLaser.GetComponent<Animator>()),
                 ("lasersRight", rightLaser), ("lasersRightAnim", rightLaser.GetComponent<Animator>()), ("lasersMoving", movingLaser),
