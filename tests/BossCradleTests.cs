@@ -26,7 +26,7 @@ namespace Tests
         {
             var k = KingScene.Build(new Dictionary<string, object> { ["nHearts"] = 4, ["difficulty"] = Difficulty.Normal });
             BossArena.Story(k);
-            var s = BossCradleScene.Build(k, modeV2: false);
+            var s = BossCradleScene.Build(modeV2: false);
             var seen = new HashSet<string>();
             bool Seen(params string[] names)
             {
@@ -59,7 +59,7 @@ namespace Tests
         {
             var k = KingScene.Build(new Dictionary<string, object> { ["difficulty"] = Difficulty.Normal });
             BossArena.Story(k);
-            var s = BossCradleScene.Build(k, modeV2: true);
+            var s = BossCradleScene.Build(modeV2: true);
             Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Turret(Clone)") != null, 60f));
             var saws = new[] { GameObject.Find("SawUp(Clone)"), GameObject.Find("SawDown(Clone)") };
             Assert.All(saws, saw => Assert.True(saw.GetComponent<CircleCollider2D>().enabled && saw.GetComponent<MovingPlatform>().MovementSpeed == 30f));
@@ -80,7 +80,7 @@ namespace Tests
         {
             var k = KingScene.Build(new Dictionary<string, object> { ["difficulty"] = Difficulty.Normal });
             BossArena.BossRush(k, BossId.Cradle, BossDifficulty.Mythic);
-            var s = BossCradleScene.Build(k, modeV2: true, bossRushRoom: true);
+            var s = BossCradleScene.Build(modeV2: true, bossRushRoom: true);
             var seen = new HashSet<string>();
             bool Seen(string name, bool on) { if (on) seen.Add(name); return seen.Count == 5; }
             Assert.True(EngineLoop.RunUntil(() => Seen("turret", GameObject.Find("Turret(Clone)") is var t && t != null && t.GetComponent<Health>().Invulnerable)

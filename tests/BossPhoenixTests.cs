@@ -57,5 +57,22 @@ namespace Tests
             Assert.False(k.LevelManager.ReloadLevelOnPlayerDeath);
             NoErrors();
         }
+
+        // 3. The King's fall in the fight shows the room's death feedbacks and the level is loaded again.
+        [Fact]
+        public void PhoenixKingsDefeatReloadsTheTower()
+        {
+            var k = KingScene.Build(new Dictionary<string, object> { ["difficulty"] = Difficulty.Normal });
+            BossArena.Story(k);
+            var s = BossPhoenixScene.Build();
+            EngineLoop.Step();
+            s.Boss.StartBoss();
+            EngineLoop.Run(1f);
+            k.Health.Kill();
+            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("DeathScreen(Clone)") != null, 1f));
+            Assert.True(EngineLoop.RunUntil(() => k.King == null, 10f));
+            Assert.Equal(KingScene.Level, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            NoErrors();
+        }
     }
 }

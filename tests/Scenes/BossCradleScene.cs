@@ -1,5 +1,4 @@
 using MoreMountains.CorgiEngine;
-using MoreMountains.Feedbacks;
 using UnityEngine;
 using static Tests.Scenes.BossArena;
 using static Tests.Scenes.KingScene;
@@ -7,19 +6,18 @@ using static Tests.Scenes.KingScene;
 namespace Tests.Scenes
 {
     // The Cradle of Light's boss room: the room's animator, the boss as its prefab holds it (fingers, hands, lasers, the
-    // turret and the moving saws of its second form), with short timings; the King at the room's center.
+    // turret and the moving saws of its second form), with short timings.
     public class BossCradleScene
     {
-        public KingScene King;
         public CradleBossController Boss;
         public Health Health;
         public Animator Animator, Room, Ice, Lava;
         public CradleBossRushRoomReferences BossRushRoom;
         public GameObject MonologueLeft, MonologueRight, DeathV2;
 
-        public static BossCradleScene Build(KingScene king, bool modeV2, bool bossRushRoom = false)
+        public static BossCradleScene Build(bool modeV2, bool bossRushRoom = false)
         {
-            var s = new BossCradleScene { King = king };
+            var s = new BossCradleScene();
             s.Room = Add<Animator>(Obj("BossRoomAnim"));
             s.MonologueLeft = Obj("MonologueKingLeft");
             s.MonologueRight = Obj("MonologueKingRight");

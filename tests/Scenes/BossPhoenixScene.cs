@@ -1,4 +1,3 @@
-using System;
 using Com.LuisPedroFonseca.ProCamera2D;
 using Fungus;
 using MoreMountains.CorgiEngine;
@@ -60,7 +59,8 @@ namespace Tests.Scenes
                 ("roomParticles", Part<Animator>(room, "RoomParticles")), ("interfaseAni", Part<Animator>(room, "Interphase")),
                 ("bulletHellInstantiatePoint", Obj("BulletHellPoint", boss)), ("swoopWarningTime", 0.1f), ("featherWarningTime", 0.1f),
                 ("bulletHellwarningTime", 0.1f), ("timeBetweenSwoops", 0.1f), ("interphaseCameraTarget", Obj("InterphaseTarget", room)),
-                ("_powerfragment", s.PowerFragment), ("demoActivateFungusFeedbacks", Fb(boss, "DemoFungus")));
+                ("_powerfragment", s.PowerFragment), ("demoActivateFungusFeedbacks", Fb(boss, "DemoFungus")),
+                ("FB_KingisDead", KingIsDead(room)));
             var demo = Add<ExecuteBlockFeedback>(s.Boss.transform.Find("DemoFungus").gameObject);
             demo.Flowchart = flowchart;
             demo.BlockName = "FenixDemo";
@@ -100,6 +100,14 @@ namespace Tests.Scenes
                 ("lava2RockPoint", Point(r, "Rock2", -4f, y)), ("lava3RockPoint", Point(r, "Rock3", 0f, y)), ("lava4RockPoint", Point(r, "Rock4", 4f, y)),
                 ("lava5RockPoint", Point(r, "Rock5", 8f, y)), ("lava10RockPrefab", rock), ("lava20RockPrefab", rock), ("lava30RockPrefab", rock),
                 ("lava40RockPrefab", rock), ("lava50RockPrefab", rock), ("lava60RockPrefab", rock), ("lava70RockPrefab", rock));
+        }
+
+        // The room's feedbacks for the King's death: they show the death screen.
+        static MMFeedbacks KingIsDead(GameObject room)
+        {
+            var fb = Fb(room, "KingIsDead", EngineLoop.Prefab("DeathScreen"));
+            Add<EventOnKingDie>(fb.gameObject, ("feedbacks", fb));
+            return fb;
         }
 
         static FenixWaveController WavePrefab()
