@@ -490,5 +490,61 @@ namespace Tests
             Assert.Equal(2, ESAsync.Load("Progress.deathCounter", 0));
             NoErrors();
         }
+
+        // An enemy that keeps the King's soul when it kills him.
+        static CharacterSoulContainer SoulKeeper(Vector3 position, string key)
+        {
+            var enemy = Enemy(position);
+            enemy.DestroyOnDeath = false;
+            KingScene.Set(enemy.gameObject.AddComponent<CharacterSoulContainer>(), "fileKey", key);
+            return enemy.GetComponent<CharacterSoulContainer>();
+        }
+
+        // 5. Killed by an enemy, the King loses his soul with his dark matter: the enemy keeps it (saved); killing that enemy
+        // gives it back.
+        [Fact]
+        public void SoulLostToAnEnemyComesBackWhenItDies()
+        {
+            var s = KingScene.Build(new Dictionary<string, object> { ["DarkMatter.CurrentDarkMatter"] = 500, ["nHearts"] = 4,
+                ["currentHealth"] = 120 });
+            Assert.Equal(500, s.Game.currentDarkMatter);
+            var keeper = SoulKeeper(new Vector3(0.5f, 1f, 0f), "UnderseaFortressA1-7");
+            keeper.GetComponent<BoxCollider2D>().isTrigger = true;
+            KingScene.Add<DamageOnTouch>(keeper.gameObject, ("TargetLayerMask", (LayerMask)LayerMask.GetMask("Player")), ("DamageCaused", 120));
+            Assert.True(EngineLoop.RunUntil(() => !s.Soul.HasSoul, 1f));
+            Assert.True(keeper.HasSoul);
+            Assert.Equal("UnderseaFortressA1-7", ESAsync.Load("CharacterSoul.Container", ""));
+            Assert.Equal(500, ESAsync.Load("CharacterSoul.DarkMatter", 0));
+            Assert.Equal(0, ESAsync.Load("DarkMatter.CurrentDarkMatter", -1));
+            Assert.Equal(0, s.Game.currentDarkMatter);
+            Assert.True(s.Healing.BrokenLoads);
+            Object.Destroy(keeper.GetComponent<DamageOnTouch>());
+            EngineLoop.Run(2.5f);
+
+            keeper.GetComponent<Health>().Kill();
+            Assert.True(s.Soul.HasSoul && !keeper.HasSoul);
+            Assert.Equal(500, s.Game.currentDarkMatter);
+            Assert.Equal(500, ESAsync.Load("DarkMatter.CurrentDarkMatter", 0));
+            Assert.False(ESAsync.KeyExists("CharacterSoul.Container") || ESAsync.KeyExists("CharacterSoul.DarkMatter"));
+            Assert.False(s.Healing.BrokenLoads);
+            NoErrors();
+        }
+
+        // 5. A soul saved as kept by an enemy is on that enemy again when the level loads, and comes back when it dies.
+        [Fact]
+        public void SavedSoulIsKeptByItsEnemyAfterALoad()
+        {
+            var s = KingScene.Build(new Dictionary<string, object> { ["CharacterSoul.DarkMatter"] = 300,
+                ["CharacterSoul.Container"] = "UnderseaFortressA1-7", ["CharacterSoul.SoulScene"] = KingScene.Level });
+            var keeper = SoulKeeper(new Vector3(10f, 1f, 0f), "UnderseaFortressA1-7");
+            var other = SoulKeeper(new Vector3(-10f, 1f, 0f), "UnderseaFortressA1-8");
+            EngineLoop.Step();
+            Assert.False(s.Soul.HasSoul);
+            Assert.True(keeper.HasSoul && !other.HasSoul);
+            keeper.GetComponent<Health>().Kill();
+            Assert.True(s.Soul.HasSoul);
+            Assert.Equal(300, s.Game.currentDarkMatter);
+            NoErrors();
+        }
     }
 }
