@@ -197,7 +197,7 @@ namespace Tests
         [Fact]
         public void DarkShieldRisesAndComesBackAfterItsCooldown()
         {
-            var s = KingScene.Build(new Dictionary<string, object> { ["HaveDarkShield"] = true });
+            var s = KingScene.Build(new Dictionary<string, object> { ["HaveDarkShield"] = true, ["Perks.AutoParried"] = true });
             var shield = s.Skills.transform.Find("DarkShield").GetComponent<Animator>();
             RewiredInput.Press("DarkShield");
             EngineLoop.Step(2);
@@ -211,7 +211,6 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => s.Skills.DarkShieldAvailable, 2f));
             Assert.True(ESAsync.Load("SkillController.DarkShieldAvailable", false));
 
-            KingPerks.Perks[KingPerks.PerkId.AutoParried].Acquired = true;
             s.Health.Damage(30, new GameObject("Enemy"), 0f, 0f);
             Assert.False(s.Skills.DarkShieldAvailable);
             Assert.Equal(6, shield.GetInteger("Status"));
@@ -544,6 +543,184 @@ namespace Tests
             keeper.GetComponent<Health>().Kill();
             Assert.True(s.Soul.HasSoul);
             Assert.Equal(300, s.Game.currentDarkMatter);
+            NoErrors();
+        }
+
+        static TMPro.TextMeshProUGUI Text(GameObject parent, string name, string localizedKey = null)
+        {
+            var text = KingScene.Add<TMPro.TextMeshProUGUI>(KingScene.Ui(parent, name));
+            if (localizedKey != null) KingScene.Add<TMProLocalizable>(text.gameObject, ("fileKey", localizedKey), ("tmpText", text));
+            return text;
+        }
+
+        // The skill tree menu of the pause menu, closed (its script off): the start node and the dash node joined by a path.
+        static AbilityTreeHUD AbilityTree()
+        {
+            var csv = "Key,Description,Standard,en\nTree.Used,,Used #0#,Used #0#\nTree.Left,,Left #0#,Left #0#\n";
+            KingScene.Add<Fungus.Localization>(new GameObject("Localization"), ("localizationFile", new TextAsset(csv)), ("activeLanguage", "en"));
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            var menu = new GameObject("AbilityTree");
+            menu.SetActive(false);
+            menu.AddComponent<RectTransform>();
+            var zoom = KingScene.Ui(menu, "Zoom");
+            var tree = KingScene.Ui(zoom, "Tree");
+            AbilityTreeNode Node(string name, KingPerks.PerkId perk, float x, bool initial)
+            {
+                var node = KingScene.Ui(tree, name);
+                node.transform.localPosition = new Vector3(x, 0f, 0f);
+                node.AddComponent<UnityEngine.UI.Button>();
+                node.AddComponent<Animator>();
+                return KingScene.Add<AbilityTreeNode>(node, ("perk", perk), ("initial", initial));
+            }
+            var start = Node("Start", KingPerks.PerkId.Start, 0f, true);
+            var dash = Node("DashCD1", KingPerks.PerkId.DashCD1, 100f, false);
+            var path = KingScene.Ui(tree, "Path");
+            path.AddComponent<Animator>();
+            KingScene.Add<AbilityTreePath>(path, ("fromNode", start), ("toNode", dash));
+            var locks = new[] { "ArrowLock", "BloodLock", "DamageLock" }.Select(n => KingScene.Ui(menu, n).AddComponent<Animator>()).ToArray();
+            var hud = KingScene.Add<AbilityTreeHUD>(menu, ("zoomObject", zoom.GetComponent<RectTransform>()), ("tree", tree.GetComponent<RectTransform>()),
+                ("crosshair", KingScene.Ui(menu, "Crosshair").GetComponent<RectTransform>()), ("navigationZoom", 1f), ("freeLookZoom", 0.5f),
+                ("navigationMoveSpeed", 1000f), ("navigationFocusMoveSpeed", 1000f),
+                ("toolTip", Text(menu, "ToolTip")), ("toolTipTitle", Text(menu, "Title")), ("toolTipResetPerks", Text(menu, "Reset")),
+                ("abilityPointsUsed", Text(menu, "Used", "Tree.Used")), ("abilityPointsLeft", Text(menu, "Left", "Tree.Left")),
+                ("darkMatterAmount", Text(menu, "DM")), ("darkMatterPercent", Text(menu, "DMPercent")), ("meleeDamageText", Text(menu, "Melee")),
+                ("rangedDamageText", Text(menu, "Ranged")), ("critRateText", Text(menu, "CritRate")), ("critDamageText", Text(menu, "CritDamage")),
+                ("bloodCostText", Text(menu, "BloodCost")), ("resetPerks", KingScene.Ui(menu, "ResetPerks")),
+                ("popUpFirstTimeSkills", KingScene.Ui(menu, "PopUp")), ("WarningOnlyThrone", KingScene.Ui(menu, "Warning")),
+                ("cost1", KingScene.Ui(menu, "Cost1")), ("cost2", KingScene.Ui(menu, "Cost2")), ("cost3", KingScene.Ui(menu, "Cost3")),
+                ("equipped", KingScene.Ui(menu, "Equipped")), ("arrowPathLock", locks[0]), ("bloodPathLock", locks[1]),
+                ("damagePathLock", locks[2]), ("toolTipTemplate", "#0# #1# #2#"));
+            hud.enabled = false;
+            menu.SetActive(true);
+            return hud;
+        }
+
+        // 6. In the skill tree the King spends an ability point on the perk next to one he has: it is saved and shortens his
+        // dash's cooldown; at a throne, resetting the tree refunds it.
+        [Fact]
+        public void AbilityTreeAcquiresAPerkThatChangesTheKing()
+        {
+            var s = KingScene.Build(new Dictionary<string, object> { ["DarkMatter.CurrentAbilityPoints"] = 2, ["HaveDash"] = true });
+            var dash = s.King.GetComponent<CharacterDash>();
+            float cooldown = dash.DashCooldown;
+            var tree = AbilityTree();
+            EngineLoop.Step();
+            tree.enabled = true;
+            EngineLoop.Step(2);
+
+            RewiredInput.SetAxis("UIHorizontal", 1f);
+            EngineLoop.Step(2);
+            RewiredInput.SetAxis("UIHorizontal", 0f);
+            RewiredInput.Press("UISubmit");
+            EngineLoop.Step(2);
+            Assert.True(KingPerks.Perks[KingPerks.PerkId.DashCD1].Acquired);
+            Assert.True(ESAsync.Load("Perks.DashCD1", false));
+            Assert.Equal(1, ESAsync.Load("DarkMatter.CurrentAbilityPoints", 0));
+            Assert.Equal(cooldown - 0.233f, dash.DashCooldown, 3);
+            Assert.Equal("Left 1", tree.transform.Find("Left").GetComponent<TMPro.TextMeshProUGUI>().text);
+
+            s.Game.inThrone = true;
+            RewiredInput.Press("UIResetSkillTree");
+            EngineLoop.Step(2);
+            RewiredInput.Press("UISubmit");
+            EngineLoop.Step(2);
+            Assert.False(KingPerks.Perks[KingPerks.PerkId.DashCD1].Acquired);
+            Assert.Equal(2, ESAsync.Load("DarkMatter.CurrentAbilityPoints", 0));
+            Assert.Equal(cooldown, dash.DashCooldown, 3);
+            NoErrors();
+        }
+
+        // 6. At a throne, the gems menu equips a found gem in a free slot (saved) and its perk changes the King; equipped
+        // again, it comes off.
+        [Fact]
+        public void GemsMenuEquipsAGemThatChangesTheKing()
+        {
+            var s = KingScene.Build(new Dictionary<string, object> { ["HaveDash"] = true, ["Perks.DodgeInvulnerable"] = false });
+            var dash = s.King.GetComponent<CharacterDash>();
+            s.Game.inThrone = true;
+            var menu = new GameObject("GemsMenu");
+            menu.SetActive(false);
+            menu.AddComponent<RectTransform>();
+            GameObject Image(string name) => KingScene.Add<UnityEngine.UI.Image>(KingScene.Ui(menu, name)).gameObject;
+            var gem = KingScene.Ui(menu, "Gem");
+            gem.AddComponent<Animator>();
+            KingScene.Add<GemMenuItem>(gem, ("perk", KingPerks.PerkId.DodgeInvulnerable),
+                ("gemAvailableImage", Image("GemAvailable").GetComponent<UnityEngine.UI.Image>()),
+                ("gemBrokenImage", Image("GemBroken").GetComponent<UnityEngine.UI.Image>()));
+            var slot = KingScene.Ui(menu, "Slot0");
+            slot.AddComponent<Animator>();
+            KingScene.Add<GemMenuSlot>(slot, ("slotIndex", 0), ("gemImage", Image("SlotImage").GetComponent<UnityEngine.UI.Image>()));
+            var ui = KingScene.Add<GemsMenuUI>(menu, ("gems", new[] { gem.GetComponent<GemMenuItem>() }),
+                ("gemSlots", new[] { slot.GetComponent<GemMenuSlot>() }), ("pointer", KingScene.Ui(menu, "Pointer").GetComponent<RectTransform>()),
+                ("gemImage", Image("Image").GetComponent<UnityEngine.UI.Image>()),
+                ("gemUnknownBlueImage", Image("Blue").GetComponent<UnityEngine.UI.Image>()),
+                ("gemUnknownPurpleImage", Image("Purple").GetComponent<UnityEngine.UI.Image>()),
+                ("gemUnknownRedImage", Image("Red").GetComponent<UnityEngine.UI.Image>()),
+                ("gemNameText", Text(menu, "Name")), ("gemDescriptionText", Text(menu, "Description")),
+                ("kingDarkMaterialsText", Text(menu, "Materials")), ("gemDarkMaterialCostText", Text(menu, "Cost")),
+                ("gemBrokenText", Text(menu, "Broken")), ("gemEquippedText", Text(menu, "Equipped")), ("whiteCounter", Text(menu, "White")),
+                ("purpleCounter", Text(menu, "Purple")), ("redCounter", Text(menu, "RedCount")), ("equipButton", KingScene.Ui(menu, "Equip")),
+                ("unequipButton", KingScene.Ui(menu, "Unequip")), ("unknownIcon", KingScene.Ui(menu, "Unknown")),
+                ("warningThrone", KingScene.Ui(menu, "Warning")));
+            KingScene.Set(slot.GetComponent<GemMenuSlot>(), "gemsMenuUI", ui);
+            menu.SetActive(true);
+            EngineLoop.Step(2);
+            Assert.False(dash.DodgeAvailable);
+
+            RewiredInput.Press("UISubmit");
+            EngineLoop.Step(2);
+            Assert.True(KingPerks.Perks[KingPerks.PerkId.DodgeInvulnerable].Acquired && dash.DodgeAvailable);
+            Assert.Equal(KingPerks.PerkId.DodgeInvulnerable, ESAsync.Load("Perks.UISlot0", KingPerks.PerkId.None));
+            Assert.Equal("1 / 1", ui.transform.Find("RedCount").GetComponent<TMPro.TextMeshProUGUI>().text);
+
+            RewiredInput.Press("UISubmit");
+            EngineLoop.Step(2);
+            Assert.False(KingPerks.Perks[KingPerks.PerkId.DodgeInvulnerable].Acquired || dash.DodgeAvailable);
+            Assert.False(ESAsync.KeyExists("Perks.UISlot0"));
+            NoErrors();
+        }
+
+        // 6. Dark matter from a slain enemy flies to the King: past the level's requirement he levels up (an ability point,
+        // a higher requirement, full health), all saved; a skill point item adds an ability point.
+        [Fact]
+        public void DarkMatterLevelsTheKingUp()
+        {
+            var s = KingScene.Build(new Dictionary<string, object> { ["DarkMatter.CurrentDarkMatter"] = 1000, ["nHearts"] = 4,
+                ["currentHealth"] = 60 });
+            KingVariables._darkMatterSpawner.SpawnDarkMatter(200, 1);
+            Assert.True(EngineLoop.RunUntil(() => s.Game.currentPlayerLevel == 1, 5f));
+            Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsOfType<DarkMatterPebbleItem>().Length == 0, 5f));
+            Assert.Equal(140, s.Game.currentDarkMatter);
+            Assert.Equal(1, s.Game.currentAbilityPoints);
+            Assert.Equal((int)Mathf.Pow(1060, 1 + 2 / 25f), s.Game.requiredDarkMatter);
+            Assert.Equal(120, s.Health.CurrentHealth);
+            Assert.Equal(1, ESAsync.Load("DarkMatter.CurrentPlayerLevel", 0));
+            Assert.Equal(1, ESAsync.Load("DarkMatter.CurrentAbilityPoints", 0));
+            Assert.Equal(140, ESAsync.Load("DarkMatter.CurrentDarkMatter", 0));
+
+            Item<SkillPointItem>("SkillPoint", new Vector3(0.5f, 1f, 0f));
+            EngineLoop.Run(1f);
+            Assert.Equal(2, s.Game.currentAbilityPoints);
+            Assert.Equal(2, ESAsync.Load("DarkMatter.CurrentAbilityPoints", 0));
+            NoErrors();
+        }
+
+        // 6. A new game: an empty slot gets the starting skills (saved), and the King has only those: four hearts, one jump,
+        // no dash, no wall jump, no healing.
+        [Fact]
+        public void NewGameGivesTheKingHisStartingSkills()
+        {
+            var s = KingScene.Build();
+            Assert.Equal(4, ESAsync.Load("nHearts", 0));
+            Assert.Equal(120, ESAsync.Load("currentHealth", 0));
+            Assert.False(ESAsync.Load("HaveDash", true) || ESAsync.Load("HaveWallJump", true) || ESAsync.Load("HaveLifeSteal", true));
+            Assert.Equal(1, ESAsync.Load("PotionMaxLoads", 0));
+            Assert.Equal(120, s.Health.MaximumHealth);
+            Assert.Equal(1, s.King.GetComponent<CharacterJump>().NumberOfJumps);
+            Assert.False(s.King.GetComponent<CharacterDash>().AbilityPermitted);
+            Assert.False(s.King.GetComponent<CharacterWalljump>().AbilityPermitted || s.King.GetComponent<CharacterWallClinging>().AbilityPermitted);
+            Assert.False(s.Healing.AbilityPermitted);
+            Assert.False(s.Skills.hardAttack || s.Skills.scytheAttackAllowed || s.Skills.darkShieldAllowed);
             NoErrors();
         }
     }
