@@ -219,6 +219,26 @@ namespace Tests
             NoErrors();
         }
 
+        // 2. With the parry gem, the shield opens a parry window: a hit caught in it (the King still invulnerable from the
+        // hit before) is parried, and the shield is back after the short parry cooldown.
+        [Fact]
+        public void ShieldParriesAHitInItsWindow()
+        {
+            var s = KingScene.Build(new Dictionary<string, object> { ["HaveDarkShield"] = true, ["Perks.ParryShield"] = true });
+            var shield = s.Skills.transform.Find("DarkShield").GetComponent<Animator>();
+            var enemy = new GameObject("Enemy");
+            s.Health.Damage(30, enemy, 0.5f, 0.5f);
+            RewiredInput.Press("DarkShield");
+            EngineLoop.Step(2);
+            Assert.Equal(3, shield.GetInteger("Status"));
+            s.Health.Damage(30, enemy, 0.5f, 0.5f);
+            EngineLoop.Run(0.2f);
+            Assert.Equal(4, shield.GetInteger("Status"));
+            Assert.Equal(90, s.Health.CurrentHealth);
+            Assert.True(EngineLoop.RunUntil(() => s.Skills.DarkShieldAvailable, 2.5f));
+            NoErrors();
+        }
+
         // 2. A potion from its button heals the King, spends a saved load, and waits its cooldown.
         [Fact]
         public void PotionHealsAndSpendsASavedLoad()
