@@ -66,6 +66,7 @@ namespace UnityEngine
             fixedAccumulator = 0f;
             FrameTime = 0.02f;
             Application.targetFrameRate = -1;
+            Random.InitState(0);
             foreach (var hook in ResetHooks.ToArray()) hook();
         }
 
