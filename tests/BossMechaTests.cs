@@ -45,7 +45,7 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => Watch(Attacks("Queen.") == 4), 100f));
             Assert.True(seen.Contains("Glass"));
             Assert.True(HitUntil(b.Core, 100, () => Watch(b.Core.CurrentHealth < 100), 30f));
-            Assert.True(b.Animator.GetBool("LastFase") || EngineLoop.RunUntil(() => b.Animator.GetBool("LastFase"), 30f));
+            Assert.True(EngineLoop.RunUntil(() => b.Animator.GetBool("LastFase"), 30f));
             Assert.True(HitUntil(b.Core, 100, () => Watch(!b.Core.IsAlive), 100f));
             Assert.True(EngineLoop.RunUntil(() => Watch(b.Animator.GetBool("Death")), 100f));
             Assert.False(b.Animator.GetBool("CoreShield"));

@@ -35,12 +35,6 @@ namespace Tests
                 beams |= GameObject.Find("EnemyBeam(Clone)") != null;
                 return done;
             }
-            void KillMinions()
-            {
-                Assert.True(HitUntil(b.Left, 30, () => Watch(b.Left.CurrentState == MinionState.Death), 30f));
-                Assert.True(HitUntil(b.Right, 30, () => Watch(b.Right.CurrentState == MinionState.Death), 30f));
-                Assert.True(EngineLoop.RunUntil(() => Watch(boss.CurrentState == BossState.Vulnerable), 2f));
-            }
 
             boss.Play();
             EngineLoop.Step(2);
@@ -53,7 +47,7 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => Watch(seen.Contains(BossState.Purple) && seen.Contains(BossState.Blue) && !b.Left.Joined), 60f));
             Assert.True(minionSeen.Count(s => s is MinionState.Green or MinionState.Purple or MinionState.Blue) >= 2 && waves);
 
-            KillMinions();
+            Assert.True(b.OpenCore());
             Hit(b.BossHealth, 50);
             Assert.Equal(50, b.BossHealth.CurrentHealth);
             Assert.True(b.Animator.GetBool("Battery1Damage"));
@@ -62,20 +56,13 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => Watch(seen.Contains(BossState.Green) && b.BossHealth.CurrentHealth > 50), 60f));
             Assert.True(beams);
 
-            for (int phase = 1; phase < 4; phase++)
-            {
-                KillMinions();
-                Assert.True(HitUntil(b.BossHealth, 100, () => b.Batteries[phase].Enabled, 10f));
-                Assert.False(b.Batteries[phase - 1].Enabled);
-            }
-            KillMinions();
-            Hit(b.BossHealth, 100);
-            Assert.Equal(BossState.TotalDeath, boss.CurrentState);
+            Assert.True(b.DefeatPhases(0));
+            Assert.False(b.Batteries.Any(battery => battery.Enabled));
             Assert.Equal(1 << 9, ESAsync.Load("Bosses.Defeated", 0));
             EngineLoop.Run(12f);
             Assert.Equal(MinionState.TotalDeath, b.Right.CurrentState);
             Assert.Equal(3, b.Animator.GetInteger("roomstatus"));
-            Assert.Equal(2f, b.DecalFeedbacks.transform.position.x);
+            Assert.Equal(2f, b.DecalFeedbacks.transform.position.x); // three of the four decals shown, the last at Decal2
             Assert.False(LevelManager.Instance.ReloadLevelOnPlayerDeath);
             Assert.True(LevelManager.Instance.DarkPortalAllowed);
             NoErrors(_out);
@@ -91,12 +78,37 @@ namespace Tests
             EngineLoop.Step(2);
             b.Boss.UnPause();
             Assert.True(EngineLoop.RunUntil(() => b.Left.gameObject.activeSelf, 11f));
-            Assert.True(HitUntil(b.Left, 30, () => b.Left.CurrentState == MinionState.Death, 30f));
-            Assert.True(HitUntil(b.Right, 30, () => b.Right.CurrentState == MinionState.Death, 30f));
-            Assert.True(EngineLoop.RunUntil(() => b.Boss.CurrentState == BossState.Vulnerable, 2f));
+            Assert.True(b.OpenCore());
             Hit(b.BossHealth, 50);
             b.S.Health.Kill();
             Assert.Equal(88, Record(BossId.AI));
+            NoErrors(_out);
+        }
+
+        // 5. In its second room the boss frees the King itself; lasers sweep the room while the minions fight and go when they
+        // join, an aimed shot hunts the King during the joined body's waves and bounces, and the last phase saves this room's boss.
+        [Fact]
+        public void UnderseaBossSecondRoomRunsWithItsLasersAndAimedShots()
+        {
+            var b = BossUnderseaScene.Build(v2: true);
+            GameObject laser = null, aimed = null;
+            bool Watch(bool done)
+            {
+                if (b.Left.Playing) laser ??= GameObject.Find("HorizontalLaser(Clone)");
+                if (b.Boss.CurrentState is BossState.Purple or BossState.Blue && (aimed = GameObject.Find("AimShot(Clone)")) != null)
+                    Assert.Same(b.S.King.transform, aimed.GetComponent<MoreMountains.Tools.MMFollowTarget>().Target);
+                return done;
+            }
+
+            b.Boss.Play();
+            Assert.True(EngineLoop.RunUntil(() => b.Left.gameObject.activeSelf, 13f));
+            Assert.True(EngineLoop.RunUntil(() => Watch(aimed != null), 30f));
+            Assert.True(laser.GetComponentInChildren<Animator>().GetBool("DetectorOff"));
+            Assert.True(EngineLoop.RunUntil(() => Watch(!b.Left.Joined), 30f));
+            Assert.StartsWith("AimSpawn", aimed.GetComponent<MoreMountains.Tools.MMFollowTarget>().Target.name);
+            Assert.True(b.DefeatPhases(0));
+            Assert.Equal(1 << 16, ESAsync.Load("Bosses.Defeated", 0));
+            EngineLoop.Run(2f);
             NoErrors(_out);
         }
     }

@@ -20,8 +20,9 @@ namespace Tests.Scenes
         public Animator Animator;
         public MMFeedbacks DecalFeedbacks;
 
-        // bossRush: the room as a Boss Rush scene, with a run of this boss in course.
-        public static BossUnderseaScene Build(bool bossRush = false)
+        // bossRush: the room as a Boss Rush scene, with a run of this boss in course; v2: the boss's second room, where lasers
+        // sweep the room while the minions fight and an aimed shot hunts the King while the joined body attacks.
+        public static BossUnderseaScene Build(bool bossRush = false, bool v2 = false)
         {
             var b = new BossUnderseaScene { S = King() };
             if (bossRush) BossRush(b.S, BossId.AI);
@@ -68,11 +69,45 @@ namespace Tests.Scenes
                 ("minionsJoined", joined.GetComponent<Rigidbody2D>()), ("lightIKTarget", Obj("LightIKTarget", 0f, 12f, root).transform),
                 ("dialogSpawnFeedbacks", Add<MMFeedbacks>(Obj("DialogFeedbacks", 0f, 0f, root))),
                 ("totalDeathFeedbacks", Add<MMFeedbacks>(Obj("TotalDeathFeedbacks", 0f, 0f, root))));
+            if (v2)
+            {
+                LaserCentinelV2 Laser(string name)
+                {
+                    var laser = EngineLoop.Prefab(name);
+                    laser.AddComponent<MovingPlatform>();
+                    Add<Animator>(Child(laser, "Detector"));
+                    return laser.AddComponent<LaserCentinelV2>();
+                }
+                var aim = EngineLoop.Prefab("AimShot");
+                aim.AddComponent<Animator>();
+                aim.AddComponent<MoreMountains.Tools.MMFollowTarget>();
+                Add<UnderseaBossController>(core, ("v2Mode", true), ("horizontalLaser", Laser("HorizontalLaser")), ("verticalLaser", Laser("VerticalLaser")),
+                    ("horzLaserSpawnPosition", Obj("HorizontalLaserSpawn", -10f, 4f, root).transform),
+                    ("vertLaserSpawnPosition", Obj("VerticalLaserSpawn", -10f, 14f, root).transform),
+                    ("aimShoot", Add<AimShootController>(aim, ("prepareTime", 0.3f), ("aimingTime", 0.3f), ("timeBeforeExplosion", 0.3f),
+                        ("timeAfterExplosion", 0.3f), ("chaseSpeed", 5f))),
+                    ("aimShootSpawnPoints", new[] { Obj("AimSpawn0", -10f, 14f, root).transform, Obj("AimSpawn1", 10f, 14f, root).transform }));
+            }
             Add<UnderseaBossDecalsController>(decals, ("boss", b.Boss), ("spriteRenderer", Add<SpriteRenderer>(decals)),
                 ("decalFeedbacks", b.DecalFeedbacks));
             root.SetActive(true);
             EngineLoop.Step();
             return b;
+        }
+
+        // The King brings both minions down, and the core opens to his sword.
+        public bool OpenCore() =>
+            HitUntil(Left, 30, () => Left.CurrentState == UnderseaBossMinionController.State.Death, 30f)
+            && HitUntil(Right, 30, () => Right.CurrentState == UnderseaBossMinionController.State.Death, 30f)
+            && EngineLoop.RunUntil(() => Boss.CurrentState == UnderseaBossController.State.Vulnerable, 2f);
+
+        // Opens the core and takes phases with the King's sword until the boss's last phase is gone.
+        public bool DefeatPhases(int from)
+        {
+            for (int phase = from + 1; phase <= 4; phase++)
+                if (!OpenCore() || !HitUntil(BossHealth, 100, () => phase < 4 ? Batteries[phase].Enabled
+                    : Boss.CurrentState == UnderseaBossController.State.TotalDeath, 10f)) return false;
+            return true;
         }
 
         // The states' settings, the same in every phase of this room.
