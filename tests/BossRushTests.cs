@@ -33,7 +33,7 @@ namespace Tests
             BossRushScene.Manager(new[] { Slime, Phoenix }, duo);
             var hud = BossRushScene.Hud();
 
-            hud.Open();
+            hud.Open(); // as the altar's zone does
             EngineLoop.Run(0.6f);
             var slime = hud.transform.Find("Single/Items/SlimeBoss");
             Assert.Equal(CharacterStates.CharacterConditions.ControlledMovement, scene.Character.ConditionState.CurrentState);
@@ -56,7 +56,7 @@ namespace Tests
             Assert.Equal(BossRushESAsync.RunSlotOffset, ESAsync.CurrentSlot);
             var run = BossRush.Load("BossRush");
             Assert.Equal(("Duo", BossRushMode.Group, true, 2), (run.id, run.mode, run.canHeal, run.bossList.Count));
-            Assert.Equal(6, ESAsync.Load("nHearts", 0));
+            Assert.Equal(new[] { BossGems.CrosshairBob }, BossRushUtils.GetPlayerGems());
             Assert.Empty(EngineLoop.Errors);
         }
 
@@ -70,7 +70,7 @@ namespace Tests
             QuestScene.Texts("BossRushResume.Victory.Up,Victory");
             KingScene.Build(new Dictionary<string, object> { ["SlimeBoss"] = 1 });
             var manager = BossRushScene.Manager(new[] { Slime });
-            manager.InitBossRush(Slime, BossDifficulty.Hard);
+            manager.InitBossRush(Slime, BossDifficulty.Hard); // as the altar's submit does
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == BossRushManager.PreFightRoom));
             var objects = BossRushScene.PreFightObjects();
             var room = BossRushScene.Room(false, objects);
@@ -82,9 +82,9 @@ namespace Tests
             Assert.Same(Slime.image.texture, block.GetTexture("_BossPic"));
 
             room.Health.CurrentHealth = 30;
-            objects[0].GetComponent<BossRushHealingPreFight>().BossRushLongRest();
+            objects[0].GetComponent<BossRushHealingPreFight>().BossRushLongRest(); // as the heal tree's zone does
             Assert.Equal(150, room.Health.CurrentHealth);
-            manager.GoToBossFight();
+            manager.GoToBossFight(); // as the portal does
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "SlimeBossHard"));
             Assert.Equal((1, BossDifficulty.Hard), (BossRushESAsync.Single.GetAttempts(BossId.Slime, BossDifficulty.Hard), GameManager.Instance.BossDifficulty));
 
@@ -93,9 +93,9 @@ namespace Tests
             var maps = ReInput.players.GetPlayer(0).controllers.maps;
             Assert.NotNull(GameObject.Find("Hard played(Clone)"));
             Assert.DoesNotContain(maps.GetAllMaps(), map => map.enabled);
-            fight[0].GetComponent<BossRushFightStartController>().EnableInputs();
+            fight[0].GetComponent<BossRushFightStartController>().EnableInputs(); // its feedbacks' event, at their end
             Assert.All(maps.GetAllMaps(), map => Assert.True(map.enabled));
-            manager.BossDefeated(5f);
+            manager.BossDefeated(5f); // as the boss does when it falls
             EngineLoop.Run(5.1f);
             Assert.Equal("Victory", Text(fight[1].transform.GetChild(0), "Up"));
             Assert.Equal((true, 0), (BossRushESAsync.Single.GetCompleted(BossId.Slime, BossDifficulty.Hard), BossRushESAsync.Single.GetRecord(BossId.Slime, BossDifficulty.Hard)));
@@ -130,7 +130,7 @@ namespace Tests
                 var fight = BossRushScene.FightObjects();
                 BossRushScene.Room(true, fight);
                 if (i == 0) manager.BossDefeated(5f);
-                else manager.KingDefeated(30f);
+                else manager.KingDefeated(30f); // as the boss does when the King falls
             }
             Assert.Equal(new[] { "0/2", "1/2" }, progress);
             Assert.Equal(new[] { true, false }, tree);
@@ -174,7 +174,7 @@ namespace Tests
         }
 
         // Behind the DLC check, the Boss Rush quest goes on when every boss is completed below Mythic (met in the game), then
-        // when every boss's Mythic run is completed.
+        // when every boss's Mythic run is completed. (QuestTests covers the DLC quest's start behind the same check.)
         [Fact]
         public void BossRushQuestAdvancesWithTheCompletedBossesOnlyWhenTheDlcIsOwned()
         {
@@ -201,7 +201,7 @@ namespace Tests
             Assert.Empty(EngineLoop.Errors);
         }
 
-        // The pause menu of a level, its reset item hidden.
+        // The pause menu of a level, its reset item hidden (its leave item's button calls ResetOrLeaveBossRush).
         static MenuPauseController PauseMenu()
         {
             var menu = new GameObject("PauseMenu").AddComponent<MenuPauseController>();

@@ -65,7 +65,8 @@ namespace Tests.Scenes
 
         // The room that the game has just loaded (the pre-fight room or a boss's level) as its scene holds it: the level's
         // copy of the game managers (the persistent one loads the King's skills from the run's slot), the level manager,
-        // camera, floor and spawn, and KingScene's HUD and King; then the room's own objects, all woken together.
+        // camera, floor and spawn, and KingScene's HUD and King (its own builders, by reflection: KingScene.Build makes the
+        // whole game anew, slot 0 included); then the room's own objects, all woken together.
         public static KingScene Room(bool bossFight, params GameObject[] objects)
         {
             var roots = new List<GameObject>(objects);
