@@ -52,6 +52,7 @@ namespace Tests
             Assert.True(k.LevelManager.DarkPortalAllowed);
             NoErrors();
         }
+
         // 1. In the Pit of the Damned his start shuts the door behind the King; he strikes from the sides and above, raises
         // his spears and calls minions through portals; enraged under three quarters, at half health he vanishes, his minions
         // die, his flowchart speaks, the door opens and his death is saved with the quest, and the way down lowered.
@@ -61,8 +62,7 @@ namespace Tests
             var k = KingScene.Build(new Dictionary<string, object> { ["nHearts"] = 4, ["difficulty"] = Difficulty.Normal });
             var s = BossGaribaldiScene.PitOfTheDamned();
             EngineLoop.Step();
-            var boss = s.Boss.GetComponent<PitOfTheDamnedGaribaldiController>();
-            boss.StartFight();
+            s.Boss.GetComponent<PitOfTheDamnedGaribaldiController>().StartFight();
             Assert.Equal(CharacterStates.CharacterConditions.ControlledMovement, k.Character.ConditionState.CurrentState);
             var seen = new HashSet<string>();
             bool Seen(params string[] names)
@@ -88,6 +88,7 @@ namespace Tests
             Assert.False(k.LevelManager.ReloadLevelOnPlayerDeath);
             NoErrors();
         }
+
         // 1. The last Garibaldi enters, talks and fights: walls, two hands, sword, charges, safe-zone and side spears, tired
         // between combos; his death sets the King before him, saves his death and the maps, sets the quest, and after
         // Ultima's scenes takes the King to the next level.
@@ -100,8 +101,9 @@ namespace Tests
             EngineLoop.Step();
             s.Boss.GetComponent<LastGaribaldiEnemyController>().StartEnter();
             var states = new[] { "WallAttack", "TwoHandsAttack", "SwordAttack1", "ChargeAttack", "Cast_front", "Cast_side", "Tired" };
-            Assert.True(EngineLoop.RunUntil(() => states.All(s.Animator.GetBool), 120f), string.Join(",", states.Where(a => !s.Animator.GetBool(a))));
-            Assert.True(s.Spears.Take(9).Any(a => a.GetInteger("status") == 1) || EngineLoop.RunUntil(() => s.Spears.Any(a => a.GetInteger("status") == 1), 30f));
+            bool spears = false;
+            bool Seen() { spears |= s.Spears.Any(a => a.GetInteger("status") == 1); return spears && states.All(s.Animator.GetBool); }
+            Assert.True(EngineLoop.RunUntil(Seen, 120f), string.Join(",", states.Where(a => !s.Animator.GetBool(a))) + spears);
             Assert.Equal(1000, s.Health.MaximumHealth);
             Assert.True(k.LevelManager.ReloadLevelOnPlayerDeath);
 
@@ -114,6 +116,7 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "FinalCredits", 60f));
             NoErrors();
         }
+
         // 1. In a boss rush the King's fall reports the share of Garibaldi's shown health bar (half of his real one) left.
         [Fact]
         public void HeroRestGaribaldiReportsTheKingsDefeatToTheBossRush()

@@ -107,6 +107,7 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => k.Character.ConditionState.CurrentState == CharacterStates.CharacterConditions.ControlledMovement, 2f));
             NoErrors();
         }
+
         // 2. The first slime boss jumps at the King again and again; its animator's events make it rain acid and spit; when
         // the King dies the doors' controller removes it, has the doors go back when he respawns and gives him his skills.
         [Fact]
@@ -137,6 +138,7 @@ namespace Tests
             Assert.True(k.Skills.enabled && k.Character.enabled);
             NoErrors();
         }
+
         // 2. In a Mythic boss rush the queen has the rush's health and doubles the damage; the King's fall reports the share
         // of her health left.
         [Fact]

@@ -81,6 +81,7 @@ namespace Tests
             Assert.Equal(1, s.Reset.Plays);
             NoErrors();
         }
+
         // 3. In the Mythic boss rush the room's controller doubles the damage and sends two worms, the second later; they
         // take turns at their hard attacks, their eggs burst into explosions, and when both have taken their five hits the
         // boss is reported defeated and the run completed; the damage goes back to normal.

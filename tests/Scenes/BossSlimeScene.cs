@@ -29,16 +29,16 @@ namespace Tests.Scenes
             var spit = Slime("Spit", "Untagged");
             var drop = EngineLoop.Prefab("AcidDrop");
 
-            SlimeBossController Boss(string name, bool main, float x)
+            SlimeBossController Boss(string name, bool main)
             {
-                var go = Obj(name, room, x, 2f);
+                var go = Obj(name, room, 0f, 2f);
                 go.SetActive(false);
                 go.tag = "BossSlime";
                 Add<BoxCollider2D>(go).size = new Vector2(4f, 4f);
                 Add<Animator>(go);
                 Add<Health>(go, ("DestroyOnDeath", false));
                 Add<FeedbacksUtils>(go);
-                return Add<SlimeBossController>(go, ("enemyBody", Obj("Body", go, x, 2f)), ("codeTransform", go.transform), ("normalHealth", 600),
+                return Add<SlimeBossController>(go, ("enemyBody", Obj("Body", go, 0f, 2f)), ("codeTransform", go.transform), ("normalHealth", 600),
                     ("bossRushHealth", 2000), ("mainBoss", main), ("deathParticles", new ParticleSystem[0]), ("leftPosition", left), ("leftPosition2", left2),
                     ("rightPosition", right), ("rightPosition2", right2), ("flowchart", flowchart),
                     ("spawnStateConfig", new SlimeBossController.SpawnStateConfig { jumpEase = Ease.Linear, jumpForce = 5f, jumpDuration = 0.3f, timeAfter = 0.1f }),
@@ -54,10 +54,10 @@ namespace Tests.Scenes
                         slimeToLeft = small, slimeToRight = small, slimeToLeftMythic = small, slimeToRightMythic = small }));
             }
 
-            s.Left = Boss("SlimeLeft", false, 0f);
-            s.Right = Boss("SlimeRight", false, 0f);
+            s.Left = Boss("SlimeLeft", false);
+            s.Right = Boss("SlimeRight", false);
             foreach (var half in new[] { s.Left, s.Right }) { Set(half, "leftBoss", s.Left); Set(half, "rightBoss", s.Right); }
-            s.Queen = Boss("SlimeQueen", true, 0f);
+            s.Queen = Boss("SlimeQueen", true);
             Set(s.Queen, "splitStateConfig", new SlimeBossController.SplitStateConfig { jumpEase = Ease.Linear, jumpForce = 5f, jumpDuration = 0.3f,
                 leftBoss = s.Left, rightBoss = s.Right, splitPosition = split });
             Set(s.Queen, "mainDeathStateConfig", new SlimeBossController.MainDeathStateConfig { kingPosition = s.KingPosition });
