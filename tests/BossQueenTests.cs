@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+using System.Linq;
+using MoreMountains.CorgiEngine;
+using Tests.Scenes;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+using static Tests.Scenes.BossArenaScene;
+
+namespace Tests
+{
+    public class BossQueenTests : GameTest
+    {
+        readonly ITestOutputHelper _out;
+        public BossQueenTests(ITestOutputHelper o) { _out = o; }
+
+        static Dictionary<string, object> Save => new Dictionary<string, object> { ["difficulty"] = Difficulty.Normal, ["nHearts"] = 4 };
+
+        // 5. The Queen General holds the King through her spawn and her flowchart's first dialogue, then teleports through her
+        // six attacks (the King's hits cancel her genkidama); beaten, she casts her hard bullet hell, hands over to the
+        // flowchart, and on its call dies: the boss saved as defeated and the camera given back to the hall.
+        [Fact]
+        public void QueenGeneralFightsHerStatesToHerDefeat()
+        {
+            var k = King(Save);
+            var qg = BossQueenScene.QueenGeneral(out _);
+            var animator = qg.GetComponent<Animator>();
+            var health = qg.GetComponent<Health>();
+            var seen = new HashSet<int>();
+            bool Watch(bool done) { seen.Add(animator.GetInteger("status")); return done; }
+
+            Assert.True(EngineLoop.RunUntil(() => Watch(seen.Contains(-1) && animator.GetInteger("status") == 0), 12f));
+            Assert.True(ESAsync.Load("QueenGeneralDialogueDone", false));
+            Assert.Equal(CharacterStates.CharacterConditions.ControlledMovement, k.Character.ConditionState.CurrentState);
+            Assert.True(EngineLoop.RunUntil(() => Watch(animator.GetInteger("status") == 7), 40f));
+            EngineLoop.Run(1.2f);
+            Hit(qg, 10);
+            EngineLoop.Run(0.6f);
+            Hit(qg, 10);
+
+            Assert.True(EngineLoop.RunUntil(() => Watch(animator.GetInteger("status") == 8), 2f));
+
+            Assert.True(EngineLoop.RunUntil(() => Watch(new[] { 1, 2, 3, 4, 5, 6, 9 }.All(seen.Contains)), 60f));
+            Assert.Equal(80, health.CurrentHealth);
+
+            Assert.True(HitUntil(qg, 80, () => !health.IsAlive, 2f));
+            Assert.True(EngineLoop.RunUntil(() => Watch(animator.GetInteger("status") == 15), 40f));
+            Assert.True(new[] { 12, 13, 14 }.All(seen.Contains));
+            Assert.True(BossArena.BossDefeated(13) && ESAsync.Load("LightGeneralBossDefeated", false));
+            EngineLoop.Run(8f);
+            Assert.False(qg.transform.parent.Find("BossBoundaries").gameObject.activeSelf);
+            NoErrors(_out);
+        }
+
+        // 5. Mythic, in a boss rush: her copies come as fake generals that cast (and throw their guided shots) and explode, or
+        // burst into shots when the King kills them first; beaten, she reports her defeat to the run, which ends completed.
+        [Fact]
+        public void QueenGeneralMythicCopiesAndReportsToTheBossRush()
+        {
+            var k = KingScene.Build(Save);
+            BossArena.BossRush(k, BossId.Queen, BossDifficulty.Mythic);
+            var qg = BossQueenScene.QueenGeneral(out _);
+            var health = qg.GetComponent<Health>();
+            Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsOfType<FakeGeneralBossController>().Length == 2, 90f));
+            Assert.Equal(2, GameManager.Instance.enemyDamageMultiplier);
+            var fakes = Object.FindObjectsOfType<FakeGeneralBossController>();
+            fakes[0].GetComponent<QueenGeneralMythicController>().ThrowGuidedProjectile();
+            Assert.True(HitUntil(fakes[1], 10, () => fakes[1].GetComponent<Health>().CurrentHealth == 0, 1f));
+            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("FakeGeneralShot(Clone)") != null, 1.5f));
+            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("FakeGeneralExplosion(Clone)") != null, 2f));
+            EngineLoop.Run(1f);
+            Assert.Empty(Object.FindObjectsOfType<FakeGeneralBossController>());
+            var guided = GameObject.Find("GeneralGuidedShot(Clone)").GetComponent<BouncingMissileController>();
+            Assert.True(guided.Speed > 0f && guided.Target == k.King.transform);
+
+            Assert.True(HitUntil(qg, 100, () => !health.IsAlive, 2f));
+            Assert.True(EngineLoop.RunUntil(() => BossRushESAsync.Single.GetCompleted(BossId.Queen, BossDifficulty.Mythic), 40f));
+            Assert.False(BossArena.BossDefeated(13));
+            NoErrors(_out);
+        }
+
+        // 5. In a boss rush the King's fall reports to the run the share of the Queen General's health left.
+        [Fact]
+        public void QueenGeneralReportsTheKingsDefeatToTheBossRush()
+        {
+            var k = KingScene.Build(Save);
+            BossArena.BossRush(k, BossId.Queen, BossDifficulty.Normal);
+            var qg = BossQueenScene.QueenGeneral(out _);
+            EngineLoop.Run(1f);
+            BossArena.Hit(qg.GetComponent<Health>(), 25);
+            k.Health.Kill();
+            Assert.Equal(75, BossRushESAsync.Single.GetRecord(BossId.Queen, BossDifficulty.Normal));
+            NoErrors(_out);
+        }
+    }
+}
