@@ -92,5 +92,58 @@ namespace Tests
             Assert.Equal(75, BossRushESAsync.Single.GetRecord(BossId.Queen, BossDifficulty.Normal));
             NoErrors(_out);
         }
+
+        // 5. The Queen's first meeting runs her two intro blocks and powers the King up; her first phase slashes (with saws),
+        // floods the room with deadly light (the King safe in a hole) and throws satellites; beaten, she takes the King up to
+        // her platforms, where she opens sword portals around him, rushes (leaving shots and light rings) and strikes in melee
+        // with rings whose border hurts him; beaten again, she breaks the platform under him and he falls back down; the
+        // third time she dies: the throne saved as the King's, and after the video her death flowchart runs.
+        [Fact]
+        public void QueenFightsHerThreePhasesToHerDefeat()
+        {
+            var k = King(Save);
+            var q = BossQueenScene.QueenRoom(k);
+            var seen = new HashSet<int>();
+            bool sword = false, saw = false, shot = false;
+            bool Watch(bool done)
+            {
+                seen.Add(q.Animator.GetInteger("status"));
+                saw |= GameObject.Find("QueenSaw(Clone)") != null;
+                shot |= GameObject.Find("QueenOnrushShot(Clone)") != null;
+                sword |= Object.FindObjectsOfType<QueenBossSwordPortal>().Any(p => p.BoxCollider2D.enabled && p.BoxCollider2D.size.x > 1f);
+                if (q.Platforms.GetBool("PlatSideLeft")) q.KingPlatform.SetActive(false);
+                return done;
+            }
+            Assert.True(EngineLoop.RunUntil(() => Watch(ESAsync.KeyExists("FirstStartQueenDone")), 30f));
+            Assert.True(new[] { -2, -1 }.All(seen.Contains));
+            Assert.True(EngineLoop.RunUntil(() => Watch(new[] { 1, 2, 3, 4 }.All(seen.Contains)), 60f));
+            Assert.Equal(120, k.Health.CurrentHealth);
+            Assert.True(HitUntil(q.Health, 100, () => q.Health.Invulnerable, 2f));
+            Assert.True(EngineLoop.RunUntil(() => Watch(k.King.transform.position.y > 15f && !q.Health.Invulnerable), 40f));
+            Assert.True(EngineLoop.RunUntil(() => Watch(GameObject.Find("QueenLightRing(Clone)") != null && !k.Health.Invulnerable), 60f));
+            k.King.transform.position = GameObject.Find("QueenLightRing(Clone)").transform.position + Vector3.right * 2.8f;
+            Assert.True(EngineLoop.RunUntil(() => Watch(k.Health.CurrentHealth < 120), 0.5f));
+            Assert.True(EngineLoop.RunUntil(() => Watch(new[] { 5, 6 }.All(seen.Contains) && sword && shot), 60f));
+            Assert.True(HitUntil(q.Health, 100, () => q.Health.Invulnerable, 2f));
+            Assert.True(EngineLoop.RunUntil(() => Watch(k.King.transform.position.y < 2f && !q.Health.Invulnerable), 60f));
+            Assert.True(HitUntil(q.Health, 100, () => !q.Health.IsAlive, 2f));
+            Assert.True(EngineLoop.RunUntil(() => Watch(q.AfterCombat), 20f));
+            Assert.True(saw && ESAsync.Load("QueenBossDeath", false) && ESAsync.Load("Throne.Throne18.PalaceThrone", false));
+            NoErrors(_out);
+        }
+
+        // 5. In a boss rush the King's fall reports to the run the share of the Queen's health left.
+        [Fact]
+        public void QueenReportsTheKingsDefeatToTheBossRush()
+        {
+            var k = KingScene.Build(Save);
+            BossArena.BossRush(k, BossId.Queen, BossDifficulty.Normal);
+            var q = BossQueenScene.QueenRoom(k);
+            EngineLoop.Step();
+            BossArena.Hit(q.Health, 25);
+            k.Health.Kill();
+            Assert.Equal(75, BossRushESAsync.Single.GetRecord(BossId.Queen, BossDifficulty.Normal));
+            NoErrors(_out);
+        }
     }
 }
