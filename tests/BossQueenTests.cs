@@ -3,6 +3,7 @@ using System.Linq;
 using MoreMountains.CorgiEngine;
 using Tests.Scenes;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using Xunit.Abstractions;
 using static Tests.Scenes.BossArenaScene;
@@ -23,7 +24,7 @@ namespace Tests
         public void QueenGeneralFightsHerStatesToHerDefeat()
         {
             var k = King(Save);
-            var qg = BossQueenScene.QueenGeneral(out _);
+            var qg = BossQueenScene.QueenGeneral();
             var animator = qg.GetComponent<Animator>();
             var health = qg.GetComponent<Health>();
             var seen = new HashSet<int>();
@@ -37,12 +38,9 @@ namespace Tests
             Hit(qg, 10);
             EngineLoop.Run(0.6f);
             Hit(qg, 10);
-
             Assert.True(EngineLoop.RunUntil(() => Watch(animator.GetInteger("status") == 8), 2f));
-
             Assert.True(EngineLoop.RunUntil(() => Watch(new[] { 1, 2, 3, 4, 5, 6, 9 }.All(seen.Contains)), 60f));
             Assert.Equal(80, health.CurrentHealth);
-
             Assert.True(HitUntil(qg, 80, () => !health.IsAlive, 2f));
             Assert.True(EngineLoop.RunUntil(() => Watch(animator.GetInteger("status") == 15), 40f));
             Assert.True(new[] { 12, 13, 14 }.All(seen.Contains));
@@ -52,14 +50,16 @@ namespace Tests
             NoErrors(_out);
         }
 
-        // 5. Mythic, in a boss rush: her copies come as fake generals that cast (and throw their guided shots) and explode, or
+        // 5. Mythic, in her boss rush level (no dialogue there): her copies come as fake generals that cast (and throw their guided shots) and explode, or
         // burst into shots when the King kills them first; beaten, she reports her defeat to the run, which ends completed.
         [Fact]
         public void QueenGeneralMythicCopiesAndReportsToTheBossRush()
         {
-            var k = KingScene.Build(Save);
-            BossArena.BossRush(k, BossId.Queen, BossDifficulty.Mythic);
-            var qg = BossQueenScene.QueenGeneral(out _);
+            BossArena.BossRush(KingScene.Build(Save), BossId.Queen, BossDifficulty.Mythic);
+            SceneManager.LoadScene("BossRushQueenGeneral");
+            EngineLoop.Step();
+            var k = BossRushScene.Room(true);
+            var qg = BossQueenScene.QueenGeneral();
             var health = qg.GetComponent<Health>();
             Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsOfType<FakeGeneralBossController>().Length == 2, 90f));
             Assert.Equal(2, GameManager.Instance.enemyDamageMultiplier);
@@ -75,7 +75,7 @@ namespace Tests
 
             Assert.True(HitUntil(qg, 100, () => !health.IsAlive, 2f));
             Assert.True(EngineLoop.RunUntil(() => BossRushESAsync.Single.GetCompleted(BossId.Queen, BossDifficulty.Mythic), 40f));
-            Assert.False(BossArena.BossDefeated(13));
+            Assert.False(BossArena.BossDefeated(13) || ESAsync.KeyExists("QueenGeneralDialogueDone"));
             NoErrors(_out);
         }
 
@@ -85,7 +85,7 @@ namespace Tests
         {
             var k = KingScene.Build(Save);
             BossArena.BossRush(k, BossId.Queen, BossDifficulty.Normal);
-            var qg = BossQueenScene.QueenGeneral(out _);
+            var qg = BossQueenScene.QueenGeneral();
             EngineLoop.Run(1f);
             BossArena.Hit(qg.GetComponent<Health>(), 25);
             k.Health.Kill();

@@ -34,13 +34,13 @@ namespace Tests.Scenes
 
         static Transform P(GameObject room, string name, float x, float y) => Obj(name, x, y, room).transform;
 
-        public static QG QueenGeneral(out Flowchart flowchart)
+        public static QG QueenGeneral()
         {
             var room = Obj("QueenGeneralRoom", 0f, 0f);
             room.SetActive(false);
             var boss = Obj("QueenGeneral", 0f, 5f, room, "Enemies");
             Body(boss, 100);
-            var fc = flowchart = Add<Flowchart>(Obj("QueenGeneralFlowchart", 0f, 0f, room));
+            var fc = Add<Flowchart>(Obj("QueenGeneralFlowchart", 0f, 0f, room));
             Transform L1 = P(room, "LeftMin", -12f, 3f), L2 = P(room, "LeftMax", -8f, 6f), R1 = P(room, "RightMin", 8f, 3f), R2 = P(room, "RightMax", 12f, 6f);
             Transform center = P(room, "Center", 0f, 6f), spawn = P(boss, "ShotSpawn", 0f, 6f);
             GameObject Off(string name) { var go = Obj(name, 0f, 0f, room); go.SetActive(false); return go; }

@@ -9,8 +9,8 @@ namespace Tests.Scenes
 {
     // The Sword King's tower top: the boss (its animator, health, body collider and the King's freezer) with its falling
     // indicator, cutting sides, whirlwind lasers, camera boundaries and its gems' puzzles; for Mythic its traps, its boss
-    // rush cuts with their ceiling, its waves with the floor that falls (CustomFallingPlatform) and the flee trap's sword.
-    // The King is "The King", as his prefab names him. Short waits of the fight's own settings keep the test short.
+    // rush cuts with their ceiling, its waves with the platforms that fall under the King (CustomFallingPlatform) and the
+    // flee trap's sword. Short waits of the fight's own settings keep the test short.
     public class BossSwordScene
     {
         public SwordBossController Boss;
@@ -25,7 +25,6 @@ namespace Tests.Scenes
         public static BossSwordScene Build(int gems)
         {
             var b = new BossSwordScene();
-            KingVariables._theKing.name = "The King";
             var room = Obj("SwordKingRoom", 0f, 0f);
             room.SetActive(false);
             var boss = Obj("SwordKing", 0f, 4f, room, "Enemies");
