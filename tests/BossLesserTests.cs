@@ -75,7 +75,7 @@ namespace Tests
 
         // 7. With the King in sight, the Cosmos Mini Chaos casts its element's shot at him and changes element between casts
         // (the ice shot bursts into shrapnel), while its melee kin throws itself at him; killed, each plays its death and
-        // is put away for its respawn.
+        // is put away for its respawn. Its light spares the King wholly inside it and kills him at its border.
         [Fact]
         public void CosmosMiniChaosCastsItsElementsAndDies()
         {
@@ -95,6 +95,11 @@ namespace Tests
             Assert.Equal(2, melee.GetComponent<Animator>().GetInteger("status"));
             EngineLoop.Run(1.1f);
             Assert.False(caster.gameObject.activeSelf || melee.gameObject.activeSelf);
+            var light = BossLesserScene.MiniChaosLight(k.King.transform.position);
+            EngineLoop.Step(3);
+            Assert.True(!light.Activate && k.Health.IsAlive);
+            k.King.transform.position += Vector3.right * 2.8f;
+            Assert.True(EngineLoop.RunUntil(() => !k.Health.IsAlive, 0.5f));
             NoErrors(_out);
         }
 

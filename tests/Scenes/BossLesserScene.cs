@@ -145,6 +145,18 @@ namespace Tests.Scenes
             return (c, m);
         }
 
+        // A Mini Chaos light: a circle of light that kills the King when he is not wholly inside it.
+        public static KillPlayerOnTouch MiniChaosLight(Vector3 at)
+        {
+            var light = Obj("MiniChaosLight", at.x, at.y);
+            light.SetActive(false);
+            Box<CircleCollider2D>(light, 6f, 6f, true);
+            var kill = light.AddComponent<KillPlayerOnTouch>();
+            Add<CosmosMiniChaosLight>(light, ("borderSize", 0.5f));
+            light.SetActive(true);
+            return kill;
+        }
+
         // The flying queens: the new one (its line detector looks wide below it) lays eggs where it hovers and flies off; the
         // skeleton queen's brain lays an egg, then spits a shot at the King. Their eggs fall and hatch an enemy on landing.
         public static (NewFlyingQueenController queen, GameObject skeleton) FlyingQueens()

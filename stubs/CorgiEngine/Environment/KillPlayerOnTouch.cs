@@ -1,5 +1,5 @@
 // Stand-in for the Corgi Engine's KillPlayerOnTouch (as this game had it, with its Activate switch): kills the player
-// character that touches it, through the LevelManager.
+// character that touches it, through the LevelManager; switched on while he stays in it, it kills him then.
 using UnityEngine;
 
 namespace MoreMountains.CorgiEngine
@@ -16,5 +16,7 @@ namespace MoreMountains.CorgiEngine
             if (character.ConditionState.CurrentState == CharacterStates.CharacterConditions.Dead) return;
             LevelManager.Instance.KillPlayer(character);
         }
+
+        protected virtual void OnTriggerStay2D(Collider2D collider) => OnTriggerEnter2D(collider);
     }
 }
