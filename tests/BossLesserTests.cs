@@ -57,7 +57,7 @@ namespace Tests
             Assert.Equal(30, health.CurrentHealth);
             Assert.InRange(shield.Find("ImpactPivot").eulerAngles.z, 90f, 270f);
 
-            mec.LightArrowImpact();
+            mec.LightArrowImpact(); // the scene's call when a light arrow strikes the shield
             EngineLoop.Step();
             Assert.Equal(3, animator.GetInteger("status"));
             Assert.Equal(0f, mec.GetComponent<CharacterFly>().FlySpeed);

@@ -64,7 +64,7 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsOfType<FakeGeneralBossController>().Length == 2, 90f));
             Assert.Equal(2, GameManager.Instance.enemyDamageMultiplier);
             var fakes = Object.FindObjectsOfType<FakeGeneralBossController>();
-            fakes[0].GetComponent<QueenGeneralMythicController>().ThrowGuidedProjectile();
+            fakes[0].GetComponent<QueenGeneralMythicController>().ThrowGuidedProjectile(); // its casting animation's event
             Assert.True(HitUntil(fakes[1], 10, () => fakes[1].GetComponent<Health>().CurrentHealth == 0, 1f));
             Assert.True(EngineLoop.RunUntil(() => GameObject.Find("FakeGeneralShot(Clone)") != null, 1.5f));
             Assert.True(EngineLoop.RunUntil(() => GameObject.Find("FakeGeneralExplosion(Clone)") != null, 2f));
@@ -111,7 +111,7 @@ namespace Tests
                 saw |= GameObject.Find("QueenSaw(Clone)") != null;
                 shot |= GameObject.Find("QueenOnrushShot(Clone)") != null;
                 sword |= Object.FindObjectsOfType<QueenBossSwordPortal>().Any(p => p.BoxCollider2D.enabled && p.BoxCollider2D.size.x > 1f);
-                if (q.Platforms.GetBool("PlatSideLeft")) q.KingPlatform.SetActive(false);
+                if (q.Platforms.GetBool("PlatSideLeft")) q.KingPlatform.SetActive(false); // what the platform's breaking clip does
                 return done;
             }
             Assert.True(EngineLoop.RunUntil(() => Watch(ESAsync.KeyExists("FirstStartQueenDone")), 30f));

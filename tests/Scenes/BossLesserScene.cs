@@ -125,7 +125,8 @@ namespace Tests.Scenes
             Box<CircleCollider2D>(shot, 0.5f, 0.5f, true);
             shot.AddComponent<DamageOnTouch>();
             GameObject Form(string n) { var f = Obj(n, 0f, 0f, shot); f.SetActive(false); return f; }
-            Add<CosmosMiniChaosProjectileController>(shot, ("speed", 10f), ("timeAlive", 0.5f), ("iceShrapnelCount", 3), ("iceShrapnelPrefab", shrapnel.GetComponent<BouncingMissileController>()),
+            Add<CosmosMiniChaosProjectileController>(shot, ("speed", 10f), ("timeAlive", 0.5f), ("iceShrapnelCount", 3),
+                ("iceShrapnelPrefab", shrapnel.GetComponent<BouncingMissileController>()),
                 ("fireObject", Form("Fire")), ("iceObject", Form("Ice")), ("darknessObject", Form("Darkness")), ("lightObject", Form("Light")));
             var all = CosmosMiniChaosEnemyController.State.Fire | CosmosMiniChaosEnemyController.State.Ice
                 | CosmosMiniChaosEnemyController.State.Darkness | CosmosMiniChaosEnemyController.State.Light;
@@ -173,7 +174,8 @@ namespace Tests.Scenes
             var sk = Flyer("SkeletonQueen", -6f, 6f, 20);
             var brain = sk.AddComponent<AIBrain>();
             brain.States.Add(State(sk, "DropEgg", Add<AIActionFlyingQueenDropEgg>(sk, ("eggPrefab", egg), ("eggSpawnPoint", Obj("EggSpawn", -6f, 5f, sk).transform),
-                ("eggLayFeedbacks", Add<MMFeedbacks>(Obj("EggLay", 0f, 0f, sk))), ("preEggLayFeedbacks", Add<MMFeedbacks>(Obj("PreEggLay", 0f, 0f, sk)))), 1.5f, "Attack"));
+                ("eggLayFeedbacks", Add<MMFeedbacks>(Obj("EggLay", 0f, 0f, sk))),
+                ("preEggLayFeedbacks", Add<MMFeedbacks>(Obj("PreEggLay", 0f, 0f, sk)))), 1.5f, "Attack"));
             brain.States.Add(State(sk, "Attack", Add<AIActionFlyingEnemyAttack>(sk, ("maxMouthAngle", 45f), ("projectilePrefab", Missile("QueenSpit")),
                 ("spawnPoint", Obj("Mouth", -6f, 5.5f, sk).transform)), 2f, "DropEgg"));
             q.SetActive(true);

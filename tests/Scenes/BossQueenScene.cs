@@ -66,7 +66,8 @@ namespace Tests.Scenes
                 ("reboundPrefab", rebound), ("bossPosition", center), ("projectileSpawn", spawn), ("damageFloorEnabledPos", P(room, "FloorOn", 0f, 0f)),
                 ("damageFloorDisabledPos", P(room, "FloorOff", 0f, -2f)), ("damageWallREnabledPos", P(room, "WallROn", 14f, 5f)),
                 ("damageWallRDisabledPos", P(room, "WallROff", 16f, 5f)), ("damageWallLEnabledPos", P(room, "WallLOn", -14f, 5f)),
-                ("damageWallLDisabledPos", P(room, "WallLOff", -16f, 5f)), ("reboundPositions", new[] { P(room, "Rebound0", -5f, 8f), P(room, "Rebound1", 5f, 8f) }));
+                ("damageWallLDisabledPos", P(room, "WallLOff", -16f, 5f)),
+                ("reboundPositions", new[] { P(room, "Rebound0", -5f, 8f), P(room, "Rebound1", 5f, 8f) }));
             var quadrants = Enumerable.Range(0, 9).Select(i => P(room, "Quadrant" + i, -12f + 3f * i, 4f)).ToArray();
 
             var qg = Add<QG>(boss, ("enemyBody", Obj("Body", 0f, 5f, boss)), ("normalHealth", 100), ("easyHealth", 100), ("hardHealth", 100),
@@ -149,7 +150,8 @@ namespace Tests.Scenes
                 ("portalPrefab", portal.GetComponent<QueenBossSwordPortal>()), ("bossPositions", sides));
             var onrushes = New<OnrushesConfig>(("onrushesAmount", 2), ("timeBeforeFirstOnrush", 0.1f), ("timeBetweenOnrushes", 0.1f),
                 ("enableProjectiles", true), ("projectilesAmount", new Vector2(3f, 3f)), ("projectilesSpeed", 20f), ("enableLightRings", true),
-                ("lightRingsAmount", new Vector2(2f, 2f)), ("projectilePrefab", Prefab<Animator>("QueenOnrushShot")), ("lightRingPrefab", ring.AddComponent<Animator>()),
+                ("lightRingsAmount", new Vector2(2f, 2f)), ("projectilePrefab", Prefab<Animator>("QueenOnrushShot")),
+                ("lightRingPrefab", ring.AddComponent<Animator>()),
                 ("bossBody", body.transform), ("laser", P(room, "Laser", 0f, 0f)), ("bossPositionTopLimit", P(room, "OnrushTop", 0f, 24f)),
                 ("bossPositionBottomLimit", P(room, "OnrushBottom", 0f, 21f)), ("projectilesLeftLimit", left), ("projectilesRightLimit", right));
             QueenBossConfig Phase(QueenBossController.Attack attacks) => New<QueenBossConfig>(("enabledAttacks", attacks), ("easyHealth", 100),
