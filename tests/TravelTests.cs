@@ -1,0 +1,168 @@
+using System.Collections.Generic;
+using System.Linq;
+using MoreMountains.CorgiEngine;
+using MoreMountains.Feedbacks;
+using Rewired;
+using Tests.Scenes;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Xunit.Abstractions;
+using static Tests.Scenes.KingScene;
+using static Tests.Scenes.WorldScene;
+
+namespace Tests
+{
+    public class TravelTests : GameTest
+    {
+        readonly ITestOutputHelper _out;
+        public TravelTests(ITestOutputHelper o) { _out = o; }
+
+        void NoErrors()
+        {
+            foreach (var e in EngineLoop.Errors.Select(x => string.Join("\n", x.Split('\n').Take(6))).Distinct()) _out.WriteLine(e);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        static string Scene => SceneManager.GetActiveScene().name;
+
+        // A level door: the King presses Interact at its key zone, the door opens, he walks in and the next level is loaded
+        // with the door's point of entry.
+        [Fact]
+        public void ADoorTakesTheKingToTheNextLevelsEntry()
+        {
+            var s = WorldScene.Build();
+            var door = new GameObject("Door");
+            door.SetActive(false);
+            door.transform.position = new Vector3(4f, 1f, 0f);
+            var animator = Add<Animator>(door);
+            Add<FreezeKingScript>(door);
+            Add<GoToLevelEntryPoint>(door);
+            var key = Thing("KeyAction", door.transform.position);
+            key.transform.SetParent(door.transform);
+            var maud = Add<MAUDoorScript>(door, ("keyActionGameObject", key), ("distanceReferenceGameObject", door),
+                ("openDoorAnimationTime", 1f), ("kingWalkBackgroundTime", 1f), ("goToLevelName", "WOTFTown"), ("entryPointNumber", 2));
+            var opened = Add<MMFeedbacks>(Child(key, "OpenFeedbacks"));
+            Add<MMFeedbackEvents>(opened.gameObject).PlayEvents.AddListener(maud.StartOpenDoorCoroutine);
+            Add<ButtonActivated>(key, ("ActivationFeedback", opened));
+            key.SetActive(true);
+            door.SetActive(true);
+
+            RewiredInput.SetAxis("Horizontal", 1f);
+            EngineLoop.Run(0.6f);
+            RewiredInput.SetAxis("Horizontal", 0f);
+            EngineLoop.Run(0.3f);
+            RewiredInput.Press("Interact");
+            EngineLoop.Step(2);
+            Assert.False(key.activeSelf);
+            Assert.True(animator.GetBool("OpenDoor"));
+            Assert.Equal(CharacterStates.CharacterConditions.ControlledMovement, s.Character.ConditionState.CurrentState);
+            EngineLoop.Run(1.1f);
+            Assert.True(s.King.GetComponent<Animator>().GetBool("WalkBackground"));
+            Assert.True(EngineLoop.RunUntil(() => Scene == "WOTFTown", 3f));
+            Assert.Equal(2, s.Game.GetPointsOfEntry("WOTFTown").PointOfEntryIndex);
+            NoErrors();
+        }
+
+        // Death: the King comes back at the last checkpoint he passed, alive; once he has sat on a throne of the level, at
+        // that throne with his health back.
+        [Fact]
+        public void TheKingRespawnsAtHisCheckpointOrThrone()
+        {
+            CheckPoint checkpoint = null, throne = null;
+            var s = WorldScene.Build(level: () =>
+            {
+                checkpoint = Place<CheckPoint>("Checkpoint", new Vector3(3f, 1f, 0f), ("CheckPointOrder", 1));
+                throne = Place<CheckPoint>("ThroneCheckpoint", new Vector3(-5f, 1f, 0f), ("throne", true), ("throneName", "Throne"),
+                    ("CheckPointOrder", 2));
+            });
+            RewiredInput.SetAxis("Horizontal", 1f);
+            EngineLoop.Run(1f);
+            RewiredInput.SetAxis("Horizontal", 0f);
+            Assert.Same(checkpoint, s.LevelManager.CurrentCheckPoint);
+
+            s.Health.Kill();
+            Assert.True(EngineLoop.RunUntil(() => s.Health.IsAlive, 4f));
+            Assert.Equal(3f, s.King.transform.position.x, 1);
+            Assert.False(s.Game.MustRespawninTrhone);
+
+            s.Game.LastThroneScene = Level;
+            s.Game.LastThroneCheckPointOtherScene = "Throne";
+            s.Health.Damage(1000, new GameObject("Spikes"), 0f, 0f);
+            Assert.True(EngineLoop.RunUntil(() => s.Health.IsAlive, 4f));
+            Assert.Equal(-5f, s.King.transform.position.x, 1);
+            Assert.Same(throne, s.Game.LastThroneCheckPoint);
+            Assert.Equal(s.Health.InitialHealth, s.Health.CurrentHealth);
+            NoErrors();
+        }
+    
+        // A cinematic door: the King walks in, the camera shows the door while time stops, then time runs again, the camera's
+        // colliders go and the door is saved as seen.
+        [Fact]
+        public void ACinematicDoorStopsTimeShowsTheDoorAndIsSaved()
+        {
+            var s = WorldScene.Build();
+            var camera = GameObject.Find("Main Camera");
+            var doorway = new GameObject("BossDoor");
+            var cinematics = Add<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DCinematics>(camera, ("EndDuration", 0.5f));
+            cinematics.AddCinematicTarget(doorway.transform, 0.5f, 0.5f);
+            var cameraCollider = Thing("CameraCollider", new Vector3(20f, 0f, 0f));
+            var trigger = Thing("CinematicTrigger", new Vector3(3f, 1f, 0f));
+            trigger.transform.SetParent(doorway.transform);
+            var door = Add<CinematicDoorDefinitive>(trigger, ("cinematicDoor", cinematics), ("StopTime", true), ("save", true),
+                ("collidersCamera", new[] { cameraCollider }));
+            cinematics.OnCinematicFinished.AddListener(door.ActiveTimeCoroutine);
+            cinematics.OnCinematicFinished.AddListener(door.CanSave);
+            trigger.SetActive(true);
+
+            RewiredInput.SetAxis("Horizontal", 1f);
+            Assert.True(EngineLoop.RunUntil(() => cinematics.IsPlaying, 2f));
+            EngineLoop.Run(0.3f);
+            Assert.Equal(0f, Time.timeScale);
+            float x = s.King.transform.position.x;
+            EngineLoop.Run(0.5f);
+            Assert.Equal(x, s.King.transform.position.x);
+            Assert.True(EngineLoop.RunUntil(() => Time.timeScale == 1f, 2f));
+            EngineLoop.Step(2);
+            Assert.True(cameraCollider == null);
+            Assert.False(ESAsync.Load("BossDoor" + Level, true));
+            RewiredInput.SetAxis("Horizontal", 0f);
+            NoErrors();
+        }
+
+        // The fortress teleport: entering it freezes the King and opens its menu; the floor chosen is loaded at its entry.
+        [Fact]
+        public void TheFortressTeleportTakesTheKingToTheChosenFloor()
+        {
+            var s = WorldScene.Build();
+            var menu = new GameObject("TeleportMenu");
+            menu.SetActive(false);
+            var teleport = Thing("Teleport", new Vector3(2f, 1f, 0f));
+            var button = Add<ButtonTeleportFortress>(teleport, ("flowchart", menu), ("AutoActivation", true),
+                ("_goToLevelEntryPointSC", s.Game.GetComponent<GoToLevelEntryPoint>()));
+            teleport.SetActive(true);
+
+            RewiredInput.SetAxis("Horizontal", 1f);
+            Assert.True(EngineLoop.RunUntil(() => menu.activeSelf, 1f));
+            RewiredInput.SetAxis("Horizontal", 0f);
+            Assert.Equal(CharacterStates.CharacterConditions.ControlledMovement, s.Character.ConditionState.CurrentState);
+            button.GoToB2();
+            Assert.True(EngineLoop.RunUntil(() => Scene == "UnderseaFortressB2", 3f));
+            Assert.Equal(6, s.Game.GetPointsOfEntry("UnderseaFortressB2").PointOfEntryIndex);
+            NoErrors();
+        }
+
+        // The loading scene: its SceneLoader loads the scene the game manager holds.
+        [Fact]
+        public void TheLoadingSceneLoadsTheSceneToLoad()
+        {
+            var s = WorldScene.Build();
+            s.Game.sceneToLoad = "WOTFTown";
+            SceneManager.LoadScene("LoadingScreenTutorial");
+            EngineLoop.Step();
+            new GameObject("SceneLoader").AddComponent<SceneLoader>();
+            Assert.True(EngineLoop.RunUntil(() => Scene == "WOTFTown", 2f));
+            NoErrors();
+        }
+    }
+}
