@@ -172,5 +172,178 @@ namespace Tests
             Assert.False(door.activeSelf);
             NoErrors();
         }
+    
+        // The elevator's key-locked button: without the key it is denied and the keeper's chat opens; with the key the
+        // King calls the elevator, which takes him up, turning its gears, and frees him at the top.
+        [Fact]
+        public void TheKeyLockedButtonCallsTheGearElevator()
+        {
+            var s = WorldScene.Build();
+            int denied = 0;
+            var chat = new GameObject("KeeperChat");
+            chat.SetActive(false);
+            var elevator = Thing("Elevator", new Vector3(3f, -0.5f, 0f), false, new Vector2(4f, 1f));
+            elevator.layer = LayerMask.NameToLayer("MovingPlatforms");
+            var platform = Add<MovingPlatform>(elevator, ("MovementSpeed", 5f), ("CycleOption", MovingPlatform.CycleOptions.StopAtBounds),
+                ("PathElements", new List<MoreMountains.Tools.MMPathMovementElement> { new() { PathElementPosition = Vector3.zero },
+                    new() { PathElementPosition = new Vector3(0f, 8f, 0f) } }));
+            Add<FreezeKingScript>(elevator);
+            var gear = Add<CFX_AutoRotate>(Child(elevator, "Gear"));
+            Add<ActiveRotation>(elevator);
+            var button = Thing("ElevatorButton", new Vector3(3f, 1f, 0f));
+            var elevatorAnimator = Add<Animator>(Child(button, "ElevatorAnimator"));
+            var called = Add<MMFeedbacks>(Child(button, "Called"));
+            var goUp = Add<SetGlobalElevatorVariables>(elevator, ("extraTimeWaiting", 0.5f));
+            Add<MMFeedbackEvents>(called.gameObject).PlayEvents.AddListener(goUp.GoUpElevator);
+            var key = Add<KeyRequiredScript>(button, ("KeyID", "ElevatorKey"), ("RequiredKeys", 1), ("flowchart", chat), ("_animElevator", elevatorAnimator),
+                ("ActivationFeedback", called), ("DeniedFeedback", Counted("Denied", () => denied++)));
+            Set(goUp, "_keyRequiredScript", key);
+            elevator.SetActive(true);
+            button.SetActive(true);
+            platform.GoToPathIndex(0);   // resting at the bottom
+            var pick = Thing("ElevatorKey", new Vector3(-3f, 1f, 0f));
+            Add<MoreMountains.InventoryEngine.ItemPicker>(pick).Item.ItemID = "ElevatorKey";
+            pick.SetActive(true);
+
+            RewiredInput.SetAxis("Horizontal", 1f);
+            Assert.True(EngineLoop.RunUntil(() => s.King.transform.position.x > 2.8f, 2f));
+            RewiredInput.SetAxis("Horizontal", 0f);
+            EngineLoop.Step(2);
+            RewiredInput.Press("Interact");
+            EngineLoop.Step(2);
+            Assert.Equal(1, denied);
+            Assert.True(chat.activeSelf);
+            key.SendMessage("UnFreeze");   // the chat's end
+            RewiredInput.SetAxis("Horizontal", -1f);
+            Assert.True(EngineLoop.RunUntil(() => pick == null, 2f));
+            RewiredInput.SetAxis("Horizontal", 1f);
+            Assert.True(EngineLoop.RunUntil(() => s.King.transform.position.x > 2.8f, 2f));
+            RewiredInput.SetAxis("Horizontal", 0f);
+            EngineLoop.Step(2);
+            RewiredInput.Press("Interact");
+            EngineLoop.Step(2);
+            Assert.True(elevatorAnimator.GetBool("Active"));
+            Assert.Equal(CharacterStates.CharacterConditions.ControlledMovement, s.Character.ConditionState.CurrentState);
+            EngineLoop.Run(1f);
+            Assert.True(gear.enabled);
+            Assert.True(elevator.transform.position.y > 2f);
+            Assert.True(EngineLoop.RunUntil(() => s.Character.ConditionState.CurrentState == CharacterStates.CharacterConditions.Normal, 3f));
+            Assert.Equal(7.5f, elevator.transform.position.y, 1);
+            Assert.True(s.King.transform.position.y > 7.5f);
+            Assert.False(gear.enabled);
+            NoErrors();
+        }
+    
+        static void Turn(float axis)
+        {
+            RewiredInput.SetAxis("Move Horizontal", axis);
+            EngineLoop.Step();
+            RewiredInput.SetAxis("Move Horizontal", 0f);
+            EngineLoop.Run(0.3f);
+        }
+
+        // The star gate's dial: turned with the stick and pressed with Attack; a wrong star puts out the lit ones and spins
+        // the dial; all the stars of the password open the portal and the gate is saved.
+        [Fact]
+        public void TheStarGateOpensOnItsPasswordAndResetsOnAWrongStar()
+        {
+            var s = WorldScene.Build();
+            var gate = new GameObject("StarGate");
+            gate.SetActive(false);
+            var circle = Child(gate, "Circle");
+            var stars = new Transform[4];
+            for (int i = 0; i < 4; i++)
+            {
+                stars[i] = Child(circle, "Star" + i).transform;
+                Child(stars[i].gameObject, "Light").SetActive(false);
+            }
+            var portal = Add<Animator>(Child(gate, "Portal"));
+            var flowchartCollider = Add<BoxCollider2D>(Child(gate, "Flowchart"));
+            flowchartCollider.enabled = false;
+            var starGate = Add<StarGateController>(gate, ("buttons", stars), ("rotateSpeed", 720f), ("passwordIndexes", new[] { 1, 3 }),
+                ("circle", circle.transform), ("flowchartCollider", flowchartCollider), ("dustParticles", Add<ParticleSystem>(Child(gate, "Dust"))),
+                ("portalAnimator", portal));
+            gate.SetActive(true);
+            EngineLoop.Step();
+
+            // The star the dial points at, turned to with the stick, then pressed.
+            void Press(int star)
+            {
+                for (int turns = 0; Mathf.RoundToInt(circle.transform.eulerAngles.z / 90f) % 4 != star && turns < 4; turns++) Turn(1f);
+                RewiredInput.Press("Attack");
+                EngineLoop.Step(2);
+            }
+            starGate.Enable();
+            EngineLoop.Step(2);
+            Assert.Equal(CharacterStates.CharacterConditions.ControlledMovement, s.Character.ConditionState.CurrentState);
+            Press(1);
+            Assert.True(stars[1].GetChild(0).gameObject.activeSelf);
+            Press(2);
+            Assert.False(stars[1].GetChild(0).gameObject.activeSelf);
+            EngineLoop.Run(2.5f);
+            Press(1);
+            Assert.False(portal.GetBool("Open"));
+            Press(3);
+            Assert.True(portal.GetBool("Open"));
+            Assert.True(ESAsync.Load("StarGate", false));
+            NoErrors();
+        }
+
+        // The Wiseman: he is only where the save puts him; talked to, he leaves for another place, saved with his jumps.
+        [Fact]
+        public void TheWisemanJumpsToAnotherPlaceWhenTalkedTo()
+        {
+            WorldScene.Build(new Dictionary<string, object> { ["WisemanPosition1"] = true });
+            var flowchart = Add<Fungus.Flowchart>(new GameObject("Randoms"));
+            var absent = Place<WisemanPuzzleScript>("Wiseman0", Vector3.zero, ("totalPositions", 3), ("scenePositionNumber", 0), ("randomsFlowchart", flowchart));
+            var here = Place<WisemanPuzzleScript>("Wiseman1", Vector3.zero, ("totalPositions", 3), ("scenePositionNumber", 1), ("randomsFlowchart", flowchart));
+            EngineLoop.Step(2);
+            Assert.False(absent.gameObject.activeSelf);
+            Assert.True(here.gameObject.activeSelf);
+            here.RollRandomPosition();
+            here.RollRandomPosition();
+            Assert.False(ESAsync.KeyExists("WisemanPosition1"));
+            Assert.True(ESAsync.KeyExists("WisemanPosition0") ^ ESAsync.KeyExists("WisemanPosition2"));
+            Assert.Equal(0, ESAsync.Load("WisemanJumped", -1));
+            NoErrors();
+        }
+
+        // The mirror of souls: the stained glass pieces found since are shown, the keeper told of them and of a reward due;
+        // the rewards of the reached counts are given and the count saved.
+        [Fact]
+        public void TheMirrorShowsTheNewPiecesAndGivesTheirRewards()
+        {
+            WorldScene.Build(new Dictionary<string, object> { ["StainedGlass1"] = true, ["StainedGlass2"] = false, ["StainedGlass3"] = false });
+            var keeper = Add<Fungus.Flowchart>(new GameObject("Keeper"));
+            Add<Fungus.BooleanVariable>(keeper.gameObject).Key = "RewardStatus";
+            Add<Fungus.IntegerVariable>(keeper.gameObject).Key = "NewPieces";
+            var pieces = new Animator[4];
+            for (int i = 0; i < 4; i++)
+            {
+                pieces[i] = Add<Animator>(new GameObject("Piece" + i));
+                pieces[i].gameObject.SetActive(false);
+            }
+            int given = 0;
+            var rewardType = typeof(MirrorOfSoulStainedGlass).GetNestedType("Reward", System.Reflection.BindingFlags.NonPublic);
+            var rewards = System.Array.CreateInstance(rewardType, 2);
+            for (int i = 0; i < 2; i++)
+            {
+                var reward = System.Activator.CreateInstance(rewardType, true);
+                Set(reward, "piecesAmount", 2 + 2 * i);
+                Set(reward, "rewardFeedbacks", Counted("Reward" + i, () => given++));
+                rewards.SetValue(reward, i);
+            }
+            var mirror = Place<MirrorOfSoulStainedGlass>("Mirror", Vector3.zero, ("pieces", pieces), ("rewards", rewards), ("keeperFlowchart", keeper));
+            Assert.True(pieces[0].gameObject.activeSelf && pieces[0].GetBool("PieceOn"));
+
+            mirror.CheckForNewPieces();
+            Assert.True(pieces[1].gameObject.activeSelf && pieces[2].gameObject.activeSelf && !pieces[3].gameObject.activeSelf);
+            Assert.Equal(2, keeper.GetIntegerVariable("NewPieces"));
+            Assert.True(keeper.GetBooleanVariable("RewardStatus"));
+            mirror.GiveRewards(keeper.GetIntegerVariable("NewPieces"));
+            Assert.Equal(1, given);
+            Assert.Equal(3, ESAsync.Load("StainedGlassCounter", 0));
+            NoErrors();
+        }
     }
 }
