@@ -345,5 +345,86 @@ namespace Tests
             Assert.Equal(3, ESAsync.Load("StainedGlassCounter", 0));
             NoErrors();
         }
+    
+        // The piano as the crypt holds it, with one music sheet (do, mi, sol) that the King has found.
+        static PianoController Piano()
+        {
+            var piano = new GameObject("Piano");
+            piano.SetActive(false);
+            RectTransform Rect(GameObject parent, string name) => Ui(parent, name).GetComponent<RectTransform>();
+            TMPro.TextMeshProUGUI Text(GameObject parent, string name) => Add<TMPro.TextMeshProUGUI>(Ui(parent, name));
+
+            var prompt = EngineLoop.Prefab("PianoPrompt");
+            var pc = Child(Child(prompt, "Content"), "Pc");
+            for (int b = 0; b < 14; b++)
+            {
+                var button = Child(pc, "Button" + b);
+                Child(button, "Success").SetActive(false);
+                Child(button, "Fail").SetActive(false);
+                button.SetActive(false);
+            }
+            Add<PianoPrompt>(prompt, ("content", prompt.transform.Find("Content")), ("sharpText", Text(prompt, "Sharp")));
+
+            var list = Ui(piano, "MusicSheets");
+            var content = Ui(list, "Content");
+            var sheet = Ui(content, "Sheet");
+            Add<Animator>(sheet);
+            Add<MusicSheetsListItem>(sheet, ("id", "MusicSheet.Lullaby"), ("nameText", Text(sheet, "Name")), ("musicSheet", new PianoController.MusicSheetNotes
+                { notes = new[] { PianoController.PianoNote.DO, PianoController.PianoNote.MI, PianoController.PianoNote.SOL }, octaves = new[] { 4, 4, 4 } }));
+            var sheets = Add<MusicSheetsList>(list, ("listViewport", list.GetComponent<RectTransform>()), ("listContent", content.GetComponent<RectTransform>()));
+
+            Add<Animator>(piano);
+            var controller = Add<PianoController>(piano, ("octaves", new[] { new PianoController.Octave { order = 0, selectable = true, notes = new AudioClip[12] } }),
+                ("pianoPromptPrefab", prompt.GetComponent<PianoPrompt>()), ("audioSources", new[] { Add<AudioSource>(Child(piano, "Audio")) }),
+                ("kingTargetPosition", Child(piano, "Seat").transform), ("leftPanel", Rect(piano, "Left")), ("rightPanel", Rect(piano, "Right")),
+                ("bottomPanel", Rect(piano, "Bottom")), ("scaleText", Text(piano, "Scale")), ("sharpText", Text(piano, "SharpKey")),
+                ("pcSharpTones", Child(piano, "PcSharp")), ("sharpTonesButton", Child(piano, "SharpButton")), ("acceptButton", Child(piano, "Accept")),
+                ("backButton", Child(piano, "Back")), ("stopButton", Child(piano, "Stop")), ("musicSheetsList", sheets),
+                ("notesRows", Enumerable.Range(0, 12).Select(i => Rect(piano, "Row" + i)).ToArray()),
+                ("notesCols", Enumerable.Range(0, 3).Select(i => Rect(piano, "Col" + i)).ToArray()),
+                ("audienceAnimator", Add<Animator>(Child(piano, "Audience"))), ("pianoFlowChartCollider", Add<BoxCollider2D>(piano)));
+            piano.SetActive(true);
+            return controller;
+        }
+
+        static void Key(string action)
+        {
+            RewiredInput.Press(action);
+            EngineLoop.Step(3);
+        }
+
+        // The piano: turned on, the King picks his music sheet and plays it; a wrong note fails and starts the sheet again;
+        // played through, the sheet is saved as played; turned off, the King is free again.
+        [Fact]
+        public void TheKingPlaysHisMusicSheetOnThePiano()
+        {
+            var s = WorldScene.Build(new Dictionary<string, object> { ["MusicSheet.Lullaby"] = false });
+            var piano = Piano();
+            EngineLoop.Step();
+            piano.TurnOn();
+            EngineLoop.Run(3f);
+            Assert.Equal(CharacterStates.CharacterConditions.ControlledMovement, s.Character.ConditionState.CurrentState);
+            Key("UISubmit");
+            EngineLoop.Run(1f);
+            var prompts = Object.FindObjectsOfType<PianoPrompt>();
+            Assert.Equal(3, prompts.Length);
+
+            Key("PianoDO");
+            Key("PianoSOL");
+            Assert.NotNull(GameObject.Find("Success"));
+            Assert.NotNull(GameObject.Find("Fail"));
+            EngineLoop.Run(1.1f);
+            Assert.Null(GameObject.Find("Success") ?? GameObject.Find("Fail"));
+            Key("PianoDO");
+            Key("PianoMI");
+            Assert.False(ESAsync.Load("MusicSheet.Lullaby", true));
+            Key("PianoSOL");
+            EngineLoop.Run(0.6f);
+            Assert.True(ESAsync.Load("MusicSheet.Lullaby", false));
+            EngineLoop.Run(1f);
+            Key("PianoBack");
+            Assert.True(EngineLoop.RunUntil(() => s.Character.ConditionState.CurrentState == CharacterStates.CharacterConditions.Normal, 2f));
+            NoErrors();
+        }
     }
 }
