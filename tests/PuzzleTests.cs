@@ -426,5 +426,66 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => s.Character.ConditionState.CurrentState == CharacterStates.CharacterConditions.Normal, 2f));
             NoErrors();
         }
+    
+        // The undersea fortress's moving room: at its console the King sees the ways open (a wall on the left), chooses
+        // right and rides with the room to the next point; the puzzle counts the move.
+        [Fact]
+        public void TheMovingRoomTakesTheKingToTheNextPoint()
+        {
+            var s = WorldScene.Build();
+            var wall = new GameObject("Wall") { layer = LayerMask.NameToLayer("Platforms") };
+            wall.transform.position = new Vector3(-8f, -4f, 0f);
+            wall.AddComponent<BoxCollider2D>().size = new Vector2(1f, 20f);
+            var puzzle = new GameObject("UnderSeaPuzzle");
+            puzzle.SetActive(false);
+            var points = new[] { 0f, 20f }.Select(x => { var t = Child(puzzle, "Point" + x).transform; t.position = new Vector3(x, 0f, 0f); return t; }).ToArray();
+            Add<UnderSeaPuzzle>(puzzle, ("movingPoints", points));
+            var room = Child(puzzle, "Room");
+            var flowchart = Add<Fungus.Flowchart>(Child(room, "Console Flowchart"));
+            foreach (var way in new[] { "up", "down", "left", "right" }) Add<Fungus.BooleanVariable>(flowchart.gameObject).Key = way;
+            flowchart.gameObject.SetActive(false);
+            var boundaries = Add<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DTriggerBoundaries>(Child(room, "Boundaries"));
+            boundaries.NumericBoundaries = Object.FindObjectOfType<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DNumericBoundaries>();
+            var console = Thing("Console", new Vector3(2f, 1f, 0f));
+            console.transform.SetParent(room.transform);
+            var opened = Add<MMFeedbacks>(Child(console, "Opened"));
+            Add<ButtonActivated>(console, ("ActivationFeedback", opened));
+            console.SetActive(true);
+            var casters = new[] { "up", "down", "left", "right" }.Select(n => Child(room, n + "RayCaster").transform).ToArray();
+            casters[0].localPosition = new Vector3(0f, 6f, 0f);
+            casters[1].localPosition = new Vector3(0f, -3f, 0f);
+            casters[2].localPosition = new Vector3(-6f, 0f, 0f);
+            casters[3].localPosition = new Vector3(6f, 0f, 0f);
+            var moving = Add<MovingRoom>(room, ("speed", 10f), ("detectDistance", 4f), ("upRayCaster", casters[0]), ("downRayCaster", casters[1]),
+                ("leftRayCaster", casters[2]), ("rightRayCaster", casters[3]));
+            Add<MMFeedbackEvents>(opened.gameObject).PlayEvents.AddListener(moving.OpenConsole);
+            puzzle.SetActive(true);
+
+            RewiredInput.SetAxis("Horizontal", 1f);
+            Assert.True(EngineLoop.RunUntil(() => s.King.transform.position.x > 1.8f, 2f));
+            RewiredInput.SetAxis("Horizontal", 0f);
+            EngineLoop.Step(2);
+            RewiredInput.Press("Interact");
+            EngineLoop.Step(2);
+            Assert.True(flowchart.gameObject.activeSelf);
+            Assert.False(flowchart.GetBooleanVariable("left"));
+            Assert.True(flowchart.GetBooleanVariable("right"));
+            moving.MoveLeft();
+            EngineLoop.Run(0.5f);
+            Assert.Equal(0f, room.transform.position.x);
+
+            float x = s.King.transform.position.x;
+            RewiredInput.Press("Interact");
+            EngineLoop.Step(2);
+            moving.MoveRight();
+            EngineLoop.Run(0.5f);
+            Assert.False(flowchart.gameObject.activeSelf);
+            Assert.True(EngineLoop.RunUntil(() => room.transform.position.x == 20f, 3f));
+            Assert.Equal(x + 20f, s.King.transform.position.x, 1);
+            EngineLoop.Step(2);
+            Assert.Equal(1, puzzle.GetComponent<UnderSeaPuzzle>().MovementsCount);
+            Assert.Equal(CharacterStates.CharacterConditions.Normal, s.Character.ConditionState.CurrentState);
+            NoErrors();
+        }
     }
 }
