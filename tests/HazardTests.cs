@@ -156,5 +156,33 @@ namespace Tests
             Assert.True(rock2 == null && y > -186f);
             NoErrors();
         }
+    
+        // The eye: once woken it opens while the King is out of its shadow and closes while he hides in it; fully open, it
+        // kills him.
+        [Fact]
+        public void TheEyeKillsTheKingWhoStaysOutOfItsShadow()
+        {
+            var s = WorldScene.Build();
+            var eye = Thing("EyeShadow", new Vector3(4f, 1f, 0f), true, new Vector2(2f, 3f));
+            var clip = new AnimationClip { name = "EyeOpening", length = 9.15f, speedParameter = "EyeMultiplier" };
+            var animator = Add<Animator>(Child(eye, "Eye"));
+            animator.runtimeAnimatorController = new RuntimeAnimatorController(clip);
+            var mechanic = Add<EyeMechanicScript>(eye, ("animator", animator), ("pupil", Child(eye, "Pupil").transform), ("openTime", 2f),
+                ("growClip", new AudioClip("EyeGrow", 9.15f)), ("downClip", new AudioClip("EyeDown", 9.15f)));
+            eye.SetActive(true);
+            EngineLoop.Run(3f);
+            Assert.True(s.Health.IsAlive);
+
+            mechanic.StartEyeMechanic();
+            EngineLoop.Run(1f);
+            RewiredInput.SetAxis("Horizontal", 1f);
+            Assert.True(EngineLoop.RunUntil(() => s.King.transform.position.x > 3.8f, 2f));
+            RewiredInput.SetAxis("Horizontal", 0f);
+            EngineLoop.Run(4f);
+            Assert.True(s.Health.IsAlive);
+            Walk(1f, 0.5f);
+            Assert.True(EngineLoop.RunUntil(() => !s.Health.IsAlive, 2.5f));
+            NoErrors();
+        }
     }
 }

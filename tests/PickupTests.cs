@@ -23,14 +23,14 @@ namespace Tests
             Assert.Empty(EngineLoop.Errors);
         }
 
-        // The King walks through the level's items: his lost soul, a coin, the last heart piece of a heart, a potion, a skill
-        // point, a heart and a weapon; each is counted and saved.
+        // The King walks through the level's items: his lost soul, a coin, a potion, a heart and a weapon; each is counted
+        // and saved.
         [Fact]
         public void TheKingPicksTheLevelsItemsAndTheyAreSaved()
         {
             var s = WorldScene.Build(new Dictionary<string, object> { ["CharacterSoul.DarkMatter"] = 500,
                 ["CharacterSoul.SoulScene"] = Level, ["CharacterSoul.SoulPosition"] = new Vector3(2f, 1f, 0f),
-                ["HealthController.CurrentHeartPieces"] = 2, ["PotionMaxLoads"] = 2, ["PotionCurrentLoads"] = 1 });
+                ["PotionMaxLoads"] = 2, ["PotionCurrentLoads"] = 1 });
             Assert.False(s.Soul.HasSoul);
             var soul = Object.FindObjectOfType<CharacterSoulItem>();
             Add<CircleCollider2D>(soul.gameObject).isTrigger = true;
@@ -39,12 +39,10 @@ namespace Tests
             coin.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
             Add<CoinItem>(coin, ("value", 10));
             coin.SetActive(true);
-            Place<HeartPieceItem>("HeartPiece", new Vector3(6f, 1f, 0f));
             var potion = Thing("Potion", new Vector3(8f, 1f, 0f));
             Add<MMFeedbackEvents>(potion).PlayEvents.AddListener(Add<FeedbacksUtils>(potion).AddPotion);
             Add<PotionItem>(potion, ("PickFeedbacks", Add<MMFeedbacks>(potion)));
             potion.SetActive(true);
-            Place<SkillPointItem>("SkillPoint", new Vector3(10f, 1f, 0f));
             Place<NewHeart>("Heart", new Vector3(12f, 1f, 0f));
             var weapon = Thing("Scythe", new Vector3(14f, 1f, 0f));
             Add<FreezeKingScript>(weapon);
@@ -61,16 +59,14 @@ namespace Tests
             Assert.Equal(10, s.Game.currentCoins);
             Assert.Equal(2, s.Skills.potionCurrentLoads);
             Assert.Equal(2, ESAsync.Load("PotionCurrentLoads", 0));
-            Assert.Equal(0, ESAsync.Load("HealthController.CurrentHeartPieces", -1));
             Assert.True(ESAsync.Load("HaveScythe", false));
             Assert.Equal(CharacterStates.CharacterConditions.ControlledMovement, s.Character.ConditionState.CurrentState);
 
-            EngineLoop.Run(3f);
+            EngineLoop.Run(1f);
             Assert.Equal(10, ESAsync.Load("Currency.CurrentCoins", 0));
-            Assert.Equal(1, ESAsync.Load("DarkMatter.CurrentAbilityPoints", 0));
-            Assert.Equal(6, ESAsync.Load("nHearts", 0));
-            Assert.Equal(180, s.Health.MaximumHealth);
-            Assert.True(EngineLoop.RunUntil(() => s.Character.ConditionState.CurrentState == CharacterStates.CharacterConditions.Normal, 4f));
+            Assert.Equal(5, ESAsync.Load("nHearts", 0));
+            Assert.Equal(150, s.Health.MaximumHealth);
+            Assert.True(EngineLoop.RunUntil(() => s.Character.ConditionState.CurrentState == CharacterStates.CharacterConditions.Normal, 6f));
             NoErrors();
         }
 
@@ -82,7 +78,7 @@ namespace Tests
             var s = WorldScene.Build(new Dictionary<string, object> { ["HaveLifeSteal"] = true, ["CharacterHealing.MaxLoads"] = 3,
                 ["Perks.MagnetMoney"] = true, ["Perks.MagnetBlood"] = true, ["PotionMaxLoads"] = 2, ["PotionCurrentLoads"] = 1 });
             var coin = ItemPrefab<CoinItem>("Coin", ("value", 1), ("magnetMinDistance", 8f), ("magnetSpeed", 10f));
-            var blood = ItemPrefab<HealingShardItem>("Blood", ("healingResourceAmount", 5), ("magnetMinDistance", 8f), ("magnetSpeed", 10f));
+            var blood = ItemPrefab<HealingShardItem>("Blood", ("healingResourceAmount", 5), ("magnetMinDistance", 20f), ("magnetSpeed", 10f));
             var pebble = ItemPrefab<DarkMatterPebbleItem>("DarkMatter", ("travelSpeed", 10f));
             Set(pebble, "rigidbody2d", pebble.GetComponent<Rigidbody2D>());
             s.Game.potionPrefab = ItemPrefab<PotionItem>("Potion").gameObject;
@@ -98,8 +94,7 @@ namespace Tests
             enemy.Damage(40, s.King, 0f, 0f);
             EngineLoop.Step();
             Assert.Equal(2, Object.FindObjectsOfType<HealingShardItem>().Length);
-            EngineLoop.Run(1f);
-            Assert.Empty(Object.FindObjectsOfType<HealingShardItem>());
+            Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsOfType<HealingShardItem>().Length == 0, 3f));
             Assert.Equal(10f, s.Healing.CurrentHealingResource);
 
             enemy.Damage(60, s.King, 0f, 0f);

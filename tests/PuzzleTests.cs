@@ -107,16 +107,19 @@ namespace Tests
             NoErrors();
         }
 
-        // The bells rung in their order (the second, the third, the first, the fourth) open the door with its cinematic;
-        // three of them do not.
+        // The bells rung in their order (the second, the third, the first, the fourth) open the door with its cinematic, and
+        // the door is saved once shown; three of them do not.
         [Fact]
         public void TheBellsRungInOrderOpenTheDoor()
         {
             WorldScene.Build();
             var cinematics = Add<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DCinematics>(GameObject.Find("Main Camera"));
             cinematics.AddCinematicTarget(new GameObject("Door").transform, 0.5f, 0.5f);
+            var doorway = new GameObject("BellsDoor");
             var door = Place<CinematicDoorDefinitive>("DoorCinematic", new Vector3(0f, 50f, 0f), ("cinematicDoor", cinematics),
-                ("dontUseCollider", true));
+                ("dontUseCollider", true), ("save", true));
+            door.transform.SetParent(doorway.transform);
+            cinematics.OnCinematicFinished.AddListener(door.CanSave);
             var bells = new BellController[4];
             int[] order = { 2, 0, 1, 3 };
             for (int i = 0; i < 4; i++)
@@ -135,6 +138,8 @@ namespace Tests
             RewiredInput.SetAxis("Horizontal", 1f);
             Assert.True(EngineLoop.RunUntil(() => cinematics.IsPlaying, 4f));
             Assert.True(bells[3]._animator.GetBool("Ring"));
+            Assert.True(EngineLoop.RunUntil(() => ESAsync.KeyExists("BellsDoor" + Level), 3f));
+            Assert.False(ESAsync.Load("BellsDoor" + Level, true));
             NoErrors();
         }
 

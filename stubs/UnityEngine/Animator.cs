@@ -11,9 +11,14 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         [SerializeField] float m_Length = 1f;
+        [SerializeField] string m_SpeedParameter = "";
 
         // Seconds the clip lasts (set in place of the editor's keyframes).
         public float length { get => m_Length; set => m_Length = value; }
+
+        // The float parameter that multiplies the speed of the state playing the clip (the state's multiplier in the
+        // editor), or none.
+        public string speedParameter { get => m_SpeedParameter; set => m_SpeedParameter = value ?? ""; }
     }
 
     public class RuntimeAnimatorController : Object
@@ -215,7 +220,8 @@ namespace UnityEngine
         void Advance(float deltaTime)
         {
             if (m_Playback) return;
-            foreach (var s in m_Layers.Values) s.Time += deltaTime * m_Speed;
+            foreach (var s in m_Layers.Values)
+                s.Time += deltaTime * m_Speed * (s.Clip != null && s.Clip.speedParameter != "" ? GetFloat(s.Clip.speedParameter) : 1f);
         }
 
         public void StartPlayback() => m_Playback = true;
