@@ -184,5 +184,31 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => !s.Health.IsAlive, 2.5f));
             NoErrors();
         }
+    
+        // The laser sentinel: after its warm-up it patrols its rail slowly with the laser off, then turns the laser on and
+        // speeds up, in turns, until it is destroyed.
+        [Fact]
+        public void TheLaserSentinelSwitchesItsLaserInTurns()
+        {
+            WorldScene.Build();
+            var sentinel = Thing("LaserSentinel", new Vector3(0f, 6f, 0f));
+            var laser = Add<Animator>(Child(sentinel, "Laser"));
+            var rail = Add<MovingPlatform>(sentinel, ("CycleOption", MovingPlatform.CycleOptions.BackAndForth),
+                ("PathElements", new List<MoreMountains.Tools.MMPathMovementElement> { new() { PathElementPosition = Vector3.zero },
+                    new() { PathElementPosition = new Vector3(30f, 0f, 0f) } }));
+            var controller = Add<LaserCentinelV2>(sentinel, ("patrolModeSpeed", 2f), ("damageModeSpeed", 6f), ("damageOnDuration", 1f),
+                ("prepareTime", 0.5f), ("changeModeDuration", 2f));
+            sentinel.SetActive(true);
+            EngineLoop.Run(0.6f);
+            Assert.Equal((2f, false), (rail.MovementSpeed, laser.GetBool("laserOn")));
+            EngineLoop.Run(2f);
+            Assert.Equal((6f, true), (rail.MovementSpeed, laser.GetBool("laserOn")));
+            EngineLoop.Run(1f);
+            Assert.Equal((2f, false), (rail.MovementSpeed, laser.GetBool("laserOn")));
+            controller.DestroyObject();
+            EngineLoop.Run(4.1f);
+            Assert.True(controller == null);
+            NoErrors();
+        }
     }
 }

@@ -23,14 +23,14 @@ namespace Tests
             Assert.Empty(EngineLoop.Errors);
         }
 
-        // The King walks through the level's items: his lost soul, a coin, a potion, a heart and a weapon; each is counted
-        // and saved.
+        // The King walks through the level's items: his lost soul, a coin, a potion, a dark portal charge, a heart, a weapon
+        // and the wall jump; each is counted and saved.
         [Fact]
         public void TheKingPicksTheLevelsItemsAndTheyAreSaved()
         {
             var s = WorldScene.Build(new Dictionary<string, object> { ["CharacterSoul.DarkMatter"] = 500,
                 ["CharacterSoul.SoulScene"] = Level, ["CharacterSoul.SoulPosition"] = new Vector3(2f, 1f, 0f),
-                ["PotionMaxLoads"] = 2, ["PotionCurrentLoads"] = 1 });
+                ["PotionMaxLoads"] = 2, ["PotionCurrentLoads"] = 1, ["DarkPortalMaxLoads"] = 1, ["DarkPortalCurrentLoads"] = 0 });
             Assert.False(s.Soul.HasSoul);
             var soul = Object.FindObjectOfType<CharacterSoulItem>();
             Add<CircleCollider2D>(soul.gameObject).isTrigger = true;
@@ -39,16 +39,26 @@ namespace Tests
             coin.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
             Add<CoinItem>(coin, ("value", 10));
             coin.SetActive(true);
-            var potion = Thing("Potion", new Vector3(8f, 1f, 0f));
+            var potion = Thing("Potion", new Vector3(7f, 1f, 0f));
             Add<MMFeedbackEvents>(potion).PlayEvents.AddListener(Add<FeedbacksUtils>(potion).AddPotion);
             Add<PotionItem>(potion, ("PickFeedbacks", Add<MMFeedbacks>(potion)));
             potion.SetActive(true);
+            var portal = Thing("DarkPortalCharge", new Vector3(10f, 1f, 0f));
+            Add<MMFeedbackEvents>(portal).PlayEvents.AddListener(Add<FeedbacksUtils>(portal).AddDarkPortal);
+            Add<DarkPortalItem>(portal, ("PickFeedbacks", Add<MMFeedbacks>(portal)));
+            portal.SetActive(true);
             Place<NewHeart>("Heart", new Vector3(12f, 1f, 0f));
             var weapon = Thing("Scythe", new Vector3(14f, 1f, 0f));
             Add<FreezeKingScript>(weapon);
             var sprite = Child(weapon, "Sprite");
             Add<GotWeaponItem>(weapon, ("_sprite", sprite), ("_variableToSave", "HaveScythe"), ("DisableObjectOnPick", false));
             weapon.SetActive(true);
+            var wallJump = Thing("WallJump", new Vector3(17f, 1f, 0f));
+            Add<FreezeKingScript>(wallJump);
+            var flowchart = Add<Fungus.Flowchart>(Child(wallJump, "Tutorial"));
+            Add<Fungus.Block>(flowchart.gameObject, ("blockName", "Init"));   // run once he is free (a missing block logs an error)
+            Add<GotWallJump>(wallJump, ("_sprite", Child(wallJump, "Sprite")), ("_flowchart", flowchart), ("DisableObjectOnPick", false));
+            wallJump.SetActive(true);
 
             RewiredInput.SetAxis("Horizontal", 1f);
             Assert.True(EngineLoop.RunUntil(() => !sprite.activeSelf, 5f));
@@ -59,6 +69,7 @@ namespace Tests
             Assert.Equal(10, s.Game.currentCoins);
             Assert.Equal(2, s.Skills.potionCurrentLoads);
             Assert.Equal(2, ESAsync.Load("PotionCurrentLoads", 0));
+            Assert.Equal(1, ESAsync.Load("DarkPortalCurrentLoads", 0));
             Assert.True(ESAsync.Load("HaveScythe", false));
             Assert.Equal(CharacterStates.CharacterConditions.ControlledMovement, s.Character.ConditionState.CurrentState);
 
@@ -67,6 +78,13 @@ namespace Tests
             Assert.Equal(5, ESAsync.Load("nHearts", 0));
             Assert.Equal(150, s.Health.MaximumHealth);
             Assert.True(EngineLoop.RunUntil(() => s.Character.ConditionState.CurrentState == CharacterStates.CharacterConditions.Normal, 6f));
+
+            Assert.False(s.King.GetComponent<CharacterWalljump>().AbilityPermitted);
+            RewiredInput.SetAxis("Horizontal", 1f);
+            Assert.True(EngineLoop.RunUntil(() => ESAsync.Load("HaveWallJump", false), 2f));
+            RewiredInput.SetAxis("Horizontal", 0f);
+            Assert.True(s.King.GetComponent<CharacterWalljump>().AbilityPermitted && s.King.GetComponent<CharacterWallClinging>().AbilityPermitted);
+            Assert.True(EngineLoop.RunUntil(() => s.Character.ConditionState.CurrentState == CharacterStates.CharacterConditions.Normal, 7f));
             NoErrors();
         }
 
