@@ -36,19 +36,21 @@ namespace Tests
             var spawn = new GameObject("EnemySpawn").transform;
             spawn.position = new Vector3(8f, 1f, 0f);
 
-            ArenaWave Wave(int enemies, int coins) => Serialized(new ArenaWave
+            // As the scene holds a wave, its events there even when empty.
+            ArenaWave Wave(int enemies, int coins) => new ArenaWave
             {
+                onStartIndividualWave = new(), closePortals = new(), onAllEnemiesDead = new(), onAllLootPicked = new(),
                 WaitFrom = WaitTimeType.FromEnemiesKilledLastWave, WaitTime = 0.5f,
                 Enemies = new List<ArenaEnemy> { new ArenaEnemy { EnemyPrefab = enemy.GetComponent<Health>(), EnemiesAmount = enemies, EnemiesSpawnPoint = spawn } },
                 Loot = new List<ArenaLoot> { new ArenaLoot { LootPrefab = coins > 0 ? coin.gameObject : null, LootAmount = coins, LootSpawnPoint = spawn } }
-            });
+            };
             entrance = Add<Animator>(new GameObject("EntranceDoor"));
             exit = Add<Animator>(new GameObject("ExitDoor"));
             entrance.SetBool("open", true);
             var arena = Thing("Arena", new Vector3(6f, 1f, 0f), true, new Vector2(4f, 4f));
-            var system = Serialized(Add<ArenaSystem>(arena, ("doorsToClose", new List<Animator> { entrance }), ("doorsToOpen", new List<Animator> { exit }),
+            var system = Add<ArenaSystem>(arena, ("doorsToClose", new List<Animator> { entrance }), ("doorsToOpen", new List<Animator> { exit }),
                 ("spawnDelay", 0.2f), ("enemyFreezeDuration", 0.5f), ("spawnDelayBetweenEnemies", 0.1f), ("openDoorsOnPickLoot", true),
-                ("waves", new List<ArenaWave> { Wave(2, 0), Wave(1, 2) })));
+                ("waves", new List<ArenaWave> { Wave(2, 0), Wave(1, 2) }));
             arena.SetActive(true);
             return system;
         }

@@ -69,7 +69,6 @@ namespace Tests
             Spear(6f);
             var root = new GameObject("TowerTrapRoot");
             var trigger = Thing("TrapTrigger", new Vector3(-3f, 1f, 0f));
-            trigger.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
             trigger.transform.SetParent(root.transform);
             Add<TrapTrigger>(trigger);
             var tower = Thing("TowerTrap", new Vector3(-6f, 1f, 0f), true, new Vector2(4f, 2f));

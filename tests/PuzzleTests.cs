@@ -48,7 +48,7 @@ namespace Tests
                 Add<LightSwitchTrigger>(lamp, ("timer", timer), ("time", 0.5f));
                 lamp.SetActive(true);
             }
-            var lightSwitch = Serialized(Add<LightSwitch>(root, ("allRequired", true), ("save", true), ("nameGO", "Gate")));
+            var lightSwitch = Add<LightSwitch>(root, ("allRequired", true), ("save", true), ("nameGO", "Gate"));
             Event(lightSwitch, "enableActions").AddListener(() => gate.SetActive(false));
             root.SetActive(true);
             return lightSwitch;
@@ -153,7 +153,7 @@ namespace Tests
             HitToggle Toggle()
             {
                 var toggle = Thing("Toggle", new Vector3(3f, 1f, 0f));
-                var hit = Serialized(Add<HitToggle>(toggle, ("save", true), ("toggleWaitTime", 0.5f)));
+                var hit = Add<HitToggle>(toggle, ("save", true), ("toggleWaitTime", 0.5f));
                 Event(hit, "enableActions").AddListener(() => door.SetActive(false));
                 Event(hit, "disableActions").AddListener(() => door.SetActive(true));
                 toggle.SetActive(true);
