@@ -98,5 +98,35 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => Scene == "WOTFTown", 2f));
             NoErrors();
         }
+    
+        // The Oracle's eye: the King's three keys go into it one by one (saved as used), its portal opens and takes him to
+        // the story's next cinematic.
+        [Fact]
+        public void TheOraclesKeysOpenItsPortal()
+        {
+            var s = WorldScene.Build(new Dictionary<string, object> { ["FirstOracleKey"] = true, ["SecondOracleKey"] = true,
+                ["ThirdOracleKey"] = true, ["FirstOracleKeyUsed"] = true });
+            var oracle = Thing("Oracle", new Vector3(3f, 1f, 0f));
+            var eye = Add<Animator>(Child(oracle, "Eye"));
+            var portal = Add<BoxCollider2D>(Child(oracle, "Portal"));
+            portal.enabled = false;
+            var keys = Add<OracleKeyScript>(oracle, ("oracleEyeAnimator", eye), ("portalCollider", portal),
+                ("_goToLevelEntryPoint", Add<GoToLevelEntryPoint>(Child(oracle, "Exit"))));
+            oracle.SetActive(true);
+            EngineLoop.Step();
+            Assert.True(eye.GetBool("Key1") && !eye.GetBool("Key2"));
+
+            keys.CheckOracleKeys();
+            Assert.True(eye.GetBool("Key2Appear"));
+            EngineLoop.Run(2.1f);
+            Assert.True(eye.GetBool("Key3Appear"));
+            Assert.False(ESAsync.KeyExists("ThirdOracleKeyUsed"));
+            EngineLoop.Run(2f);
+            Assert.True(ESAsync.Load("ThirdOracleKeyUsed", false));
+            Assert.True(eye.GetBool("PortalOpen"));
+            Assert.True(EngineLoop.RunUntil(() => Scene == "StoryAnimations04", 6f));
+            Assert.Equal(0, s.Game.GetPointsOfEntry("StoryAnimations04").PointOfEntryIndex);
+            NoErrors();
+        }
     }
 }
