@@ -16,11 +16,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public HazardTests(ITestOutputHelper o) { _out = o; }
 
-        void NoErrors()
-        {
-            foreach (var e in EngineLoop.Errors.Select(x => string.Join("\n", x.Split('\n').Take(6))).Distinct()) _out.WriteLine(e);
-            Assert.Empty(EngineLoop.Errors);
-        }
+        void NoErrors() => WorldScene.NoErrors(_out);
 
         static void Walk(float axis, float seconds)
         {

@@ -17,11 +17,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public PickupTests(ITestOutputHelper o) { _out = o; }
 
-        void NoErrors()
-        {
-            foreach (var e in EngineLoop.Errors.Select(x => string.Join("\n", x.Split('\n').Take(6))).Distinct()) _out.WriteLine(e);
-            Assert.Empty(EngineLoop.Errors);
-        }
+        void NoErrors() => WorldScene.NoErrors(_out);
 
         // The King walks through the level's items: his lost soul, a coin, a potion, a dark portal charge, a heart, a weapon
         // and the wall jump; each is counted and saved.
@@ -88,8 +84,9 @@ namespace Tests
             NoErrors();
         }
 
-        // An enemy drops blood when hit and, killed, coins, dark matter, blood and a potion; with the magnet gems the coins
-        // and the blood, and the dark matter always, chase the King (ItemsChasePlayerJobManager) until he picks them.
+        // An enemy drops blood when hit and, killed, coins, dark matter, blood and a potion; a chest throws out its coins; with
+        // the magnet gems the coins and the blood, and the dark matter always, chase the King (ItemsChasePlayerJobManager)
+        // until he picks them.
         [Fact]
         public void AnEnemysDropsChaseTheKingAndArePicked()
         {
@@ -126,8 +123,17 @@ namespace Tests
             Assert.Equal(coins, s.Game.currentCoins);
             Assert.Equal(120, ESAsync.Load("DarkMatter.CurrentDarkMatter", 0)); // its health, and a fifth more on easy
             Assert.Equal(30f, s.Healing.CurrentHealingResource);
+
+            // A chest's coins, thrown out as it opens.
+            var chest = new GameObject("Chest");
+            var chestCoins = Add<DropCoinsMethod>(Child(chest, "Coins"), ("coinItemPrefab", coin), ("dropChancePercent", 100f),
+                ("dropAmountRange", new Vector2(5f, 5f)), ("isChest", true));
+            chestCoins.Drop();
+            EngineLoop.Step(3);
+            Assert.NotEmpty(Object.FindObjectsOfType<CoinItem>());
+            Assert.True(EngineLoop.RunUntil(() => s.Game.currentCoins == coins + 5, 4f));
             EngineLoop.Run(2f);
-            Assert.Equal(coins, ESAsync.Load("Currency.CurrentCoins", 0));
+            Assert.Equal(coins + 5, ESAsync.Load("Currency.CurrentCoins", 0));
             NoErrors();
         }
     }

@@ -17,11 +17,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public PuzzleTests(ITestOutputHelper o) { _out = o; }
 
-        void NoErrors()
-        {
-            foreach (var e in EngineLoop.Errors.Select(x => string.Join("\n", x.Split('\n').Take(6))).Distinct()) _out.WriteLine(e);
-            Assert.Empty(EngineLoop.Errors);
-        }
+        void NoErrors() => WorldScene.NoErrors(_out);
 
         // Something the King throws or swings, flying at a speed through the level.
         static GameObject Shot(string name, Vector3 from, Vector2 velocity, string tag = "Untagged", string layer = "Default")
@@ -34,8 +30,7 @@ namespace Tests
             return go;
         }
 
-        // A light switch of two lamps, both needed: lamps lit by a timer go out again, so they must be lit together; lit
-        // together, the gate opens and the switch is saved, and the next time the level starts it is open.
+        // A light switch of two lamps, both needed, that opens a gate.
         static LightSwitch LightSwitch(GameObject gate, bool timer)
         {
             var root = new GameObject("GateSwitch");
@@ -54,6 +49,8 @@ namespace Tests
             return lightSwitch;
         }
 
+        // Light arrows light the lamps: lamps lit by a timer go out again, so they must be lit together; lit together, the
+        // gate opens and the switch is saved, and the next time the level starts it is open.
         [Fact]
         public void LightArrowsLightTheSwitchThatOpensTheGateAndIsSaved()
         {
@@ -79,7 +76,7 @@ namespace Tests
             Assert.True(saved.Used);
             NoErrors();
         }
-    
+
         // Feedbacks that count their plays.
         static MMFeedbacks Counted(string name, System.Action played)
         {
@@ -88,8 +85,8 @@ namespace Tests
             return Add<MMFeedbacks>(go);
         }
 
-        // The light switch code 4-1-9-3-6: right, the correct feedback; one wrong number, the wrong one at the end; the
-        // King's respawn starts the code again.
+        // The light switch code 4-1-9-3-6 (each number from its switch's event): right, the correct feedback; one wrong
+        // number, the wrong one at the end; the King's respawn starts the code again.
         [Fact]
         public void TheLightSwitchCodeIsCheckedAndResetOnRespawn()
         {
