@@ -64,6 +64,9 @@ namespace UnityEngine
             Errors.Clear();
             QuitRequested = false;
             fixedAccumulator = 0f;
+            FrameTime = 0.02f;
+            Application.targetFrameRate = -1;
+            Random.InitState(0);
             foreach (var hook in ResetHooks.ToArray()) hook();
         }
 
