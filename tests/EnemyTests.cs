@@ -61,7 +61,7 @@ namespace Tests
             Assert.True(attack.IsPlaying);
             Assert.True(EngineLoop.RunUntil(() => s.Health.CurrentHealth < 120, 3f));
 
-            // The King leaves the line: the piranha stops its attack, idles and patrols again.
+            // The King leaves the line: the piranha drops its attack pose, idles and patrols again.
             s.King.transform.position = new Vector3(-30f, 1f, 0f);
             EngineLoop.Step(2);
             Assert.Equal("Patrol", brain.CurrentState.StateName);
@@ -95,9 +95,10 @@ namespace Tests
             Assert.False(go.activeSelf);
             Assert.False(attack.IsPlaying);
             EngineLoop.Step(5);
-            var drops = Object.FindObjectsOfType<Rigidbody2D>().Where(r => r.name.StartsWith("HealingShard")).ToList();
+            var drops = Named("HealingShard(");
             Assert.NotEmpty(drops);
-            Assert.All(drops, d => Assert.True(d.velocity.y > 0f && (d.transform.position - go.transform.position).magnitude < 3f));
+            Assert.All(drops, d => Assert.True(d.GetComponent<Rigidbody2D>().velocity.y > 0f
+                && (d.transform.position - go.transform.position).magnitude < 3f));
 
             // The King dies and comes back at a checkpoint out of the piranha's line.
             s.Spawn.transform.position = new Vector3(-20f, 1f, 0f);
@@ -316,8 +317,8 @@ namespace Tests
             NoErrors();
         }
 
-        // 3. A slime that splits: hit, it gives way to two small slimes that jump out of it, safe from hits for a moment,
-        // then to be hit, and gone if the King dies for good.
+        // 3. A slime that splits (once): hit, it gives way to two small slimes that jump out of it, safe from hits for a
+        // moment, then to be hit, and gone if the King dies for good.
         [Fact]
         public void SlimeSplitsInTwo()
         {
@@ -339,7 +340,7 @@ namespace Tests
             go.SetActive(true);
             EngineLoop.Step(3);
 
-            // The slime's hit feedback calls the split, with the slime's health, as its prefab wires it.
+            // No script calls the split: the slime's prefab wires it to its hit, with the slime's health.
             slime.splitSlime(go.GetComponent<Health>());
             slime.splitSlime(go.GetComponent<Health>());
             Assert.False(go.GetComponent<Health>().IsAlive);

@@ -4,11 +4,11 @@ using UnityEngine;
 
 // The enemies' line detector. A line of DetectionDistance, RayWidth thick, starts at the object's position plus
 // DetectionOriginOffset and goes the way the character faces (or the object's own right, flipped with its x scale,
-// when it has no character); it looks for the King on the target layer. Put in the AIBrain's transitions, it decides
-// whether the King is seen, makes him the brain's target and drives the enemy's IController each time the brain asks:
-// OnControllerEnter when the King comes into the line, Action while he stays in it, OnControllerExit when he leaves
-// it, NoAction while he isn't there. An enemy that switches its brain off (during an attack) is told nothing until
-// it switches it on again.
+// when it has no character); it looks for the King on the target layer. It drives the enemy's IController:
+// OnControllerEnter when the King comes into the line, Action each frame he stays in it, OnControllerExit when he
+// leaves it, NoAction each frame he isn't there. An enemy with a brain pauses it by switching its brain off (while it
+// attacks): it is told nothing until its brain runs again. Put in an AIBrain transition, it decides whether the King
+// is seen and makes him the brain's target.
 public class DetectorLineAeternum : AIDecision
 {
     public float DetectionDistance = 10f;
@@ -61,14 +61,21 @@ public class DetectorLineAeternum : AIDecision
         return Physics2D.OverlapBox(origin + direction * (DetectionDistance * 0.5f), new Vector2(DetectionDistance, RayWidth), angle, TargetLayer);
     }
 
-    // The King's coming or going since the last time is told first.
-    protected virtual void Tell(bool inLine)
+    // A disabled detector, or one whose enemy switched its brain off, pauses: when it runs again, the King's coming or
+    // going since is told then.
+    protected virtual void Update()
     {
+        if (_brain != null && (!_brain.isActiveAndEnabled || !_brain.BrainActive))
+        {
+            return;
+        }
+
         if (_controller == null)
         {
             _controller = FindController();
         }
 
+        bool inLine = Detect() != null;
         if (inLine != _targetInLine)
         {
             _targetInLine = inLine;
@@ -107,7 +114,6 @@ public class DetectorLineAeternum : AIDecision
         {
             _brain.Target = target.transform;
         }
-        Tell(target != null);
         return target != null;
     }
 }
