@@ -6,8 +6,9 @@ using UnityEngine;
 // DetectionOriginOffset and goes the way the character faces (or the object's own right, flipped with its x scale,
 // when it has no character); it looks for the King on the target layer. It drives the enemy's IController:
 // OnControllerEnter when the King comes into the line, Action each frame he stays in it, OnControllerExit when he
-// leaves it, NoAction each frame he isn't there. Put in an AIBrain transition, it decides whether the King is seen
-// and makes him the brain's target.
+// leaves it, NoAction each frame he isn't there. An enemy with a brain pauses it by switching its brain off (while it
+// attacks): it is told nothing until its brain runs again. Put in an AIBrain transition, it decides whether the King
+// is seen and makes him the brain's target.
 public class DetectorLineAeternum : AIDecision
 {
     public float DetectionDistance = 10f;
@@ -60,9 +61,15 @@ public class DetectorLineAeternum : AIDecision
         return Physics2D.OverlapBox(origin + direction * (DetectionDistance * 0.5f), new Vector2(DetectionDistance, RayWidth), angle, TargetLayer);
     }
 
-    // A disabled detector pauses: when it runs again, the King's coming or going since is told then.
+    // A disabled detector, or one whose enemy switched its brain off, pauses: when it runs again, the King's coming or
+    // going since is told then.
     protected virtual void Update()
     {
+        if (_brain != null && (!_brain.isActiveAndEnabled || !_brain.BrainActive))
+        {
+            return;
+        }
+
         if (_controller == null)
         {
             _controller = FindController();
