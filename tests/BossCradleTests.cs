@@ -13,11 +13,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public BossCradleTests(ITestOutputHelper o) { _out = o; }
 
-        void NoErrors()
-        {
-            foreach (var e in EngineLoop.Errors.Select(x => string.Join("\n", x.Split('\n').Take(6))).Distinct()) _out.WriteLine(e);
-            Assert.Empty(EngineLoop.Errors);
-        }
+        void NoErrors() => AssertNoErrors(_out);
 
         // 1. The first form: it starts by itself, goes through fingers, charge, hands and rotating laser, shoots its bouncing
         // laser at half health, and on its death records the boss, saves its keys and lets the King speak on the side he stands.

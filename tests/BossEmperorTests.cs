@@ -13,11 +13,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public BossEmperorTests(ITestOutputHelper o) { _out = o; }
 
-        void NoErrors()
-        {
-            foreach (var e in EngineLoop.Errors.Select(x => string.Join("\n", x.Split('\n').Take(6))).Distinct()) _out.WriteLine(e);
-            Assert.Empty(EngineLoop.Errors);
-        }
+        void NoErrors() => AssertNoErrors(_out);
 
         // 2. Begun by its intro's call, the Emperor transforms, waits for its flowchart, then switches between sword and melee
         // attacks (throwing and recovering its sword between them); each emptied health bar brings the next phase, the third

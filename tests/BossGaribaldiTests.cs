@@ -13,11 +13,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public BossGaribaldiTests(ITestOutputHelper o) { _out = o; }
 
-        void NoErrors()
-        {
-            foreach (var e in EngineLoop.Errors.Select(x => string.Join("\n", x.Split('\n').Take(6))).Distinct()) _out.WriteLine(e);
-            Assert.Empty(EngineLoop.Errors);
-        }
+        void NoErrors() => AssertNoErrors(_out);
 
         // 1. Started by his flowchart's call, Garibaldi in the crypt strikes from above, from the sides and with his spears;
         // under three quarters of his health he enrages; under half he vanishes, sets the quest on, runs his door's flowchart

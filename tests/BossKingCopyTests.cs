@@ -13,11 +13,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public BossKingCopyTests(ITestOutputHelper o) { _out = o; }
 
-        void NoErrors()
-        {
-            foreach (var e in EngineLoop.Errors.Select(x => string.Join("\n", x.Split('\n').Take(6))).Distinct()) _out.WriteLine(e);
-            Assert.Empty(EngineLoop.Errors);
-        }
+        void NoErrors() => AssertNoErrors(_out);
 
         // 4. The King's copy shows its HUD and waits for its flowchart's start; it goes through scythe, dark Bob, melee (with
         // its spear waves) and katana (with its waves), then heals behind its barriers with the blood its hits on the King

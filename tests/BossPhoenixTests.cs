@@ -13,11 +13,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public BossPhoenixTests(ITestOutputHelper o) { _out = o; }
 
-        void NoErrors()
-        {
-            foreach (var e in EngineLoop.Errors.Select(x => string.Join("\n", x.Split('\n').Take(6))).Distinct()) _out.WriteLine(e);
-            Assert.Empty(EngineLoop.Errors);
-        }
+        void NoErrors() => AssertNoErrors(_out);
 
         // 3. Started by its tower, the Phoenix goes through its wings, swoop, feathers and projectiles; at the room's health
         // share the lava rises with its rocks until the King reaches the floor above, where the fight goes on; at half health

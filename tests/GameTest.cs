@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
+using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -19,6 +21,13 @@ namespace Tests
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", SaveFolder);
             Debug.PrintMessages = false;
             EngineLoop.Reset();
+        }
+
+        // Fails when the game logged an error or an exception, and writes their first lines to the test's output.
+        public static void AssertNoErrors(ITestOutputHelper output)
+        {
+            foreach (var e in EngineLoop.Errors.Select(x => string.Join("\n", x.Split('\n').Take(6))).Distinct()) output.WriteLine(e);
+            Assert.Empty(EngineLoop.Errors);
         }
 
         public void Dispose()
