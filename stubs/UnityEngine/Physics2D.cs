@@ -488,14 +488,22 @@ namespace UnityEngine
 
         #region Simulation
 
-        static bool Collides(Collider2D a, Collider2D b)
+        // A collider as a step sees it: its shape and body, taken once for all its pairs.
+        readonly struct Body
         {
-            if (a.gameObject == b.gameObject) return false;
-            var ra = a.attachedRigidbody; var rb = b.attachedRigidbody;
-            if (ra != null && ra == rb) return false;
-            if (ra != null && !ra.simulated || rb != null && !rb.simulated) return false;
-            if (GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer) || GetIgnoreCollision(a, b)) return false;
-            return Shape.Overlap(a.WorldShape(), b.WorldShape());
+            internal readonly Collider2D collider;
+            internal readonly Rigidbody2D body;
+            internal readonly Shape shape;
+            internal Body(Collider2D c) { collider = c; body = c.attachedRigidbody; shape = c.WorldShape(); }
+        }
+
+        static bool Collides(Body a, Body b)
+        {
+            if (a.collider.gameObject == b.collider.gameObject) return false;
+            if (a.body != null && a.body == b.body) return false;
+            if (a.body != null && !a.body.simulated || b.body != null && !b.body.simulated) return false;
+            if (GetIgnoreLayerCollision(a.collider.gameObject.layer, b.collider.gameObject.layer) || GetIgnoreCollision(a.collider, b.collider)) return false;
+            return Shape.Overlap(a.shape, b.shape);
         }
 
         // One fixed step: bodies move by their velocity, then contacts that start, stay or stop send their messages.
@@ -504,15 +512,15 @@ namespace UnityEngine
             foreach (var body in Engine.Components.OfType<Rigidbody2D>().ToList())
                 if (!body.m_Destroyed) body.Integrate(dt);
 
-            var colliders = AllColliders();
+            var colliders = AllColliders().Select(c => new Body(c)).ToList();
             var now = new Dictionary<(Collider2D, Collider2D), bool>();
             for (int i = 0; i < colliders.Count; i++)
                 for (int j = i + 1; j < colliders.Count; j++)
                 {
-                    Collider2D a = colliders[i], b = colliders[j];
-                    bool trigger = a.isTrigger || b.isTrigger;
-                    if (!trigger && a.attachedRigidbody == null && b.attachedRigidbody == null) continue;
-                    if (Collides(a, b)) now[(a, b)] = trigger;
+                    Body a = colliders[i], b = colliders[j];
+                    bool trigger = a.collider.isTrigger || b.collider.isTrigger;
+                    if (!trigger && a.body == null && b.body == null) continue;
+                    if (Collides(a, b)) now[(a.collider, b.collider)] = trigger;
                 }
 
             var previous = contacts;

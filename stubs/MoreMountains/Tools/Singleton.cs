@@ -4,6 +4,13 @@ using UnityEngine;
 
 namespace MoreMountains.Tools
 {
+    static class SingletonLookup
+    {
+        // The live instance; looked up in the loaded objects, or made on a new GameObject when there is none.
+        internal static T FindOrCreate<T>() where T : Component =>
+            Object.FindObjectOfType<T>() ?? new GameObject(typeof(T).Name + "_AutoCreated").AddComponent<T>();
+    }
+
     public class Singleton<T> : MonoBehaviour where T : Component
     {
         protected static T _instance;
@@ -12,23 +19,7 @@ namespace MoreMountains.Tools
 
         public static bool HasInstance => _instance != null;
 
-        // The live instance; looked up in the loaded objects, or made on a new GameObject when there is none.
-        public static T Instance
-        {
-            get
-            {
-                if (_instance == null)
-                {
-                    _instance = FindObjectOfType<T>();
-                    if (_instance == null)
-                    {
-                        var go = new GameObject(typeof(T).Name + "_AutoCreated");
-                        _instance = go.AddComponent<T>();
-                    }
-                }
-                return _instance;
-            }
-        }
+        public static T Instance => _instance != null ? _instance : _instance = SingletonLookup.FindOrCreate<T>();
 
         protected virtual void Awake()
         {
@@ -51,22 +42,7 @@ namespace MoreMountains.Tools
 
         public static bool HasInstance => _instance != null;
 
-        public static T Instance
-        {
-            get
-            {
-                if (_instance == null)
-                {
-                    _instance = FindObjectOfType<T>();
-                    if (_instance == null)
-                    {
-                        var go = new GameObject(typeof(T).Name + "_AutoCreated");
-                        _instance = go.AddComponent<T>();
-                    }
-                }
-                return _instance;
-            }
-        }
+        public static T Instance => _instance != null ? _instance : _instance = SingletonLookup.FindOrCreate<T>();
 
         protected virtual void Awake()
         {
