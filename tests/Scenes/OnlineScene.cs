@@ -105,8 +105,7 @@ namespace Tests.Scenes
 
         const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
-        public static void Set(object target, string name, object value) =>
-            target.GetType().GetField(name, Flags).SetValue(target, value);
+        public static void Set(object target, string name, object value) => KingScene.Set(target, name, value);
 
         public static object Get(object target, string name) => target.GetType().GetField(name, Flags).GetValue(target);
 

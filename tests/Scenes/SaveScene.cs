@@ -22,14 +22,8 @@ namespace Tests.Scenes
         // Sets a field as the scene would (private [SerializeField] ones by reflection, on the class or a base class).
         public static T Set<T>(this T target, string field, object value)
         {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (info == null) continue;
-                info.SetValue(target, value);
-                return target;
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
+            KingScene.Set(target, field, value);
+            return target;
         }
 
         // Runs frames until the game's save is written: its file and PNG writes run on worker threads, so this waits on the
