@@ -478,35 +478,61 @@ namespace Tests
             NoErrors();
         }
 
-        // 4. The King's death is counted and saved; after it he comes back alive at his last throne (or, with none, at the
-        // level's current checkpoint).
+        // 4. The King's death is counted and saved; with no throne rested at, he comes back alive at the level's current
+        // checkpoint.
         [Fact]
-        public void KingDeathIsCountedAndHeRespawnsAtHisThrone()
+        public void KingDeathIsCountedAndHeRespawnsAtTheCheckpoint()
         {
             var s = KingScene.Build(new Dictionary<string, object> { ["nHearts"] = 4, ["currentHealth"] = 120 });
-            var throne = new GameObject("Throne");
-            throne.transform.position = new Vector3(20f, 1f, 0f);
-            var cp = throne.AddComponent<CheckPoint>();
-            cp.throne = true;
-            cp.throneName = "Throne of the Deep";
-            s.LevelManager.Checkpoints.Add(cp);
-            s.Game.LastThroneScene = KingScene.Level;
-            s.Game.LastThroneCheckPointOtherScene = "Throne of the Deep";
-
+            s.King.transform.position = new Vector3(20f, 1f, 0f);
             s.Health.Damage(200, new GameObject("Enemy"), 0f, 0f);
             Assert.Equal(CharacterStates.CharacterConditions.Dead, s.Character.ConditionState.CurrentState);
             Assert.Equal(1, ESAsync.Load("Progress.deathCounter", 0));
             Assert.True(EngineLoop.RunUntil(() => s.Health.CurrentHealth > 0, 3f));
-            Assert.Equal(20f, s.King.transform.position.x, 1);
+            Assert.Equal(0f, s.King.transform.position.x, 1);
             Assert.Equal(120, s.Health.CurrentHealth);
             Assert.Equal(CharacterStates.CharacterConditions.Normal, s.Character.ConditionState.CurrentState);
-            Assert.Same(cp, s.Game.LastThroneCheckPoint);
+            NoErrors();
+        }
 
-            s.Game.LastThroneScene = "";
+        // Walks the King until he is at a throne (or, with `at` false, until he has left it).
+        static bool WalkToThrone(KingScene s, bool at = true)
+        {
+            RewiredInput.SetAxis("Horizontal", at ? 1f : -1f);
+            var arrived = EngineLoop.RunUntil(() => s.Game.inThrone == at, 3f);
+            RewiredInput.SetAxis("Horizontal", 0f);
+            EngineLoop.Run(0.3f);
+            return arrived;
+        }
+
+        // 4. Resting at a throne makes it his last throne and saves the game there (the killed enemies may come back); he is
+        // at the throne until he walks off, and after a death he comes back at it.
+        [Fact]
+        public void ThroneSavesTheGameAndTheKingComesBackThereAfterDeath()
+        {
+            var s = KingScene.Build(new Dictionary<string, object> { ["nHearts"] = 4 }, throne: true);
+            var enemy = new GameObject("Skeleton");
+            enemy.AddComponent<Health>().DestroyOnDeath = false;
+            enemy.AddComponent<EnemyRespawn>().fileKey = "EnemyRespawn.UnderseaFortressA1-7";
+            EngineLoop.Step(2);
+            enemy.GetComponent<Health>().Kill();
+            Assert.True(ESAsync.Load("EnemyRespawn.UnderseaFortressA1-7", false));
+
+            Assert.True(WalkToThrone(s));
+            Assert.Same(s.Throne, s.Game.LastThroneCheckPoint);
+            Assert.True(s.Game.thrones[0].available);
+            Assert.False(ESAsync.Load("EnemyRespawn.UnderseaFortressA1-7", true));
+            Assert.True(Tests.Scenes.SaveScene.Saved());
+            var file = new ES3File(SaveFolder + "/savefile0.save", true);
+            Assert.Equal((KingScene.Level, KingScene.Level, 2, true), (file.Load("LastThroneScene", ""), file.Load("ActualSceneName", ""),
+                file.Load("ActualSceneEntryPoint", 0), file.Load("Throne.Discovered." + KingScene.Level, false)));
+
+            Assert.True(WalkToThrone(s, false));
             s.Health.Damage(200, new GameObject("Enemy"), 0f, 0f);
             Assert.True(EngineLoop.RunUntil(() => s.Health.CurrentHealth > 0, 3f));
-            Assert.Equal(0f, s.King.transform.position.x, 1);
-            Assert.Equal(2, ESAsync.Load("Progress.deathCounter", 0));
+            Assert.Equal(6f, s.King.transform.position.x, 1);
+            EngineLoop.Step(2);
+            Assert.True(s.Game.inThrone);
             NoErrors();
         }
 
@@ -620,7 +646,7 @@ namespace Tests
         [Fact]
         public void AbilityTreeAcquiresAPerkThatChangesTheKing()
         {
-            var s = KingScene.Build(new Dictionary<string, object> { ["DarkMatter.CurrentAbilityPoints"] = 2, ["HaveDash"] = true });
+            var s = KingScene.Build(new Dictionary<string, object> { ["DarkMatter.CurrentAbilityPoints"] = 2, ["HaveDash"] = true }, throne: true);
             var dash = s.King.GetComponent<CharacterDash>();
             float cooldown = dash.DashCooldown;
             var tree = AbilityTree();
@@ -639,7 +665,13 @@ namespace Tests
             Assert.Equal(cooldown - 0.233f, dash.DashCooldown, 3);
             Assert.Equal("Left 1", tree.transform.Find("Left").GetComponent<TMPro.TextMeshProUGUI>().text);
 
-            s.Game.inThrone = true;
+            RewiredInput.Press("UIResetSkillTree");
+            EngineLoop.Step(2);
+            RewiredInput.Press("UISubmit");
+            EngineLoop.Step(2);
+            Assert.True(KingPerks.Perks[KingPerks.PerkId.DashCD1].Acquired);
+
+            Assert.True(WalkToThrone(s));
             RewiredInput.Press("UIResetSkillTree");
             EngineLoop.Step(2);
             RewiredInput.Press("UISubmit");
@@ -655,9 +687,9 @@ namespace Tests
         [Fact]
         public void GemsMenuEquipsAGemThatChangesTheKing()
         {
-            var s = KingScene.Build(new Dictionary<string, object> { ["HaveDash"] = true, ["Perks.DodgeInvulnerable"] = false });
+            var s = KingScene.Build(new Dictionary<string, object> { ["HaveDash"] = true, ["Perks.DodgeInvulnerable"] = false }, throne: true);
             var dash = s.King.GetComponent<CharacterDash>();
-            s.Game.inThrone = true;
+            Assert.True(WalkToThrone(s));
             var menu = new GameObject("GemsMenu");
             menu.SetActive(false);
             menu.AddComponent<RectTransform>();

@@ -1,7 +1,9 @@
 using System.Collections;
+using System.Linq;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Tools;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 public class ThroneAnimController : MonoBehaviour
 {
@@ -16,6 +18,7 @@ public class ThroneAnimController : MonoBehaviour
             checkPointAnim.SetInteger("status", 1);
             StopAllCoroutines();
             StartCoroutine(MuteMusic());
+            Rest();
         }
     }
 
@@ -35,6 +38,7 @@ public class ThroneAnimController : MonoBehaviour
         if (other.gameObject.name == "The King")
         {
             entered = false;
+            GameManager.Instance.inThrone = false;
             StopAllCoroutines();
             StartCoroutine(HideCheckPoint());
 
@@ -42,6 +46,31 @@ public class ThroneAnimController : MonoBehaviour
                 PersistentSingleton<SoundManager>.Instance._backgroundMusic, 2f,
                 PersistentSingleton<SoundManager>.Instance.MusicVolume));
         }
+    }
+
+    // The King rests at this throne: it becomes his last throne (where he comes back after a death) and the save point.
+    void Rest()
+    {
+        var gameManager = GameManager.Instance;
+        var checkPoint = GetComponentInParent<CheckPoint>();
+        var sceneName = SceneManager.GetActiveScene().name;
+        gameManager.inThrone = true;
+        gameManager.LastThroneScene = sceneName;
+        gameManager.LastThroneCheckPointOtherScene = checkPoint.throne ? checkPoint.throneName : checkPoint.name;
+        if (checkPoint.throne) gameManager.LastThroneCheckPoint = checkPoint;
+        else gameManager.LastMiniThroneCheckPoint = checkPoint;
+
+        KingThrone throne = gameManager.thrones.FirstOrDefault(t => t.sceneName.Equals(sceneName));
+        if (throne != null)
+        {
+            throne.available = true;
+            ESAsync.Save("ActualSceneEntryPoint", throne.entryPointIndex);
+        }
+        ESAsync.Save("ActualSceneName", sceneName);
+        ESAsync.Save("Throne.Discovered." + sceneName, true);
+        ESAsync.Save("LastThroneScene", sceneName);
+        EnemyRespawnManager.EnemiesCanRespawnFromThrone(sceneName);
+        ESAsync.SaveGame();
     }
 
     IEnumerator HideCheckPoint()
