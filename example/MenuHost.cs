@@ -109,7 +109,8 @@ namespace Example
             yield return ("start animation", "status " + s.StartAnimator.GetInteger("status"));
             yield return ("control mapper", s.ControlMapper.isOpen ? "open" : "closed");
             var selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
-            yield return ("focus", selected != null ? selected.name : "none");
+            var slider = selected != null ? selected.GetComponent<UnityEngine.UI.Slider>() : null;
+            yield return ("focus", selected == null ? "none" : slider != null ? $"{selected.name} {slider.value}" : selected.name);
             for (int i = 0; i < MainMenuScene.Files; i++)
             {
                 var anim = s.FileAnimators[i];

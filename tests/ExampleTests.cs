@@ -57,5 +57,21 @@ namespace Tests
             Assert.Equal("OrbTempleOutside", SceneManager.GetActiveScene().name);
             Assert.Empty(EngineLoop.Errors);
         }
+
+        [Fact]
+        public void AVolumeSetOnTheSoundPageReachesTheMixerAndIsFoundAgainOnTheNextStart()
+        {
+            // Options, Sound, the music slider one step down, back (the menu saves).
+            var host = Play("UIVertical-", "UISubmit", "UIVertical-", "UIVertical-", "UISubmit", "UIHorizontal-", "UICancel");
+            host.Finish();
+            host.Scene.Mixer.GetFloat("musicVolume", out float music);
+            Assert.Equal(-3f, music, 3);
+
+            host = Play();
+            host.Scene.Mixer.GetFloat("musicVolume", out music);
+            Assert.Equal(-3f, music, 3);
+            Assert.Equal(9f, GameObject.Find("Music").GetComponent<UnityEngine.UI.Slider>().value);
+            Assert.Empty(EngineLoop.Errors);
+        }
     }
 }
