@@ -110,8 +110,10 @@ namespace Tests
 
             SaveScene.Level("WOTFTown");
             rig = SaveScene.Map("WOTFTown");
+            EngineLoop.Step(2);
             Assert.True(rig.Blue[0].activeSelf);
             Assert.Equal(placed, rig.Blue[0].transform.localPosition);
+            Assert.Equal("1/1", rig.Map.yellowText.text);
         }
 
         [Fact]

@@ -107,9 +107,9 @@ public class TestMapScript : MonoBehaviour
             
         }
         
-        KingVariables.maxYellowMarkers = ES3.Load<int>("KingVariables.maxYellowMarkers", 0);
-        KingVariables.maxRedMarkers = ES3.Load<int>("KingVariables.maxRedMarkers", 0);
-        KingVariables.maxGreenMarkers = ES3.Load<int>("KingVariables.maxGreenMarkers", 0);
+        KingVariables.maxYellowMarkers = ESAsync.Load("MaxYellowMarkers", 0);
+        KingVariables.maxRedMarkers = ESAsync.Load("MaxRedMarkers", 0);
+        KingVariables.maxGreenMarkers = ESAsync.Load("MaxGreenMarkers", 0);
     }
 
     public enum ViewMode
