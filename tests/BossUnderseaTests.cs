@@ -79,9 +79,9 @@ namespace Tests
             b.Boss.UnPause();
             Assert.True(EngineLoop.RunUntil(() => b.Left.gameObject.activeSelf, 11f));
             Assert.True(b.OpenCore());
-            Hit(b.BossHealth, 50);
+            Hit(b.BossHealth, 20);
             b.S.Health.Kill();
-            Assert.Equal(88, Record(BossId.AI));
+            Assert.Equal(95, Record(BossId.AI));
             NoErrors(_out);
         }
 

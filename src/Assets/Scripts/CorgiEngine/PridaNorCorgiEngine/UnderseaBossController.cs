@@ -265,7 +265,7 @@ public class UnderseaBossController : MonoBehaviour
     private void KingDeath() {
         if(KingVariables._health.CurrentHealth > 0) return;
         
-        float finalPercent = 100 - (_currentPhaseIndex * 25) - (_health.CurrentHealth / (float)_health.MaximumHealth)*25;
+        float finalPercent = 100 - (_currentPhaseIndex * 25) - (1 - _health.CurrentHealth / (float)_health.MaximumHealth)*25;
 
         Debug.Log("BOSS PERCENT: " + finalPercent);
          
