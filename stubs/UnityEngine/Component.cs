@@ -5,9 +5,31 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    public class UnityException : Exception
+    {
+        public UnityException(string message) : base(message) { }
+    }
+
     public class Component : Object
     {
         [NonSerialized] internal GameObject m_GameObject;
+
+        // Scripts being constructed on this thread: Unity refuses the layer lookups in a script's constructor and field
+        // initializers (LayerMask.NameToLayer throws there).
+        [ThreadStatic] internal static int s_ConstructingScripts;
+
+        internal static Component Create(Type type)
+        {
+            bool script = typeof(MonoBehaviour).IsAssignableFrom(type);
+            if (script) s_ConstructingScripts++;
+            try { return (Component)Activator.CreateInstance(type, true); }
+            catch (System.Reflection.TargetInvocationException e) when (e.InnerException != null)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                throw;
+            }
+            finally { if (script) s_ConstructingScripts--; }
+        }
 
         public GameObject gameObject => m_GameObject;
         public Transform transform => m_GameObject?.m_Transform;

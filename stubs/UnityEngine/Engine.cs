@@ -222,7 +222,7 @@ namespace UnityEngine
                 foreach (var c in src.m_Components)
                 {
                     if (c is Transform || c.m_Destroyed) continue;
-                    var copy = (Component)Activator.CreateInstance(c.GetType(), true);
+                    var copy = Component.Create(c.GetType());
                     copy.m_GameObject = dst;
                     dst.m_Components.Add(copy);
                     Components.Add(copy);

@@ -93,7 +93,7 @@ namespace UnityEngine
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (t != null && !t.IsAbstract && GetComponent(t) == null) AddComponent(t);
-            var c = (Component)Activator.CreateInstance(componentType, true);
+            var c = Component.Create(componentType);
             FieldCopy.FillDefaults(c);
             c.m_GameObject = this;
             m_Components.Add(c);

@@ -79,6 +79,8 @@ namespace UnityEngine
 
         public static int NameToLayer(string layerName)
         {
+            if (Component.s_ConstructingScripts > 0)
+                throw new UnityException("NameToLayer is not allowed to be called from a MonoBehaviour constructor (or instance field initializer), call it in Awake or Start instead.");
             if (string.IsNullOrEmpty(layerName)) return -1;
             int i = Names.IndexOf(layerName);
             if (i >= 0) return i;

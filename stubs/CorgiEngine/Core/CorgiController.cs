@@ -43,8 +43,9 @@ namespace MoreMountains.CorgiEngine
     public class CorgiController : MonoBehaviour
     {
         public CorgiControllerParameters DefaultParameters = new CorgiControllerParameters();
-        public LayerMask PlatformMask = LayerMask.GetMask("Platforms", "OneWayPlatforms", "MovingPlatforms", "MovingOneWayPlatforms", "Ground");
-        public LayerMask OneWayPlatformMask = LayerMask.GetMask("OneWayPlatforms", "MovingOneWayPlatforms");
+        // Platforms, OneWayPlatforms, MovingPlatforms, MovingOneWayPlatforms and Ground; the one-way ones (the project's layers).
+        public LayerMask PlatformMask = (1 << 8) | (1 << 9) | (1 << 10) | (1 << 11) | (1 << 23);
+        public LayerMask OneWayPlatformMask = (1 << 9) | (1 << 11);
         public int NumberOfHorizontalRays = 8;
         public int NumberOfVerticalRays = 8;
         public float RayOffset = 0.05f;

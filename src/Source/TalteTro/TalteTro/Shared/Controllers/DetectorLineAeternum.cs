@@ -4,7 +4,7 @@ using UnityEngine;
 
 // The enemies' line detector. A line of DetectionDistance, RayWidth thick, starts at the object's position plus
 // DetectionOriginOffset and goes the way the character faces (or the object's own right, flipped with its x scale,
-// when it has no character); it looks for the King on the target layer. It drives the enemy's IController:
+// when it has no character); it looks for the King on the target layer (Player unless set). It drives the enemy's IController:
 // OnControllerEnter when the King comes into the line, Action each frame he stays in it, OnControllerExit when he
 // leaves it, NoAction each frame he isn't there. An enemy with a brain pauses it by switching its brain off (while it
 // attacks): it is told nothing until its brain runs again. Put in an AIBrain transition, it decides whether the King
@@ -14,7 +14,7 @@ public class DetectorLineAeternum : AIDecision
     public float DetectionDistance = 10f;
     public Vector3 DetectionOriginOffset;
     public float RayWidth = 1f;
-    public LayerMask TargetLayer = LayerMask.GetMask("Player");
+    public LayerMask TargetLayer;
 
     protected IController _controller;
     protected Character _character;
@@ -23,6 +23,10 @@ public class DetectorLineAeternum : AIDecision
     protected override void Initialization()
     {
         base.Initialization();
+        if (TargetLayer == 0)
+        {
+            TargetLayer = LayerMask.GetMask("Player");
+        }
         _character = GetComponentInParent<Character>();
         _controller = FindController();
     }
