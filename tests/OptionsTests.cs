@@ -4,11 +4,16 @@ using Tests.Scenes;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 using Xunit;
+using Xunit.Abstractions;
 
 namespace Tests
 {
     public class OptionsTests : GameTest
     {
+        readonly ITestOutputHelper _out;
+        public OptionsTests(ITestOutputHelper o) { _out = o; }
+        void NoErrors() => AssertNoErrors(_out);
+
         static void AssertGraphicsApplied(OptionsScene s)
         {
             Assert.Equal((1600, 900, FullScreenMode.Windowed), (Screen.width, Screen.height, Screen.fullScreenMode));
@@ -40,6 +45,7 @@ namespace Tests
             Assert.False(s.MotionBlurVolume.activeSelf);
             Assert.Equal((1, 1, false, true, true, false), (s.Resolutions.value, s.Fps.value, s.FullScreen.isOn, s.VSync.isOn, s.Antialiasing.isOn, s.MotionBlur.isOn));
             Assert.Equal((8f, 5f), (s.Brightness.value, s.RenderScale.value));
+            NoErrors();
         }
 
         [Fact]
@@ -59,6 +65,7 @@ namespace Tests
             s.Mixer.GetFloat("sfxVolume", out float sfx);
             Assert.Equal((-18f, -8.4f), (Mathf.Round(music * 100f) / 100f, Mathf.Round(sfx * 100f) / 100f));
             Assert.Equal((8f, 5f, 10f), (s.Master.value, s.Music.value, s.Sfx.value));
+            NoErrors();
         }
 
         [Fact]
@@ -82,6 +89,7 @@ namespace Tests
             Assert.Equal((1, false, false), (s.Language.value, s.Subtitles.isOn, s.Crosshair.isOn));
             Assert.Same(s.MapperLanguages[1], s.Mapper.language);
             Assert.Equal("Spanish", ESAsync.LoadGlobal("GameLanguage", ""));
+            NoErrors();
         }
     }
 }

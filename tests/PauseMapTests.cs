@@ -8,12 +8,17 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using Xunit.Abstractions;
 using Conditions = MoreMountains.CorgiEngine.CharacterStates.CharacterConditions;
 
 namespace Tests
 {
     public class PauseMapTests : GameTest
     {
+        readonly ITestOutputHelper _out;
+        public PauseMapTests(ITestOutputHelper o) { _out = o; }
+        void NoErrors() => AssertNoErrors(_out);
+
         int _paused, _resumed;
         void OnPause() => _paused++;
         void OnResume() => _resumed++;
@@ -49,6 +54,7 @@ namespace Tests
                 GameManager.OnPause -= OnPause;
                 GameManager.OnResume -= OnResume;
             }
+            NoErrors();
         }
 
         [Fact]
@@ -65,6 +71,7 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenuV2"));
             Assert.True(SaveScene.Saved());
             Assert.Equal("WOTFTown", new ES3File(SaveFolder + "/savefile1.save", true).Load("ActualSceneName", ""));
+            NoErrors();
         }
 
         [Fact]
@@ -114,6 +121,7 @@ namespace Tests
             Assert.True(rig.Blue[0].activeSelf);
             Assert.Equal(placed, rig.Blue[0].transform.localPosition);
             Assert.Equal("1/1", rig.Map.yellowText.text);
+            NoErrors();
         }
 
         [Fact]
@@ -138,6 +146,7 @@ namespace Tests
             rig = SaveScene.Map("WOTFTown");
             EngineLoop.Step();
             Assert.Equal((0f, 0f, 1f), (rig.Fog.MaskTexture.GetPixel(80, 50).a, rig.Fog.MaskTexture.GetPixel(65, 50).a, rig.Fog.MaskTexture.GetPixel(5, 5).a));
+            NoErrors();
         }
     }
 }

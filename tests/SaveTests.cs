@@ -10,11 +10,16 @@ using Tests.Scenes;
 using UnityEngine;
 using UnityEngine.Events;
 using Xunit;
+using Xunit.Abstractions;
 
 namespace Tests
 {
     public class SaveTests : GameTest
     {
+        readonly ITestOutputHelper _out;
+        public SaveTests(ITestOutputHelper o) { _out = o; }
+        void NoErrors() => AssertNoErrors(_out);
+
         string FilePath(string name) => Path.Combine(SaveFolder, name);
 
         [Fact]
@@ -45,6 +50,7 @@ namespace Tests
             game.StartCoroutine(ESAsync.DeleteSlot(1));
             Assert.False(ESAsync.SlotExists(1));
             Assert.False(new ES3File(FilePath("savefile1.save"), true).KeyExists("ActualSceneName"));
+            NoErrors();
         }
 
         [Fact]
@@ -64,6 +70,7 @@ namespace Tests
             game = SaveScene.Game("MainMenuV2", king: false);
             Assert.True(game.corruptSave);
             Assert.Equal("EntranceForge", ESAsync.LoadFromSlot(2, "ActualSceneName", ""));
+            NoErrors();
         }
 
         // An EasySaveFeedback's list of variables, as the inspector fills it.
@@ -111,6 +118,7 @@ namespace Tests
             var oldQuestGiver = QuestChecked(1);
             Assert.Equal((false, 1), (gate.activeSelf, closedEvents));
             Assert.Equal((true, false), (questGiver.activeSelf, oldQuestGiver.activeSelf));
+            NoErrors();
         }
 
         static GameObject QuestChecked(int stage)
@@ -141,6 +149,7 @@ namespace Tests
             EnemyRespawnManager.EnemiesCanRespawnFromThrone("WOTFTown");
             Assert.True(enemy.activeSelf);
             Assert.Equal((false, true), (ESAsync.Load("EnemyRespawn.WOTFTown-7", true), ESAsync.Load("EnemyRespawn.EntranceForge", false)));
+            NoErrors();
         }
 
         static GameObject Enemy()

@@ -1,5 +1,5 @@
 // Builds what the game's scenes hold for the save system, the options, the pause menu and the maps: the GameManager
-// prefab, a bare King (only what these jobs read of KingVariables) and the level map with its fog of war.
+// prefab, the King and the level map with its fog of war.
 using System;
 using System.IO;
 using System.Reflection;
@@ -55,7 +55,8 @@ namespace Tests.Scenes
             SceneManager.LoadScene(scene);
             EngineLoop.Step();
             var camera = new GameObject("Main Camera") { tag = "MainCamera" };
-            camera.AddComponent<Camera>().cullingMask = ~LayerMask.GetMask("UI");
+            KingScene.CameraRig(camera);
+            camera.GetComponent<Camera>().cullingMask = ~LayerMask.GetMask("UI");
             camera.AddComponent<UniversalAdditionalCameraData>().renderPostProcessing = true;
             var gui = Child(null, "GUI").AddComponent<GUIManager>();
             gui.MainCanvas = Add<Canvas>(gui.gameObject, "MainCanvas");
@@ -99,25 +100,13 @@ namespace Tests.Scenes
             return game;
         }
 
-        // The King as far as these jobs read him: KingTransform fills KingVariables with his animator and health, and the
-        // movement and jump abilities whose feedbacks the audio manager keeps; the pause ability reads the pause and map
-        // buttons.
+        // The King as his prefab holds him, standing on a floor.
         static void King(Vector3 position)
         {
-            var king = new GameObject("King");
-            king.SetActive(false);
-            king.transform.position = position;
-            king.AddComponent<Animator>();
-            king.AddComponent<Health>();
-            king.AddComponent<Character>().CharacterType = Character.CharacterTypes.Player;
-            king.AddComponent<CharacterPause>();
-            var movement = king.AddComponent<CharacterHorizontalMovement>();
-            movement.runFootStepFeedbackLeft = Add<MMFeedbacks>(king, "StepLeft");
-            movement.runFootStepFeedbackRight = Add<MMFeedbacks>(king, "StepRight");
-            movement.stopRunFeedback = Add<MMFeedbacks>(king, "StopRun");
-            king.AddComponent<CharacterJump>().JustGroundedFeedbacks = Add<MMFeedbacks>(king, "Land");
-            king.AddComponent<KingTransform>();
-            king.SetActive(true);
+            var floor = new GameObject("Floor") { layer = LayerMask.NameToLayer("Platforms") };
+            floor.transform.position = position - new Vector3(0f, 1.5f, 0f);
+            floor.AddComponent<BoxCollider2D>().size = new Vector2(200f, 1f);
+            KingScene.KingAt(position);
         }
 
         public sealed class MapRig
