@@ -27,6 +27,7 @@ namespace Tests
             Assert.Equal(1f, TimeTrialScene.Get<CanvasGroup>(trial, "leaderBoardCanvasGroup").alpha);
             Assert.Equal(new[] { "1 Alice 00:10.00", "2 Player 00:11.94 *", "3 Bob 00:25.00" }, OnlineScene.Rows(board, "itemsContainer"));
             Assert.Equal(new[] { "2 Player 00:11.94 *" }, OnlineScene.Rows(board, "playerItemContainer"));
+            Assert.Empty(EngineLoop.Errors);
         }
     
         // The wheel shows the board of a discovered trial only to a signed-in player who is not age-restricted; the
@@ -52,6 +53,7 @@ namespace Tests
                 Assert.Equal(shown ? new[] { "1 Alice 00:10.00" } : new string[0], OnlineScene.Rows(board, "itemsContainer"));
                 Assert.Equal(!restricted, TimeTrialScene.Get<GameObject>(trial, "leaderBoardCollider").activeSelf);
             }
+            Assert.Empty(EngineLoop.Errors);
         }
     }
 }

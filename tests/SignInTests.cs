@@ -18,6 +18,7 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => PlayFabManager.Initialized, 2f));
             Assert.Equal("STEAM_76561197960265729", PlayFabManager.Instance.GetLoggedPlayerId());
             Assert.Equal("Player", PlayFabManager.Instance.GetLoggedPlayerNickName());
+            Assert.Empty(EngineLoop.Errors);
         }
 
         [Fact]
@@ -29,6 +30,7 @@ namespace Tests
             Assert.NotNull(EpicGamesManager.UserId);
             Assert.Equal("EPIC_" + EpicGamesManager.UserId, PlayFabManager.Instance.GetLoggedPlayerId());
             Assert.Equal("Player", PlayFabManager.Instance.GetLoggedPlayerNickName());
+            Assert.Empty(EngineLoop.Errors);
         }
     }
 }
