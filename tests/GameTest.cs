@@ -30,6 +30,22 @@ namespace Tests
             Assert.Empty(EngineLoop.Errors);
         }
 
+        // Walks the King (right, or left with `direction` -1) until `done`, 3 s at most; then he stops.
+        public static bool WalkUntil(Func<bool> done, float direction = 1f)
+        {
+            Rewired.RewiredInput.SetAxis("Horizontal", direction);
+            bool reached = EngineLoop.RunUntil(done, 3f);
+            Rewired.RewiredInput.SetAxis("Horizontal", 0f);
+            return reached;
+        }
+
+        // The level's throne a few steps to the King's right; he walks until he rests at it.
+        public static bool RestAtThrone(string throneName)
+        {
+            Scenes.KingScene.ThroneAt(throneName, KingVariables._theKing.transform.position + new Vector3(3f, 0f));
+            return WalkUntil(() => MoreMountains.CorgiEngine.GameManager.Instance.inThrone);
+        }
+
         public void Dispose()
         {
             EngineLoop.Reset();

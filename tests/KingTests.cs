@@ -498,30 +498,20 @@ namespace Tests
         // Walks the King until he is at a throne (or, with `at` false, until he has left it).
         static bool WalkToThrone(KingScene s, bool at = true)
         {
-            RewiredInput.SetAxis("Horizontal", at ? 1f : -1f);
-            var arrived = EngineLoop.RunUntil(() => s.Game.inThrone == at, 3f);
-            RewiredInput.SetAxis("Horizontal", 0f);
+            var arrived = WalkUntil(() => s.Game.inThrone == at, at ? 1f : -1f);
             EngineLoop.Run(0.3f);
             return arrived;
         }
 
-        // 4. Resting at a throne makes it his last throne and saves the game there (the killed enemies may come back); he is
-        // at the throne until he walks off, and after a death he comes back at it.
+        // 4. Resting at a throne makes it his last throne and saves the game there; he is at the throne until he walks off,
+        // and after a death he comes back at it.
         [Fact]
         public void ThroneSavesTheGameAndTheKingComesBackThereAfterDeath()
         {
             var s = KingScene.Build(new Dictionary<string, object> { ["nHearts"] = 4 }, throne: true);
-            var enemy = new GameObject("Skeleton");
-            enemy.AddComponent<Health>().DestroyOnDeath = false;
-            enemy.AddComponent<EnemyRespawn>().fileKey = "EnemyRespawn.UnderseaFortressA1-7";
-            EngineLoop.Step(2);
-            enemy.GetComponent<Health>().Kill();
-            Assert.True(ESAsync.Load("EnemyRespawn.UnderseaFortressA1-7", false));
-
             Assert.True(WalkToThrone(s));
             Assert.Same(s.Throne, s.Game.LastThroneCheckPoint);
             Assert.True(s.Game.thrones[0].available);
-            Assert.False(ESAsync.Load("EnemyRespawn.UnderseaFortressA1-7", true));
             Assert.True(Tests.Scenes.SaveScene.Saved());
             var file = new ES3File(SaveFolder + "/savefile0.save", true);
             Assert.Equal((KingScene.Level, KingScene.Level, 2, true), (file.Load("LastThroneScene", ""), file.Load("ActualSceneName", ""),

@@ -124,6 +124,37 @@ namespace Tests
             NoErrors();
         }
 
+        // Once the King has the dash, the map of a throne he rests at takes him to another throne he has found: he rests in
+        // the town, then at the forge's throne chooses the town's.
+        [Fact]
+        public void AtAThroneTheMapChoosesAnotherFoundThroneToTravelTo()
+        {
+            var save = new ES3File(SaveFolder + "/savefile0.save", false);
+            save.Save("GotDash", true);
+            save.Sync();
+            var game = SaveScene.Game("WOTFTown");
+            game.thrones = new[] { new KingThrone { sceneName = "WOTFTown" }, new KingThrone { sceneName = "EntranceForge" } };
+            Assert.True(RestAtThrone("Throne of the Town"));
+            SaveScene.Level("EntranceForge");
+            Assert.True(RestAtThrone("Throne of the Forge"));
+            var rig = SaveScene.Map("EntranceForge", fastTravel: true);
+            EngineLoop.Step();
+
+            RewiredInput.Press("MapMenu");
+            EngineLoop.Step(2);
+            RewiredInput.Press("FastTravel");
+            EngineLoop.Step(2);
+            Assert.Equal((TestMapScript.ViewMode.SelectTeleport, "EntranceForge"), (rig.Map._currentMode, game.ThroneFrom.sceneName));
+            EngineLoop.Run(0.6f);
+            RewiredInput.Press("Submit");
+            EngineLoop.Step(2);
+            RewiredInput.Press("Submit");
+            EngineLoop.Step(2);
+            Assert.Equal("WOTFTown", game.ThroneTo.sceneName);
+            Assert.False(Singleton<GUIManager>.Instance.MapOpen);
+            NoErrors();
+        }
+
         [Fact]
         public void FogIsRevealedAroundTheKingAndKeptWhenLeavingTheLevel()
         {

@@ -146,7 +146,7 @@ namespace Tests
             EngineLoop.Step(2);
             Assert.False(enemy.activeSelf);
 
-            EnemyRespawnManager.EnemiesCanRespawnFromThrone("WOTFTown");
+            Assert.True(RestAtThrone("Throne of the Town"));
             Assert.True(enemy.activeSelf);
             Assert.Equal((false, true), (ESAsync.Load("EnemyRespawn.WOTFTown-7", true), ESAsync.Load("EnemyRespawn.EntranceForge", false)));
             NoErrors();

@@ -119,8 +119,9 @@ namespace Tests.Scenes
         }
 
         // The level map of a scene laid out on 100 x 100 units (SceneScale1 at 0,0 and SceneScale2 at 100,100), drawn as a
-        // 1 x 1 sprite with its fog mask; two blue markers to place, and the world map with the zone WF.
-        public static MapRig Map(string scene)
+        // 1 x 1 sprite with its fog mask; two blue markers to place, and the world map with the zone WF. With `fastTravel`,
+        // the thrones' fast travel: an icon for each throne of the GameManager, one beside the other.
+        public static MapRig Map(string scene, bool fastTravel = false)
         {
             var sceneScale1 = Child(null, "SceneScale1").transform;
             var sceneScale2 = Child(null, "SceneScale2").transform;
@@ -184,6 +185,24 @@ namespace Tests.Scenes
             map.minZoom = 0.05f;
             map.maxZoom = 1f;
             rig.World.testMapScript = map;
+            if (fastTravel)
+            {
+                var thrones = new MapThrone[GameManager.Instance.thrones.Length];
+                for (int i = 0; i < thrones.Length; i++)
+                {
+                    thrones[i] = Add<MapThrone>(mapGo, "MapThrone" + i).Set("sceneName", GameManager.Instance.thrones[i].sceneName);
+                    thrones[i].transform.localPosition = new Vector3(0.3f * i - 0.3f, 0f);
+                    thrones[i].gameObject.AddComponent<SpriteRenderer>();
+                    Add<Animator>(thrones[i].gameObject, "Icon");
+                }
+                var pointer = EngineLoop.Prefab("ThronePointer");
+                mapGo.AddComponent<MapThroneScript>().Set("mapThrones", thrones)
+                    .Set("backgroundTeleportMode", Child(root, "TeleportBackground", typeof(Animator)))
+                    .Set("mapTeleportLegend", Child(root, "TeleportLegend")).Set("mapTeleportLegendInteract", Child(root, "TeleportLegendInteract"))
+                    .Set("toolTipTeleport", Add<TextMeshProUGUI>(root, "TeleportToolTip")).Set("center", map.center.gameObject)
+                    .Set("fastTravelButton", Child(root, "FastTravelButton")).Set("cancelButton", Child(root, "CancelButton"))
+                    .Set("thronePointerPrefab", pointer.AddComponent<RectTransform>());
+            }
 
             root.AddComponent<MapUpdater>().Set("pauseSplashObject", Child(root, "PauseSplash"));
             root.SetActive(true);
