@@ -17,7 +17,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public ArenaTests(ITestOutputHelper o) { _out = o; }
 
-        void NoErrors() => WorldScene.NoErrors(_out);
+        void NoErrors() => AssertNoErrors(_out);
 
         // An arena of two waves: the first of two enemies, the second of one after the first is cleared, with two coins of
         // loot; its doors close when the King walks in and open when he has picked the loot.

@@ -45,7 +45,7 @@ namespace Tests
             EngineLoop.Run(5f);
             Assert.False(alex.gameObject.activeSelf);
             Assert.Empty(Object.FindObjectsOfType<AlexanderMineController>());
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
     }
 }

@@ -51,7 +51,7 @@ namespace Tests
             EngineLoop.Run(7f);
             Assert.False(b.Health.IsAlive);
             Assert.Equal(6, b.Animator.GetInteger("status"));
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
 
         // In a Boss Rush run, the King's fall reports the share of the boss left by the phase it is in, and ends the run.
@@ -65,7 +65,7 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => State(b.Boss) == "Waves", 3f));
             b.S.Health.Kill();
             Assert.Equal(67, Record(BossId.Devourer));
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
     }
 }

@@ -38,7 +38,7 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => !body.GetComponent<Character>().IsFacingRight, 3f));
             Assert.True(HitUntil(weak, 10, () => !body.IsAlive, 10f));
             Assert.False(body.gameObject.activeSelf);
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
 
         // 7. The Mec Defensor shields itself while the King is in its sight: his hits land on the shield; a light arrow's hit
@@ -70,7 +70,7 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => animator.GetInteger("status") == 0, 3f));
             Assert.False(health.Invulnerable || shield.GetComponent<Animator>().GetBool("Shield"));
             Assert.True(HitUntil(mec, 10, () => !health.IsAlive, 3f));
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
 
         // 7. With the King in sight, the Cosmos Mini Chaos casts its element's shot at him and changes element between casts
@@ -100,7 +100,7 @@ namespace Tests
             Assert.True(!light.Activate && k.Health.IsAlive);
             k.King.transform.position += Vector3.right * 2.8f;
             Assert.True(EngineLoop.RunUntil(() => !k.Health.IsAlive, 0.5f));
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
 
         // 7. The flying queens lay eggs that hatch an enemy where they land: the new queen when the King comes under it, the
@@ -115,7 +115,7 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => GameObject.Find("QueenSpit(Clone)")?.GetComponent<MissileController>().Target == k.King.transform, 5f));
             Assert.True(HitUntil(queen, 10, () => !queen.GetComponent<Health>().IsAlive, 3f));
             Assert.True(HitUntil(skeleton.transform, 10, () => !skeleton.GetComponent<Health>().IsAlive, 3f));
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
 
         // 7. The undersea miniboss patrols until it sees the King, then stops and attacks in turn with its laser, its rays and
@@ -140,7 +140,7 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => animator.GetInteger("status") == 0 && boss.GetComponent<CharacterHorizontalMovement>().MovementSpeed == 2f, 10f));
             Assert.True(HitUntil(boss, 10, () => !boss.GetComponent<Health>().IsAlive, 3f));
             Assert.False(boss.gameObject.activeSelf || boss.transform.Find("Laser/LaserSprite").GetComponent<SpriteRenderer>().enabled);
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
     }
 }

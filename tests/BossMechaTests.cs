@@ -55,7 +55,7 @@ namespace Tests
             EngineLoop.Step(2);
             Assert.Same(b.FloorCheckPoint, LevelManager.Instance.CurrentCheckPoint);
             Assert.Equal(b.Glass[5].kingTpPosition.position, b.FloorCheckPoint.transform.position);
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
 
         // In a Boss Rush run, the King's fall reports the share of the core's health left, and ends the run.
@@ -69,7 +69,7 @@ namespace Tests
             Assert.True(HitUntil(b.Core, 110, () => b.Core.CurrentHealth < 300, 10f));
             b.S.Health.Kill();
             Assert.Equal(64, Record(BossId.Mechas));
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
     }
 }

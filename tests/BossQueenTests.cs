@@ -47,7 +47,7 @@ namespace Tests
             Assert.True(BossArena.BossDefeated(13) && ESAsync.Load("LightGeneralBossDefeated", false));
             EngineLoop.Run(8f);
             Assert.False(qg.transform.parent.Find("BossBoundaries").gameObject.activeSelf);
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
 
         // 5. Mythic, in her boss rush level (no dialogue there): her copies come as fake generals that cast (and throw their guided shots) and explode, or
@@ -76,7 +76,7 @@ namespace Tests
             Assert.True(HitUntil(qg, 100, () => !health.IsAlive, 2f));
             Assert.True(EngineLoop.RunUntil(() => BossRushESAsync.Single.GetCompleted(BossId.Queen, BossDifficulty.Mythic), 40f));
             Assert.False(BossArena.BossDefeated(13) || ESAsync.KeyExists("QueenGeneralDialogueDone"));
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
 
         // 5. In a boss rush the King's fall reports to the run the share of the Queen General's health left.
@@ -90,7 +90,7 @@ namespace Tests
             BossArena.Hit(qg.GetComponent<Health>(), 25);
             k.Health.Kill();
             Assert.Equal(75, BossRushESAsync.Single.GetRecord(BossId.Queen, BossDifficulty.Normal));
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
 
         // 5. The Queen's first meeting runs her two intro blocks and powers the King up; her first phase slashes (with saws),
@@ -129,7 +129,7 @@ namespace Tests
             Assert.True(HitUntil(q.Health, 100, () => !q.Health.IsAlive, 2f));
             Assert.True(EngineLoop.RunUntil(() => Watch(q.AfterCombat), 20f));
             Assert.True(saw && ESAsync.Load("QueenBossDeath", false) && ESAsync.Load("Throne.Throne18.PalaceThrone", false));
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
 
         // 5. In a boss rush the King's fall reports to the run the share of the Queen's health left.
@@ -143,7 +143,7 @@ namespace Tests
             BossArena.Hit(q.Health, 25);
             k.Health.Kill();
             Assert.Equal(75, BossRushESAsync.Single.GetRecord(BossId.Queen, BossDifficulty.Normal));
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
     }
 }

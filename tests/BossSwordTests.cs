@@ -39,7 +39,7 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => Watch(!b.Health.IsAlive), 20f));
             Assert.Equal(new[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 10 }, seen.OrderBy(x => x));
             Assert.True(BossArena.BossDefeated(3) && ESAsync.KeyExists("TowerLightBossDead") && !GameManager.Instance.KilledByBoss);
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
 
         // 4. Mythic, in a boss rush: traps fall where the King stands, the boss rush's cuts sweep the rows under their ceiling,
@@ -74,7 +74,7 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => Watch(!b.Health.IsAlive), 20f));
             Assert.True(trap && cut && wave && !BossArena.BossDefeated(3));
             Assert.True(EngineLoop.RunUntil(() => BossRushESAsync.Single.GetCompleted(BossId.Sword, BossDifficulty.Mythic), 10f));
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
 
         // 4. In a boss rush the King's fall reports to the run the share of the gems still whole.
@@ -87,7 +87,7 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => LevelManager.Instance.ReloadLevelOnPlayerDeath, 10f));
             k.Health.Kill();
             Assert.Equal(40, BossRushESAsync.Single.GetRecord(BossId.Sword, BossDifficulty.Normal));
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
     }
 }

@@ -65,7 +65,7 @@ namespace Tests
             Assert.Equal(2f, b.DecalFeedbacks.transform.position.x); // three of the four decals shown, the last at Decal2
             Assert.False(LevelManager.Instance.ReloadLevelOnPlayerDeath);
             Assert.True(LevelManager.Instance.DarkPortalAllowed);
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
 
         // In a Boss Rush run, the King's fall reports the share of the boss left (the phases to go and the core's health) and
@@ -82,7 +82,7 @@ namespace Tests
             Hit(b.BossHealth, 20);
             b.S.Health.Kill();
             Assert.Equal(95, Record(BossId.AI));
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
 
         // 5. In its second room the boss frees the King itself; lasers sweep the room while the minions fight and go when they
@@ -109,7 +109,7 @@ namespace Tests
             Assert.True(b.DefeatPhases(0));
             Assert.Equal(1 << 16, ESAsync.Load("Bosses.Defeated", 0));
             EngineLoop.Run(2f);
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
     }
 }

@@ -40,7 +40,7 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => b.Boss == null, 40f));
             Assert.Equal(1, ESAsync.Load("Bosses.Defeated", 0));
             Assert.False(LevelManager.Instance.ReloadLevelOnPlayerDeath);
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
 
         // In a Boss Rush room (hard mode), the boss's death freezes the King and reports to the run, which ends completed.
@@ -57,7 +57,7 @@ namespace Tests
             EngineLoop.Run(5f);
             Assert.True(BossRushESAsync.Single.GetCompleted(BossId.Devourer, BossDifficulty.Normal));
             Assert.Equal(0, ESAsync.LoadFromSlot(0, "Bosses.Defeated", 0));
-            NoErrors(_out);
+            AssertNoErrors(_out);
         }
     }
 }

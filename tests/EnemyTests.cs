@@ -15,11 +15,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public EnemyTests(ITestOutputHelper o) { _out = o; }
 
-        void NoErrors()
-        {
-            foreach (var e in EngineLoop.Errors.Select(x => string.Join("\n", x.Split('\n').Take(5))).Distinct()) _out.WriteLine(e);
-            Assert.Empty(EngineLoop.Errors);
-        }
+        void NoErrors() => AssertNoErrors(_out);
 
         // The flying piranha of the glitch levels, as its prefab holds it: a bat patrol in its brain, the line detector on
         // its body, its controller, touch damage and a blood drop.

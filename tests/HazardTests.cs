@@ -16,7 +16,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public HazardTests(ITestOutputHelper o) { _out = o; }
 
-        void NoErrors() => WorldScene.NoErrors(_out);
+        void NoErrors() => AssertNoErrors(_out);
 
         static void Walk(float axis, float seconds)
         {

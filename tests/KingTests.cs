@@ -15,11 +15,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public KingTests(ITestOutputHelper o) { _out = o; }
 
-        void NoErrors()
-        {
-            foreach (var e in EngineLoop.Errors.Select(x => string.Join("\n", x.Split('\n').Take(5))).Distinct()) _out.WriteLine(e);
-            Assert.Empty(EngineLoop.Errors);
-        }
+        void NoErrors() => AssertNoErrors(_out);
 
         // 1. KingTransform fills KingVariables; the Corgi abilities move him from input: walk, jump, dash, wall cling and jump.
         [Fact]

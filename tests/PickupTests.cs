@@ -17,7 +17,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public PickupTests(ITestOutputHelper o) { _out = o; }
 
-        void NoErrors() => WorldScene.NoErrors(_out);
+        void NoErrors() => AssertNoErrors(_out);
 
         // The King walks through the level's items: his lost soul, a coin, a potion, a dark portal charge, a heart, a weapon
         // and the wall jump; each is counted and saved.

@@ -17,7 +17,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public PuzzleTests(ITestOutputHelper o) { _out = o; }
 
-        void NoErrors() => WorldScene.NoErrors(_out);
+        void NoErrors() => AssertNoErrors(_out);
 
         // Something the King throws or swings, flying at a speed through the level.
         static GameObject Shot(string name, Vector3 from, Vector2 velocity, string tag = "Untagged", string layer = "Default")

@@ -18,7 +18,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public TravelTests(ITestOutputHelper o) { _out = o; }
 
-        void NoErrors() => WorldScene.NoErrors(_out);
+        void NoErrors() => AssertNoErrors(_out);
 
         static string Scene => SceneManager.GetActiveScene().name;
 

@@ -97,12 +97,6 @@ namespace Tests.Scenes
         public static string State(object controller) =>
             controller.GetType().GetField("_currentState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller).ToString();
 
-        public static void NoErrors(Xunit.Abstractions.ITestOutputHelper output)
-        {
-            foreach (var e in EngineLoop.Errors.Select(x => string.Join("\n", x.Split('\n').Take(6))).Distinct()) output.WriteLine(e);
-            Xunit.Assert.Empty(EngineLoop.Errors);
-        }
-
         // Hits the target every few frames until the condition holds (a sword swung until the boss gives way).
         public static bool HitUntil(Component target, int damage, Func<bool> done, float maxSeconds)
         {
