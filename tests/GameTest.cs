@@ -30,11 +30,11 @@ namespace Tests
             Assert.Empty(EngineLoop.Errors);
         }
 
-        // Walks the King (right, or left with `direction` -1) until `done`, 3 s at most; then he stops.
-        public static bool WalkUntil(Func<bool> done, float direction = 1f)
+        // Walks the King (right, or left with `direction` -1) until `done`, `seconds` at most; then he stops.
+        public static bool WalkUntil(Func<bool> done, float direction = 1f, float seconds = 3f)
         {
             Rewired.RewiredInput.SetAxis("Horizontal", direction);
-            bool reached = EngineLoop.RunUntil(done, 3f);
+            bool reached = EngineLoop.RunUntil(done, seconds);
             Rewired.RewiredInput.SetAxis("Horizontal", 0f);
             return reached;
         }

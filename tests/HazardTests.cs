@@ -87,9 +87,7 @@ namespace Tests
             tower.SendMessage("DisableDamage");
             Assert.Equal(90, s.Health.CurrentHealth);
 
-            RewiredInput.SetAxis("Horizontal", 1f);
-            Assert.True(EngineLoop.RunUntil(() => s.King.transform.position.x > 5.7f, 2f));
-            RewiredInput.SetAxis("Horizontal", 0f);
+            Assert.True(WalkUntil(() => s.King.transform.position.x > 5.7f, seconds: 2f));
             Assert.True(EngineLoop.RunUntil(() => !s.Health.IsAlive, 2f));
             Assert.Equal(6f, s.King.transform.position.x, 0);
             NoErrors();
@@ -102,18 +100,14 @@ namespace Tests
         {
             var s = WorldScene.Build();
             Place<FreezeCameraOnCollisionScript>("Blades", new Vector3(3f, 1f, 0f), ("timeToDie", 0.5f));
-            RewiredInput.SetAxis("Horizontal", 1f);
-            Assert.True(EngineLoop.RunUntil(() => s.King.transform.position.x > 2.6f, 2f));
-            RewiredInput.SetAxis("Horizontal", 0f);
+            Assert.True(WalkUntil(() => s.King.transform.position.x > 2.6f, seconds: 2f));
             Assert.True(EngineLoop.RunUntil(() => s.Health.CurrentHealth == 90, 1f));
             Assert.Equal(CharacterStates.CharacterConditions.Dead, s.Character.ConditionState.CurrentState);
             Assert.True(EngineLoop.RunUntil(() => s.King.transform.position.x == 0f, 2f));
             Assert.True(s.Health.IsAlive);
 
             s.Health.SetHealth(30);
-            RewiredInput.SetAxis("Horizontal", 1f);
-            Assert.True(EngineLoop.RunUntil(() => s.King.transform.position.x > 2.6f, 2f));
-            RewiredInput.SetAxis("Horizontal", 0f);
+            Assert.True(WalkUntil(() => s.King.transform.position.x > 2.6f, seconds: 2f));
             Assert.True(EngineLoop.RunUntil(() => !s.Health.IsAlive, 1f));
             Assert.True(s.Character.TotalDie);
             Assert.True(EngineLoop.RunUntil(() => s.Health.IsAlive, 4f));
@@ -170,9 +164,7 @@ namespace Tests
 
             mechanic.StartEyeMechanic();
             EngineLoop.Run(1f);
-            RewiredInput.SetAxis("Horizontal", 1f);
-            Assert.True(EngineLoop.RunUntil(() => s.King.transform.position.x > 3.8f, 2f));
-            RewiredInput.SetAxis("Horizontal", 0f);
+            Assert.True(WalkUntil(() => s.King.transform.position.x > 3.8f, seconds: 2f));
             EngineLoop.Run(4f);
             Assert.True(s.Health.IsAlive);
             Walk(1f, 0.5f);

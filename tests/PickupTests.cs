@@ -56,9 +56,7 @@ namespace Tests
             Add<GotWallJump>(wallJump, ("_sprite", Child(wallJump, "Sprite")), ("_flowchart", flowchart), ("DisableObjectOnPick", false));
             wallJump.SetActive(true);
 
-            RewiredInput.SetAxis("Horizontal", 1f);
-            Assert.True(EngineLoop.RunUntil(() => !sprite.activeSelf, 5f));
-            RewiredInput.SetAxis("Horizontal", 0f);
+            Assert.True(WalkUntil(() => !sprite.activeSelf, seconds: 5f));
             Assert.True(s.Soul.HasSoul);
             Assert.False(ESAsync.KeyExists("CharacterSoul.DarkMatter"));
             Assert.Equal(500, ESAsync.Load("DarkMatter.CurrentDarkMatter", 0));
@@ -76,9 +74,7 @@ namespace Tests
             Assert.True(EngineLoop.RunUntil(() => s.Character.ConditionState.CurrentState == CharacterStates.CharacterConditions.Normal, 6f));
 
             Assert.False(s.King.GetComponent<CharacterWalljump>().AbilityPermitted);
-            RewiredInput.SetAxis("Horizontal", 1f);
-            Assert.True(EngineLoop.RunUntil(() => ESAsync.Load("HaveWallJump", false), 2f));
-            RewiredInput.SetAxis("Horizontal", 0f);
+            Assert.True(WalkUntil(() => ESAsync.Load("HaveWallJump", false), seconds: 2f));
             Assert.True(s.King.GetComponent<CharacterWalljump>().AbilityPermitted && s.King.GetComponent<CharacterWallClinging>().AbilityPermitted);
             Assert.True(EngineLoop.RunUntil(() => s.Character.ConditionState.CurrentState == CharacterStates.CharacterConditions.Normal, 7f));
             NoErrors();

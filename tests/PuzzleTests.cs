@@ -207,20 +207,15 @@ namespace Tests
             Add<MoreMountains.InventoryEngine.ItemPicker>(pick).Item.ItemID = "ElevatorKey";
             pick.SetActive(true);
 
-            RewiredInput.SetAxis("Horizontal", 1f);
-            Assert.True(EngineLoop.RunUntil(() => s.King.transform.position.x > 2.8f, 2f));
-            RewiredInput.SetAxis("Horizontal", 0f);
+            Assert.True(WalkUntil(() => s.King.transform.position.x > 2.8f, seconds: 2f));
             EngineLoop.Step(2);
             RewiredInput.Press("Interact");
             EngineLoop.Step(2);
             Assert.Equal(1, denied);
             Assert.True(chat.activeSelf);
             key.SendMessage("UnFreeze");   // the chat's end
-            RewiredInput.SetAxis("Horizontal", -1f);
-            Assert.True(EngineLoop.RunUntil(() => pick == null, 2f));
-            RewiredInput.SetAxis("Horizontal", 1f);
-            Assert.True(EngineLoop.RunUntil(() => s.King.transform.position.x > 2.8f, 2f));
-            RewiredInput.SetAxis("Horizontal", 0f);
+            Assert.True(WalkUntil(() => pick == null, -1f, 2f));
+            Assert.True(WalkUntil(() => s.King.transform.position.x > 2.8f, seconds: 2f));
             EngineLoop.Step(2);
             RewiredInput.Press("Interact");
             EngineLoop.Step(2);
@@ -463,9 +458,7 @@ namespace Tests
             Add<MMFeedbackEvents>(opened.gameObject).PlayEvents.AddListener(moving.OpenConsole);
             puzzle.SetActive(true);
 
-            RewiredInput.SetAxis("Horizontal", 1f);
-            Assert.True(EngineLoop.RunUntil(() => s.King.transform.position.x > 1.8f, 2f));
-            RewiredInput.SetAxis("Horizontal", 0f);
+            Assert.True(WalkUntil(() => s.King.transform.position.x > 1.8f, seconds: 2f));
             EngineLoop.Step(2);
             RewiredInput.Press("Interact");
             EngineLoop.Step(2);

@@ -72,9 +72,7 @@ namespace Tests
                 ("_goToLevelEntryPointSC", s.Game.GetComponent<GoToLevelEntryPoint>()));
             teleport.SetActive(true);
 
-            RewiredInput.SetAxis("Horizontal", 1f);
-            Assert.True(EngineLoop.RunUntil(() => menu.activeSelf, 1f));
-            RewiredInput.SetAxis("Horizontal", 0f);
+            Assert.True(WalkUntil(() => menu.activeSelf, seconds: 1f));
             Assert.Equal(CharacterStates.CharacterConditions.ControlledMovement, s.Character.ConditionState.CurrentState);
             button.GoToB2();
             Assert.True(EngineLoop.RunUntil(() => Scene == "UnderseaFortressB2", 3f));
