@@ -32,15 +32,7 @@ namespace Tests.Scenes
             Block(flowchart, "Init", () => s.BlockRun = true);
             s.Spears = Enumerable.Range(1, 9).SelectMany(i => new[] { Part<Animator>(room, $"Spear{i}Top"), Part<Animator>(room, $"Spear{i}Bot") }).ToArray();
 
-            var boss = s.Boss = new GameObject("Garibaldi");
-            boss.SetActive(false);
-            boss.transform.position = new Vector3(10f, 1f, 0f);
-            Add<BoxCollider2D>(boss).size = new Vector2(2f, 4f);
-            boss.GetComponent<BoxCollider2D>().enabled = false;
-            s.Animator = Add<Animator>(boss);
-            Add<Character>(boss);
-            s.Health = Add<Health>(boss, ("DestroyOnDeath", false));
-            Add<DamageOnTouch>(boss).DamageCausedKnockbackForce = new Vector2(10f, 5f);
+            var boss = Garibaldi(s);
             var fields = new (string, object)[]
             {
                 ("normalHealth", 500), ("timeBeforeFirstAttack", 0.1f), ("timeBeforeAppearFirstTime", 0.1f), ("vanishTime", 0.1f),
@@ -79,15 +71,7 @@ namespace Tests.Scenes
             var doorCollider = Add<BoxCollider2D>(door);
             doorCollider.enabled = false;
 
-            var boss = s.Boss = new GameObject("Garibaldi");
-            boss.SetActive(false);
-            boss.transform.position = new Vector3(10f, 1f, 0f);
-            Add<BoxCollider2D>(boss).size = new Vector2(2f, 4f);
-            boss.GetComponent<BoxCollider2D>().enabled = false;
-            s.Animator = Add<Animator>(boss);
-            Add<Character>(boss);
-            s.Health = Add<Health>(boss, ("DestroyOnDeath", false));
-            Add<DamageOnTouch>(boss).DamageCausedKnockbackForce = new Vector2(10f, 5f);
+            var boss = Garibaldi(s);
             var fields = new List<(string, object)>
             {
                 ("normalHealth", 500), ("timeBetweenSpearAttacks", 0.3f), ("topSpearsAnimators", s.Spears.Take(9).ToArray()),
@@ -116,6 +100,22 @@ namespace Tests.Scenes
             Add<PitOfTheDamnedGaribaldiController>(boss, fields.ToArray());
             boss.SetActive(true);
             return s;
+        }
+
+        // Garibaldi's body in the crypt and the pit, inactive until his controller is added: his collider (off until he
+        // appears), animator, character, health and the damage he does on touch.
+        static GameObject Garibaldi(BossGaribaldiScene s)
+        {
+            var boss = s.Boss = new GameObject("Garibaldi");
+            boss.SetActive(false);
+            boss.transform.position = new Vector3(10f, 1f, 0f);
+            Add<BoxCollider2D>(boss).size = new Vector2(2f, 4f);
+            boss.GetComponent<BoxCollider2D>().enabled = false;
+            s.Animator = Add<Animator>(boss);
+            Add<Character>(boss);
+            s.Health = Add<Health>(boss, ("DestroyOnDeath", false));
+            Add<DamageOnTouch>(boss).DamageCausedKnockbackForce = new Vector2(10f, 5f);
+            return boss;
         }
 
         // The last fight: Garibaldi (an enemy controller with its references, his animator off until he enters) in a room
