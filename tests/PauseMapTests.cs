@@ -125,7 +125,7 @@ namespace Tests
         }
 
         // Once the King has the dash, the map of a throne he rests at takes him to another throne he has found: he rests in
-        // the town, then at the forge's throne chooses the town's.
+        // the town, then at the forge's throne chooses the town's and is taken to its scene at its entry.
         [Fact]
         public void AtAThroneTheMapChoosesAnotherFoundThroneToTravelTo()
         {
@@ -133,7 +133,7 @@ namespace Tests
             save.Save("GotDash", true);
             save.Sync();
             var game = SaveScene.Game("WOTFTown");
-            game.thrones = new[] { new KingThrone { sceneName = "WOTFTown" }, new KingThrone { sceneName = "EntranceForge" } };
+            game.thrones = new[] { new KingThrone { sceneName = "WOTFTown", entryPointIndex = 4 }, new KingThrone { sceneName = "EntranceForge", entryPointIndex = 2 } };
             Assert.True(RestAtThrone("Throne of the Town"));
             SaveScene.Level("EntranceForge");
             Assert.True(RestAtThrone("Throne of the Forge"));
@@ -152,6 +152,8 @@ namespace Tests
             EngineLoop.Step(2);
             Assert.Equal("WOTFTown", game.ThroneTo.sceneName);
             Assert.False(Singleton<GUIManager>.Instance.MapOpen);
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "WOTFTown", 3f));
+            Assert.Equal(4, game.GetPointsOfEntry("WOTFTown").PointOfEntryIndex);
             NoErrors();
         }
 

@@ -211,6 +211,9 @@ public class MapThroneScript : MonoBehaviour
                     _currentThrone.ThroneAnimator.SetTrigger(ThroneAnimatorPress);
                     GameManager.Instance.ThroneTo = GameManager.Instance.thrones[mapThrones.IndexOf(_currentThrone)];
                     GameManager.Instance.UnMap(PauseMethods.PauseMenu);
+                    GameManager.Instance.StorePointsOfEntry(GameManager.Instance.ThroneTo.sceneName, GameManager.Instance.ThroneTo.entryPointIndex,
+                        (Character.FacingDirections)(KingVariables._Character.IsFacingRight ? 1 : 0));
+                    LevelManager.Instance.GotoLevel(GameManager.Instance.ThroneTo.sceneName);
                 }
                 else if (_player.GetButtonDown("Cancel"))
                 {
