@@ -194,6 +194,7 @@ public class CradleBossController : IController
         Fire
     }
     private StateAntenna _currentAntennaState = StateAntenna.Freeze;
+    private Coroutine _antennaCoroutine;
     
     [SerializeField]
     private Animator lavaParentAnimator;
@@ -353,6 +354,11 @@ public class CradleBossController : IController
     
     private void OnDestroy()
     {
+        if (KingVariables._health != null)
+        {
+            KingVariables._health.OnDeath -= KingDeath;
+        }
+        
         if (PersistentSingleton<GameManager>.Instance.BossDifficulty == BossDifficulty.Mythic)
         {
             PersistentSingleton<GameManager>.Instance.enemyDamageMultiplier = 1;
@@ -914,13 +920,13 @@ public class CradleBossController : IController
         switch (NextAntennaState())
         {
             case StateAntenna.Freeze:
-                StartCoroutine(FreezeAntennaCoroutine());
+                _antennaCoroutine = StartCoroutine(FreezeAntennaCoroutine());
                 break;
             case StateAntenna.Lightning:
-                StartCoroutine(LightningAntennaCoroutine());
+                _antennaCoroutine = StartCoroutine(LightningAntennaCoroutine());
                 break;
             case StateAntenna.Fire:
-                StartCoroutine(FireAntennaCoroutine());
+                _antennaCoroutine = StartCoroutine(FireAntennaCoroutine());
                 break;
             default:
                 yield return null;
@@ -1106,6 +1112,8 @@ public class CradleBossController : IController
 
         if (LevelManager.Instance.IsBossRushScene)
         {
+            if (_antennaCoroutine != null)
+                StopCoroutine(_antennaCoroutine);
             switch (_currentAntennaState)
             {
                 case StateAntenna.Fire:
