@@ -159,6 +159,17 @@ namespace Tests
             Assert.Equal(SkillController.Skill.SpearAttack, s.Skills.CurrentSkill);
             Assert.NotNull(GameObject.Find("SpearExplosion(Clone)"));
             Assert.Equal(300f, SavedBlood());
+
+            // A hit while the katana charges stops the slash and gives the King back his moves.
+            EngineLoop.Run(1f);
+            RewiredInput.Hold("KatanaAttack");
+            EngineLoop.Run(0.3f);
+            s.Health.Damage(10, new GameObject("Enemy"), 0f, 0f);
+            EngineLoop.Step(2);
+            RewiredInput.Release("KatanaAttack");
+            EngineLoop.Run(0.5f);
+            Assert.Equal(CharacterStates.CharacterConditions.Normal, s.Character.ConditionState.CurrentState);
+            Assert.False(animator.GetBool("KatanaSlash"));
             NoErrors();
         }
 

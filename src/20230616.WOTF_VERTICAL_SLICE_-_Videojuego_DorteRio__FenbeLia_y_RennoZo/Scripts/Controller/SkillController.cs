@@ -1560,6 +1560,7 @@ namespace Scripts.Controller
 			{
 				_stopSpearAttack = false;
 				_spearAttackHit = false;
+				_spearAttackActive = false;
 				DOVirtual.DelayedCall(spearAttackCooldown, () => { _spearInProgress = false; });
 
 				yield break;
@@ -1573,6 +1574,8 @@ namespace Scripts.Controller
 				characterAnimator.SetBool(AnimatorSpearAttack, false);
 				_character.ConditionState.ChangeState(CharacterStates.CharacterConditions.Normal);
 				_spearAttackHit = false;
+				_spearAttackActive = false;
+				DOVirtual.DelayedCall(spearAttackCooldown, () => { _spearInProgress = false; });
 
 				yield break;
 			}
@@ -1790,6 +1793,9 @@ namespace Scripts.Controller
 			{
 				_skillInProgress = false;
 				_stopKatana = false;
+				characterAnimator.SetBool(AnimatorKatanaSlash, false);
+				if (_character.ConditionState.CurrentState == CharacterStates.CharacterConditions.ControlledMovement)
+					_character.ConditionState.ChangeState(CharacterStates.CharacterConditions.Normal);
 				yield break;
 			}
 
@@ -1799,6 +1805,8 @@ namespace Scripts.Controller
 			if (KingVariables._bowController.Teleporting)
 			{
 				_skillInProgress = false;
+				characterAnimator.SetBool(AnimatorKatanaSlash, false);
+				_character.ConditionState.ChangeState(CharacterStates.CharacterConditions.Normal);
 
 				yield break;
 			}
