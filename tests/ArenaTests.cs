@@ -21,7 +21,7 @@ namespace Tests
 
         // An arena of two waves: the first of two enemies, the second of one after the first is cleared, with two coins of
         // loot; its doors close when the King walks in and open when he has picked the loot.
-        static ArenaSystem Arena(out Animator entrance, out Animator exit)
+        static ArenaSystem Arena(out Animator entrance, out Animator exit, bool pickableLoot = true)
         {
             var enemy = EngineLoop.Prefab("Skeleton");
             enemy.AddComponent<BoxCollider2D>().size = new Vector2(1f, 2f);
@@ -38,7 +38,7 @@ namespace Tests
                 onStartIndividualWave = new(), closePortals = new(), onAllEnemiesDead = new(), onAllLootPicked = new(),
                 WaitFrom = WaitTimeType.FromEnemiesKilledLastWave, WaitTime = 0.5f,
                 Enemies = new List<ArenaEnemy> { new ArenaEnemy { EnemyPrefab = enemy.GetComponent<Health>(), EnemiesAmount = enemies, EnemiesSpawnPoint = spawn } },
-                Loot = new List<ArenaLoot> { new ArenaLoot { LootPrefab = coins > 0 ? coin.gameObject : null, LootAmount = coins, LootSpawnPoint = spawn } }
+                Loot = new List<ArenaLoot> { new ArenaLoot { LootPrefab = coins == 0 ? null : pickableLoot ? coin.gameObject : EngineLoop.Prefab("Rock"), LootAmount = coins, LootSpawnPoint = spawn } }
             };
             entrance = Add<Animator>(new GameObject("EntranceDoor"));
             exit = Add<Animator>(new GameObject("ExitDoor"));
@@ -82,6 +82,24 @@ namespace Tests
             Assert.Equal(20, s.Game.currentCoins);
             Assert.True(arena.Ended);
             Assert.True(ESAsync.Load("Arena" + Level, false));
+            NoErrors();
+        }
+
+        // An arena whose loot cannot be picked opens its doors when its last enemy dies.
+        [Fact]
+        public void AnArenaWhoseLootCannotBePickedOpensOnItsLastEnemy()
+        {
+            var s = WorldScene.Build();
+            var arena = Arena(out _, out var exit, pickableLoot: false);
+            RewiredInput.SetAxis("Horizontal", 1f);
+            EngineLoop.Run(0.6f);
+            RewiredInput.SetAxis("Horizontal", 0f);
+            Assert.True(EngineLoop.RunUntil(() => Enemies().Length == 2, 4f));
+            foreach (var enemy in Enemies()) enemy.Damage(30, s.King, 0f, 0f);
+            Assert.True(EngineLoop.RunUntil(() => Enemies().Length == 1, 4f));
+            Enemies()[0].Damage(30, s.King, 0f, 0f);
+            Assert.True(EngineLoop.RunUntil(() => exit.GetBool("open"), 3f));
+            Assert.True(arena.Ended);
             NoErrors();
         }
     

@@ -249,10 +249,7 @@ public class ArenaSystem : MonoBehaviour
       _lastWave = wave;
     }
     
-    if (openDoorsOnPickLoot)
-      yield return new WaitUntil(_lastWave.AllLootsArePicked);
-    else
-      yield return new WaitUntil(_lastWave.AllEnemiesAreDead);
+    yield return new WaitUntil(() => openDoorsOnPickLoot ? _lastWave.AllLootsArePicked() : _lastWave.AllEnemiesAreDead());
     
     doorsToOpen.ForEach(door => door.SetBool(AnimatorOpen, true));
     
