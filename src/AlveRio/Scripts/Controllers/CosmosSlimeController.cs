@@ -100,6 +100,8 @@ public class CosmosSlimeController : MonoBehaviour
         _animator.SetBool(AnimatorExplosion, false);
         GetComponent<CharacterHorizontalMovement>().MovementSpeed = _startSpeed;
         alreadyExploded = false;
+        exploding = false;
+        _canDrop = true;
     }
 
     private void OnDeath()
