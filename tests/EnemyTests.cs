@@ -448,5 +448,27 @@ namespace Tests
             Assert.Equal(4, Named("HealingShard(").Count);
             NoErrors();
         }
+
+        // A dragon egg with one kind of enemy hatches it while the King is in its line, and hatches it again.
+        [Fact]
+        public void ADragonEggWithOneKindOfEnemyHatchesItAgain()
+        {
+            King();
+            var hatchling = Add<Health>(EngineLoop.Prefab("Hatchling"), ("InitialHealth", 10), ("MaximumHealth", 10));
+            Add<AIActionPatrolAeternum>(hatchling.gameObject);
+            var go = Body("DragonEgg", new Vector3(5f, 1f, 0f));
+            Set(go.GetComponent<Character>(), "InitialFacingDirection", Character.FacingDirections.Left);
+            Add<DetectorLineAeternum>(go, ("DetectionDistance", 8f), ("RayWidth", 1f));
+            Brain(go, State("Idle", new AIAction[0]));
+            var config = System.Activator.CreateInstance(typeof(DragonEggSpawnerController).GetNestedType("EnemyConfig", System.Reflection.BindingFlags.NonPublic));
+            Set(config, "enemy", hatchling);
+            var enemies = System.Array.CreateInstance(config.GetType(), 1);
+            enemies.SetValue(config, 0);
+            Add<DragonEggSpawnerController>(go, ("maxEnemiesAlive", 3f), ("spawnCoolDown", 0.1f), ("trackingRadius", 5f),
+                ("spawnPoint", go.transform), ("enemies", enemies));
+            go.SetActive(true);
+            Assert.True(EngineLoop.RunUntil(() => Named("Hatchling").Count == 2, 6f));
+            NoErrors();
+        }
     }
 }

@@ -172,7 +172,7 @@ public class DragonEggSpawnerController : IController
 
             yield return new WaitForSeconds(spawnCoolDown);
 
-            var enemy = enemies.Where(e => e != _lastEnemy).OrderBy(e => Guid.NewGuid()).First();
+            var enemy = enemies.Where(e => e != _lastEnemy).OrderBy(e => Guid.NewGuid()).FirstOrDefault() ?? _lastEnemy;
 
             _lastEnemy = enemy;
 
