@@ -102,6 +102,8 @@ public class DragonSlimeBlackController : MonoBehaviour
         _animator.SetBool(AnimatorExplosion, false);
         GetComponent<CharacterHorizontalMovement>().MovementSpeed = _startSpeed;
         alreadyExploded = false;
+        exploding = false;
+        _canDrop = true;
     }
 
     private void OnDeath()
@@ -225,9 +227,10 @@ public class DragonSlimeBlackController : MonoBehaviour
 
         var hit = Physics2D.Raycast(transform.position, -transform.up, _corgiController.Height(), (int) wavePrefab.ImpactLayers);
 
-        var angle = Vector2.SignedAngle(Vector2.up, hit.normal);
+        var angle = hit ? Vector2.SignedAngle(Vector2.up, hit.normal) : 0f;
+        var spawnPoint = hit ? hit.point : (Vector2) transform.position;
 
-        Instantiate(wavePrefab, hit.point, Quaternion.AngleAxis(angle, Vector3.forward));
+        Instantiate(wavePrefab, spawnPoint, Quaternion.AngleAxis(angle, Vector3.forward));
     }
 
     IEnumerator DropCrystal()
