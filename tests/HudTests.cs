@@ -29,6 +29,14 @@ namespace Tests
             Assert.Equal(150 + 100, ESAsync.Load("Currency.CurrentCoins", 0));
             EngineLoop.Run(2.5f);
             Assert.Equal("250", current.text);
+
+            // Coins spent while the gain waits: the total saved and shown is the one after spending.
+            s.Game.currentCoins += 150;
+            EngineLoop.Run(0.5f);
+            s.Game.currentCoins -= 50;
+            EngineLoop.Run(4f);
+            Assert.Equal("350", current.text);
+            Assert.Equal(350, ESAsync.Load("Currency.CurrentCoins", 0));
             Assert.Empty(EngineLoop.Errors);
         }
 

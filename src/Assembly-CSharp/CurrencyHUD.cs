@@ -79,7 +79,7 @@ public class CurrencyHUD : MonoBehaviour
             }
         }
         
-        while(lastCurrentCoins < GameManager.Instance.currentCoins);
+        while(lastCurrentCoins != GameManager.Instance.currentCoins);
 
         _currentCoins = GameManager.Instance.currentCoins;
         _newCoins = false;
