@@ -109,7 +109,7 @@ public class CustomMeshImage : MaskableGraphic
 
         for( var i = 0; i < mesh.vertices.Length; i++ )
         {
-            vh.AddVert( Vector3.Scale( mesh.vertices[i],  meshScale ), meshColors[i], hasUVs ? mesh.uv[i] : CalculateRectUV( mesh.vertices[i] ) );
+            vh.AddVert( Vector3.Scale( mesh.vertices[i],  meshScale ), i < meshColors.Length ? meshColors[i] : Color.white, hasUVs ? mesh.uv[i] : CalculateRectUV( mesh.vertices[i] ) );
         }
 
         for( var j = 0; j < mesh.triangles.Length; j += 3 )
