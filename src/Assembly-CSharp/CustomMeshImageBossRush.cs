@@ -182,7 +182,7 @@ public class CustomMeshImageBossRush : MaskableGraphic
 
         for( var i = 0; i < mesh.vertices.Length; i++ )
         {
-            vh.AddVert( Vector3.Scale( mesh.vertices[i],  meshScale ), meshColors[i], hasUVs ? mesh.uv[i] : CalculateRectUV( mesh.vertices[i] ) );
+            vh.AddVert( Vector3.Scale( mesh.vertices[i],  meshScale ), meshColors.Length > i ? meshColors[i] : Color.white, hasUVs ? mesh.uv[i] : CalculateRectUV( mesh.vertices[i] ) );
         }
 
         for( var j = 0; j < mesh.triangles.Length; j += 3 )
