@@ -80,7 +80,7 @@ public class SingleAudioFeedback : MMFeedback
     
     public bool AnyInstanceMatch()
     {
-        if (_audioIds.Count != 0) return true;
+        if (_audioIds.Count == 0) return false;
         foreach (var id in _audioIds)
         {
             if (AudioManager.Instance.AnyInstanceMatch(id))
