@@ -71,9 +71,9 @@ public class SpiderEnemyController : MonoBehaviour
 
         yield return new WaitForSeconds(0.2f);
 
-        if (this.transform.position.x < KingVariables._theKing.transform.position.x) StartCoroutine(changeToRight());
+        if (this.transform.position.x < KingVariables._theKing.transform.position.x) yield return StartCoroutine(changeToRight());
 
-        if (this.transform.position.x > KingVariables._theKing.transform.position.x) StartCoroutine(changeToLeft());
+        else if (this.transform.position.x > KingVariables._theKing.transform.position.x) yield return StartCoroutine(changeToLeft());
 
         distanceToPlayer = System.Math.Abs(this.transform.position.x - KingVariables._theKing.transform.position.x);
 
@@ -85,7 +85,9 @@ public class SpiderEnemyController : MonoBehaviour
         if (calculatedHorizontalForce > maxJumpForce) calculatedHorizontalForce = maxJumpForce;
 
         //Change direction choosed to jump
-        if (!_character.IsFacingRight) _characterHorizontalMovement.SetHorizontalMove(-calculatedHorizontalForce);
+        if (this.transform.position.x > KingVariables._theKing.transform.position.x) _characterHorizontalMovement.SetHorizontalMove(-calculatedHorizontalForce);
+        else if (this.transform.position.x < KingVariables._theKing.transform.position.x) _characterHorizontalMovement.SetHorizontalMove(calculatedHorizontalForce);
+        else if (!_character.IsFacingRight) _characterHorizontalMovement.SetHorizontalMove(-calculatedHorizontalForce);
         else _characterHorizontalMovement.SetHorizontalMove(calculatedHorizontalForce);
 
         _characterJump.JumpStart();
