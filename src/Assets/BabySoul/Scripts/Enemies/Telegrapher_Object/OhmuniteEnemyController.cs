@@ -110,6 +110,7 @@ public class OhmuniteEnemyController : IController
         StopAllCoroutines();
         
         _working = false;
+        _turning = false;
         _canTurn = false;
         _onCooldown = false;
         
@@ -148,6 +149,7 @@ public class OhmuniteEnemyController : IController
         
         characterHorizontalMovement.MovementSpeed = patrolSpeed;
         characterHorizontalMovement.AbilityPermitted = true;
+        aiActionPatrol.CanMove = true;
         
         characterAnimator.SetInteger(AnimatorStatus, 0);
         patrolFeedbacks.Play(true);
