@@ -78,6 +78,8 @@ public class AcidSlimeController : MonoBehaviour
     private void OnRevive()
     {
         StopAllCoroutines();
+        _canDrop = true;
+        exploding = false;
         GetComponent<AIBrain>().BrainActive = true;
         _health.SlimeDeath = true;
         _animator.enabled = true;
