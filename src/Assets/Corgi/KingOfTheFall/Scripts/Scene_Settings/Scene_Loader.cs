@@ -26,6 +26,7 @@ public class SceneLoader : MonoBehaviour
                 try
                 {
                     var asyncScene = SceneManager.LoadSceneAsync(GameManager.Instance.sceneToLoad);
+                    if (asyncScene == null) throw new System.InvalidOperationException();
                 }
                 catch (System.Exception)
                 {
