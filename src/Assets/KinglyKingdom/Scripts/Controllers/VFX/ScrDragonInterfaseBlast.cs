@@ -25,6 +25,7 @@ public class ScrDragonInterfaseBlast : MonoBehaviour
         animator = GetComponent<Animator>();
         filter = new ContactFilter2D
         {
+            useLayerMask = true,
             layerMask = LayerMask.GetMask("Platforms")
         };
         _hits = new List<RaycastHit2D>();
@@ -73,7 +74,8 @@ public class ScrDragonInterfaseBlast : MonoBehaviour
         if (_hits.Count > 0) {
             for (var i = 0; i < _hits.Count; i++)
             {
-                _hits[i].collider.GetComponent<BoxCollider2D>().enabled = false;
+                var box = _hits[i].collider.GetComponent<BoxCollider2D>();
+                if (box != null) box.enabled = false;
                 var block = _hits[i].collider.GetComponent<MMFeedbacks>();
                 block?.PlayFeedbacks();
                 var feedback = impactFeedbacks.gameObject;
