@@ -275,7 +275,7 @@ public class scrMaterialSetParameterArray : MonoBehaviour
 
                                 if (param.positionParamName != "")
                                 {
-                                        _properties.SetVector(param.positionParamName, param.transform.position);
+                                        _properties.SetVector(param.positionParamName, param.transform ? param.transform.position : transform.position);
                                 }
 
                                 if (param.rotationParamName != "")
