@@ -250,7 +250,7 @@ public class LeaderboardSourcePlayFab : LeaderboardSourceBase
                     new StatisticUpdate
                     {
                         StatisticName = config.leaderboardId.ToString(),
-                        Version = (uint)version,
+                        Version = version >= 0 ? (uint?)version : null,
                         Value = score
                     }
                 }
