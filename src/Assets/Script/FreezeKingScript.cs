@@ -15,26 +15,26 @@ public class FreezeKingScript : MonoBehaviour {
 
 	public void FreezeKing() {
 		if (_unFreezeInvulnerableCoroutine != null) {
-			StopCoroutine(_unFreezeInvulnerableCoroutine);
+			GameManager.Instance.StopCoroutine(_unFreezeInvulnerableCoroutine);
 		}
 
 		if (_freezeCoroutine != null) {
-			StopCoroutine(_freezeCoroutine);
+			GameManager.Instance.StopCoroutine(_freezeCoroutine);
 		}
 
-		_freezeCoroutine = StartCoroutine(FreezeKingCoroutine());
+		_freezeCoroutine = GameManager.Instance.StartCoroutine(FreezeKingCoroutine());
 	}
 
 	public void FreezeKingFrames(int frames) {
 		if (_unFreezeInvulnerableCoroutine != null) {
-			StopCoroutine(_unFreezeInvulnerableCoroutine);
+			GameManager.Instance.StopCoroutine(_unFreezeInvulnerableCoroutine);
 		}
 
 		if (_freezeCoroutine != null) {
-			StopCoroutine(_freezeCoroutine);
+			GameManager.Instance.StopCoroutine(_freezeCoroutine);
 		}
 
-		_freezeCoroutine = StartCoroutine(FreezeKingCoroutine(frames));
+		_freezeCoroutine = GameManager.Instance.StartCoroutine(FreezeKingCoroutine(frames));
 	}
 
 	public static void FreezeKingStatic() {
@@ -70,7 +70,7 @@ public class FreezeKingScript : MonoBehaviour {
 
 	public void UnFreezeKing() {
 		if (_freezeCoroutine != null) {
-			StopCoroutine(_freezeCoroutine);
+			GameManager.Instance.StopCoroutine(_freezeCoroutine);
 		}
 
 		GameManager.Instance.CantPause = false;
