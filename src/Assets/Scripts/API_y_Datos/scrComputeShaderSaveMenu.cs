@@ -59,7 +59,7 @@ public class scrComputeShaderSaveMenu : MonoBehaviour
         computeShader.SetFloat("rotIntensity", rotIntensity);
         computeShader.SetFloat("rotSpeed", rotSpeed);
         computeShader.SetFloat("time", Time.time);
-        computeShader.Dispatch(0, data.Length / 8, data.Length / 8, 1);
+        computeShader.Dispatch(0, (data.Length + 7) / 8, (data.Length + 7) / 8, 1);
         buffer.GetData(data);
 
         for (int j = 0; j < objects.Count; j++)
