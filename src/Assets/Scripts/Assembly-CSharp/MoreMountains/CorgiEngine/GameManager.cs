@@ -348,7 +348,7 @@ namespace MoreMountains.CorgiEngine
 
 		private void Start()
 		{
-			var configs = sceneConfigFile.text.Split('\n').AsParallel().Where(line => !line.Equals(string.Empty))
+			var configs = sceneConfigFile.text.Split('\n').AsParallel().AsOrdered().Where(line => !line.Equals(string.Empty))
 				.Select(line => line.Split(',')).ToArray();
 
 			_sceneConfigs = new SceneConfig[configs.Length - 1];
