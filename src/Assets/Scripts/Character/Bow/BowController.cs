@@ -597,7 +597,8 @@ public class BowController : MonoBehaviour
 
         if (arrow)
         {
-            KingVariables._minion.animator.SetInteger(MinionAnimatorAiming, -1);
+            if (KingVariables._minion != null)
+                KingVariables._minion.animator.SetInteger(MinionAnimatorAiming, -1);
 
             _selectedBow.CancelAim(KingPerks.Perks[KingPerks.PerkId.PowerArrow].Acquired);
             _selectedBow.ShotFeedback(KingPerks.Perks[KingPerks.PerkId.PowerArrow].Acquired)?.PlayFeedbacks();
@@ -892,20 +893,23 @@ public class BowController : MonoBehaviour
                     _bloodArrowLevel++;
                     _selectedArrow = bloodArrowPrefab.gameObject;
 
-                    switch (_bloodArrowLevel)
+                    if (KingVariables._minion != null)
                     {
-                        case 1:
-                            KingVariables._minion.animator.SetTrigger(MinionAnimatorBlood1);
-                            break;
-                        case 2:
-                            KingVariables._minion.animator.SetTrigger(MinionAnimatorBlood2);
-                            break;
-                        case 3:
-                            KingVariables._minion.animator.SetTrigger(MinionAnimatorBlood3);
-                            break;
-                        case 4:
-                            KingVariables._minion.animator.SetTrigger(MinionAnimatorBlood4);
-                            break;
+                        switch (_bloodArrowLevel)
+                        {
+                            case 1:
+                                KingVariables._minion.animator.SetTrigger(MinionAnimatorBlood1);
+                                break;
+                            case 2:
+                                KingVariables._minion.animator.SetTrigger(MinionAnimatorBlood2);
+                                break;
+                            case 3:
+                                KingVariables._minion.animator.SetTrigger(MinionAnimatorBlood3);
+                                break;
+                            case 4:
+                                KingVariables._minion.animator.SetTrigger(MinionAnimatorBlood4);
+                                break;
+                        }
                     }
 
                     if (_bloodArrowLevel > 1)
