@@ -256,6 +256,7 @@ public class ClimbingAngelEnemyController : IController
 
                 yield return new WaitForSeconds(timeBetweenShots);
             }
+            yield return null;
         } while (playerInRange);
 
         characterAnimator.SetInteger(AnimatorStatus, 0);
