@@ -458,6 +458,21 @@ namespace Tests
             NoErrors();
         }
 
+        // 4. At the most hearts, ten, three more heart pieces make no new heart.
+        [Fact]
+        public void AtTheMostHeartsHeartPiecesMakeNoNewHeart()
+        {
+            var s = KingScene.Build(new Dictionary<string, object> { ["nHearts"] = 10, ["currentHealth"] = 300 });
+            for (int i = 0; i < 3; i++) Item<HeartPieceItem>("HeartPiece", new Vector3(2f + i, 1f, 0f));
+            RewiredInput.SetAxis("Horizontal", 1f);
+            EngineLoop.Run(0.6f);
+            RewiredInput.SetAxis("Horizontal", 0f);
+            EngineLoop.Run(3f);
+            Assert.Equal(300, s.Health.MaximumHealth);
+            Assert.Equal(10, ESAsync.Load("nHearts", 0));
+            NoErrors();
+        }
+
         // 4. Holding the heal button, the King spends a gem of blood for a heart (saved); blood drops refill the gems.
         [Fact]
         public void HealingSpendsBloodAndBloodDropsRefillIt()

@@ -240,6 +240,9 @@ public class HealthController : MonoBehaviour
         //Wait to shard feedback finish
         yield return new WaitForSeconds(3);
         
+        if (_currentHearts >= maxHearts)
+            yield break;
+        
         newHeartFeedbacks?.PlayFeedbacks();
         
         hudHeartsAnim[_currentHearts].gameObject.SetActive(true);
