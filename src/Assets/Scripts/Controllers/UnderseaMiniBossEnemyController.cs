@@ -142,7 +142,7 @@ public class UnderseaMiniBossEnemyController : IController
         characterAnimator.SetBool(AnimatorDeath, false);
 
         laserSprite.enabled = true;
-        laserCollider.enabled = true;
+        laserCollider.enabled = false;
         
         characterHorizontalMovement.MovementSpeed = patrolSpeed;
         
