@@ -1010,6 +1010,16 @@ public class UnderseaBossController : MonoBehaviour
             _loopCoroutine = null;
         }
 
+        if (_currentState == State.Green && _selectedArenaSystem != null)
+        {
+            foreach (var beam in _enemyBeams.Values)
+                beam.DestroyObject();
+            _enemyBeams.Clear();
+            _selectedArenaSystem.KillEnemies();
+            _selectedArenaSystem.RestoreArena();
+            _currentPhase.greenStateConfig.timerAudio?.StopTimer();
+        }
+
         StartCoroutine(MinionsDeath());
     }
 
