@@ -134,6 +134,7 @@ public class CosmosMiniChaosMeleeEnemyController : IController
 		else
 		{
 			_mmPath.CurrentIndex(pathIndex);
+			characterFly.MovementSpeedMultiplier = 1;
 		}
 
 		do
