@@ -168,6 +168,7 @@ public class CrystalChipController : IController
         _hittingPlayer = false;
         _hittingWall = false;
         _turning = false;
+        _throwingSharpnel = false;
         _currentAngleRotation = 0;
         smokeStartRotate.gameObject.SetActive(false);
         _characterHorizontal.MovementSpeedMultiplier = 1;
