@@ -138,6 +138,8 @@ public class CrystalGeodeController : IController
                 if (_knockbackCurrentLerp >= 1)
                 {
                     _knockbacking = false;
+                    _characterFly.SetHorizontalMove(_currentDirection.x);
+                    _characterFly.SetVerticalMove(_currentDirection.y);
                 }
             }
         }
@@ -278,5 +280,7 @@ public class CrystalGeodeController : IController
         base.OnDisable();
         shooting = false;
         StopAllCoroutines();
+        _checkHorizontalCollisions = true;
+        _checkVerticalCollisions = true;
     }
 }
