@@ -97,6 +97,8 @@ public class DragonSlimeBlueController : MonoBehaviour
         _animator.SetBool(AnimatorExplosion, false);
         GetComponent<CharacterHorizontalMovement>().MovementSpeed = _startSpeed;
         alreadyExploded = false;
+        exploding = false;
+        _canDrop = true;
     }
 
     void OnDeath()
