@@ -98,6 +98,8 @@ public class DragonSlimeGreenController : MonoBehaviour
         _animator.SetBool(AnimatorExplosion, false);
         GetComponent<CharacterHorizontalMovement>().MovementSpeed = _startSpeed;
         alreadyExploded = false;
+        exploding = false;
+        _canDrop = true;
     }
 
     void OnDeath()
