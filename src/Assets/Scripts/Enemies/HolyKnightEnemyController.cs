@@ -203,7 +203,10 @@ public class HolyKnightEnemyController : IController
         _working = true;
         _canTurn = true;
 
-        _defaultSpeed = characterHorizontalMovement.MovementSpeed;
+        if (_defaultSpeed == 0)
+        {
+            _defaultSpeed = characterHorizontalMovement.MovementSpeed;
+        }
         character.FlipModelOnDirectionChange = false;
         
         patrolFeedbacks?.StopFeedbacks();
