@@ -100,6 +100,7 @@ public class DragonSlimeRedController : MonoBehaviour
     private void OnRevive()
     {
         StopAllCoroutines();
+        _canDrop = true;
         GetComponent<AIBrain>().BrainActive = true;
         _health.SlimeDeath = true;
         _animator.enabled = true;
