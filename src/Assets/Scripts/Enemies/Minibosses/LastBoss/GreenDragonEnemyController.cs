@@ -83,7 +83,8 @@ public class GreenDragonEnemyController : IController
         StopAllCoroutines();
         
         _canTurn = false;
-        _defaultSpeed = characterFly.FlySpeed;
+        if (characterFly.FlySpeed != 0)
+            _defaultSpeed = characterFly.FlySpeed;
         characterFly.FlySpeed = 0;
 
         characterAnimator.SetBool(AnimatorDeath, true);
