@@ -94,6 +94,7 @@ public class InfiniteSlimeController : MonoBehaviour
         _animator.SetBool(AnimatorExplosion, false);
         GetComponent<CharacterHorizontalMovement>().MovementSpeed = _startSpeed;
         alreadyExploded = false;
+        _canDrop = true;
     }
 
     private void OnDeath()
@@ -130,7 +131,7 @@ public class InfiniteSlimeController : MonoBehaviour
         _aiActionPatrolTelvitor.HoleDetectionOffset = Vector3.zero;
         _corgiController.Parameters.Gravity = -Mathf.Abs(_corgiController.Parameters.Gravity);
         var modelScales = model.localScale;
-        modelScales.y = -Mathf.Abs(modelScales.y);
+        modelScales.y = Mathf.Abs(modelScales.y);
         model.localScale = modelScales;
         var pos = _crystalInstantiationPos.localPosition;
         pos.y = -Mathf.Abs(pos.y);
