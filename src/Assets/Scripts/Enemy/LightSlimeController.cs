@@ -95,6 +95,7 @@ public class LightSlimeController : MonoBehaviour
         _animator.SetBool(AnimatorExplosion, false);
         GetComponent<CharacterHorizontalMovement>().MovementSpeed = _startSpeed;
         alreadyExploded = false;
+        _canDrop = true;
     }
 
     private void OnDeath()
@@ -131,7 +132,7 @@ public class LightSlimeController : MonoBehaviour
         _aiActionPatrolTelvitor.HoleDetectionOffset = Vector3.zero;
         _corgiController.Parameters.Gravity = -Mathf.Abs(_corgiController.Parameters.Gravity);
         var modelScales = model.localScale;
-        modelScales.y = -Mathf.Abs(modelScales.y);
+        modelScales.y = Mathf.Abs(modelScales.y);
         model.localScale = modelScales;
         var pos = _crystalInstantiationPos.localPosition;
         pos.y = -Mathf.Abs(pos.y);
