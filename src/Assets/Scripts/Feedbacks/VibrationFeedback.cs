@@ -132,12 +132,12 @@ public class VibrationFeedback : MMFeedback
 
 	private void SelectLeftTemplate()
 	{
-		leftMotorConfig = _templates[(int)leftMotor];
+		leftMotorConfig = (VibrationTemplate)System.Activator.CreateInstance(_templates[(int)leftMotor].GetType());
 	}
 
 	private void SelectRightTemplate()
 	{
-		rightMotorConfig = _templates[(int)rightMotor];
+		rightMotorConfig = (VibrationTemplate)System.Activator.CreateInstance(_templates[(int)rightMotor].GetType());
 	}
 
     protected override void CustomPlayFeedback(Vector3 position, float attenuation = 1.0F)
