@@ -217,6 +217,7 @@ public class PalaceLightSlimeController : MonoBehaviour
 		_animator.SetBool(AnimatorExplosion, false);
 		GetComponent<CharacterHorizontalMovement>().MovementSpeed = _startSpeed;
 		alreadyExploded = false;
+		_canDrop = true;
 	}
 
 	private void OnDeath()
