@@ -412,6 +412,7 @@ public class SwordKnightEnemyController : IController
 			else
 				aiActionPatrol.GoLeft();
 
+			DOTween.Kill("SwordKnightStopSpeed");
 			characterHorizontalMovement.MovementSpeed = horizontalAttackSpeed;
 
 			characterAnimator.SetInteger(AnimatorStatus, 2);
