@@ -63,6 +63,7 @@ public class MouseAimingHUD : MonoBehaviour
 
         AimDirection = Vector2.zero;
         pointer.anchoredPosition = Vector2.zero;
+        animPointer.SetBool(Visible, true);
     }
 
     public void TurnOff()
@@ -77,5 +78,6 @@ public class MouseAimingHUD : MonoBehaviour
             Cursor.lockState = CursorLockMode.Locked;
         
         AimDirection     = Vector2.zero;
+        animPointer.SetBool(Visible, false);
     }
 }
