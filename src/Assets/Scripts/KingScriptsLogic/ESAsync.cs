@@ -28,6 +28,7 @@ public class ESAsync
     private static Coroutine _saveGameCoroutine;
     private static bool _forceSavingInProgress;
     private static ES3File _globalFile;
+    private static readonly object _syncLock = new object();
     
     #endregion
 
@@ -146,9 +147,11 @@ public class ESAsync
     
     public static IEnumerator DeleteSlot(int saveSlot)
     {
-        _saveFiles[saveSlot].Clear();
-        
-        _saveFiles[saveSlot].Sync();
+        lock (_syncLock)
+        {
+            _saveFiles[saveSlot].Clear();
+            _saveFiles[saveSlot].Sync();
+        }
 
         yield break;
     }
@@ -164,7 +167,8 @@ public class ESAsync
 
     public static void SaveGlobal<T>(string key, T value)
     {
-        _globalFile?.Save(key, value);
+        lock (_syncLock)
+            _globalFile?.Save(key, value);
     }
 
     public static T LoadGlobal<T>(string key, T defaultValue = default)
@@ -176,14 +180,17 @@ public class ESAsync
 
     public static void DeleteGlobal(string key)
     {
-        _globalFile.DeleteKey(key);
+        lock (_syncLock)
+            _globalFile.DeleteKey(key);
     }
 
     public static void DeleteAllGlobal()
     {
-        _globalFile.Clear();
-
-        _globalFile.Sync();
+        lock (_syncLock)
+        {
+            _globalFile.Clear();
+            _globalFile.Sync();
+        }
     }
 
     #endregion
@@ -197,7 +204,8 @@ public class ESAsync
 
     public static void SlotSave<T>(int saveSlot, string key, T value)
     {
-        _saveFiles[saveSlot].Save(key, value);
+        lock (_syncLock)
+            _saveFiles[saveSlot].Save(key, value);
     }
 
     public static T LoadFromSlot<T>(int saveSlot, string key, T defaultValue)
@@ -209,7 +217,8 @@ public class ESAsync
 
     public static void SlotDelete(int saveSlot, string key)
     {
-        _saveFiles[saveSlot].DeleteKey(key);
+        lock (_syncLock)
+            _saveFiles[saveSlot].DeleteKey(key);
     }
 
     public static bool KeyExists(string key)
@@ -222,7 +231,8 @@ public class ESAsync
     {
         if (_currentSaveSlot < 0 || _saveFiles[_currentSaveSlot] == null) return;
 
-        _saveFiles[_currentSaveSlot].Save(key, value);
+        lock (_syncLock)
+            _saveFiles[_currentSaveSlot].Save(key, value);
     }
 
     public static T Load<T>(string key, T defaultValue = default)
@@ -235,7 +245,8 @@ public class ESAsync
 
     public static void DeleteKey(string key)
     {
-        _saveFiles[_currentSaveSlot].DeleteKey(key);
+        lock (_syncLock)
+            _saveFiles[_currentSaveSlot].DeleteKey(key);
     }
 
     #endregion
@@ -276,10 +287,13 @@ public class ESAsync
 
                 try
                 {
-                    if (_currentSaveSlot > -1)
-                        _saveFiles[_currentSaveSlot].Sync();
+                    lock (_syncLock)
+                    {
+                        if (_currentSaveSlot > -1)
+                            _saveFiles[_currentSaveSlot].Sync();
 
-                    _globalFile.Sync();
+                        _globalFile.Sync();
+                    }
                 }
                 catch (System.Exception)
                 {
@@ -299,10 +313,13 @@ public class ESAsync
                 var saveTask = Task.Run(() =>
                 {
                     //creamos el thread
-                    if (_currentSaveSlot > -1)
-                        _saveFiles[_currentSaveSlot].Sync();
+                    lock (_syncLock)
+                    {
+                        if (_currentSaveSlot > -1)
+                            _saveFiles[_currentSaveSlot].Sync();
 
-                    _globalFile.Sync();
+                        _globalFile.Sync();
+                    }
                 });
 
                 yield return new WaitUntil(() => saveTask.IsCompleted || saveTask.IsFaulted || saveTask.IsCanceled);
@@ -404,7 +421,8 @@ public class ESAsync
         var saveTask = Task.Run(() =>
         {
             //creamos el thread
-            _globalFile.Sync();
+            lock (_syncLock)
+                _globalFile.Sync();
         });
 
         yield return new WaitUntil(() => saveTask.IsCompleted || saveTask.IsFaulted || saveTask.IsCanceled);
@@ -436,8 +454,11 @@ public class ESAsync
 
     public static void SyncFiles()
     {
-        _saveFiles[_currentSaveSlot].Sync();
-        _globalFile.Sync();
+        lock (_syncLock)
+        {
+            _saveFiles[_currentSaveSlot].Sync();
+            _globalFile.Sync();
+        }
     }
 
     public static void ResetInitialized()
