@@ -110,23 +110,23 @@ public static partial class ESAsyncBackup
     {
         if (typeof(T) == typeof(int))
         {
-            return (T)(object)Load(key, 0);
+            return (T)(object)PlayerPrefs.GetInt(key, 0);
         }
         else if (typeof(T) == typeof(float))
         {
-            return (T)(object)Load(key, 0f);
+            return (T)(object)PlayerPrefs.GetFloat(key, 0f);
         }
         else if (typeof(T) == typeof(string))
         {
-            return (T)(object)Load(key, "");
+            return (T)(object)PlayerPrefs.GetString(key, "");
         }
         else if (typeof(T) == typeof(bool))
         {
-            return (T)(object)Load(key, false);
+            return (T)(object)(PlayerPrefs.GetInt(key, 0) == 1);
         }
         else if (typeof(T) == typeof(byte[]))
         {
-            return (T)(object)Convert.FromBase64String(Load(key, ""));
+            return (T)(object)Convert.FromBase64String(PlayerPrefs.GetString(key, ""));
         }
         else
         {
@@ -371,13 +371,10 @@ public static partial class ESAsyncBackup
             //Start processing
             Debug.Log($"Start {Time.unscaledTime}");
             
-            Task.Run(() =>
-            {
-                _serializeKeys = SerializeSlotKeys();
-                _serializeValues = SerializeSlotValues();
-                _serializeTypes = SerializeSlotTypes();
-                _updateSerialize = true;
-            });
+            _serializeKeys = SerializeSlotKeys();
+            _serializeValues = SerializeSlotValues();
+            _serializeTypes = SerializeSlotTypes();
+            _updateSerialize = true;
 
             yield return new WaitUntil(() => _updateSerialize);
             _updateSerialize = false;
@@ -388,7 +385,7 @@ public static partial class ESAsyncBackup
             PlayerPrefs.SetString(SlotValues(GameSlot), _serializeValues);
             PlayerPrefs.SetString(SlotTypes(GameSlot), _serializeTypes);
 
-            Task.Run(PlayerPrefs.Save);
+            PlayerPrefs.Save();
 
             Debug.Log($"End {Time.unscaledTime}");
         }
