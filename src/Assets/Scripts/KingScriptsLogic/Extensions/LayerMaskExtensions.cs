@@ -20,12 +20,12 @@ public static class LayerMaskExtensions
         return ((layerMask.value & (1 << component.gameObject.layer)) != 0);
     }
 
-    public static void Add(this LayerMask layerMask, LayerMask addLayerMask)
+    public static void Add(this ref LayerMask layerMask, LayerMask addLayerMask)
     {
         layerMask.value |= addLayerMask;
     }
 
-    public static void Subtract(this LayerMask layerMask, LayerMask subtractLayerMask)
+    public static void Subtract(this ref LayerMask layerMask, LayerMask subtractLayerMask)
     {
         layerMask.value &= ~subtractLayerMask;
     }
