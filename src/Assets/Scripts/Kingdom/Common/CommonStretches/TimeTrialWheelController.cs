@@ -226,7 +226,7 @@ public class TimeTrialWheelController : MonoBehaviour
 
         _opened = true;
         promptFather.SetActive(true);
-        promptAnimator.SetInteger(TargetLevel, 1);
+        promptAnimator.SetInteger(TargetLevel, _currentWheelIndex + 1);
 
         if (!ESAsync.Load(_timeTrials[_currentWheelIndex].timeTrialName + "Discovered", false))
         {
