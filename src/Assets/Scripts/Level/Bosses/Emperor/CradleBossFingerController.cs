@@ -36,9 +36,9 @@ public class CradleBossFingerController : MonoBehaviour
         if (_aim)
         {
             var size = pathSpriteRenderer.size;
-            size.x += speed/2;
+            size.x += speed/2 * Time.deltaTime * 60f;
             pathSpriteRenderer.size = size;
-            pathSpriteRenderer.transform.position += transform.right * (speed/4 * fingerSpriteRenderer.transform.localScale.x);
+            pathSpriteRenderer.transform.position += transform.right * (speed/4 * Time.deltaTime * 60f * fingerSpriteRenderer.transform.localScale.x);
         }
         
         if (!_wait)
