@@ -27,7 +27,8 @@ public class MechaFloorDamageController : MonoBehaviour
                 }
             }
             
-            spawnCheckPoint.transform.position = validPlatforms[closestPlatformIndex].kingTpPosition.position;
+            if (validPlatforms.Count > 0)
+                spawnCheckPoint.transform.position = validPlatforms[closestPlatformIndex].kingTpPosition.position;
             LevelManager.Instance.CurrentCheckPoint = spawnCheckPoint;
         }
         
