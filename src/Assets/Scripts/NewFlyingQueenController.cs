@@ -116,8 +116,8 @@ public class NewFlyingQueenController : IController
     
     public override void OnControllerExit()
     {
-        _enableModelFlippingCoroutine = StartCoroutine(EnableModelFlipping());
         StopAllCoroutines();
+        _enableModelFlippingCoroutine = StartCoroutine(EnableModelFlipping());
         _enableCollisionsCoroutine = null;
         _flyingAway = false;
         _findingCorrectHeight = false;
@@ -278,7 +278,7 @@ public class NewFlyingQueenController : IController
         {
             TrackerDirection(Vector3.up);
             _characterFly.FlySpeed = flySpeed;
-            var distanceDifference = floorHit.distance / flySpeed;
+            var distanceDifference = (minFloorDistance + heightDifference - floorHit.distance) / flySpeed;
             yield return new WaitForSeconds(distanceDifference);
         }
 
