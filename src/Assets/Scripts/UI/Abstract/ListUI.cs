@@ -205,6 +205,11 @@ public class ListUI<T> : MonoBehaviour where T : ListItemUI
     {
         Destroy(_items[index].gameObject);
         _items.RemoveAt(index);
+        if (_currentItemIndex >= _items.Count && _items.Count > 0)
+        {
+            _currentItemIndex = _items.Count - 1;
+            _items[_currentItemIndex].SetSelected(true);
+        }
     }
 
     protected virtual void Start()
