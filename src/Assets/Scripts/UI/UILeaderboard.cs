@@ -128,6 +128,7 @@ public class UILeaderboard : MonoBehaviour
         {
             _itemsLoadError = true;
             itemsError.gameObject.SetActive(true);
+            _leaderboard.GetPlayerEntry(GetPlayerEntryCallback);
             return;
         }
 
