@@ -1747,7 +1747,8 @@ public class UltimateUniversalMaterialParameters : MonoBehaviour
 
         if (IsOpaqueTrueVision || IsAlphaTrueVision)
         {
-            gameObject.AddComponent<scrMaterialArrowTrueVision>();
+            if (!GetComponent<scrMaterialArrowTrueVision>())
+                gameObject.AddComponent<scrMaterialArrowTrueVision>();
         }
         else
         {
