@@ -14,9 +14,10 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public BossAlexanderTests(ITestOutputHelper o) { _out = o; }
 
-        // 6. The King steps into the StartFight trigger and Alexander comes 8 s later: he spawns, idles and punches where the
-        // King stands (out of reach while he punches); two hits bring him down, where he throws grenades that burst on the
-        // floor, mines that arm there and blow up, and fires his laser, then stands up again; his death ends his states.
+        // 6. The King steps into the StartFight trigger and Alexander comes 8 s later: he spawns, idles, raises platforms and
+        // punches where the King stands (out of reach while he punches); two hits bring him down, where he throws grenades
+        // that burst on the floor, mines that arm there and blow up, and fires his laser, then stands up again; his death
+        // ends his states.
         [Fact]
         public void AlexanderFightsHisPhasesToHisDeath()
         {
@@ -40,7 +41,7 @@ namespace Tests
             Assert.True(health.Invulnerable);
             Assert.True(HitUntil(alex, 10, () => Watch(health.CurrentHealth == 80), 10f));
             Assert.True(EngineLoop.RunUntil(() => Watch(seen.Contains(10) && grenade && mine), 40f));
-            Assert.True(new[] { 0, 1, 2, 3, 6, 7, 9, 12, 13 }.All(seen.Contains));
+            Assert.True(new[] { 0, 1, 2, 3, 4, 6, 7, 9, 12, 13 }.All(seen.Contains));
             Assert.True(HitUntil(alex, 100, () => !health.IsAlive, 10f));
             EngineLoop.Run(5f);
             Assert.False(alex.gameObject.activeSelf);

@@ -25,7 +25,7 @@ namespace Tests.Scenes
                 ("grenadePrefab", Thrown("AlexanderGrenade").AddComponent<AlexanderGrenadeController>()), ("mineStateDuration", 0.4f),
                 ("minesAmount", 2), ("minesAngleMin", 20f), ("minesAngleMax", 60f), ("minesForceMin", 5f), ("minesForceMax", 8f),
                 ("minesInstantiatePoint", Obj("MinePoint", 0f, 3f, alex).transform), ("minePrefab", Mine()), ("laserStateDuration", 0.4f),
-                ("hitsForSwitch", 2), ("statesForSwitch", 3));
+                ("hitsForSwitch", 2), ("statesForSwitch", 5));
 
             var trigger = Obj("StartFight", 6f, 1f);
             trigger.SetActive(false);

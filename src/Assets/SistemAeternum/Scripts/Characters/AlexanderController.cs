@@ -179,7 +179,6 @@ public class AlexanderController : MonoBehaviour
                 if (_currentState == State.Idle)
                 {
                     var foo = NextState();
-                    foo = 2;
                     switch (foo)
                     {
                         case 1:
