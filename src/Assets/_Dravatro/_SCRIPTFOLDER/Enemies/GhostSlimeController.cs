@@ -105,6 +105,8 @@ public class GhostSlimeController : MonoBehaviour
         _animator.SetBool(AnimatorProjectile2, true);
         GetComponent<CharacterHorizontalMovement>().MovementSpeed = _startSpeed;
         alreadyExploded = false;
+        exploding = false;
+        _canDrop = true;
         if (_attackCoroutine == null)
             _attackCoroutine = StartCoroutine(Attack());
     }
@@ -269,7 +271,6 @@ public class GhostSlimeController : MonoBehaviour
             _health.Kill();
         }
         _animator.enabled = false;
-        exploding = false;
 
         yield return new WaitForSeconds(0.1f);
         var direction = (Vector2)(KingVariables._theKing.transform.position - transform.position);
