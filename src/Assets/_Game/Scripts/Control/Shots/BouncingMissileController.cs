@@ -223,6 +223,7 @@ public class BouncingMissileController : MonoBehaviour
     private float factorReduceVolume = 1f;
 
     private Coroutine _bounceSpeedCoroutine;
+    private Coroutine _findTargetCoroutine;
 
     private Vector2 _moveDirection = Vector2.zero;
     public Vector2 MoveDirection {
@@ -359,7 +360,10 @@ public class BouncingMissileController : MonoBehaviour
             this.startFlightFeedbacks?.PlayFeedbacks();
         }
 
-        StartCoroutine(FindTarget());
+        if (this._findTargetCoroutine == null)
+        {
+            this._findTargetCoroutine = StartCoroutine(FindTarget());
+        }
     }
 
     protected void Update()
@@ -609,12 +613,11 @@ public class BouncingMissileController : MonoBehaviour
         this.DestroyObject();
     }
 
-    public virtual void Divide()
+    private void ReduceVolume(BouncingMissileController missile)
     {
-        var trad = projectilesAmount;
         if (this.canReduceVolume)
         {
-            this.clonePrefab.GetComponent<BouncingMissileController>().ReduceListMemberFeedbacks.ForEach(
+            missile.ReduceListMemberFeedbacks.ForEach(
                 memberFeedbacks =>
                 {
                     if (memberFeedbacks)
@@ -632,6 +635,15 @@ public class BouncingMissileController : MonoBehaviour
             );
 
         }
+    }
+
+    public virtual void Divide()
+    {
+        if (this._exploded)
+        {
+            return;
+        }
+        var trad = projectilesAmount;
         this.startFlightFeedbacks?.StopFeedbacks();
         if (projectilesAmount % 2 != 0)
         {
@@ -640,6 +652,7 @@ public class BouncingMissileController : MonoBehaviour
             missile._moveDirection = this._moveDirection;
             missile.divideAmount = this.divideAmount - 1;
             missile.transform.localScale *= projectilesScalePercent;
+            this.ReduceVolume(missile);
         }
         for (int i = 1; i <= trad / 2; i++)
         {
@@ -647,16 +660,19 @@ public class BouncingMissileController : MonoBehaviour
             missile._moveDirection = Quaternion.AngleAxis(this.divideAngle * i, Vector3.forward) * this._moveDirection;
             missile.divideAmount = this.divideAmount - 1;
             missile.transform.localScale *= projectilesScalePercent;
+            this.ReduceVolume(missile);
             var missile2 = Instantiate(clonePrefab, this.transform.position, Quaternion.identity);
             missile2._moveDirection = Quaternion.AngleAxis(this.divideAngle * -i, Vector3.forward) * this._moveDirection;
             missile2.divideAmount = this.divideAmount - 1;
             missile2.transform.localScale *= projectilesScalePercent;
+            this.ReduceVolume(missile2);
         }
         this.divideFeedbacks?.PlayFeedbacks();
     }
 
     public virtual void DestroyObject()
     {
+        this.CancelInvoke("Divide");
         if (destroyInFeedbacks && this.destroyFeedbacks != null)
         {
             this.destroyFeedbacks.Play(true);
@@ -700,6 +716,11 @@ public class BouncingMissileController : MonoBehaviour
             behaviour.enabled = true;
         }
         this.TimeAlive = timeAlive;
+        if (this._findTargetCoroutine != null)
+        {
+            StopCoroutine(this._findTargetCoroutine);
+        }
+        this._findTargetCoroutine = StartCoroutine(FindTarget());
         this.poolGetFeedbacks.Play(true);
     }
 
