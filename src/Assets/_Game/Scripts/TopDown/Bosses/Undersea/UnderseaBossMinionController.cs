@@ -461,8 +461,6 @@ public class UnderseaBossMinionController : MonoBehaviour
         var endTime = Time.time + _currentPhase.greenStateConfig.duration;
         yield return new WaitWhile(() => Time.time < endTime && otherMinion.CurrentState != State.Death);
 
-        yield return new WaitForSeconds(_currentPhase.greenStateConfig.duration);
-
         _currentPhase.greenStateConfig.shootShieldFeedbacks?.StopFeedbacks();
         _currentPhase.greenStateConfig.stopShootShieldFeedbacks?.PlayFeedbacks();
         
@@ -1022,9 +1020,9 @@ public class UnderseaBossMinionController : MonoBehaviour
     {
         StopAllCoroutines();
 
-        _currentState = State.TotalDeath;
-        
         StartCoroutine(TotalDeathState());
+        
+        _currentState = State.TotalDeath;
     }
     
     private void HandleLaser(SpriteRenderer sprite, Animator animator, Transform laserImpactTransform)
