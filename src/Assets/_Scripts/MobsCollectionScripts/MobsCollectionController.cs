@@ -143,7 +143,14 @@ namespace Scripts.Controller.MobsCollectionControllers
             if (_killRegistry.ContainsKey(enemy))
             {
                 if (_killRegistry[enemy].Type == MobType.Boss)
+                {
+                    if (_killRegistry[enemy].KillCount >= 1)
+                    {
+                        checkAchievementForMobKills(enemy);
+                        return;
+                    }
                     _killRegistry[enemy].KillCount = 1;
+                }
                 else
                     _killRegistry[enemy].KillCount++;
 
@@ -193,7 +200,7 @@ namespace Scripts.Controller.MobsCollectionControllers
                 AchievementController.Achievements
                     .achieve(AchievementConstants.Lore.FinishCollection);
 
-            if (CurrentCollectionPercentageFloor >= ExtendedCollectionPercentage)
+            if (enemiesVisible >= _killRegistry.Count)
                 AchievementController.Achievements
                     .achieve(AchievementConstants.Beast.FinishCollection);
 
