@@ -62,6 +62,7 @@ public class QuestListMenuHUD : MonoBehaviour
     {
         if (!_firstStart)
         {
+            _scrollInList = true;
             CheckQuestsStage();
             SelectFirst();
             _scrollDownCoroutine = StartCoroutine(ScrollDownCoroutine());
