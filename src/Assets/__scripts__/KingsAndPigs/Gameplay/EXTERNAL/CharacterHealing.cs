@@ -334,7 +334,7 @@ public class CharacterHealing : CharacterAbility
         }
         else
         {
-            int healNumber = Mathf.Min(2, (_health.MaximumHealth - _health.CurrentHealth) / healingAmount);
+            int healNumber = Mathf.Max(1, Mathf.Min(2, (_health.MaximumHealth - _health.CurrentHealth) / healingAmount));
             _health.CurrentHealth = Mathf.Min(_health.CurrentHealth + healingAmount * healNumber,
                 _health.MaximumHealth);
             if (_currentHealingResource >= maxHealingResource)
