@@ -98,10 +98,13 @@ public class BomAIActionGoToPlayerFlyErratic : AIActionBrarolio
             
             characterFly.FlySpeed = Mathf.Lerp(knockbackMaxSpeed, 0, _knockbackCurrentLerp);
 
-            if (_knockbackCurrentLerp >= 1)
+            if (_knockbackCurrentLerp < 1)
             {
                 return;
             }
+
+            _knockbacking = false;
+            characterFly.FlySpeed = flySpeed;
         }
         
         Vector2 direction = (KingVariables._theKing.transform.position - transform.position).normalized;
