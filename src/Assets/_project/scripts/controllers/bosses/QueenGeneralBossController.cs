@@ -232,6 +232,11 @@ public class QueenGeneralBossController : IController
 
     private void OnDestroy()
     {
+        if (KingVariables._health != null)
+        {
+            KingVariables._health.OnDeath -= KingDeath;
+        }
+        
         if (GameManager.Instance.BossDifficulty == BossDifficulty.Mythic)
         {
             GameManager.Instance.enemyDamageMultiplier = 1;
@@ -841,6 +846,7 @@ public class QueenGeneralBossController : IController
     private IEnumerator SealProjectile()
     {
         var pos = _sealsPositions
+                  .Where(p => p.Value)
                   .OrderBy(p => Random.value)
                   .Select(p => p.Key)
                   .FirstOrDefault();
