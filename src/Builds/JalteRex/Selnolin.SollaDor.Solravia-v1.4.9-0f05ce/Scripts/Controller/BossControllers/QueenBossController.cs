@@ -162,6 +162,11 @@ public class QueenBossController : IController
 
     private void OnDestroy()
     {
+        if (KingVariables._health != null)
+        {
+            KingVariables._health.OnDeath -= KingDeath;
+        }
+        
         if (PersistentSingleton<GameManager>.Instance.BossDifficulty == BossDifficulty.Mythic)
             PersistentSingleton<GameManager>.Instance.enemyDamageMultiplier = 1;
     }
@@ -888,12 +893,12 @@ public class QueenBossController : IController
             int currentPortal = UnityEngine.Random.Range(0, portals.Count);
             int randomPortal = UnityEngine.Random.Range(0, portals.Count);
             
-            for (int j = currentPortal; j < portals.Count * (PersistentSingleton<GameManager>.Instance.BossDifficulty == BossDifficulty.Mythic? 2 : 4) + randomPortal; j++)
+            for (int j = currentPortal; j <= portals.Count * (PersistentSingleton<GameManager>.Instance.BossDifficulty == BossDifficulty.Mythic? 2 : 4) + randomPortal; j++)
             {
                 config.portalsHighLightFeedbacks?.PlayFeedbacks();
                 portals[j % portals.Count].Animator.SetBool(AnimatorSelected, true);
                 
-                if (j < portals.Count * (PersistentSingleton<GameManager>.Instance.BossDifficulty == BossDifficulty.Mythic? 2 : 4) + randomPortal - 1)
+                if (j < portals.Count * (PersistentSingleton<GameManager>.Instance.BossDifficulty == BossDifficulty.Mythic? 2 : 4) + randomPortal)
                 {
                     yield return null;
                     portals[j % portals.Count].Animator.SetBool(AnimatorSelected, false);
@@ -1452,28 +1457,38 @@ public class QueenBossController : IController
         base.OnEnemyDeath();
         if (_currentPhaseIndex < phases.Length - 1)
         {
+            QueenBossConfig nextPhase = phases[_currentPhaseIndex + 1];
+            if (PersistentSingleton<GameManager>.Instance.BossDifficulty == BossDifficulty.Mythic)
+            {
+                health.InitialHealth = nextPhase.bossRushHealth;
+                health.MaximumHealth = nextPhase.bossRushHealth;
+                health.CurrentHealth = nextPhase.bossRushHealth;
+                health.BaseHealth = nextPhase.bossRushHealth;
+                health.DamagepopupMinimumHealth = nextPhase.bossRushHealth;
+            }
+            else
             switch (PersistentSingleton<GameManager>.Instance._difficulty)
             {
                 case Difficulty.Easy:
-                    health.InitialHealth = _currentPhase.easyHealth;
-                    health.MaximumHealth = _currentPhase.easyHealth;
-                    health.CurrentHealth = _currentPhase.easyHealth;
-                    health.BaseHealth = _currentPhase.easyHealth;
-                    health.DamagepopupMinimumHealth = _currentPhase.easyHealth;
+                    health.InitialHealth = nextPhase.easyHealth;
+                    health.MaximumHealth = nextPhase.easyHealth;
+                    health.CurrentHealth = nextPhase.easyHealth;
+                    health.BaseHealth = nextPhase.easyHealth;
+                    health.DamagepopupMinimumHealth = nextPhase.easyHealth;
                     break;
                 case Difficulty.Normal:
-                    health.InitialHealth = _currentPhase.normalHealth;
-                    health.MaximumHealth = _currentPhase.normalHealth;
-                    health.CurrentHealth = _currentPhase.normalHealth;
-                    health.BaseHealth = _currentPhase.normalHealth;
-                    health.DamagepopupMinimumHealth = _currentPhase.normalHealth;
+                    health.InitialHealth = nextPhase.normalHealth;
+                    health.MaximumHealth = nextPhase.normalHealth;
+                    health.CurrentHealth = nextPhase.normalHealth;
+                    health.BaseHealth = nextPhase.normalHealth;
+                    health.DamagepopupMinimumHealth = nextPhase.normalHealth;
                     break;
                 case Difficulty.Hard:
-                    health.InitialHealth = _currentPhase.hardHealth;
-                    health.MaximumHealth = _currentPhase.hardHealth;
-                    health.CurrentHealth = _currentPhase.hardHealth;
-                    health.BaseHealth = _currentPhase.hardHealth;
-                    health.DamagepopupMinimumHealth = _currentPhase.hardHealth;
+                    health.InitialHealth = nextPhase.hardHealth;
+                    health.MaximumHealth = nextPhase.hardHealth;
+                    health.CurrentHealth = nextPhase.hardHealth;
+                    health.BaseHealth = nextPhase.hardHealth;
+                    health.DamagepopupMinimumHealth = nextPhase.hardHealth;
                     break;
             }
             health.Revive();
