@@ -189,7 +189,7 @@ public class SwordBossController : AIActionBrarolio
     {
         if (KingVariables._health.CurrentHealth > 0) return;
         
-        var percentValue = puzzleList.Count(p => p.healthGem.IsAlive) switch
+        var percentValue = (GameManager.Instance.BossDifficulty == BossDifficulty.Mythic ? puzzleListBossRush : puzzleList).Count(p => p.healthGem.IsAlive) switch
         {
             0 => 0,
             1 => 20,
@@ -227,6 +227,11 @@ public class SwordBossController : AIActionBrarolio
 
     private void OnDestroy()
     {
+        if (KingVariables._health != null)
+        {
+            KingVariables._health.OnDeath -= KingDeath;
+        }
+        
         if(GameManager.Instance.BossDifficulty == BossDifficulty.Mythic) GameManager.Instance.enemyDamageMultiplier = 1;
     }
 
