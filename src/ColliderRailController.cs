@@ -12,6 +12,7 @@ public class ColliderRailController : MonoBehaviour
     [SerializeField] private float _timeTransitionOut;
     private Transform _CameraTarget;
     private Transform _cameraTargetRail;
+    private bool _isOnRail;
 
     // Start is called before the first frame update
     void Start()
@@ -21,11 +22,14 @@ public class ColliderRailController : MonoBehaviour
 
     void OnTriggerStay2D(Collider2D other)
     {
+        if (_isOnRail) return;
+        _isOnRail = true;
         GetOnTheRail();
     }
 
     void OnTriggerExit2D(Collider2D other)
     {
+        _isOnRail = false;
         GetOffTheRail();
     }
 
