@@ -174,6 +174,7 @@ public class AbyssIgnisEnemyController : IController
         StopAllCoroutines();
         _working = false;
         _spinning = false;
+        _attackInstant = false;
         _realWasHit = false;
         _fakeWasHit = false;
         aiBrain.enabled = true;
