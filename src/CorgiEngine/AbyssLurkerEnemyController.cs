@@ -69,6 +69,14 @@ public class AbyssLurkerEnemyController : IController
     private void OnDisable()
     {
         playerInRange = false;
+        if (_working)
+        {
+            StopAllCoroutines();
+            _working = false;
+            _isComposed = false;
+            characterHorizontalMovement.MovementSpeed = _defaultPatrolSpeed;
+            character.FlipModelOnDirectionChange = true;
+        }
     }
 
     public override void Action()
