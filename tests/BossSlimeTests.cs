@@ -99,7 +99,7 @@ namespace Tests
             Assert.Equal(4, SmallSlimes().Count());
             EngineLoop.Step(2);
             Assert.Equal(1, s.Room.GetInteger("status"));
-            Assert.True(Vector3.Distance(k.King.transform.position, s.KingPosition.position) < 0.2f);
+            Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(k.King.transform.position, s.KingPosition.position) < 0.2f, 2f));
             Assert.True(EngineLoop.RunUntil(() => k.Character.ConditionState.CurrentState == CharacterStates.CharacterConditions.ControlledMovement, 2f));
             NoErrors();
         }

@@ -42,7 +42,11 @@ public class BossSlimeFinish : MonoBehaviour
     public void kingTeleport()
     {
         KingVariables._kingAnimator.SetBool("Teleport", true);
- 
+        StartCoroutine(TeleportToKingPosition());
+    }
+
+    private IEnumerator TeleportToKingPosition()
+    {
         while (canTeleportTo)
         {
             KingVariables._theKing.transform.position = Vector3.Slerp(KingVariables._theKing.transform.position, kingPosition.transform.position, 0.35f * Time.timeScale);
@@ -52,6 +56,7 @@ public class BossSlimeFinish : MonoBehaviour
             {
                 canTeleportTo = !canTeleportTo;
             }
+            yield return null;
         }
         afterTeleport = true;
 
