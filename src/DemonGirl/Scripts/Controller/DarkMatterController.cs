@@ -67,7 +67,6 @@ public class DarkMatterController : MonoBehaviour
         if ((int)_slider.value == _slider.maxValue)
         {
             _slider.value = 0;
-            pebblesPerDarkMatter = Mathf.FloorToInt(pebblesPerDarkMatter * 1.2f);
             _slider.maxValue = pebblesPerDarkMatter;
             text.text = "0/" + pebblesPerDarkMatter;
         }
