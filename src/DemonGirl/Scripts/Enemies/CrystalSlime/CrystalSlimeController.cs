@@ -90,6 +90,8 @@ public class CrystalSlimeController : MonoBehaviour
         _animator.SetInteger(Status, 0);
         GetComponent<CharacterHorizontalMovement>().MovementSpeed = _startSpeed;
         alreadyExploded = false;
+        exploding = false;
+        _canDrop = true;
     }
 
     private void OnDeath()
@@ -143,10 +145,10 @@ public class CrystalSlimeController : MonoBehaviour
 
         if (_health != null && _health.CurrentHealth <= _health.MaximumHealth - healthPointsToDie)
         {
+            _canDrop = false;
             if (!shrapnel)
                 return;
 
-            _canDrop = false;
             StartCoroutine(OnSlimeDeadCoroutine());
         }
 
