@@ -45,7 +45,7 @@ public class DragonslayerController : MonoBehaviour
     private void StartRay()
     {
         _aim = new Vector3(_player.GetAxisRaw(0),
-            _player.GetAxisRaw(0));
+            _player.GetAxisRaw(1));
         _angleShootpoint =  lineRenderer.transform.position - transform.position;
         rotationShootPointZ  = Mathf.Atan2(_angleShootpoint.y, _angleShootpoint.x) * Mathf.Rad2Deg;
         lineRenderer.transform.rotation = Quaternion.Euler(0, 0, rotationShootPointZ + 0);
