@@ -113,6 +113,19 @@ namespace Tests
             NoErrors();
         }
 
+        // 1. On Hard the last Garibaldi fights as on Normal.
+        [Fact]
+        public void OnHardTheLastGaribaldiFights()
+        {
+            var k = KingScene.Build(new Dictionary<string, object> { ["difficulty"] = Difficulty.Hard });
+            BossArena.Story(k);
+            var s = BossGaribaldiScene.Last("FinalCredits");
+            EngineLoop.Step();
+            s.Boss.GetComponent<LastGaribaldiEnemyController>().StartEnter();
+            Assert.True(EngineLoop.RunUntil(() => s.Animator.GetBool("WallAttack") || s.Animator.GetBool("TwoHandsAttack"), 60f));
+            NoErrors();
+        }
+
         // 1. In a boss rush the King's fall reports the share of Garibaldi's shown health bar (half of his real one) left.
         [Fact]
         public void HeroRestGaribaldiReportsTheKingsDefeatToTheBossRush()

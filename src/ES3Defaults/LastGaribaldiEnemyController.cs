@@ -235,6 +235,11 @@ public class LastGaribaldiEnemyController : EnemyController {
 
     private void OnDestroy()
     {
+        if (KingVariables._health != null)
+        {
+            KingVariables._health.OnDeath -= KingDeath;
+        }
+        
         if (GameManager.Instance.BossDifficulty == BossDifficulty.Mythic)
             GameManager.Instance.enemyDamageMultiplier = 1;
     }
@@ -242,7 +247,7 @@ public class LastGaribaldiEnemyController : EnemyController {
     private void LoadDifficultySettings() {
         if (_enemyDifficulty == Difficulty.Easy)
             _settings = easyModeSettings;
-        else if (_enemyDifficulty == Difficulty.Normal) _settings = normalModeSettings;
+        else _settings = normalModeSettings;
     }
 
     private IEnumerator BossMaskPosition() {

@@ -154,7 +154,7 @@ namespace Tests.Scenes
             var material = Add<LastGaribaldiMaterialManager>(Obj("Material", room), ("_maskPositionTarget", mask.transform));
             var fields = new (string, object)[]
             {
-                ("normalHealth", 1000), ("bossRushHealth", 2000), ("flowchart", flowchart), ("bossReferencesGameObject", Inactive(room, "BossReferences")),
+                ("normalHealth", 1000), ("hardHealth", 1500), ("bossRushHealth", 2000), ("flowchart", flowchart), ("bossReferencesGameObject", Inactive(room, "BossReferences")),
                 ("lastGaribaldiMaterialManager", material), ("appearGameObject", EngineLoop.Prefab("Appear")), ("goToLevelEntryPoint", exit),
                 ("mythicChargeExplosion", Prefab<Animator>("ChargeExplosion").gameObject),
                 ("leftWallUp", Point(room, "LeftWallUp", -20f, 12f)), ("leftWallDown", Point(room, "LeftWallDown", -20f, 4f)),
