@@ -18,7 +18,7 @@ public class EggFlyingQueenController : MonoBehaviour
     }
     private void OnTriggerEnter2D(Collider2D other)
     {
-        if (other.gameObject.name == "The King")
+        if (enabled && other.gameObject.name == "The King")
         {
             Instantiate(eggEnemy, transform.position + Vector3.up, Quaternion.identity);
             hitFeedbacks?.PlayFeedbacks();
