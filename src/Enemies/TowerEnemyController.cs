@@ -83,7 +83,8 @@ public class TowerEnemyController : IController
         characterFly.FlySpeed = patrolSpeed;
         _stopAttacking = false;
         _stopAttacking = false;
-        Start();
+        startPatrolFeedbacks?.PlayFeedbacks();
+        _animator.SetBool(Levitate, true);
     }
 
     protected override void Update()
