@@ -32,7 +32,7 @@ public class ControllerMapDefaulControllerToGUIController : MonoBehaviour
     private const string UICategory = "UI";
     private const string DefaultLayout = "Default";
     
-    private Dictionary<ControllerDirection, KeyCode> _controllerDirectionData;
+    private Dictionary<ControllerDirection, KeyCode> _controllerDirectionData = new Dictionary<ControllerDirection, KeyCode>();
 
     private void Start()
     {
