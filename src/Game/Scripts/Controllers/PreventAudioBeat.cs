@@ -82,6 +82,7 @@ public class PreventAudioBeat : MonoBehaviour
         if (audioFeedbacks.AudioFeedback.Count <= 1) return;
 
         int destroyNull = audioFeedbacks.AudioFeedback.RemoveAll(feedback => !feedback);
+        if (audioFeedbacks.AudioFeedback.Count == 0) return;
 
         RecalculateCenterAndSpacialVector(audioFeedbacks);
         if (destroyNull> 0 && !audioFeedbacks.AudioFeedback[0].AnyInstanceMatch())
