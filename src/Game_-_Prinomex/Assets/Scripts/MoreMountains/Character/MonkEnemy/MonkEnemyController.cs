@@ -76,7 +76,7 @@ public class MonkEnemyController : IController {
     {
 	    base.Update();
 
-	    if (MoreMountains.CorgiEngine.CharacterStates.CharacterConditions.Dead == KingVariables._Character.ConditionState.CurrentState && KingVariables._Character.TotalDie)
+	    if (!kingDying && MoreMountains.CorgiEngine.CharacterStates.CharacterConditions.Dead == KingVariables._Character.ConditionState.CurrentState && KingVariables._Character.TotalDie)
 	    {
 		    StartCoroutine(ResetMonk());
 	    }
@@ -90,7 +90,8 @@ public class MonkEnemyController : IController {
 			
 	    characterAnimator.SetInteger("status", 0);
 	    characterAnimator.SetFloat(AnimatorAimSpd, 1);
-	    _defaultSpeed = characterFly.FlySpeed;
+	    if (health.IsAlive)
+		    characterFly.FlySpeed = _defaultSpeed;
 	    _working = false;
 	    kingDying = false;
     }
@@ -143,6 +144,7 @@ public class MonkEnemyController : IController {
     protected override void OnEnemyRevive () {
 	    base.OnEnemyRevive ();
 	    _working = false;
+	    kingDying = false;
 	    characterFly.FlySpeed = _defaultSpeed;
 	    characterAnimator.SetBool(AnimatorDeath, false);
 	    
