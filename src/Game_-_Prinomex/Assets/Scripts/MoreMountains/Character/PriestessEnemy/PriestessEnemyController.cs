@@ -77,6 +77,8 @@ public class PriestessEnemyController : IController
 	    
 	    if (MoreMountains.CorgiEngine.CharacterStates.CharacterConditions.Dead == KingVariables._Character.ConditionState.CurrentState && KingVariables._Character.TotalDie)
 	    {
+		    if (_working && health.IsAlive)
+			    characterFly.FlySpeed = _defaultSpeed;
 		    StopAllCoroutines();
 		    StartCoroutine(ResetPriestessEnemy());
 	    }
@@ -113,7 +115,8 @@ public class PriestessEnemyController : IController
 	    base.OnEnemyDeath ();
 	    StopAllCoroutines ();
 	    
-	    _defaultSpeed = characterFly.FlySpeed;
+	    if (!_working)
+		    _defaultSpeed = characterFly.FlySpeed;
 	    characterFly.FlySpeed = 0;
 	    
 	    characterAnimator.SetBool(AnimatorDeath, true);
