@@ -40,6 +40,8 @@ public class SwordEnemyController : IController
 
     private bool _working;
 
+    private bool _resetting;
+
     private float _defaultSpeed;
     
     #endregion
@@ -72,7 +74,11 @@ public class SwordEnemyController : IController
 
 	    if (MoreMountains.CorgiEngine.CharacterStates.CharacterConditions.Dead == KingVariables._Character.ConditionState.CurrentState && KingVariables._Character.TotalDie)
 	    {
-		    StartCoroutine(ResetSwordEnemy());
+		    if (!_resetting)
+		    {
+			    _resetting = true;
+			    StartCoroutine(ResetSwordEnemy());
+		    }
 	    }
 	    
 	    if (_working || !health.IsAlive)
@@ -86,6 +92,7 @@ public class SwordEnemyController : IController
 	    yield return new WaitForSeconds(3f);
 	    characterAnimator.SetInteger("status", 0);
 	    _working = false;
+	    _resetting = false;
     }
     
     #endregion
@@ -96,7 +103,9 @@ public class SwordEnemyController : IController
     {
 	    base.OnEnemyDeath ();
 	    StopAllCoroutines ();
-	    _defaultSpeed = characterFly.FlySpeed;
+	    _resetting = false;
+	    if (characterFly.FlySpeed != 0)
+		    _defaultSpeed = characterFly.FlySpeed;
 	    characterFly.FlySpeed = 0;
 	    
 	    characterAnimator.SetBool(AnimatorDeath, true);
@@ -128,6 +137,7 @@ public class SwordEnemyController : IController
     {
 	    base.OnEnemyRevive();
 	    _working = false;
+	    _resetting = false;
 	    characterFly.FlySpeed = _defaultSpeed;
 	    
 	    characterAnimator.SetBool(AnimatorDeath, false);
