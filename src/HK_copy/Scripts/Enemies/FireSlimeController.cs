@@ -86,6 +86,8 @@ public class FireSlimeController : MonoBehaviour
 		GetComponent<CharacterHorizontalMovement>().MovementSpeed = _startSpeed;
 
 		alreadyExploded = false;
+		exploding = false;
+		_canDrop = true;
 	}
 
 	private void OnDeath()
@@ -128,7 +130,7 @@ public class FireSlimeController : MonoBehaviour
 		_corgiController.Parameters.Gravity = -Mathf.Abs(_corgiController.Parameters.Gravity);
 		
 		Vector3 modelScale = model.localScale;
-		modelScale.y = -Mathf.Abs(modelScale.y);
+		modelScale.y = Mathf.Abs(modelScale.y);
 		model.localScale = modelScale;
 
 		Vector3 crystalPos = _crystalInstantiationPos.localPosition;
