@@ -99,6 +99,8 @@ public class RobotSlimeController : MonoBehaviour
 		GetComponent<CharacterHorizontalMovement>().MovementSpeed = _startSpeed;
 		
 		alreadyExploded = false;
+		exploding = false;
+		_canDrop = true;
 	}
 
 	private void OnDeath()
@@ -141,7 +143,7 @@ public class RobotSlimeController : MonoBehaviour
 		_corgiController.Parameters.Gravity = -Mathf.Abs(_corgiController.Parameters.Gravity);
 		
 		Vector3 modelScale = model.localScale;
-		modelScale.y = -Mathf.Abs(modelScale.y);
+		modelScale.y = Mathf.Abs(modelScale.y);
 		model.localScale = modelScale;
 
 		Vector3 crystalPos = _crystalInstantiationPos.localPosition;
@@ -248,8 +250,10 @@ public class RobotSlimeController : MonoBehaviour
 		RaycastHit2D hit2D = Physics2D.Raycast(transform.position, ceilingWalking ? Vector2.up : Vector2.down,
 			_corgiController.Height(), wavePrefab.ImpactLayers);
 
-		float angle = Vector2.SignedAngle(Vector2.up, hit2D.normal);
-		Instantiate(wavePrefab, hit2D.point, Quaternion.AngleAxis(angle, Vector3.forward));
+		Vector2 normal = hit2D ? hit2D.normal : (ceilingWalking ? Vector2.down : Vector2.up);
+		Vector2 point = hit2D ? hit2D.point : (Vector2)transform.position;
+		float angle = Vector2.SignedAngle(Vector2.up, normal);
+		Instantiate(wavePrefab, point, Quaternion.AngleAxis(angle, Vector3.forward));
 	}
 
 	private IEnumerator DropCrystal()
