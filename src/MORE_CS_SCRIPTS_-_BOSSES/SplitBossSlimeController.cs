@@ -359,7 +359,7 @@ public class SplitBossSlimeController : MonoBehaviour
         CorgiController firstSlimeToRightController = firstSlimeToRight.GetComponent<CorgiController>();
         Health prefabSlimeToRightHealth = firstSlimeToRight.GetComponent<Health>();
         firstSlimeToRightController.AddVerticalForce(impulseY);
-        firstSlimeToRightController.AddVerticalForce(impulseX);
+        firstSlimeToRightController.AddHorizontalForce(impulseX);
         prefabSlimeToRightHealth.Invulnerable = true;
         GameObject firstSlimeToLeft = (GameObject) Instantiate(splitSlimeToLeft,transform.position, transform.rotation);
         CorgiController firstSlimeToLeftController = firstSlimeToLeft.GetComponent<CorgiController>();
