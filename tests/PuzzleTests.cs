@@ -174,6 +174,29 @@ namespace Tests
             Assert.False(door.activeSelf);
             NoErrors();
         }
+
+        // A switch that is put back when the King respawns can be hit again though he died while it waited to be.
+        [Fact]
+        public void AHitTogglePutBackOnRespawnCanBeHitAgain()
+        {
+            var s = WorldScene.Build();
+            var door = new GameObject("Door");
+            var toggle = Thing("Toggle", new Vector3(3f, 1f, 0f));
+            var hit = Add<HitToggle>(toggle, ("resetPositionWhenPlayerRespawns", true), ("toggleWaitTime", 10f));
+            Event(hit, "enableActions").AddListener(() => door.SetActive(false));
+            Event(hit, "disableActions").AddListener(() => door.SetActive(true));
+            toggle.SetActive(true);
+            Shot("AttackCollider", new Vector3(1f, 1f, 0f), new Vector2(10f, 0f), layer: "Attack");
+            EngineLoop.Run(0.5f);
+            Assert.False(door.activeSelf);
+            s.Health.Kill();
+            EngineLoop.Run(3.5f);
+            Assert.True(door.activeSelf);
+            Shot("AttackCollider", new Vector3(1f, 1f, 0f), new Vector2(10f, 0f), layer: "Attack");
+            EngineLoop.Run(0.5f);
+            Assert.False(door.activeSelf);
+            NoErrors();
+        }
     
         // The elevator's key-locked button: without the key it is denied and the keeper's chat opens; with the key the
         // King calls the elevator, which takes him up, turning its gears, and frees him at the top.

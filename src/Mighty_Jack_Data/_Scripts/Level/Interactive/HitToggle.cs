@@ -185,7 +185,9 @@ public class HitToggle : MonoBehaviour, MMEventListener<CorgiEngineEvent>
         if (eventType.EventType == CorgiEngineEventTypes.Respawn && resetPositionWhenPlayerRespawns) 
         {
             StopAllCoroutines();
+            var allowPending = IsInvoking(nameof(AllowToggle));
             CancelInvoke();
+            if (allowPending) AllowToggle();
             StartCoroutine(DisableOnRespawn());
         }
     }
