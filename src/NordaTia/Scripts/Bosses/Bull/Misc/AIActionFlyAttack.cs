@@ -22,6 +22,7 @@ public class AIActionFlyAttack : AIActionBrarolio
 
     private AIActionFlySafeZone _flySafeZone;
     private Coroutine _attackCoroutine;
+    private Coroutine _nestedAttackCoroutine;
     private static readonly int Status = Animator.StringToHash("status");
     private static readonly int Levitate = Animator.StringToHash("levitate");
 
@@ -46,6 +47,16 @@ public class AIActionFlyAttack : AIActionBrarolio
             StopCoroutine(_attackCoroutine);
         }
 
+        if (_nestedAttackCoroutine != null)
+        {
+            StopCoroutine(_nestedAttackCoroutine);
+        }
+
+        transform.DOKill();
+        body.transform.DOKill();
+        body.transform.rotation = Quaternion.identity;
+        animator.SetBool(Levitate, true);
+
         character.FlipModelOnDirectionChange = true;
     }
 
@@ -57,11 +68,11 @@ public class AIActionFlyAttack : AIActionBrarolio
 
         if (initialTransform.x < playerPosition.x)
         {
-            yield return StartCoroutine(AttackFromLeft(initialTransform, playerPosition, finalPos));
+            yield return _nestedAttackCoroutine = StartCoroutine(AttackFromLeft(initialTransform, playerPosition, finalPos));
         }
         else
         {
-            yield return StartCoroutine(AttackFromRight(initialTransform, playerPosition, finalPos));
+            yield return _nestedAttackCoroutine = StartCoroutine(AttackFromRight(initialTransform, playerPosition, finalPos));
         }
 
         ActionInProgress = false;
