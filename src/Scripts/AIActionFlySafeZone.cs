@@ -131,6 +131,7 @@ public class AIActionFlySafeZone : AIActionBrarolio
                 {
                     _moveDirection = new Vector2(-1, 0);
                     _targetPosition = GenerateClosestSafeZoneRandomPosition(Side.Left);
+                    kingToTarget = _targetPosition - KingVariables._theKing.transform.position;
                 }
                 else if (moveDirection == MoveDirection.Right)
                 {
@@ -140,6 +141,7 @@ public class AIActionFlySafeZone : AIActionBrarolio
                 {
                     _moveDirection = new Vector2(1, 0);
                     _targetPosition = GenerateClosestSafeZoneRandomPosition(Side.Right);
+                    kingToTarget = _targetPosition - KingVariables._theKing.transform.position;
                 }
 
                 _moveDirection = (Quaternion.Inverse(transform.rotation) * _moveDirection);
