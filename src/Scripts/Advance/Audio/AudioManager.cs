@@ -261,6 +261,7 @@ public class AudioManager : MonoBehaviour
     private AudioMixerGroup _musicMixerGroupBackup;
     private AudioMixerGroup _ambientMixerGroupBackup;
     private AudioMixerGroup _sfxMixerGroupBackup;
+    private AudioMixerGroup _dialogMixerGroupBackup;
 
     private AudioClip[] _footStepLeftClipsBackup;
     private AudioClip[] _footStepRightClipsBackup;
@@ -329,6 +330,7 @@ public class AudioManager : MonoBehaviour
         {
             if (_currentAudioOverride != audioOverride)
             {
+                if (!_currentAudioOverride) BackupAudioSettings();
                 _currentAudioOverride = audioOverride;
                 ApplyOverride(audioOverride);
             }
@@ -524,8 +526,8 @@ public class AudioManager : MonoBehaviour
 
         var ambientClipsToUse = ambientClips.Where(ac =>
             !_oldInstance ||
-            _oldInstance.ambientClips.All(a =>
-                a.clip != ac.clip)).ToArray();
+            _conservedAmbientSources.All(a =>
+                a.AudioSource.clip != ac.clip)).ToArray();
 
         foreach (var ambientClip in ambientClipsToUse)
         {
@@ -575,6 +577,10 @@ public class AudioManager : MonoBehaviour
 
             audioSource.transform.parent = _sfxGameObject.transform;
             audioSource.AudioSource.outputAudioMixerGroup = sfxMixerGroup;
+            _sfxSources.Add(audioSource);
+            if (!audioSource.AudioSource.loop)
+                StartCoroutine(DestroyAudioSource(AudioType.Sfx, audioSource,
+                    audioSource.AudioSource.clip.length - audioSource.AudioSource.time + 0.5f));
         }
     }
 
@@ -1057,6 +1063,10 @@ public class AudioManager : MonoBehaviour
         _sfxSources.RemoveAll(asc => !asc || asc == audioSource);
         _guiSources.RemoveAll(asc => !asc || asc == audioSource);
         _dialogSources.RemoveAll(asc => !asc || asc == audioSource);
+
+        foreach (var key in _additionalSources.Where(pair => !pair.Value || pair.Value == audioSource)
+                     .Select(pair => pair.Key).ToList())
+            _additionalSources.Remove(key);
     }
 
     private IEnumerator ScaleSource(AudioSource audioSource, float scale, float transitionDuration = -1,
@@ -1653,9 +1663,9 @@ public class AudioManager : MonoBehaviour
             source.bypassReverbZones = sfxBypassReverbZones;
             source.outputAudioMixerGroup = sfxMixerGroup;
 
-            if (pitch != 1f && fadePitch == 0f)
+            if (pitch != 1f && fadePitch <= 0f)
             {
-                source.pitch = _currentSfxScale;
+                source.pitch = pitch;
             }
             else if (pitch != 1f && fadePitch > 0)
             {
@@ -1670,7 +1680,7 @@ public class AudioManager : MonoBehaviour
             go.transform.parent = _guiGameObject.transform;
             source.bypassReverbZones = true;
             source.outputAudioMixerGroup = guiMixerGroup;
-            controller.Volume = source.volume;
+            controller.Volume = volume;
 
             if (scalable) source.pitch = _currentGuiScale;
 
@@ -1681,7 +1691,7 @@ public class AudioManager : MonoBehaviour
             go.transform.parent = _dialogGameObject.transform;
             source.bypassReverbZones = dialogBypassReverbZones;
             source.outputAudioMixerGroup = dialogMixerGroup;
-            controller.Volume = source.volume;
+            controller.Volume = volume;
 
             if (scalable) source.pitch = _currentDialogScale;
 
@@ -1692,7 +1702,7 @@ public class AudioManager : MonoBehaviour
             go.transform.parent = _dialogGameObject.transform;
             source.bypassReverbZones = dialogBypassReverbZones;
             source.outputAudioMixerGroup = dialogKingMixerGroup;
-            controller.Volume = source.volume;
+            controller.Volume = volume;
 
             if (scalable) source.pitch = _currentDialogScale;
 
@@ -1870,14 +1880,14 @@ public class AudioManager : MonoBehaviour
     {
         if (!_additionalSources.TryGetValue(clipId, out var audioSource)) return;
 
-        StartCoroutine(FadeOut(audioSource.AudioSource, fadeOut, false));
+        StartCoroutine(FadeOut(audioSource.AudioSource, fadeOut, false, true));
     }
 
     public void ResumeClip(int clipId, float volume = 1.0f, float fadeIn = -1)
     {
         if (!_additionalSources.TryGetValue(clipId, out var audioSource)) return;
 
-        StartCoroutine(FadeIn(audioSource.AudioSource, volume, fadeIn));
+        StartCoroutine(FadeIn(audioSource.AudioSource, volume, fadeIn, -1, 0, true, true));
     }
 
     public void StopClip(int clipId, float fadeOut = -1)
@@ -2029,6 +2039,41 @@ public class AudioManager : MonoBehaviour
             land.Clips = _landingClipsBackup;
 
         #endregion
+
+        musicVolume = _musicVolumeBackup;
+        ambientVolume = _ambientVolumeBackup;
+        sfxVolume = _sfxVolumeBackup;
+
+        RestoreMixerGroup(_musicSources, musicMixerGroup, _musicMixerGroupBackup);
+        musicMixerGroup = _musicMixerGroupBackup;
+        RestoreMixerGroup(_ambientSources, ambientMixerGroup, _ambientMixerGroupBackup);
+        ambientMixerGroup = _ambientMixerGroupBackup;
+        RestoreMixerGroup(_sfxSources, sfxMixerGroup, _sfxMixerGroupBackup);
+        sfxMixerGroup = _sfxMixerGroupBackup;
+        RestoreMixerGroup(_dialogSources, dialogMixerGroup, _dialogMixerGroupBackup);
+        dialogMixerGroup = _dialogMixerGroupBackup;
+        SetMasterVolume(_masterVolumeBackup, true, 0.2f);
+    }
+
+    private void BackupAudioSettings()
+    {
+        _masterVolumeBackup = masterVolume;
+        _musicVolumeBackup = musicVolume;
+        _ambientVolumeBackup = ambientVolume;
+        _sfxVolumeBackup = sfxVolume;
+        _musicMixerGroupBackup = musicMixerGroup;
+        _ambientMixerGroupBackup = ambientMixerGroup;
+        _sfxMixerGroupBackup = sfxMixerGroup;
+        _dialogMixerGroupBackup = dialogMixerGroup;
+    }
+
+    private void RestoreMixerGroup(List<AudioSourceController> sources, AudioMixerGroup from, AudioMixerGroup to)
+    {
+        foreach (var audioSource in sources)
+        {
+            if (audioSource.AudioSource.outputAudioMixerGroup == from)
+                audioSource.AudioSource.outputAudioMixerGroup = to;
+        }
     }
 
     private void ApplyOverride(AudioOverride audioOverride)
