@@ -30,6 +30,10 @@ public class OptimizeGameobjectNoParent : MonoBehaviour
 
     void OnTriggerExit2D(Collider2D other)
     {
+        if (other.gameObject.name != "The King")
+        {
+            return;
+        }
         _corgiController.enabled = false;
         if (_character !=  null)
         {
