@@ -47,6 +47,8 @@ public class AbyssWereworlfEnemyController : IController
     private PathPoint _pathPoint;
     private MaterialPropertyBlock[] _propertyBlocks;
     private float _defaultSpeed;
+    private Vector2 _defaultColliderSize;
+    private Vector2 _defaultColliderOffset;
 
     
     private enum PathPoint
@@ -63,6 +65,8 @@ public class AbyssWereworlfEnemyController : IController
     protected override void Awake()
     {
         base.Awake();
+        _defaultColliderSize = attackCollider.size;
+        _defaultColliderOffset = attackCollider.offset;
         
         //Init material property blocks
         _propertyBlocks = new MaterialPropertyBlock[maskRenderers.Length];
@@ -360,6 +364,9 @@ public class AbyssWereworlfEnemyController : IController
         
         enterPortal.gameObject.SetActive(true);
         exitPortal.gameObject.SetActive(true);
+        attackCollider.enabled = true;
+        attackCollider.size = _defaultColliderSize;
+        attackCollider.offset = _defaultColliderOffset;
 
         codeTransform.localPosition = Vector3.zero;
         codeTransform.rotation = Quaternion.identity;
