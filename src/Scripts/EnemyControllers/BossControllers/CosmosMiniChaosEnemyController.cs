@@ -313,9 +313,11 @@ public class CosmosMiniChaosEnemyController : IController
 
     [SerializeField]
     private float castingSpeed;
+    private float? _flySpeedBeforeAttack;
     private IEnumerator Attack()
     {
         var flySpeed = characterFly.FlySpeed;
+        _flySpeedBeforeAttack = flySpeed;
         characterFly.FlySpeed = 0f;
         enterAttackStateFeedbacks?.StopFeedbacks();
         characterAnimator.SetInteger(AnimatorStatus, 2);
@@ -353,6 +355,7 @@ public class CosmosMiniChaosEnemyController : IController
         yield return new WaitForSeconds(1f);
 
         characterFly.FlySpeed = flySpeed;
+        _flySpeedBeforeAttack = null;
     }
     private int GetSafePathIndex()
     {
@@ -421,6 +424,11 @@ public class CosmosMiniChaosEnemyController : IController
         characterAnimator.SetBool(AnimatorDeath, true);
         _working = false;
         StopAllCoroutines();
+        if (_flySpeedBeforeAttack.HasValue)
+        {
+            characterFly.FlySpeed = _flySpeedBeforeAttack.Value;
+            _flySpeedBeforeAttack = null;
+        }
         characterAnimator.SetInteger(AnimatorStatus, 1);
         corgiController.SetForce(Vector2.zero);
         characterFly.AbilityPermitted = false;
