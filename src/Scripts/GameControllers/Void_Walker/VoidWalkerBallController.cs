@@ -87,12 +87,18 @@ public class VoidWalkerBallController : AIAction
 
         if (_onState)
         {
-            _onCycle = false;
             _brain.BrainActive = true;
             
             yield return new WaitForSeconds(timeBetweenAttacks);
             
-            StartCoroutine(ThrowBall());
+            if (_onState)
+            {
+                StartCoroutine(ThrowBall());
+            }
+            else
+            {
+                _onCycle = false;
+            }
         }
         else
         {
