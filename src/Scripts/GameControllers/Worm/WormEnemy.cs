@@ -36,6 +36,8 @@ public class WormEnemy : IController
     private DamageOnTouch _damageOnTouch;
     
     private bool _canAttack = true;
+    private bool _popped;
+    private Vector3 _poppedPosition;
 
     [SerializeField] private float popDistance = 6.7f;
     [SerializeField] ParticleSystem smokePar;
@@ -112,6 +114,19 @@ public class WormEnemy : IController
         smokePar.Play();
 
         _canAttack = true;
+        _aiBrain.enabled = true;
+        _damageOnTouch.enabled = false;
+        if (_popped)
+        {
+            if (transform.position == _poppedPosition)
+                transform.position -= transform.up * popDistance;
+            var soul = GetComponentInChildren<CharacterSoulTiny>(true);
+            if (soul != null)
+            {
+                soul.transform.position += transform.up * popDistance;
+            }
+            _popped = false;
+        }
         _animator.enabled = true;
         _damageCollider.enabled = true;
         _characterFly.FlySpeed = speed;
@@ -154,6 +169,8 @@ public class WormEnemy : IController
         yield return new WaitForSeconds(waitTime);
         var initialY = transform.position.y;
         transform.position += transform.up * popDistance;
+        _popped = true;
+        _poppedPosition = transform.position;
         
         var characterSoul = GetComponentInChildren<CharacterSoulTiny>(true);
         if (characterSoul != null)
@@ -209,8 +226,9 @@ public class WormEnemy : IController
         hideFeedbacks?.PlayFeedbacks();
         yield return new WaitForSeconds(hidingTime);
         var position = transform.position;
-        position.y = initialY;
+        position -= transform.up * popDistance;
         transform.position = position;
+        _popped = false;
         characterSoul = characterSoul ? characterSoul : GetComponentInChildren<CharacterSoulTiny>(true);
         if (characterSoul != null)
         {
