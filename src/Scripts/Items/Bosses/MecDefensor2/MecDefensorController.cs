@@ -67,6 +67,8 @@ public class MecDefensorController : IController
 
     public void LightArrowImpact()
     {
+        if (_shieldBroken)
+            return;
         if (_openShield != null)
         {
             StopCoroutine(_openShield);
