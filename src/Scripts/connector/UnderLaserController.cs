@@ -129,7 +129,8 @@ public class UnderLaserController : IController
             var destinyRot = Quaternion.AngleAxis(Vector3.SignedAngle(Vector3.up, aimTo, Vector3.forward), Vector3.forward);
             var rayDistance = Physics2D.RaycastNonAlloc(barrel.position, GameManager.Instance.BossDifficulty == BossDifficulty.Mythic ? laser.transform.up : barrel.up, _hit2D, shotMaxDistance, shotHitLayers.Combine(_playerLayerMask));
             
-            for (var i = 0; i < rayDistance; i++)
+            var i = 0;
+            for (; i < rayDistance; i++)
             {
 	            if (shotHitLayers.Match(_hit2D[i].transform))
 	            {
@@ -150,7 +151,7 @@ public class UnderLaserController : IController
 	            }
             }
 
-            if (rayDistance <= 0)
+            if (i >= rayDistance)
             {
 	            laser.size = new Vector2(shotMaxDistance, laser.size.y);
 	            laser.transform.localPosition = Vector3.right * (shotMaxDistance / 2);
@@ -185,7 +186,7 @@ public class UnderLaserController : IController
     private void OnRevive()
     {
         _animator.SetInteger(Status, 0);
-        _animator.enabled = false;
+        _animator.enabled = true;
     }
 
     private void OnDeath()
