@@ -65,6 +65,8 @@ public class UnderseaAlarmEnemyController : IController
     private bool _playerInRange;
     private int _enemiesAlive;
     private MMPath _defaultPath;
+    private float _patrolSpeed;
+    private bool _resetAlarmStarted;
     private List<GameObject> _enemyList = new();
     private Collider2D[] _hits = new Collider2D[1];
     
@@ -76,6 +78,8 @@ public class UnderseaAlarmEnemyController : IController
     {
         base.Start();
         health.OnRevive += OnRevive;
+        _defaultPath = aiActionFlyPatrol.MmPath != null ? aiActionFlyPatrol.MmPath : aiActionFlyPatrol.GetComponent<MMPath>();
+        _patrolSpeed = characterFly.FlySpeed;
         StartCoroutine(SpawnEnemies());
     }
     
@@ -85,7 +89,15 @@ public class UnderseaAlarmEnemyController : IController
 
         if (CharacterStates.CharacterConditions.Dead == KingVariables._Character.ConditionState.CurrentState && KingVariables._Character.TotalDie)
         {
-            StartCoroutine(ResetAlarm());
+            if (!_resetAlarmStarted)
+            {
+                _resetAlarmStarted = true;
+                StartCoroutine(ResetAlarm());
+            }
+        }
+        else
+        {
+            _resetAlarmStarted = false;
         }
     }
 
@@ -93,6 +105,8 @@ public class UnderseaAlarmEnemyController : IController
     {
         StopAllCoroutines();
         aiBrain.enabled = true;
+        characterFly.FlySpeed = _patrolSpeed;
+        aiActionFlyPatrol.MmPath = _defaultPath;
         _playerInRange = false;
         foreach (var projectile in GameObject.FindGameObjectsWithTag("EnemyProjectile"))
         {
@@ -118,6 +132,8 @@ public class UnderseaAlarmEnemyController : IController
 
         StopAllCoroutines();
         aiBrain.enabled = true;
+        characterFly.FlySpeed = _patrolSpeed;
+        aiActionFlyPatrol.MmPath = _defaultPath;
         _playerInRange = false;
         foreach (var enemy in _enemyList)
         {
@@ -150,8 +166,8 @@ public class UnderseaAlarmEnemyController : IController
             yield return new WaitWhile(() => !_playerInRange || _enemiesAlive > 0);
 
             _bigPortalEnemySpawned = false;
-            _defaultPath = aiActionFlyPatrol.MmPath;
-            var patrolSpeed = characterFly.FlySpeed;
+            aiActionFlyPatrol.MmPath = _defaultPath;
+            var patrolSpeed = _patrolSpeed;
             characterFly.FlySpeed = 0;
             alarmOutEnemyFeedbacks?.StopFeedbacks();
             alarmInEnemyFeedbacks?.PlayFeedbacks();
