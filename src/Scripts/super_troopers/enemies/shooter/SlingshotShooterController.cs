@@ -95,7 +95,7 @@ public class SlingshotShooterController : IController
 
     protected override void Start()
     {
-        base.Awake();
+        base.Start();
         _animator = GetComponent<Animator>();
         if (!stayStill)
         {
