@@ -56,6 +56,11 @@ public class SlingshotShooterParabolicProjectile : MonoBehaviour
                                      Mathf.Pow(
                                          Mathf.Cos(transform.rotation.eulerAngles.z * Mathf.Deg2Rad), 2)));
 
+        if (float.IsNaN(velocity) || float.IsInfinity(velocity))
+        {
+            velocity = speed;
+        }
+
         _rigidbody2D.velocity = velocity * transform.right;
     }
 
@@ -110,6 +115,7 @@ public class SlingshotShooterParabolicProjectile : MonoBehaviour
 
     private void DestroyObject()
     {
+        CancelInvoke();
         _feedbacksUtils.DeactivateItems();
         Destroy(gameObject, 2);
     }
