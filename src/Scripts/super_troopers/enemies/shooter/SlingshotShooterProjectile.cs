@@ -52,6 +52,10 @@ public class SlingshotShooterProjectile : MonoBehaviour
         {
             Invoke(nameof(Divide), divideTime);
         }
+        else
+        {
+            Invoke(nameof(DestroyObject), destroyTime);
+        }
     }
 
     private void Update()
@@ -107,6 +111,7 @@ public class SlingshotShooterProjectile : MonoBehaviour
 
     private void DestroyObject()
     {
+        CancelInvoke(nameof(Divide));
         _feedbacksUtils.DeactivateItems();
         Destroy(gameObject, 2);
     }
