@@ -21,7 +21,7 @@ public class SlimeController : MonoBehaviour
             theLeftSlime.GetComponent<CorgiController>().AddVerticalForce(jumpHeight);
             GameObject theRightSlime = Instantiate(splitSlimeToLeft, transform.position, Quaternion.identity);
             theRightSlime.GetComponent<CorgiController>().AddVerticalForce(jumpHeight);
-            StartCoroutine(makeTemporaryInvulnerable(theRightSlime, theLeftSlime, health));
+            theRightSlime.GetComponent<Health>().StartCoroutine(makeTemporaryInvulnerable(theRightSlime, theLeftSlime, health));
             health.Kill();
         }
     }
