@@ -123,7 +123,7 @@ public class GraphicOptionsController : MonoBehaviour
                 height = 1080,
             });
         }
-        currentResolutionIndex = ESAsync.LoadGlobal("ResolutionIndex", 0);
+        currentResolutionIndex = Mathf.Clamp(ESAsync.LoadGlobal("ResolutionIndex", 0), 0, _validResolutions.Count - 1);
         _dropdownResolutions.value = currentResolutionIndex;
         Screen.SetResolution(_validResolutions[currentResolutionIndex].width, _validResolutions[currentResolutionIndex].height, (_fullScreenToggle.isOn ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed));
         _dropdownResolutions.RefreshShownValue();
