@@ -110,7 +110,7 @@ public class scrMaterialSetParameterArrayMultipleMats : MonoBehaviour
             }
             
             
-            TryGetComponent(out rend);
+            if (rend == null || rend.Length == 0) rend = GetComponents<Renderer>();
             if (rend.Length != 0)
             {
                 foreach (var r in rend)
