@@ -97,7 +97,7 @@ public class scrMaterialSetParametersMaster : MonoBehaviour
         YieldInstruction waitFps = new WaitForSeconds(1 / fps);
         CustomYieldInstruction waitForVisible = new WaitUntil(() => MainCameraUtilities.VisibleOnMainCamera(_renderer.bounds));
 
-        int randomStartFrame = Mathf.Clamp((int)UnityEngine.Random.Range(randomSeed.x, randomSeed.y), 0, sprites.Length);
+        int randomStartFrame = Mathf.Clamp((int)UnityEngine.Random.Range(randomSeed.x, randomSeed.y), 0, sprites.Length - 1);
 
         var index = randomStartFrame;
         do
