@@ -49,7 +49,8 @@ public class ItemsWithEventController : MonoBehaviour
     private IEnumerator HideCheckPoint()
     {
         yield return new WaitForSeconds(0.2f);
-        GetComponent<Animator>().SetInteger(animParamenterName, animIntegerValueToDessappear);
+        if (haveAnimator)
+            GetComponent<Animator>().SetInteger(animParamenterName, animIntegerValueToDessappear);
     }
 
     private void GoSoundFadeIn()
