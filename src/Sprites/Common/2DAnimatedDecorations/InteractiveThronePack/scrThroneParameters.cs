@@ -5,7 +5,7 @@ public class scrThroneParameters : MonoBehaviour
 {
     private static readonly int ShaderCamZ = Shader.PropertyToID("_CamZ");
     private static readonly int MinZ = Shader.PropertyToID("_MinZ");
-    private static readonly int MaxZ = Shader.PropertyToID("MaxZ");
+    private static readonly int MaxZ = Shader.PropertyToID("_MaxZ");
 
     MaterialPropertyBlock _properties;
     private float camZ;
