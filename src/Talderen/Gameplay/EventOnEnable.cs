@@ -61,7 +61,10 @@ public class EventOnEnable : MonoBehaviour
             feedbacksDisable.Stop(true);
         }
 
-        feedbacksDisable.Play(true);
+        if (feedbacksDisable)
+        {
+            feedbacksDisable.Play(true);
+        }
 
         if (eStopWhenDisable)
         {
@@ -102,7 +105,10 @@ public class EventOnEnable : MonoBehaviour
         feedbacksEnable.ClearFeedbacks();
         feedbacksEnable = null;
         
-        feedbacksDisable.ClearFeedbacks();
+        if (feedbacksDisable)
+        {
+            feedbacksDisable.ClearFeedbacks();
+        }
         feedbacksDisable = null;
     }
 
