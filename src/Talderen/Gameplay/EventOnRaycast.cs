@@ -72,6 +72,7 @@ public class EventOnRaycast : MonoBehaviour, Respawnable, MMEventListener<CorgiE
         if ((eventType.EventType == CorgiEngineEventTypes.Respawn) && resetOnPlayerDeath)
         {
             _fired = false;
+            enabled = true;
             feedbacks.StopFeedbacks();
         }
     }
@@ -81,6 +82,7 @@ public class EventOnRaycast : MonoBehaviour, Respawnable, MMEventListener<CorgiE
         if (resetOnPlayerDeath)
         {
             _fired = false;
+            enabled = true;
             feedbacks.StopFeedbacks();
         }
     }
