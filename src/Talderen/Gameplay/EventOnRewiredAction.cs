@@ -31,14 +31,14 @@ public class EventOnRewiredAction : MonoBehaviour
 
     private void Update()
     {
-        if (!onlyInEditor || (onlyInEditor && holdButton))
+        if (!onlyInEditor || Application.isEditor)
 
             if (!holdButton)
             {
                 Fire();
             }
 
-        if (!onlyInEditor || (onlyInEditor && !holdButton))
+        if (!onlyInEditor || Application.isEditor)
             if (holdButton)
             {
                 FireWithPressTime();
@@ -62,6 +62,7 @@ public class EventOnRewiredAction : MonoBehaviour
 
         if (timePressed == 0)
         {
+            if (!onlyOnce) _fired = false;
             chragePrompt.SetBool(AnimatorCharging, false);
             return;
         }
@@ -74,7 +75,7 @@ public class EventOnRewiredAction : MonoBehaviour
             
         if (!_fired)
         {
-            _fired = onlyOnce;
+            _fired = true;
             rewiredEvent?.Invoke();
             feedbacks?.PlayFeedbacks();
         }
