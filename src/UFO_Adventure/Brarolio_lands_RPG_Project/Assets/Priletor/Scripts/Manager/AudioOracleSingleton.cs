@@ -59,7 +59,7 @@ public class AudioOracleSingleton : MonoBehaviour
             
             if (chanceSong != 0)
             {
-                if (chanceSong == 1 || Random.Range(0, 100) > chanceSong * 100)
+                if (chanceSong == 1 || Random.Range(0, 100) < chanceSong * 100)
                 {
                     clip = songClips[currentSongClip];
 
