@@ -215,6 +215,11 @@ public class MechaGlobalController : MonoBehaviour
 
     private void OnDestroy()
     {
+        if (KingVariables._health != null)
+        {
+            KingVariables._health.OnDeath -= KingDeath;
+        }
+        
         if(PersistentSingleton<GameManager>.Instance.BossDifficulty == BossDifficulty.Mythic)
         {
             PersistentSingleton<GameManager>.Instance.enemyDamageMultiplier = 1;
