@@ -77,6 +77,8 @@ public class FlameThrowerController : IController
         shooting = false;
         returning = false;
         canStepsGun = true;
+        flames.localScale = Vector3.zero;
+        body.rotation = Quaternion.AngleAxis(0, Vector3.forward);
         
         _characterHorizontal.MovementSpeed = 5;
         characterHorizontalMovement.MovementSpeedMultiplier = 1;
