@@ -108,6 +108,7 @@ public class FlySafeZone
                     _enemyController.CharacterFly.SetVerticalMove(0);
 
                     _targetPosition = GenerateClosestSafeZoneRandomPosition(Side.Left);
+                    kingToTarget = _targetPosition - _targetTransform.position;
                 }
                 else if (moveDirection == MoveDirection.Right)
                 {
@@ -120,6 +121,7 @@ public class FlySafeZone
                     _enemyController.CharacterFly.SetVerticalMove(0);
 
                     _targetPosition = GenerateClosestSafeZoneRandomPosition(Side.Right);
+                    kingToTarget = _targetPosition - _targetTransform.position;
                 }
 
                 if (moveDirection == MoveDirection.ToTarget)
