@@ -110,6 +110,7 @@ public class BishopController : IController
                         characterFly.SetHorizontalMove(-1);
                         characterFly.SetVerticalMove(0);
                         _targetPosition = GenerateClosestSafeZoneRandomPosition(Side.Left);
+                        kingToTarget = _targetPosition - KingVariables._theKing.transform.position;
                         break;
                     case MoveDirection.Right:
                         characterFly.SetHorizontalMove(1);
@@ -119,6 +120,7 @@ public class BishopController : IController
                         characterFly.SetHorizontalMove(1);
                         characterFly.SetVerticalMove(0);
                         _targetPosition = GenerateClosestSafeZoneRandomPosition(Side.Right);
+                        kingToTarget = _targetPosition - KingVariables._theKing.transform.position;
                         break;
                 }
                 
