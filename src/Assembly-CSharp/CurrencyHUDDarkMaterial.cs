@@ -81,7 +81,7 @@ public class CurrencyHUDDarkMaterial : MonoBehaviour
             }
         }
         
-        while(lastCurrentDarkMaterial < GameManager.Instance.darkMaterials);
+        while(lastCurrentDarkMaterial != GameManager.Instance.darkMaterials);
 
         _currentDarkMaterial = GameManager.Instance.darkMaterials;
         _newDarkMaterial = false;
