@@ -229,6 +229,7 @@ public class MecaSorceressEnemyController : IController
 
                 yield return new WaitForSeconds(timeBetweenShots);
             }
+            yield return null;
         } while (playerInRange&&!dying);
         
         sealComposeFeedbacks?.StopFeedbacks();
