@@ -145,8 +145,8 @@ public class FlyShooterController : IController
 
         public override void OnControllerExit()
         {
-            _enableModelFlippingCoroutine = StartCoroutine(EnableModelFlipping());
             StopAllCoroutines();
+            _enableModelFlippingCoroutine = StartCoroutine(EnableModelFlipping());
             _enableCollisionsCoroutine = null;
             _loadingShoot = false;
             _idlingCoroutine = StartCoroutine(Idle());
