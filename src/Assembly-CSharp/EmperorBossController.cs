@@ -118,6 +118,11 @@ public class EmperorBossController : IController
 
     private void OnDestroy()
     {
+        if (KingVariables._health != null)
+        {
+            KingVariables._health.OnDeath -= KingDeath;
+        }
+        
         if (PersistentSingleton<GameManager>.Instance.BossDifficulty == BossDifficulty.Mythic)
             PersistentSingleton<GameManager>.Instance.enemyDamageMultiplier = 1;
     }
