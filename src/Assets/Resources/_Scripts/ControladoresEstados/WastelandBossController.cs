@@ -422,6 +422,10 @@ public class WastelandBossController : AIActionBrarolio {
     }
 
     private void OnDestroy() {
+        if (KingVariables._health != null) {
+            KingVariables._health.OnDeath -= KingDeath;
+        }
+        
         if (GameManager.Instance.BossDifficulty == BossDifficulty.Mythic) {
             GameManager.Instance.enemyDamageMultiplier = 1;
         }
