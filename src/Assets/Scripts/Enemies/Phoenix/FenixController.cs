@@ -223,6 +223,11 @@ public class FenixController : IController
 
     private void OnDestroy()
     {
+        if (KingVariables._health != null)
+        {
+            KingVariables._health.OnDeath -= KingDeath;
+        }
+        
         if (GameManager.Instance.BossDifficulty == BossDifficulty.Mythic)
         {
             GameManager.Instance.enemyDamageMultiplier = 1;
