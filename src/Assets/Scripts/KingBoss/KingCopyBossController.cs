@@ -289,6 +289,11 @@ public class KingCopyBossController : MonoBehaviour
 
     private void OnDestroy()
     {
+        if (KingVariables._health != null)
+        {
+            KingVariables._health.OnDeath -= KingDeath;
+        }
+        
         if (GameManager.Instance.BossDifficulty == BossDifficulty.Mythic)
         {
             GameManager.Instance.enemyDamageMultiplier = 1;
