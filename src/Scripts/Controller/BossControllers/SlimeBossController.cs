@@ -140,6 +140,11 @@ public class SlimeBossController : IController
 
 	private void OnDestroy()
 	{
+		if (KingVariables._health != null)
+		{
+			KingVariables._health.OnDeath -= KingDeath;
+		}
+		
 		if (GameManager.Instance.BossDifficulty == BossDifficulty.Mythic)
 		{
 			GameManager.Instance.enemyDamageMultiplier = 1;
