@@ -86,6 +86,14 @@ public class WormBossController : MonoBehaviour
         BossRushManager.Instance.KingDefeated(percent);
     }
 
+    private void OnDestroy()
+    {
+        if (KingVariables._health != null)
+        {
+            KingVariables._health.OnDeath -= KingDeath;
+        }
+    }
+
     private void Start()
     {
         _health.OnHit += OnHit;
