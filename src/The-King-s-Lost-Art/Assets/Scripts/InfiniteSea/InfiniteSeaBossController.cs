@@ -202,6 +202,11 @@ public class InfiniteSeaBossController : MonoBehaviour
     
     private void OnDestroy()
     {
+        if (KingVariables._health != null)
+        {
+            KingVariables._health.OnDeath -= KingDeath;
+        }
+        
         if (PersistentSingleton<GameManager>.Instance.BossDifficulty == BossDifficulty.Mythic)
         {
             PersistentSingleton<GameManager>.Instance.enemyDamageMultiplier = 1;
