@@ -185,6 +185,14 @@ public class PitOfTheDamnedGaribaldiController : MonoBehaviour
         BossRushManager.Instance.KingDefeated(percent);
     }
 
+    private void OnDestroy()
+    {
+        if (KingVariables._health != null)
+        {
+            KingVariables._health.OnDeath -= KingDeath;
+        }
+    }
+
     void Start()
     {
         originalPosition = transform.position;
