@@ -120,6 +120,12 @@ public class HeroRestBossController : MonoBehaviour
         BossRushManager.Instance.KingDefeated(percent);
     }
 
+    private void OnDestroy() {
+        if (KingVariables._health != null) {
+            KingVariables._health.OnDeath -= KingDeath;
+        }
+    }
+
     private void Start()
     {
         originalPosition = transform.position;
