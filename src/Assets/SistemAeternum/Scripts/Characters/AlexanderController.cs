@@ -178,8 +178,7 @@ public class AlexanderController : MonoBehaviour
             {
                 if (_currentState == State.Idle)
                 {
-                    var foo = NextState();
-                    switch (foo)
+                    switch (NextState())
                     {
                         case 1:
                             _currentCoroutineState = StartCoroutine(Clap());
@@ -366,15 +365,15 @@ public class AlexanderController : MonoBehaviour
                 yield return new WaitForSeconds(0.2f);
             }
 
-            var foo = Instantiate(platformEnemyPrefab, platformEnemiesPoints[i].position, Quaternion.identity);
+            var enemy = Instantiate(platformEnemyPrefab, platformEnemiesPoints[i].position, Quaternion.identity);
 
-            foreach (var sprite in foo.GetComponentsInChildren<SpriteRenderer>())
+            foreach (var sprite in enemy.GetComponentsInChildren<SpriteRenderer>())
             {
                 sprite.sortingOrder += 100;
             }
 
-            StartCoroutine(MoveEnemyToPosition(foo, platformEnemiesPoints[i].position));
-            enemies.Add(foo);
+            StartCoroutine(MoveEnemyToPosition(enemy, platformEnemiesPoints[i].position));
+            enemies.Add(enemy);
         }
 
         yield return SetAnimatorStatusAndWait(11);
