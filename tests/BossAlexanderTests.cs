@@ -14,7 +14,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public BossAlexanderTests(ITestOutputHelper o) { _out = o; }
 
-        // 6. The King steps into the StartFight trigger and Alexander comes 8 s later: he spawns, idles, raises platforms and
+        // The King steps into the StartFight trigger and Alexander comes 8 s later: he spawns, idles, raises platforms and
         // punches where the King stands (out of reach while he punches); two hits bring him down, where he throws grenades
         // that burst on the floor, mines that arm there and blow up, and fires his laser, then stands up again; his death
         // ends his states.

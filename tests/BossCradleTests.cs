@@ -15,7 +15,7 @@ namespace Tests
 
         void NoErrors() => AssertNoErrors(_out);
 
-        // 1. The first form: it starts by itself, goes through fingers, charge, hands and rotating laser, shoots its bouncing
+        // The first form: it starts by itself, goes through fingers, charge, hands and rotating laser, shoots its bouncing
         // laser at half health, and on its death records the boss, saves its keys and lets the King speak on the side he stands.
         [Fact]
         public void CradleBossFightsItsStatesAndDies()
@@ -48,7 +48,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 1. The second form: its saws come out running, its charge brings the turret down, and its death destroys them,
+        // The second form: its saws come out running, its charge brings the turret down, and its death destroys them,
         // records the boss, saves its key and shows the way on.
         [Fact]
         public void CradleBossSecondFormFightsAndDies()
@@ -69,7 +69,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 1. In a Mythic boss rush: the turret comes down shielded, the antenna's freeze, lightning and fire phases come
+        // In a Mythic boss rush: the turret comes down shielded, the antenna's freeze, lightning and fire phases come
         // between the attacks, and the second form's death reports the boss defeated to the run, which completes.
         [Fact]
         public void CradleBossMythicPhasesAndTurretInBossRush()

@@ -15,7 +15,7 @@ namespace Tests
 
         void NoErrors() => AssertNoErrors(_out);
 
-        // 2. Begun by its intro's call, the Emperor transforms, waits for its flowchart, then switches between sword and melee
+        // Begun by its intro's call, the Emperor transforms, waits for its flowchart, then switches between sword and melee
         // attacks (throwing and recovering its sword between them); each emptied health bar brings the next phase, the third
         // throws its sword as a projectile; its death takes the King before it, runs its flowchart's death block, saves the
         // side it fell to and opens the doors.
@@ -49,7 +49,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 2. In a boss rush the fight starts without its intro, and the King's fall reports the share of the boss's health
+        // In a boss rush the fight starts without its intro, and the King's fall reports the share of the boss's health
         // left to the run, which keeps it as the record.
         [Fact]
         public void EmperorReportsTheKingsDefeatToTheBossRush()

@@ -15,7 +15,7 @@ namespace Tests
 
         void NoErrors() => AssertNoErrors(_out);
 
-        // 1. Started by his flowchart's call, Garibaldi in the crypt strikes from above, from the sides and with his spears;
+        // Started by his flowchart's call, Garibaldi in the crypt strikes from above, from the sides and with his spears;
         // under three quarters of his health he enrages; under half he vanishes, sets the quest on, runs his door's flowchart
         // and lets the King die again without reloading the level.
         [Fact]
@@ -49,7 +49,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 1. In the Pit of the Damned his start shuts the door behind the King; he strikes from the sides and above, raises
+        // In the Pit of the Damned his start shuts the door behind the King; he strikes from the sides and above, raises
         // his spears and calls minions through portals; enraged under three quarters, at half health he vanishes, his minions
         // die, his flowchart speaks, the door opens and his death is saved with the quest, and the way down lowered.
         [Fact]
@@ -85,7 +85,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 1. The last Garibaldi enters, talks and fights: walls, two hands, sword, charges, safe-zone and side spears, tired
+        // The last Garibaldi enters, talks and fights: walls, two hands, sword, charges, safe-zone and side spears, tired
         // between combos; his death sets the King before him, saves his death and the maps, sets the quest, and after
         // Ultima's scenes takes the King to the next level.
         [Fact]
@@ -113,7 +113,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 1. On Hard the last Garibaldi fights as on Normal.
+        // On Hard the last Garibaldi fights as on Normal.
         [Fact]
         public void OnHardTheLastGaribaldiFights()
         {
@@ -126,7 +126,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 1. In a boss rush the King's fall reports the share of Garibaldi's shown health bar (half of his real one) left.
+        // In a boss rush the King's fall reports the share of Garibaldi's shown health bar (half of his real one) left.
         [Fact]
         public void HeroRestGaribaldiReportsTheKingsDefeatToTheBossRush()
         {

@@ -13,7 +13,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public BossInfiniteSeaTests(ITestOutputHelper o) { _out = o; }
 
-        // 8. Started by its room, the boss rises, sends its waves between the sea spikes and its projectiles, then hides among
+        // Started by its room, the boss rises, sends its waves between the sea spikes and its projectiles, then hides among
         // its illusions: a fake hit only ends the round, each true hit takes a phase, and the third one kills it and saves it.
         [Fact]
         public void InfiniteSeaBossFightRunsToItsDefeat()

@@ -15,7 +15,7 @@ namespace Tests
 
         void NoErrors() => AssertNoErrors(_out);
 
-        // 4. The King's copy shows its HUD and waits for its flowchart's start; it goes through scythe, dark Bob, melee (with
+        // The King's copy shows its HUD and waits for its flowchart's start; it goes through scythe, dark Bob, melee (with
         // its spear waves) and katana (with its waves), then heals behind its barriers with the blood its hits on the King
         // gave it; each hit takes a heart; its death records the boss, hides its HUD, shows the power fragment, runs the
         // King's "After Combat" block and saves its key.

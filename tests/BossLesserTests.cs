@@ -14,7 +14,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public BossLesserTests(ITestOutputHelper o) { _out = o; }
 
-        // 7. The Spatial Titan Cow's brain aims and fires a missile at the King, sweeps its laser, sends its electro shocks and
+        // The Spatial Titan Cow's brain aims and fires a missile at the King, sweeps its laser, sends its electro shocks and
         // turns around; only its weak point's hits hurt its body, and a hit during a shock hurts the King too; it dies from them.
         [Fact]
         public void SpatialTitanCowAttacksAndDiesFromItsWeakPoint()
@@ -41,7 +41,7 @@ namespace Tests
             AssertNoErrors(_out);
         }
 
-        // 7. The Mec Defensor shields itself while the King is in its sight: his hits land on the shield; a light arrow's hit
+        // The Mec Defensor shields itself while the King is in its sight: his hits land on the shield; a light arrow's hit
         // breaks it (the Mec stops and can be hurt) until it recovers and shields again; out of sight it lowers the shield.
         [Fact]
         public void MecDefensorShieldsItselfUntilBrokenAndDies()
@@ -73,7 +73,7 @@ namespace Tests
             AssertNoErrors(_out);
         }
 
-        // 7. With the King in sight, the Cosmos Mini Chaos casts its element's shot at him and changes element between casts
+        // With the King in sight, the Cosmos Mini Chaos casts its element's shot at him and changes element between casts
         // (the ice shot bursts into shrapnel), while its melee kin throws itself at him; killed, each plays its death and
         // is put away for its respawn. Its light spares the King wholly inside it and kills him at its border.
         [Fact]
@@ -103,7 +103,7 @@ namespace Tests
             AssertNoErrors(_out);
         }
 
-        // 7. The flying queens lay eggs that hatch an enemy where they land: the new queen when the King comes under it, the
+        // The flying queens lay eggs that hatch an enemy where they land: the new queen when the King comes under it, the
         // skeleton queen from its brain, which then spits a shot at him; both die from his hits.
         [Fact]
         public void FlyingQueensLayEggsThatHatchAndDie()
@@ -118,7 +118,7 @@ namespace Tests
             AssertNoErrors(_out);
         }
 
-        // 7. The undersea miniboss patrols until it sees the King, then stops and attacks in turn with its laser, its rays and
+        // The undersea miniboss patrols until it sees the King, then stops and attacks in turn with its laser, its rays and
         // its bullet hell; when he leaves it takes off again; killed, it plays its death and is put away for its respawn.
         [Fact]
         public void UnderseaMiniBossAttacksWhileTheKingIsInSight()

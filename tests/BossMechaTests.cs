@@ -14,7 +14,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public BossMechaTests(ITestOutputHelper o) { _out = o; }
 
-        // 7. Turned on, the fight brings the Mecha King in with his four cannon attacks (side lasers, aimed shots, split shots,
+        // Turned on, the fight brings the Mecha King in with his four cannon attacks (side lasers, aimed shots, split shots,
         // vertical shots through the glass); two thirds of the core's health left, the Mecha Queen takes over with her four
         // finger attacks; one third left, both come back for the last phase, and the broken core ends the fight. The damaging
         // floor puts the King's way back on the nearest whole glass.

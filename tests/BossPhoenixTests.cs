@@ -15,7 +15,7 @@ namespace Tests
 
         void NoErrors() => AssertNoErrors(_out);
 
-        // 3. Started by its tower, the Phoenix goes through its wings, swoop, feathers and projectiles; at the room's health
+        // Started by its tower, the Phoenix goes through its wings, swoop, feathers and projectiles; at the room's health
         // share the lava rises with its rocks until the King reaches the floor above, where the fight goes on; at half health
         // in the last room its demo flowchart resumes it into its death: the boss recorded, the King set down, the power
         // fragment shown and its key saved.
@@ -54,7 +54,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 3. The King's fall in the fight shows the room's death feedbacks and the level is loaded again.
+        // The King's fall in the fight shows the room's death feedbacks and the level is loaded again.
         [Fact]
         public void PhoenixKingsDefeatReloadsTheTower()
         {

@@ -17,7 +17,7 @@ namespace Tests
 
         static Dictionary<string, object> Save => new Dictionary<string, object> { ["difficulty"] = Difficulty.Normal, ["nHearts"] = 4 };
 
-        // 5. The Queen General holds the King through her spawn and her flowchart's first dialogue, then teleports through her
+        // The Queen General holds the King through her spawn and her flowchart's first dialogue, then teleports through her
         // six attacks (the King's hits cancel her genkidama); beaten, she casts her hard bullet hell, hands over to the
         // flowchart, and on its call dies: the boss saved as defeated and the camera given back to the hall.
         [Fact]
@@ -50,7 +50,7 @@ namespace Tests
             AssertNoErrors(_out);
         }
 
-        // 5. Mythic, in her boss rush level (no dialogue there): her copies come as fake generals that cast (and throw their guided shots) and explode, or
+        // Mythic, in her boss rush level (no dialogue there): her copies come as fake generals that cast (and throw their guided shots) and explode, or
         // burst into shots when the King kills them first; beaten, she reports her defeat to the run, which ends completed.
         [Fact]
         public void QueenGeneralMythicCopiesAndReportsToTheBossRush()
@@ -79,7 +79,7 @@ namespace Tests
             AssertNoErrors(_out);
         }
 
-        // 5. In a boss rush the King's fall reports to the run the share of the Queen General's health left.
+        // In a boss rush the King's fall reports to the run the share of the Queen General's health left.
         [Fact]
         public void QueenGeneralReportsTheKingsDefeatToTheBossRush()
         {
@@ -93,7 +93,7 @@ namespace Tests
             AssertNoErrors(_out);
         }
 
-        // 5. The Queen's first meeting runs her two intro blocks and powers the King up; her first phase slashes (with saws),
+        // The Queen's first meeting runs her two intro blocks and powers the King up; her first phase slashes (with saws),
         // floods the room with deadly light (the King safe in a hole) and throws satellites; beaten, she takes the King up to
         // her platforms, where she opens sword portals around him, rushes (leaving shots and light rings) and strikes in melee
         // with rings whose border hurts him; beaten again, she breaks the platform under him and he falls back down; the
@@ -132,7 +132,7 @@ namespace Tests
             AssertNoErrors(_out);
         }
 
-        // 5. In a boss rush the King's fall reports to the run the share of the Queen's health left.
+        // In a boss rush the King's fall reports to the run the share of the Queen's health left.
         [Fact]
         public void QueenReportsTheKingsDefeatToTheBossRush()
         {

@@ -17,7 +17,7 @@ namespace Tests
 
         static IEnumerable<Health> SmallSlimes() => Object.FindObjectsOfType<Health>().Where(h => h.CompareTag("BossSlimeEnemy") && h.IsAlive);
 
-        // 2. Started by her call, the Slime Queen lands in her room and jumps, spits and rains acid, throwing out small slimes
+        // Started by her call, the Slime Queen lands in her room and jumps, spits and rains acid, throwing out small slimes
         // when hit; at her death she splits into two halves that fight side by side and burst into small slimes; when both
         // are gone she records the boss, sets the quest, takes the King before her, kills the small slimes and runs her
         // flowchart's After block.
@@ -62,7 +62,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 2. In the old slime room the slime goes to a corner and jumps at the King, spits and rains acid; hit to half health it
+        // In the old slime room the slime goes to a corner and jumps at the King, spits and rains acid; hit to half health it
         // jumps to the middle and splits in two; each half runs to its corner and fights the same way until, hit to half
         // health, it bursts into small slimes; with no BossSlime left the room opens and the King is set at its end.
         [Fact]
@@ -104,7 +104,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 2. The first slime boss jumps at the King again and again; its animator's events make it rain acid and spit; when
+        // The first slime boss jumps at the King again and again; its animator's events make it rain acid and spit; when
         // the King dies the doors' controller removes it, has the doors go back when he respawns and gives him his skills.
         [Fact]
         public void FirstSlimeBossAttacksAndTheKingsDeathResetsTheDoors()
@@ -135,7 +135,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 2. In a Mythic boss rush the queen has the rush's health and doubles the damage; the King's fall reports the share
+        // In a Mythic boss rush the queen has the rush's health and doubles the damage; the King's fall reports the share
         // of her health left.
         [Fact]
         public void SlimeQueenReportsTheKingsDefeatToTheBossRush()

@@ -14,7 +14,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public BossSwordTests(ITestOutputHelper o) { _out = o; }
 
-        // 4. The Sword King takes the King into his room, unsheathes, then falls, cuts and whirls, and every third state sheathes
+        // The Sword King takes the King into his room, unsheathes, then falls, cuts and whirls, and every third state sheathes
         // for a gem's puzzle (his body out of reach); each gem broken brings his hurt, the last his death: the boss saved as
         // defeated with the tower's key, and the King's next fall no longer a boss's.
         [Fact]
@@ -42,7 +42,7 @@ namespace Tests
             AssertNoErrors(_out);
         }
 
-        // 4. Mythic, in a boss rush: traps fall where the King stands, the boss rush's cuts sweep the rows under their ceiling,
+        // Mythic, in a boss rush: traps fall where the King stands, the boss rush's cuts sweep the rows under their ceiling,
         // the waves come with platforms that fall under the King, the flee trap's sword strikes the King who lingers and
         // sheathes once he is taken to a puzzle; the last gem reports the boss defeated to the run, which ends completed.
         [Fact]
@@ -77,7 +77,7 @@ namespace Tests
             AssertNoErrors(_out);
         }
 
-        // 4. In a boss rush the King's fall reports to the run the share of the gems still whole.
+        // In a boss rush the King's fall reports to the run the share of the gems still whole.
         [Fact]
         public void SwordKingReportsTheKingsDefeatToTheBossRush()
         {

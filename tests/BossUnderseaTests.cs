@@ -16,7 +16,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public BossUnderseaTests(ITestOutputHelper o) { _out = o; }
 
-        // 5. The room's trigger starts the boss and its dialog lets it go; the minions attack and join, the joined body attacks
+        // The room's trigger starts the boss and its dialog lets it go; the minions attack and join, the joined body attacks
         // (its waves, its bounces, and its healing arena with the beams once the core is hurt), the minions fall and the core
         // opens to the King's sword; each phase's battery goes as the core's health does, and the last one saves the boss.
         [Fact]
@@ -85,7 +85,7 @@ namespace Tests
             AssertNoErrors(_out);
         }
 
-        // 5. In its second room the boss frees the King itself; lasers sweep the room while the minions fight and go when they
+        // In its second room the boss frees the King itself; lasers sweep the room while the minions fight and go when they
         // join, an aimed shot hunts the King during the joined body's waves and bounces, and the last phase saves this room's boss.
         [Fact]
         public void UnderseaBossSecondRoomRunsWithItsLasersAndAimedShots()

@@ -13,7 +13,7 @@ namespace Tests
         readonly ITestOutputHelper _out;
         public BossWastelandTests(ITestOutputHelper o) { _out = o; }
 
-        // 6. Let into its room, the boss sets the King's health from his hearts and walks between ceiling, walls and floor
+        // Let into its room, the boss sets the King's health from his hearts and walks between ceiling, walls and floor
         // through its five attacks (absorbed souls, side souls, soul projectiles that burst, platforms, lasers); once the
         // King's sword has taken its health, it ends its attack, dies and saves its defeat.
         [Fact]

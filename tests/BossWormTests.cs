@@ -15,7 +15,7 @@ namespace Tests
 
         void NoErrors() => AssertNoErrors(_out);
 
-        // 3. Woken as the King comes in, the worm crawls the cave biting at him, then rears for its hard attack; hit there it
+        // Woken as the King comes in, the worm crawls the cave biting at him, then rears for its hard attack; hit there it
         // lays eggs that hatch little worms crawling its path, and comes back for the next round; hit in its last round it
         // dies: its death is saved and recorded, the little worms go, the King is set at the end, the door opens and the
         // tongue and dark shield are shown, and the level no longer reloads on the King's death.
@@ -56,7 +56,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 3. When the King falls, the worm plays the room's reset feedback and is gone four seconds later, for the fight to
+        // When the King falls, the worm plays the room's reset feedback and is gone four seconds later, for the fight to
         // begin again.
         [Fact]
         public void WormResetsWhenTheKingDies()
@@ -78,7 +78,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 3. In the Mythic boss rush the room's controller doubles the damage and sends two worms, the second later; they
+        // In the Mythic boss rush the room's controller doubles the damage and sends two worms, the second later; they
         // take turns at their hard attacks, their eggs burst into explosions, and when both have taken their five hits the
         // boss is reported defeated and the run completed; the damage goes back to normal.
         [Fact]
@@ -109,7 +109,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 3. In the Mythic boss rush the King's fall reports ten percent less of the worms' health for each hit they took.
+        // In the Mythic boss rush the King's fall reports ten percent less of the worms' health for each hit they took.
         [Fact]
         public void WormsReportTheKingsDefeatToTheBossRush()
         {

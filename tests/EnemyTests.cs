@@ -37,7 +37,7 @@ namespace Tests
             return (go, piranha, attack);
         }
 
-        // 1. An IController enemy: the line detector sees the King and tells the piranha, which wakes, flies at him with its
+        // An IController enemy: the line detector sees the King and tells the piranha, which wakes, flies at him with its
         // attack playing and bites; the King out of the line, it idles and its brain goes back to patrolling.
         [Fact]
         public void LineDetectorDrivesAnIControllerEnemy()
@@ -69,7 +69,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 1. Hits, death, respawn and reset reach the piranha's hooks: a hit knocks it back from the King, death stops its
+        // Hits, death, respawn and reset reach the piranha's hooks: a hit knocks it back from the King, death stops its
         // attack, drops its blood and puts it away; the King's respawn brings it back at its place, calm; one still alive
         // then is healed and put back too.
         [Fact]
@@ -114,7 +114,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 1. An enemy that switches its brain off while it attacks is told nothing by its detector until it switches it on:
+        // An enemy that switches its brain off while it attacks is told nothing by its detector until it switches it on:
         // the skull warrior guards once, strikes once, and only then looks for the King again.
         [Fact]
         public void AnEnemyWithItsBrainOffIsNotToldAgain()
@@ -144,7 +144,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 1. The line's reach: the King is seen ahead within the detection distance and inside the ray's width, not beyond
+        // The line's reach: the King is seen ahead within the detection distance and inside the ray's width, not beyond
         // it, above it or behind the enemy; a turned enemy looks the other way.
         [Fact]
         public void TheLineSeesOnlyAheadWithinItsReach()
@@ -174,7 +174,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 2. An enemy on Corgi's AI, the ghost mace: it patrols until its line sees the King, swings (its attack feedbacks
+        // An enemy on Corgi's AI, the ghost mace: it patrols until its line sees the King, swings (its attack feedbacks
         // play) and sends its wave, which hits him; then it patrols again. Hit from behind, it turns round and swings back.
         [Fact]
         public void CorgiBrainMovesTheGhostMaceThroughItsStates()
@@ -225,7 +225,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 2. A flying chaser on Corgi's AI: seen, the King is chased (erratically) with the chase feedbacks playing; out of
+        // A flying chaser on Corgi's AI: seen, the King is chased (erratically) with the chase feedbacks playing; out of
         // sight, the feedbacks stop and the patrol takes over.
         [Fact]
         public void CorgiBrainChasesTheKing()
@@ -256,7 +256,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 3. The blue dragon slime, from its own Update: it walks the ceiling leaving its crystal trail there, drops to the
+        // The blue dragon slime, from its own Update: it walks the ceiling leaving its crystal trail there, drops to the
         // floor when the ceiling ends under it and walks on, and at half health stops, swells and explodes into its shrapnel.
         [Fact]
         public void DragonSlimeWalksTheCeilingLeavesItsTrailAndExplodesAtHalfHealth()
@@ -313,7 +313,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 3. A slime that splits (once): hit, it gives way to two small slimes that jump out of it, safe from hits for a
+        // A slime that splits (once): hit, it gives way to two small slimes that jump out of it, safe from hits for a
         // moment, then to be hit, and gone if the King dies for good.
         [Fact]
         public void SlimeSplitsInTwo()
@@ -353,7 +353,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 4. The enemy optimizer: an enemy far from the camera is switched off (its brain, controller, body and scripts) and
+        // The enemy optimizer: an enemy far from the camera is switched off (its brain, controller, body and scripts) and
         // comes back on when the camera reaches it.
         [Fact]
         public void OptimizerTurnsFarEnemiesOffAndBackOn()
@@ -419,7 +419,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 1. An enemy dies once: hits and kills while it is dying (its death takes a moment) neither kill it again nor drop
+        // An enemy dies once: hits and kills while it is dying (its death takes a moment) neither kill it again nor drop
         // more blood; revived, it can die again.
         [Fact]
         public void AnEnemyDiesOnlyOnce()

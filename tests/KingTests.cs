@@ -17,7 +17,7 @@ namespace Tests
 
         void NoErrors() => AssertNoErrors(_out);
 
-        // 1. KingTransform fills KingVariables; the Corgi abilities move him from input: walk, jump, dash, wall cling and jump.
+        // KingTransform fills KingVariables; the Corgi abilities move him from input: walk, jump, dash, wall cling and jump.
         [Fact]
         public void KingMovesFromInput()
         {
@@ -60,7 +60,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 1. A cutscene's FreezeKingScript stops the King (no control, invulnerable) and frees him; so does the static freeze
+        // A cutscene's FreezeKingScript stops the King (no control, invulnerable) and frees him; so does the static freeze
         // that the mirror door's cutscene uses.
         [Fact]
         public void CutsceneFreezesStopAndFreeTheKing()
@@ -108,7 +108,7 @@ namespace Tests
 
         static float SavedBlood() => ESAsync.Load("CharacterHealing.Resource", 0f) + 100f * ESAsync.Load("CharacterHealing.CurrentLoads", 0);
 
-        // 2. The melee skills, each from its button: the basic attack, the charged hard attack, the scythe, the katana slash
+        // The melee skills, each from its button: the basic attack, the charged hard attack, the scythe, the katana slash
         // and the spear dive; each spends its blood and the gems are saved.
         [Fact]
         public void MeleeSkillsSpendAndSaveBlood()
@@ -173,7 +173,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 2. The dark portal: held long enough, it opens above the King, spends a saved load and takes him to his last throne.
+        // The dark portal: held long enough, it opens above the King, spends a saved load and takes him to his last throne.
         [Fact]
         public void DarkPortalSpendsALoadAndTakesTheKingToHisThrone()
         {
@@ -199,7 +199,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 2. The dark shield from its button: up for its duration (no knockback), then back after its cooldown; with the
+        // The dark shield from its button: up for its duration (no knockback), then back after its cooldown; with the
         // auto-parry gem, a hit raises it by itself, with the longer cooldown.
         [Fact]
         public void DarkShieldRisesAndComesBackAfterItsCooldown()
@@ -226,7 +226,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 2. With the parry gem, the shield opens a parry window: a hit caught in it (the King still invulnerable from the
+        // With the parry gem, the shield opens a parry window: a hit caught in it (the King still invulnerable from the
         // hit before) is parried, and the shield is back after the short parry cooldown.
         [Fact]
         public void ShieldParriesAHitInItsWindow()
@@ -246,7 +246,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 2. A potion from its button heals the King, spends a saved load, and waits its cooldown.
+        // A potion from its button heals the King, spends a saved load, and waits its cooldown.
         [Fact]
         public void PotionHealsAndSpendsASavedLoad()
         {
@@ -281,7 +281,7 @@ namespace Tests
             return h;
         }
 
-        // 3. The bow: held, the King aims in bullet time; released, the light arrow flies and damages the enemy it reaches; the
+        // The bow: held, the King aims in bullet time; released, the light arrow flies and damages the enemy it reaches; the
         // shot uses an arrow that reloads after its cooldown; the switch button selects the crystal arrow, saved.
         [Fact]
         public void BowShootsAnArrowThatDamagesAnEnemy()
@@ -324,7 +324,7 @@ namespace Tests
             EngineLoop.Step(2);
         }
 
-        // 3. The crystal arrow nails itself in a wall; the arrow button teleports the King to it, through a checkpoint that
+        // The crystal arrow nails itself in a wall; the arrow button teleports the King to it, through a checkpoint that
         // becomes the level's current one.
         [Fact]
         public void CrystalArrowTeleportsTheKingToIt()
@@ -351,7 +351,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 3. The dark arrow (a bouncing missile) and the blood arrow, charged two levels while aiming, damage the enemy they
+        // The dark arrow (a bouncing missile) and the blood arrow, charged two levels while aiming, damage the enemy they
         // reach; the blood arrow spends its blood, saved.
         [Fact]
         public void DarkAndBloodArrowsDamageTheEnemy()
@@ -377,7 +377,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 3. Fire and frost arrows shot from the bow's light slot: the fire arrow bursts on the enemy, the frost arrow
+        // Fire and frost arrows shot from the bow's light slot: the fire arrow bursts on the enemy, the frost arrow
         // freezes it for a while.
         [Fact]
         public void FireAndFrostArrowsHitTheEnemy()
@@ -432,7 +432,7 @@ namespace Tests
             return item.AddComponent<T>();
         }
 
-        // 4. The HUD hearts follow the King's health; three heart pieces picked make a new heart: more health, saved.
+        // The HUD hearts follow the King's health; three heart pieces picked make a new heart: more health, saved.
         [Fact]
         public void HeartsFollowHealthAndHeartPiecesMakeANewHeart()
         {
@@ -458,7 +458,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 4. At the most hearts, ten, three more heart pieces make no new heart.
+        // At the most hearts, ten, three more heart pieces make no new heart.
         [Fact]
         public void AtTheMostHeartsHeartPiecesMakeNoNewHeart()
         {
@@ -473,7 +473,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 4. Holding the heal button, the King spends a gem of blood for a heart (saved); blood drops refill the gems.
+        // Holding the heal button, the King spends a gem of blood for a heart (saved); blood drops refill the gems.
         [Fact]
         public void HealingSpendsBloodAndBloodDropsRefillIt()
         {
@@ -500,7 +500,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 4. The King's death is counted and saved; with no throne rested at, he comes back alive at the level's current
+        // The King's death is counted and saved; with no throne rested at, he comes back alive at the level's current
         // checkpoint.
         [Fact]
         public void KingDeathIsCountedAndHeRespawnsAtTheCheckpoint()
@@ -525,7 +525,7 @@ namespace Tests
             return arrived;
         }
 
-        // 4. Resting at a throne makes it his last throne and saves the game there; he is at the throne until he walks off,
+        // Resting at a throne makes it his last throne and saves the game there; he is at the throne until he walks off,
         // and after a death he comes back at it.
         [Fact]
         public void ThroneSavesTheGameAndTheKingComesBackThereAfterDeath()
@@ -557,7 +557,7 @@ namespace Tests
             return enemy.GetComponent<CharacterSoulContainer>();
         }
 
-        // 5. Killed by an enemy, the King loses his soul with his dark matter: the enemy keeps it (saved); killing that enemy
+        // Killed by an enemy, the King loses his soul with his dark matter: the enemy keeps it (saved); killing that enemy
         // gives it back.
         [Fact]
         public void SoulLostToAnEnemyComesBackWhenItDies()
@@ -587,7 +587,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 5. A soul saved as kept by an enemy is on that enemy again when the level loads, and comes back when it dies.
+        // A soul saved as kept by an enemy is on that enemy again when the level loads, and comes back when it dies.
         [Fact]
         public void SavedSoulIsKeptByItsEnemyAfterALoad()
         {
@@ -653,7 +653,7 @@ namespace Tests
             return hud;
         }
 
-        // 6. In the skill tree the King spends an ability point on the perk next to one he has: it is saved and shortens his
+        // In the skill tree the King spends an ability point on the perk next to one he has: it is saved and shortens his
         // dash's cooldown; at a throne, resetting the tree refunds it.
         [Fact]
         public void AbilityTreeAcquiresAPerkThatChangesTheKing()
@@ -694,7 +694,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 6. At a throne, the gems menu equips a found gem in a free slot (saved) and its perk changes the King; equipped
+        // At a throne, the gems menu equips a found gem in a free slot (saved) and its perk changes the King; equipped
         // again, it comes off.
         [Fact]
         public void GemsMenuEquipsAGemThatChangesTheKing()
@@ -744,7 +744,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 6. Dark matter from a slain enemy flies to the King: past the level's requirement he levels up (an ability point,
+        // Dark matter from a slain enemy flies to the King: past the level's requirement he levels up (an ability point,
         // a higher requirement, full health), all saved; a skill point item adds an ability point.
         [Fact]
         public void DarkMatterLevelsTheKingUp()
@@ -769,7 +769,7 @@ namespace Tests
             NoErrors();
         }
 
-        // 6. A new game: an empty slot gets the starting skills (saved), and the King has only those: four hearts, one jump,
+        // A new game: an empty slot gets the starting skills (saved), and the King has only those: four hearts, one jump,
         // no dash, no wall jump, no healing.
         [Fact]
         public void NewGameGivesTheKingHisStartingSkills()
