@@ -167,7 +167,6 @@ public class UnderseaAlarmEnemyController : IController
 
             _bigPortalEnemySpawned = false;
             aiActionFlyPatrol.MmPath = _defaultPath;
-            var patrolSpeed = _patrolSpeed;
             characterFly.FlySpeed = 0;
             alarmOutEnemyFeedbacks?.StopFeedbacks();
             alarmInEnemyFeedbacks?.PlayFeedbacks();
@@ -220,7 +219,7 @@ public class UnderseaAlarmEnemyController : IController
 
             yield return characterAnimator.SetIntAndWait(0, AnimatorStatus, 0);
             aiActionFlyPatrol.MmPath = fleePath;
-            characterFly.FlySpeed = patrolSpeed;
+            characterFly.FlySpeed = _patrolSpeed;
             
             StartCoroutine(RestoreDefaultPath());
         } while (isActiveAndEnabled);
