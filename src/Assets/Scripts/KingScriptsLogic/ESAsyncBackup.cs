@@ -18,7 +18,6 @@ public static partial class ESAsyncBackup
 
     private static bool _continueSaving;
     private static bool _updated;
-    private static bool _updateSerialize;
     
     private static string _serializeKeys;
     private static string _serializeValues;
@@ -45,7 +44,6 @@ public static partial class ESAsyncBackup
 
         _continueSaving = true;
         _updated = false;
-        _updateSerialize = false;
 
         _saveCoroutine = PersistentSingleton<GameManager>.Instance.StartCoroutine(SaveLoopCoroutine());
     }
@@ -374,10 +372,6 @@ public static partial class ESAsyncBackup
             _serializeKeys = SerializeSlotKeys();
             _serializeValues = SerializeSlotValues();
             _serializeTypes = SerializeSlotTypes();
-            _updateSerialize = true;
-
-            yield return new WaitUntil(() => _updateSerialize);
-            _updateSerialize = false;
 
             Debug.Log($"Mid {Time.unscaledTime}");
 
