@@ -140,6 +140,16 @@ namespace Tests
             NoErrors();
         }
 
+        // A switch that the King's sword hits, its actions opening and closing a door.
+        static void Toggle(GameObject door, params (string field, object value)[] fields)
+        {
+            var toggle = Thing("Toggle", new Vector3(3f, 1f, 0f));
+            var hit = Add<HitToggle>(toggle, fields);
+            Event(hit, "enableActions").AddListener(() => door.SetActive(false));
+            Event(hit, "disableActions").AddListener(() => door.SetActive(true));
+            toggle.SetActive(true);
+        }
+
         // A switch hit by the King's sword opens its door and is saved: the next time the level starts the door is open; hit
         // again, it closes.
         [Fact]
@@ -147,16 +157,7 @@ namespace Tests
         {
             WorldScene.Build();
             var door = new GameObject("Door");
-            HitToggle Toggle()
-            {
-                var toggle = Thing("Toggle", new Vector3(3f, 1f, 0f));
-                var hit = Add<HitToggle>(toggle, ("save", true), ("toggleWaitTime", 0.5f));
-                Event(hit, "enableActions").AddListener(() => door.SetActive(false));
-                Event(hit, "disableActions").AddListener(() => door.SetActive(true));
-                toggle.SetActive(true);
-                return hit;
-            }
-            Toggle();
+            Toggle(door, ("save", true), ("toggleWaitTime", 0.5f));
             Shot("AttackCollider", new Vector3(1f, 1f, 0f), new Vector2(10f, 0f), layer: "Attack");
             Shot("Arrow", new Vector3(1f, 1.2f, 0f), new Vector2(10f, 0f));
             EngineLoop.Run(0.5f);
@@ -169,7 +170,7 @@ namespace Tests
 
             WorldScene.Build();
             door = new GameObject("Door");
-            Toggle();
+            Toggle(door, ("save", true), ("toggleWaitTime", 0.5f));
             EngineLoop.Run(0.3f);
             Assert.False(door.activeSelf);
             NoErrors();
@@ -181,11 +182,7 @@ namespace Tests
         {
             var s = WorldScene.Build();
             var door = new GameObject("Door");
-            var toggle = Thing("Toggle", new Vector3(3f, 1f, 0f));
-            var hit = Add<HitToggle>(toggle, ("resetPositionWhenPlayerRespawns", true), ("toggleWaitTime", 10f));
-            Event(hit, "enableActions").AddListener(() => door.SetActive(false));
-            Event(hit, "disableActions").AddListener(() => door.SetActive(true));
-            toggle.SetActive(true);
+            Toggle(door, ("resetPositionWhenPlayerRespawns", true), ("toggleWaitTime", 10f));
             Shot("AttackCollider", new Vector3(1f, 1f, 0f), new Vector2(10f, 0f), layer: "Attack");
             EngineLoop.Run(0.5f);
             Assert.False(door.activeSelf);
