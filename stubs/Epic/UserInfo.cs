@@ -1,4 +1,5 @@
-// Stand-in for Epic Online Services' user info (Epic.OnlineServices.UserInfo): the signed-in account's own name.
+// Stand-in for Epic Online Services' user info (Epic.OnlineServices.UserInfo): the signed-in account's own name, which a
+// copy finds once a query for it has been answered.
 using Epic.OnlineServices.Platform;
 
 namespace Epic.OnlineServices.UserInfo
@@ -44,6 +45,7 @@ namespace Epic.OnlineServices.UserInfo
     public sealed class UserInfoInterface
     {
         readonly PlatformInterface platform;
+        EpicAccountId queried;
 
         internal UserInfoInterface(PlatformInterface platform)
         {
@@ -61,16 +63,18 @@ namespace Epic.OnlineServices.UserInfo
             platform.Answer(() =>
             {
                 info.ResultCode = Check(info.LocalUserId, info.TargetUserId);
+                if (info.ResultCode == Result.Success) queried = info.TargetUserId;
                 completionDelegate?.Invoke(ref info);
             });
         }
 
-        // The signed-in user's own info is known from the sign-in on; no other account is known here.
+        // The signed-in user's own info is known once queried; no other account is known here.
         public Result CopyUserInfo(ref CopyUserInfoOptions options, out UserInfoData? outUserInfo)
         {
             outUserInfo = null;
             var result = Check(options.LocalUserId, options.TargetUserId);
             if (result != Result.Success) return result;
+            if (queried == null || !queried.Is(options.TargetUserId)) return Result.NotFound;
             outUserInfo = new UserInfoData
             {
                 UserId = options.TargetUserId,

@@ -176,30 +176,26 @@ public class EpicGamesManager : MonoBehaviour
             TargetUserId = UserId
         };
             
-        bool requestError= false;
-            
         s_PlatformInterface.GetUserInfoInterface().QueryUserInfo(
             ref queryUserInfoOptions, 
             null, 
             delegate(ref QueryUserInfoCallbackInfo infoCallback)
             {
-                requestError = infoCallback.ResultCode != Result.Success;
-            });
-
-        if (requestError)
-        {
-            callback?.Invoke(null);
-            return;
-        }
+                if (infoCallback.ResultCode != Result.Success)
+                {
+                    callback?.Invoke(null);
+                    return;
+                }
             
-        var copyUserInfoOptions = new CopyUserInfoOptions()
-        {
-            LocalUserId = UserId,
-            TargetUserId = UserId
-        };
+                var copyUserInfoOptions = new CopyUserInfoOptions()
+                {
+                    LocalUserId = UserId,
+                    TargetUserId = UserId
+                };
 
-        s_PlatformInterface.GetUserInfoInterface().CopyUserInfo(ref copyUserInfoOptions, out UserInfoData? userInfoData);
+                s_PlatformInterface.GetUserInfoInterface().CopyUserInfo(ref copyUserInfoOptions, out UserInfoData? userInfoData);
         
-        callback?.Invoke(userInfoData);
+                callback?.Invoke(userInfoData);
+            });
     }
 }
