@@ -301,7 +301,7 @@ public static partial class ESAsyncBackup
                     types += "Vector3";
                     break;
                 default:
-                    types += "object";
+                    types += v[j]?.GetType().AssemblyQualifiedName ?? "object";
                     break;
             }
 
@@ -348,7 +348,7 @@ public static partial class ESAsyncBackup
                     temp.Add(key[i], new Vector3(float.Parse(split[0]), float.Parse(split[1]), float.Parse(split[2])));
                     break;
                 default:
-                    temp.Add(key[i], JsonUtility.FromJson<object>(value[i]));
+                    temp.Add(key[i], JsonUtility.FromJson(value[i], Type.GetType(type[i])));
                     break;
             }
         }
