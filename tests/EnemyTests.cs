@@ -379,6 +379,39 @@ namespace Tests
             NoErrors();
         }
 
+        // The zone optimizers show their objects while the King is in the zone and hide them a while after he leaves,
+        // though an enemy walks in meanwhile.
+        [Fact]
+        public void OptimizerZonesHideTheirObjectsAfterTheKingLeaves()
+        {
+            var s = King();
+            var one = new GameObject("Decor");
+            var many = new GameObject("Decors");
+            GameObject Zone(float x)
+            {
+                var zone = new GameObject("Zone");
+                zone.transform.position = new Vector3(x, 1f, 0f);
+                var box = Add<BoxCollider2D>(zone);
+                box.size = new Vector2(4f, 4f);
+                box.isTrigger = true;
+                return zone;
+            }
+            Add<OptimizeGameobject>(Zone(40f), ("gameobject", one));
+            Add<OptimizeArrayGameobject>(Zone(50f), ("gameobjectArray", new[] { many }));
+            foreach (var x in new[] { 40f, 50f })
+            {
+                s.King.transform.position = new Vector3(x, 1f, 0f);
+                EngineLoop.Run(0.2f);
+                s.King.transform.position = new Vector3(x + 6f, 1f, 0f);
+                EngineLoop.Run(0.2f);
+                Body("Walker", new Vector3(x, 1f, 0f)).SetActive(true);
+            }
+            Assert.True(one.activeSelf && many.activeSelf);
+            EngineLoop.Run(5.5f);
+            Assert.False(one.activeSelf || many.activeSelf);
+            NoErrors();
+        }
+
         // 1-3. The patrol turns at a wall and, avoiding falls, at the end of its ground, on a floor or (gravity turned up, as
         // the slimes walk) on a ceiling; it never walks off.
         [Fact]

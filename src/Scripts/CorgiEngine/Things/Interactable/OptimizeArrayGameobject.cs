@@ -16,11 +16,11 @@ public class OptimizeArrayGameobject : MonoBehaviour
     }
     private void OnTriggerEnter2D(Collider2D other)
     {
-        entered = true;
-        StopAllCoroutines(); //Por si esto tiene el Enumerator del Exit
-
         if (other.gameObject.name == "The King")
         {
+            entered = true;
+            StopAllCoroutines(); //Por si esto tiene el Enumerator del Exit
+
             foreach (var gameobject in gameobjectArray)
             {
                 gameobject.SetActive(true);

@@ -13,11 +13,11 @@ public class OptimizeGameobject : MonoBehaviour
     }
     private void OnTriggerEnter2D(Collider2D other)
     {
-        entered = true;
-        StopAllCoroutines(); //Por si esto tiene el Enumerator del Exit
-
         if (other.gameObject.name == "The King")
         {
+            entered = true;
+            StopAllCoroutines(); //Por si esto tiene el Enumerator del Exit
+
             gameobject.SetActive(true);
         }
     }
