@@ -389,11 +389,8 @@ namespace Tests
             var many = new GameObject("Decors");
             GameObject Zone(float x)
             {
-                var zone = new GameObject("Zone");
-                zone.transform.position = new Vector3(x, 1f, 0f);
-                var box = Add<BoxCollider2D>(zone);
-                box.size = new Vector2(4f, 4f);
-                box.isTrigger = true;
+                var zone = BossArenaScene.Obj("Zone", x, 1f);
+                BossArenaScene.Box<BoxCollider2D>(zone, 4f, 4f, true);
                 return zone;
             }
             Add<OptimizeGameobject>(Zone(40f), ("gameobject", one));
